@@ -1,0 +1,8 @@
+/// <summary>
+/// These delegates share the name Callback and differ by generic arity, from zero to three
+/// arguments.
+/// </summary>
+public delegate void Callback();
+public delegate void Callback<T>(T arg1);
+public delegate void Callback<T,U>(T arg1, U arg2);
+public delegate void Callback<T,U,V>(T arg1, U arg2, V arg3);

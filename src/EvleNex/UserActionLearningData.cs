@@ -1,0 +1,16 @@
+namespace EvleNex
+{
+    /// <summary>
+    /// No per-player details are written or read for this activity.
+    /// </summary>
+    public class UserActionLearningData : UserActivityData
+    {
+        protected override void AddToDetailsNode(XMLNode node)
+        {
+        }
+
+        protected override void FillWithDetailsNode(XMLNode node)
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using Bundles;
+using UnityEngine;
+//class to see animations off battle report
+public class OfflineVisualAvatar : MonoBehaviour
+{
+}

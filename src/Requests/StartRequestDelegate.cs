@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Requests
+{
+    /// <summary>
+    /// Starts the web request behind a request
+    /// </summary>
+    public delegate WWW StartRequestDelegate();
+}

@@ -1,0 +1,15 @@
+/// <summary>
+/// Determines where the store was opened from.
+/// </summary>
+public enum StoreType
+{
+    /// <summary>
+    /// Store was opened from the web.
+    /// </summary>
+	Web,
+    
+    /// <summary>
+    /// Store was opened from within the game.
+    /// </summary>
+	Game
+}

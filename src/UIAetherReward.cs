@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class UIAetherReward : MonoBehaviour {
+
+	public void Populate(int amount)
+	{
+
+	}
+
+}
