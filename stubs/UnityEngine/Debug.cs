@@ -1,0 +1,40 @@
+// Part of the stand-in for the Unity engine: Debug, writing each log line to the console (stdout).
+using System;
+
+namespace UnityEngine
+{
+    public enum LogType
+    {
+        Error = 0,
+        Assert = 1,
+        Warning = 2,
+        Log = 3,
+        Exception = 4
+    }
+
+    public static class Debug
+    {
+        static readonly object gate = new object();
+
+        static void Write(string prefix, object message)
+        {
+            lock (gate) Console.Out.WriteLine(prefix + (message ?? "Null"));
+        }
+
+        public static void Log(object message) => Write("", message);
+        public static void LogWarning(object message) => Write("Warning: ", message);
+        public static void LogError(object message) => Write("Error: ", message);
+        public static void LogError(object message, Object context) => Write("Error: ", message);
+        public static void LogException(Exception exception) => Write("Exception: ", exception);
+        public static void LogException(Exception exception, Object context) => Write("Exception: ", exception);
+
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
+        {
+            // Nothing is drawn: there is no renderer.
+        }
+
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
+        {
+        }
+    }
+}

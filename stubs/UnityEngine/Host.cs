@@ -1,0 +1,63 @@
+// Part of the stand-in for the Unity engine: EngineHost, the frame loop that the start and the tests drive.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class EngineHost
+    {
+        internal static string projectRoot = Directory.GetCurrentDirectory();
+
+        // Resets the world: destroys every object, clears registries, invokes and coroutines; clock to 0.
+        public static void Init(string projectRoot, string dataRoot)
+        {
+            Engine.Reset();
+            EngineHost.projectRoot = Path.GetFullPath(projectRoot);
+            dataRoot = Path.GetFullPath(dataRoot);
+            Application.dataPath = Path.Combine(dataRoot, "Data");
+            Application.persistentDataPath = Path.Combine(dataRoot, "Persistent");
+            Directory.CreateDirectory(Application.persistentDataPath);
+            Application.streamingAssetsPath = Path.Combine(EngineHost.projectRoot, "StreamingAssets");
+            Application.quitRequested = false;
+            Resources.Clear();
+            Caching.Clear();
+            PlayerPrefs.Load(Path.Combine(dataRoot, "PlayerPrefs.txt"));
+            QuitRequested = false;
+        }
+
+        public static float FrameDelta { get; set; } = 1f / 30f;
+        public static int FrameCount => Time.frameCount;
+
+        // True once the game called Application.Quit (and did not cancel it).
+        public static bool QuitRequested { get => Application.quitRequested; private set => Application.quitRequested = value; }
+
+        // Called after Application.LoadLevel destroyed the old scene, with the level name, to build the new one.
+        public static Action<string> LevelLoader { get; set; }
+
+        public static void Frame() => Engine.Frame(FrameDelta);
+
+        public static void Frames(int n)
+        {
+            for (int i = 0; i < n; i++) Frame();
+        }
+
+        // Frames until s seconds of game time have passed (real time while the game is paused by timeScale 0).
+        public static void Seconds(float s)
+        {
+            double start = Time.timeD, realStart = Time.realD;
+            while (Time.timeD - start < s - 1e-6 && !(Time.timeScale <= 0f && Time.realD - realStart >= s - 1e-6)) Frame();
+        }
+
+        // Frames until done() or maxSeconds of game time; true when done.
+        public static bool Until(Func<bool> done, float maxSeconds = 30f)
+        {
+            double start = Time.realD;
+            while (!done())
+            {
+                if (Time.realD - start >= maxSeconds) return false;
+                Frame();
+            }
+            return true;
+        }
+    }
+}
