@@ -1,0 +1,556 @@
+// Part of the stand-in for the Unity engine: renderer, materials, camera, physics, audio, GUI and input as plain state holders.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Renderer : Component
+    {
+        Material shared, instance;
+        MaterialPropertyBlock block = new MaterialPropertyBlock();
+
+        // .material gives this renderer's own copy of the shared material, made on first use.
+        public Material material
+        {
+            get => instance ??= new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
+            set => shared = instance = value;
+        }
+
+        public Material sharedMaterial { get => shared ??= new Material { name = "Default-Material" }; set { shared = value; instance = null; } }
+        public Material[] materials { get => new[] { material }; set => material = value?.FirstOrDefault(); }
+        public Material[] sharedMaterials { get => new[] { sharedMaterial }; set => sharedMaterial = value?.FirstOrDefault(); }
+        public bool enabled { get; set; } = true;
+        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
+        public string sortingLayerName { get; set; } = "Default";
+
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => block = properties?.Copy() ?? new MaterialPropertyBlock();
+        public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.colors = new Dictionary<string, Color>(block.colors);
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        readonly Dictionary<int, float> weights = new Dictionary<int, float>();
+
+        public void SetBlendShapeWeight(int index, float value) => weights[index] = value;
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+    }
+
+    public class LineRenderer : Renderer
+    {
+        Vector3[] positions = new Vector3[0];
+        float startWidth = 1f, endWidth = 1f;
+        Color startColor = Color.white, endColor = Color.white;
+
+        public void SetVertexCount(int count) => Array.Resize(ref positions, Math.Max(0, count));
+        public void SetPosition(int index, Vector3 position) => positions[index] = position;
+
+        public void SetWidth(float start, float end)
+        {
+            startWidth = start;
+            endWidth = end;
+        }
+
+        public void SetColors(Color start, Color end)
+        {
+            startColor = start;
+            endColor = end;
+        }
+    }
+
+    public class MeshFilter : Component
+    {
+        public Mesh sharedMesh { get; set; }
+    }
+
+    public sealed class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+        public Vector4[] tangents { get; set; } = new Vector4[0];
+        public Color32[] colors32 { get; set; } = new Color32[0];
+        public Bounds bounds { get; set; }
+    }
+
+    public class Material : Object
+    {
+        readonly Dictionary<string, object> props = new Dictionary<string, object>();
+
+        internal Material()
+        {
+        }
+
+        public Material(Material source)
+        {
+            if (source == null) return;
+            name = source.name;
+            shader = source.shader;
+            props = new Dictionary<string, object>(source.props);
+        }
+
+        public Shader shader { get; set; }
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => props.TryGetValue("_MainTex", out var t) ? t as Texture : null; set => props["_MainTex"] = value; }
+
+        public void SetColor(string propertyName, Color color) => props[propertyName] = color;
+        public Color GetColor(string propertyName) => props.TryGetValue(propertyName, out var c) && c is Color col ? col : propertyName == "_Color" ? Color.white : default;
+        public void SetFloat(string propertyName, float value) => props[propertyName] = value;
+        public void SetInt(string propertyName, int value) => props[propertyName] = (float)value;
+        public void SetTexture(string propertyName, Texture texture) => props[propertyName] = texture;
+        public void SetVector(string propertyName, Vector4 vector) => props[propertyName] = vector;
+        public void SetMatrix(string propertyName, Matrix4x4 matrix) => props[propertyName] = matrix;
+
+        // No shader source exists: a property is known once set, plus the common colour and main texture.
+        public bool HasProperty(string propertyName) => props.ContainsKey(propertyName) || propertyName == "_Color" || propertyName == "_MainTex";
+    }
+
+    public sealed class MaterialPropertyBlock
+    {
+        internal Dictionary<string, Color> colors = new Dictionary<string, Color>();
+
+        public void AddColor(string name, Color value) => colors[name] = value;
+        public void Clear() => colors.Clear();
+        internal MaterialPropertyBlock Copy() => new MaterialPropertyBlock { colors = new Dictionary<string, Color>(colors) };
+    }
+
+    public sealed class Shader : Object
+    {
+        static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
+        static readonly Dictionary<string, Texture> globals = new Dictionary<string, Texture>();
+
+        // Shaders are not compiled here: each name gives one named shader object.
+        public static Shader Find(string name)
+        {
+            if (!shaders.TryGetValue(name, out var s) || !s) shaders[name] = s = new Shader { name = name };
+            return s;
+        }
+
+        public static void SetGlobalTexture(string propertyName, Texture tex) => globals[propertyName] = tex;
+    }
+
+    public enum FilterMode
+    {
+        Point = 0,
+        Bilinear = 1
+    }
+
+    public enum TextureWrapMode
+    {
+        Repeat = 0,
+        Clamp = 1
+    }
+
+    public enum TextureFormat
+    {
+        ARGB32 = 5
+    }
+
+    public class Texture : Object
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+        public int anisoLevel { get; set; } = 1;
+    }
+
+    public sealed class Texture2D : Texture
+    {
+        Color[] pixels;
+
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+            pixels = new Color[Math.Max(0, width * height)];
+        }
+
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear) : this(width, height)
+        {
+        }
+
+        public Color[] GetPixels() => (Color[])pixels.Clone();
+        public Color[] GetPixels(int miplevel) => GetPixels();
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color;
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            if (colors.Length != pixels.Length) throw new ArgumentException("Array size must be at least width*height");
+            colors.CopyTo(pixels, 0);
+        }
+
+        public void Apply()
+        {
+            // Nothing to upload: there is no graphics device.
+        }
+
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
+        {
+        }
+    }
+
+    public sealed class Sprite : Object
+    {
+    }
+
+    public sealed class Font : Object
+    {
+    }
+
+    public enum TextAnchor
+    {
+        UpperCenter = 1
+    }
+
+    public sealed class TextMesh : Component
+    {
+        public string text { get; set; } = "";
+        public float characterSize { get; set; } = 1f;
+        public Color color { get; set; } = Color.white;
+    }
+
+    // A pinhole camera over Screen's size: enough for world/screen/viewport conversions.
+    public class Camera : Behaviour
+    {
+        public static Camera main => allCameras.FirstOrDefault(c => c.tag == "MainCamera");
+        public static Camera[] allCameras => Engine.FindLive(typeof(Camera)).Cast<Camera>().Where(c => c.enabled).ToArray();
+        public float fieldOfView { get; set; } = 60f;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public bool isOrthoGraphic { get; set; }
+        public float depth { get; set; }
+        public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0.02f);
+        const float OrthoSize = 5f;
+
+        float Aspect => Screen.height == 0 ? 1f : (float)Screen.width / Screen.height;
+        float HalfHeight(float z) => isOrthoGraphic ? OrthoSize : (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * z;
+
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float h = HalfHeight(local.z);
+            if (h == 0f) return new Vector3(0.5f, 0.5f, local.z);
+            return new Vector3(local.x / (h * Aspect) * 0.5f + 0.5f, local.y / h * 0.5f + 0.5f, local.z);
+        }
+
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+        {
+            float h = HalfHeight(position.z);
+            var local = new Vector3((position.x - 0.5f) * 2f * h * Aspect, (position.y - 0.5f) * 2f * h, position.z);
+            return transform.position + transform.rotation * local;
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            var v = WorldToViewportPoint(position);
+            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(new Vector3(position.x / Screen.width, position.y / Screen.height, position.z));
+
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            var near = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
+            var far = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane + 1f));
+            return new Ray(near, far - near);
+        }
+    }
+
+    public sealed class Light : Behaviour
+    {
+        public float intensity { get; set; } = 1f;
+    }
+
+    public enum FogMode
+    {
+    }
+
+    public sealed class RenderSettings : Object
+    {
+        public static bool fog { get; set; }
+        public static FogMode fogMode { get; set; }
+        public static Color fogColor { get; set; }
+        public static float fogDensity { get; set; }
+        public static float fogStartDistance { get; set; }
+        public static float fogEndDistance { get; set; }
+        public static Color ambientLight { get; set; }
+        public static Material skybox { get; set; }
+    }
+
+    // There is no physics world: rays hit nothing.
+    public static class Physics
+    {
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = default;
+            return false;
+        }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default;
+            return false;
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 size { get; set; } = Vector3.one;
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+    }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+    }
+
+    // No simulation: forces are not integrated.
+    public class Rigidbody2D : Component
+    {
+        public Vector2 velocity { get; set; }
+        public float angularVelocity { get; set; }
+        public bool isKinematic { get; set; }
+
+        public void AddTorque(float torque)
+        {
+        }
+
+        public void AddRelativeForce(Vector2 relativeForce)
+        {
+        }
+    }
+
+    public class Collider2D : Behaviour
+    {
+        public PhysicsMaterial2D sharedMaterial { get; set; }
+    }
+
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; } = new Vector2(1, 1);
+        public Vector2 center { get; set; }
+    }
+
+    public sealed class PhysicsMaterial2D : Object
+    {
+    }
+
+    public class ParticleSystem : Component
+    {
+        bool playing;
+
+        public bool isPlaying => playing;
+        public float time { get; set; }
+        public float emissionRate { get; set; } = 10f;
+        public bool enableEmission { get; set; } = true;
+        public float startSize { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public int maxParticles { get; set; } = 1000;
+
+        public void Play() => playing = true;
+        public void Stop() => playing = false;
+        public void Clear() => time = 0f;
+
+        public void Emit(int count)
+        {
+            // No particles are simulated.
+        }
+
+        public void Simulate(float t) => time = t;
+    }
+
+    public sealed class AudioClip : Object
+    {
+        public float length => 0f;
+    }
+
+    // Plays nothing: isPlaying stays true while a looping or not yet finished clip "plays".
+    public sealed class AudioSource : Behaviour
+    {
+        bool playing;
+        double started;
+
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public bool isPlaying => playing && clip != null && (loop || Time.timeD - started < clip.length);
+        public bool bypassListenerEffects { get; set; }
+
+        public void Play()
+        {
+            playing = true;
+            started = Time.timeD;
+        }
+
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+        }
+
+        public void Stop() => playing = false;
+        public void Pause() => playing = false;
+
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
+        {
+        }
+    }
+
+    public sealed class AudioLowPassFilter : Behaviour
+    {
+        public float cutoffFrequency { get; set; } = 5000f;
+    }
+
+    public sealed class AudioHighPassFilter : Behaviour
+    {
+        public float cutoffFrequency { get; set; } = 5000f;
+    }
+
+    public enum AudioReverbPreset
+    {
+        Drugged = 23,
+        User = 27
+    }
+
+    public sealed class AudioReverbFilter : Behaviour
+    {
+        public AudioReverbPreset reverbPreset { get; set; } = AudioReverbPreset.User;
+        public float reverbLevel { get; set; }
+    }
+
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+
+        public static void DrawLine(Vector3 from, Vector3 to)
+        {
+        }
+
+        public static void DrawSphere(Vector3 center, float radius)
+        {
+        }
+    }
+
+    public class GUIContent
+    {
+        public GUIContent(string text)
+        {
+            this.text = text;
+        }
+
+        public string text { get; set; }
+    }
+
+    public class GUIStyleState
+    {
+        public Color textColor { get; set; } = Color.black;
+        public Texture2D background { get; set; }
+    }
+
+    public sealed class GUIStyle
+    {
+        internal string styleName = "";
+
+        public GUIStyle()
+        {
+        }
+
+        public GUIStyleState normal { get; set; } = new GUIStyleState();
+        public Font font { get; set; }
+        public int fontSize { get; set; }
+        public TextAnchor alignment { get; set; }
+        public bool wordWrap { get; set; }
+
+        public static implicit operator GUIStyle(string str) => new GUIStyle { styleName = str };
+    }
+
+    // Immediate-mode GUI draws nothing and no button is ever pressed (there is no input device).
+    public class GUI
+    {
+        public static void Label(Rect position, string text)
+        {
+        }
+
+        public static bool Button(Rect position, string text) => false;
+        public static bool Button(Rect position, string text, GUIStyle style) => false;
+        public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
+
+        public static void EndScrollView()
+        {
+        }
+    }
+
+    public sealed class GUILayoutOption
+    {
+    }
+
+    public class GUILayout
+    {
+        public static void Label(string text, params GUILayoutOption[] options)
+        {
+        }
+
+        public static bool Button(string text, params GUILayoutOption[] options) => false;
+        public static string TextArea(string text, params GUILayoutOption[] options) => text;
+
+        public static void BeginArea(Rect screenRect)
+        {
+        }
+
+        public static void EndArea()
+        {
+        }
+
+        public static GUILayoutOption Height(float height) => new GUILayoutOption();
+        public static GUILayoutOption MaxWidth(float maxWidth) => new GUILayoutOption();
+    }
+
+    public enum KeyCode
+    {
+        Return = 13,
+        Escape = 27,
+        Space = 32,
+        A = 97,
+        B = 98,
+        F = 102,
+        H = 104,
+        P = 112,
+        KeypadMinus = 269,
+        KeypadPlus = 270,
+        KeypadEnter = 271,
+    }
+
+    // No input device: no key or button is ever down and the mouse rests at (0, 0).
+    public static class Input
+    {
+        public static Vector3 mousePosition => Vector3.zero;
+        public static bool anyKeyDown => false;
+
+        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetKeyDown(string name) => false;
+        public static bool GetKeyUp(KeyCode key) => false;
+        public static bool GetMouseButton(int button) => false;
+        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButtonUp(int button) => false;
+        public static float GetAxis(string axisName) => 0f;
+    }
+}
