@@ -86,19 +86,24 @@ namespace UnityEngine
             if (mb.isEnabled) Call(mb, "OnEnable");
         }
 
+        // The root changed between live and not live; so did each descendant reached through active children.
         internal static void ActivationChanged(GameObject root, bool nowLive)
         {
-            foreach (var t in root.transform.Descendants(true))
+            var affected = new List<GameObject>();
+            void Collect(GameObject g)
             {
-                var go = t.gameObject;
-                if (go.destroyed || go.live != nowLive) continue;
+                affected.Add(g);
+                foreach (var c in g.transform.children)
+                    if (c.gameObject.activeSelf) Collect(c.gameObject);
+            }
+            Collect(root);
+            foreach (var go in affected)
                 foreach (var mb in go.components.OfType<MonoBehaviour>().ToList())
                 {
-                    if (mb.destroyed || go.live != nowLive) continue;
-                    if (nowLive) Activate(mb);
-                    else Deactivate(mb);
+                    if (mb.destroyed) continue;
+                    if (!nowLive) Deactivate(mb);
+                    else if (go.live) Activate(mb);
                 }
-            }
         }
 
         static void Deactivate(MonoBehaviour mb)
@@ -203,7 +208,7 @@ namespace UnityEngine
         {
             var level = pendingLevel;
             pendingLevel = null;
-            foreach (var go in gameObjects.Where(g => g.transform.parent is null && !g.dontDestroy).ToList())
+            foreach (var go in gameObjects.Where(g => g.transform.parent is null && !g.transform.Descendants(true).Any(t => t.gameObject.dontDestroy)).ToList())
                 DestroyNow(go);
             ProcessDestroys();
             EngineHost.LevelLoader?.Invoke(level);
