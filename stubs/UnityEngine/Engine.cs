@@ -25,14 +25,14 @@ namespace UnityEngine
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Dictionary<(Type, string, int), MethodInfo> methodCache = new Dictionary<(Type, string, int), MethodInfo>();
 
-        // A method of that name (any access, declared on the type or a base) taking paramCount parameters; -1: 0 or 1.
+        // A method of that name (any access, declared on the type or a base) taking paramCount parameters.
         internal static MethodInfo FindMethod(Type type, string name, int paramCount)
         {
             var key = (type, name, paramCount);
             if (methodCache.TryGetValue(key, out var m)) return m;
             for (var t = type; t != null && m == null && t != typeof(MonoBehaviour); t = t.BaseType)
                 m = t.GetMethods(Flags).FirstOrDefault(x => x.Name == name && !x.IsGenericMethodDefinition
-                    && (paramCount < 0 ? x.GetParameters().Length <= 1 : x.GetParameters().Length == paramCount));
+                    && x.GetParameters().Length == paramCount);
             return methodCache[key] = m;
         }
 
@@ -58,18 +58,21 @@ namespace UnityEngine
         }
 
         // SendMessage to every script of the object, enabled or not; true when one had the method.
+        // With a value, a one-parameter method that takes it is preferred; otherwise one without parameters.
         internal static bool Send(GameObject go, string name, object value)
         {
             bool any = false;
             foreach (var mb in go.components.OfType<MonoBehaviour>().ToList())
             {
                 if (mb.destroyed) continue;
-                var m = FindMethod(mb.GetType(), name, -1);
-                if (m == null) continue;
-                var ps = m.GetParameters();
-                if (ps.Length == 1 && value != null && !ps[0].ParameterType.IsInstanceOfType(value)) continue;
+                var one = FindMethod(mb.GetType(), name, 1);
+                var none = FindMethod(mb.GetType(), name, 0);
+                var pt = one?.GetParameters()[0].ParameterType;
+                if (one != null && !(value == null ? none == null : pt.IsInstanceOfType(value))) one = null;
+                if (one == null && none == null) continue;
                 any = true;
-                Invoke(mb, m, ps.Length == 0 ? null : new[] { value ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) });
+                if (one != null) Invoke(mb, one, new[] { value ?? (pt.IsValueType ? Activator.CreateInstance(pt) : null) });
+                else Invoke(mb, none, null);
             }
             return any;
         }

@@ -85,7 +85,13 @@ namespace UnityEngine
 
         internal Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
 
-        public T GetComponent<T>() => components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
+        public T GetComponent<T>()
+        {
+            foreach (var c in components)
+                if (!c.destroyed && c is T t) return t;
+            return default;
+        }
+
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => trans.Descendants(false).SelectMany(t => t.gameObject.GetComponents<T>()).ToArray();
