@@ -1,5 +1,6 @@
 // Part of the stand-in for the Unity engine: Debug, writing each log line to the console (stdout).
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -25,8 +26,10 @@ namespace UnityEngine
         public static void LogWarning(object message) => Write("Warning: ", message);
         public static void LogError(object message) => Write("Error: ", message);
         public static void LogError(object message, Object context) => Write("Error: ", message);
-        public static void LogException(Exception exception) => Write("Exception: ", exception);
-        public static void LogException(Exception exception, Object context) => Write("Exception: ", exception);
+        // One line: type, message and the innermost frames of the stack.
+        public static void LogException(Exception exception) => Write("Exception: ", exception.GetType().FullName + ": " + exception.Message + " | "
+            + string.Join(" | ", (exception.StackTrace ?? "").Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0).Take(6)));
+        public static void LogException(Exception exception, Object context) => LogException(exception);
 
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
         {

@@ -143,8 +143,8 @@ namespace UnityEngine
                     if (mb.gameObject.live) Deactivate(mb);
                     if (mb.awoken) Call(mb, "OnDestroy");
                 }
+                c.gameObject.components.RemoveAll(x => ReferenceEquals(x, c));
                 c.destroyed = true;
-                c.gameObject.components.Remove(c);
             }
             else obj.destroyed = true;
         }

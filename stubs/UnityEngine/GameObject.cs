@@ -74,6 +74,11 @@ namespace UnityEngine
 
         internal Component AddComponent(Type type)
         {
+            if (type.IsAbstract || !typeof(Component).IsAssignableFrom(type))
+            {
+                Debug.LogError("AddComponent: cannot add " + type.Name + " to " + name);
+                return null;
+            }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var req in new[] { rc.type1, rc.type2 })
                     if (req != null && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
