@@ -165,7 +165,8 @@ namespace UnityEngine
         public Object asset => loaded;
     }
 
-    // An asset bundle file: <AssetBundle> holding root <GameObject> prefabs and <TextAsset name="x">text</TextAsset>.
+    // An asset bundle file: <AssetBundle> holding root <GameObject> prefabs, <TextAsset name="x">text</TextAsset>
+    // and other assets as <Asset type="T" name="x" field="value" .../>.
     public sealed class AssetBundle : Object
     {
         readonly List<Object> assets = new List<Object>();
@@ -182,6 +183,7 @@ namespace UnityEngine
                 {
                     if (e.Name.LocalName == "GameObject") b.assets.Add(Prefabs.Build(e));
                     else if (e.Name.LocalName == "TextAsset") b.assets.Add(new TextAsset { name = (string)e.Attribute("name") ?? "", content = e.Value });
+                    else if (e.Attribute("type") != null && Prefabs.BuildAsset(e, (string)e.Attribute("name") ?? "") is Object o) b.assets.Add(o);
                 }
                 return b;
             }
