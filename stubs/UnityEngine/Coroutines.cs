@@ -51,7 +51,7 @@ namespace UnityEngine
             if (routine == null) return null;
             if (!owner || !owner.gameObject.live)
             {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + (owner ? owner.name : "null") + "' is inactive!");
+                Debug.LogError("Coroutine couldn't be started because the game object '" + (owner ? owner.name : "null") + "' is inactive!");
                 return new Coroutine { done = true };
             }
             var c = new Coroutine { owner = owner, routine = routine, methodName = methodName };

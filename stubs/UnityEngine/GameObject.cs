@@ -140,14 +140,15 @@ namespace UnityEngine
             if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
 
-        // Active objects only; a name with '/' is a path from a root object ("A/B").
+        // Active objects only; a name with '/' is a path ("A/B"), from a root object when it starts with '/'.
         public static GameObject Find(string name)
         {
             if (name == null) return null;
             if (name.Contains('/'))
             {
                 var parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-                foreach (var root in Engine.gameObjects.Where(g => g.live && g.trans.parent is null && g.name == parts[0]).ToList())
+                bool fromRoot = name.StartsWith("/");
+                foreach (var root in Engine.gameObjects.Where(g => g.live && (!fromRoot || g.trans.parent is null) && g.name == parts[0]).ToList())
                 {
                     var t = parts.Length > 1 ? root.trans.Find(parts[1]) : root.trans;
                     if (t != null && t.gameObject.live) return t.gameObject;
