@@ -28,7 +28,8 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => Write("Error: ", message);
         // One line: type, message and the innermost frames of the stack.
         public static void LogException(Exception exception) => Write("Exception: ", exception.GetType().FullName + ": " + exception.Message + " | "
-            + string.Join(" | ", (exception.StackTrace ?? "").Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0).Take(6)));
+            + string.Join(" | ", (exception.StackTrace ?? "").Split('\n').Select(l => l.Trim())
+                .TakeWhile(l => !l.Contains("System.Reflection.") && !l.Contains("InvokeStub_")).Where(l => l.Length > 0).Take(6)));
         public static void LogException(Exception exception, Object context) => LogException(exception);
 
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
