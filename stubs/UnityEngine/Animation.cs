@@ -4,23 +4,17 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class RuntimeAnimatorController : Object
-    {
-    }
+    public class RuntimeAnimatorController : Object { }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
-        public AnimatorOverrideController()
-        {
-        }
+        public AnimatorOverrideController() { }
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public AnimationClipPair[] clips { get; set; } = new AnimationClipPair[0];
     }
 
-    public class AnimationClipPair
-    {
-    }
+    public class AnimationClipPair { }
 
     public struct AnimatorStateInfo
     {
@@ -94,9 +88,7 @@ namespace UnityEngine
         public int intParameter { get; set; }
     }
 
-    public class Motion : Object
-    {
-    }
+    public class Motion : Object { }
 
     public sealed class AnimationClip : Motion
     {

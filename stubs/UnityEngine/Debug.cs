@@ -37,8 +37,6 @@ namespace UnityEngine
             // Nothing is drawn: there is no renderer.
         }
 
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
-        {
-        }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
 }

@@ -24,13 +24,9 @@ namespace UnityEngine
         bool active = true;
         Transform trans;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
+        public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name) : this(name, false)
-        {
-        }
+        public GameObject(string name) : this(name, false) { }
 
         internal GameObject(string name, bool asset)
         {

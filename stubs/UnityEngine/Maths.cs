@@ -234,9 +234,7 @@ namespace UnityEngine
     {
         List<Keyframe> keys = new List<Keyframe>();
 
-        public AnimationCurve()
-        {
-        }
+        public AnimationCurve() { }
 
         // Hermite interpolation between the keys; clamped outside them.
         public float Evaluate(float time)

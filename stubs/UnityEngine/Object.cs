@@ -76,9 +76,7 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type) => Engine.FindLive(type).ToArray();
     }
 
-    public class ScriptableObject : Object
-    {
-    }
+    public class ScriptableObject : Object { }
 
     public enum HideFlags
     {
@@ -87,8 +85,6 @@ namespace UnityEngine
 
     public class UnityException : Exception
     {
-        public UnityException(string message) : base(message)
-        {
-        }
+        public UnityException(string message) : base(message) { }
     }
 }

@@ -28,9 +28,7 @@ namespace UnityEngine
         public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.colors = new Dictionary<string, Color>(block.colors);
     }
 
-    public class MeshRenderer : Renderer
-    {
-    }
+    public class MeshRenderer : Renderer { }
 
     public class SkinnedMeshRenderer : Renderer
     {
@@ -83,9 +81,7 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
 
-        internal Material()
-        {
-        }
+        internal Material() { }
 
         public Material(Material source)
         {
@@ -172,9 +168,7 @@ namespace UnityEngine
             pixels = new Color[Math.Max(0, width * height)];
         }
 
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear) : this(width, height)
-        {
-        }
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear) : this(width, height) { }
 
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public Color[] GetPixels(int miplevel) => GetPixels();
@@ -194,18 +188,12 @@ namespace UnityEngine
             // Nothing to upload: there is no graphics device.
         }
 
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
-        {
-        }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
 
-    public sealed class Sprite : Object
-    {
-    }
+    public sealed class Sprite : Object { }
 
-    public sealed class Font : Object
-    {
-    }
+    public sealed class Font : Object { }
 
     public enum TextAnchor
     {
@@ -270,9 +258,7 @@ namespace UnityEngine
         public float intensity { get; set; } = 1f;
     }
 
-    public enum FogMode
-    {
-    }
+    public enum FogMode { }
 
     public sealed class RenderSettings : Object
     {
@@ -331,13 +317,9 @@ namespace UnityEngine
         public float angularVelocity { get; set; }
         public bool isKinematic { get; set; }
 
-        public void AddTorque(float torque)
-        {
-        }
+        public void AddTorque(float torque) { }
 
-        public void AddRelativeForce(Vector2 relativeForce)
-        {
-        }
+        public void AddRelativeForce(Vector2 relativeForce) { }
     }
 
     public class Collider2D : Behaviour
@@ -351,9 +333,7 @@ namespace UnityEngine
         public Vector2 center { get; set; }
     }
 
-    public sealed class PhysicsMaterial2D : Object
-    {
-    }
+    public sealed class PhysicsMaterial2D : Object { }
 
     public class ParticleSystem : Component
     {
@@ -403,16 +383,12 @@ namespace UnityEngine
             started = Time.timeD;
         }
 
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-        }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
 
         public void Stop() => playing = false;
         public void Pause() => playing = false;
 
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
-        {
-        }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
     }
 
     public sealed class AudioLowPassFilter : Behaviour
@@ -441,13 +417,9 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = Color.white;
 
-        public static void DrawLine(Vector3 from, Vector3 to)
-        {
-        }
+        public static void DrawLine(Vector3 from, Vector3 to) { }
 
-        public static void DrawSphere(Vector3 center, float radius)
-        {
-        }
+        public static void DrawSphere(Vector3 center, float radius) { }
     }
 
     public class GUIContent
@@ -470,9 +442,7 @@ namespace UnityEngine
     {
         internal string styleName = "";
 
-        public GUIStyle()
-        {
-        }
+        public GUIStyle() { }
 
         public GUIStyleState normal { get; set; } = new GUIStyleState();
         public Font font { get; set; }
@@ -486,39 +456,27 @@ namespace UnityEngine
     // Immediate-mode GUI draws nothing and no button is ever pressed (there is no input device).
     public class GUI
     {
-        public static void Label(Rect position, string text)
-        {
-        }
+        public static void Label(Rect position, string text) { }
 
         public static bool Button(Rect position, string text) => false;
         public static bool Button(Rect position, string text, GUIStyle style) => false;
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
 
-        public static void EndScrollView()
-        {
-        }
+        public static void EndScrollView() { }
     }
 
-    public sealed class GUILayoutOption
-    {
-    }
+    public sealed class GUILayoutOption { }
 
     public class GUILayout
     {
-        public static void Label(string text, params GUILayoutOption[] options)
-        {
-        }
+        public static void Label(string text, params GUILayoutOption[] options) { }
 
         public static bool Button(string text, params GUILayoutOption[] options) => false;
         public static string TextArea(string text, params GUILayoutOption[] options) => text;
 
-        public static void BeginArea(Rect screenRect)
-        {
-        }
+        public static void BeginArea(Rect screenRect) { }
 
-        public static void EndArea()
-        {
-        }
+        public static void EndArea() { }
 
         public static GUILayoutOption Height(float height) => new GUILayoutOption();
         public static GUILayoutOption MaxWidth(float maxWidth) => new GUILayoutOption();

@@ -25,13 +25,9 @@ namespace UnityEngine
         AssetBundle bundle;
         int cacheVersion = -1;
 
-        public WWW(string url) : this(url, null, null)
-        {
-        }
+        public WWW(string url) : this(url, null, null) { }
 
-        public WWW(string url, byte[] postData) : this(url, postData, null)
-        {
-        }
+        public WWW(string url, byte[] postData) : this(url, postData, null) { }
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
@@ -152,9 +148,7 @@ namespace UnityEngine
             }
         }
 
-        public void Dispose()
-        {
-        }
+        public void Dispose() { }
 
         public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url, version);
     }
