@@ -86,7 +86,7 @@ namespace UnityEngine
                  && t != typeof(Component) && t != typeof(Object) && t != typeof(ScriptableObject); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (t.Assembly == engineAssembly) { if (Serializable(f.FieldType, true)) list.Add(f); }
+                    if (t.Assembly == engineAssembly) { if (!f.IsNotSerialized && Serializable(f.FieldType, true)) list.Add(f); }
                     else if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && Serializable(f.FieldType, true))
                         list.Add(f);
                 }

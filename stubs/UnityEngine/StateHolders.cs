@@ -7,17 +7,36 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        Material shared, instance;
+        Material shared;
+        [NonSerialized] bool ownsMaterial;
         MaterialPropertyBlock block = new MaterialPropertyBlock();
 
-        // .material gives this renderer's own copy of the shared material, made on first use.
+        // .material gives this renderer's own copy of the shared material, made on first use (then shared too).
         public Material material
         {
-            get => instance ??= new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
-            set => shared = instance = value;
+            get
+            {
+                if (!ownsMaterial) shared = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
+                ownsMaterial = true;
+                return shared;
+            }
+            set
+            {
+                shared = value;
+                ownsMaterial = true;
+            }
         }
 
-        public Material sharedMaterial { get => shared ??= new Material { name = "Default-Material" }; set { shared = value; instance = null; } }
+        public Material sharedMaterial
+        {
+            get => shared ??= new Material { name = "Default-Material" };
+            set
+            {
+                shared = value;
+                ownsMaterial = false;
+            }
+        }
+
         public Material[] materials { get => new[] { material }; set => material = value?.FirstOrDefault(); }
         public Material[] sharedMaterials { get => new[] { sharedMaterial }; set => sharedMaterial = value?.FirstOrDefault(); }
         public bool enabled { get; set; } = true;
