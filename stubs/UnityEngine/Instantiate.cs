@@ -86,8 +86,8 @@ namespace UnityEngine
                  && t != typeof(Component) && t != typeof(Object) && t != typeof(ScriptableObject); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (t.Assembly == engineAssembly) { if (!f.IsNotSerialized && Serializable(f.FieldType, true)) list.Add(f); }
-                    else if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && Serializable(f.FieldType, true))
+                    if (t.Assembly == engineAssembly) { if (!f.IsDefined(typeof(NonSerializedAttribute), false) && Serializable(f.FieldType, true)) list.Add(f); }
+                    else if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && Serializable(f.FieldType, true))
                         list.Add(f);
                 }
             return fieldCache[type] = list.ToArray();
@@ -100,7 +100,7 @@ namespace UnityEngine
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return allowCollection && Serializable(t.GetGenericArguments()[0], false);
             if (typeof(Delegate).IsAssignableFrom(t) || t.IsAbstract || t.IsInterface || t.IsGenericType) return false;
             if (t.Assembly == engineAssembly) return true;
-            return t.IsSerializable && !(t.Namespace ?? "").StartsWith("System");
+            return t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System");
         }
 
         static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth)
