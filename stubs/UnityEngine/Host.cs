@@ -18,7 +18,6 @@ namespace UnityEngine
             Application.persistentDataPath = Path.Combine(dataRoot, "Persistent");
             Directory.CreateDirectory(Application.persistentDataPath);
             Application.streamingAssetsPath = Path.Combine(EngineHost.projectRoot, "StreamingAssets");
-            Application.quitRequested = false;
             Resources.Clear();
             Caching.Clear();
             PlayerPrefs.Load(Path.Combine(dataRoot, "PlayerPrefs.txt"));
