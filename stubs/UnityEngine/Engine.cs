@@ -57,11 +57,12 @@ namespace UnityEngine
             if (Invoke(mb, m, null) is System.Collections.IEnumerator e && !mb.destroyed) mb.StartCoroutine(e);
         }
 
-        // SendMessage to every script of the object, enabled or not; true when one had the method.
+        // SendMessage to every script of an active object, enabled or not; true when one had the method.
         // With a value, a one-parameter method that takes it is preferred; otherwise one without parameters.
         internal static bool Send(GameObject go, string name, object value)
         {
             bool any = false;
+            if (!go.live) return false;
             foreach (var mb in go.components.OfType<MonoBehaviour>().ToList())
             {
                 if (mb.destroyed) continue;
