@@ -47,8 +47,8 @@ namespace UnityEngine
                 }
             foreach (var p in pairs) p.dst.SetActiveRaw(p.src.activeSelf);
             root.name = src.name + "(Clone)";
-            if (position.HasValue) root.transform.position = position.Value;
-            if (rotation.HasValue) root.transform.rotation = rotation.Value;
+            root.transform.position = position ?? src.transform.position;
+            root.transform.rotation = rotation ?? src.transform.rotation;
             if (root.live) Engine.ActivationChanged(root, true);
             return root;
         }
