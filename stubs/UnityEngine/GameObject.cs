@@ -75,6 +75,7 @@ namespace UnityEngine
                 Debug.LogError("AddComponent: cannot add " + type.Name + " to " + name);
                 return null;
             }
+            if (type == typeof(Transform)) return trans;
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var req in new[] { rc.type1, rc.type2 })
                     if (req != null && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
