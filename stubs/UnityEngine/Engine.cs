@@ -194,6 +194,7 @@ namespace UnityEngine
         // One frame in Unity's order.
         internal static void Frame(float dt)
         {
+            ProcessDestroys();      // what the host destroyed between frames
             Time.Advance(dt);
             EachBehaviour(mb => mb.awoken && !mb.started, mb => { mb.started = true; Call(mb, "Start"); });
             EachBehaviour(mb => mb.started, mb => Call(mb, "FixedUpdate"));
