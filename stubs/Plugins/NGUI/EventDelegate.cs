@@ -86,8 +86,8 @@ public class EventDelegate
     }
 }
 
-// The UI runs on the engine's own clock, which the host advances frame by frame.
+// The UI's clock ignores the time scale: a paused game (timeScale 0) still animates its UI.
 public static class RealTime
 {
-    public static float deltaTime => Time.deltaTime;
+    public static float deltaTime => Time.timeScale > 0f ? Time.deltaTime / Time.timeScale : EngineHost.FrameDelta;
 }

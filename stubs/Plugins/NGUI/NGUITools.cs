@@ -1,7 +1,6 @@
 // Stands in for NGUI's helpers NGUITools, NGUIMath and NGUIText (the members this project calls).
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -96,36 +95,6 @@ public static class NGUITools
         for (Transform t = go.transform; t != null; t = t.parent)
             if (!t.gameObject.activeSelf) return false;
         return true;
-    }
-
-    // Calls the named method on every script of the object, with or without the argument as it takes one.
-    internal static void SendMessageTo(GameObject go, string name, object arg)
-    {
-        foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
-        {
-            if (mb == null) continue;
-            MethodInfo method = FindMethod(mb.GetType(), name, arg);
-            if (method == null) continue;
-            method.Invoke(mb, method.GetParameters().Length == 1 ? new[] { arg } : null);
-        }
-    }
-
-    static MethodInfo FindMethod(Type type, string name, object arg)
-    {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-        {
-            MethodInfo none = null;
-            foreach (MethodInfo m in t.GetMethods(flags))
-            {
-                if (m.Name != name) continue;
-                ParameterInfo[] ps = m.GetParameters();
-                if (ps.Length == 1 && arg != null && ps[0].ParameterType.IsInstanceOfType(arg)) return m;
-                if (ps.Length == 0) none = m;
-            }
-            if (none != null) return none;
-        }
-        return null;
     }
 }
 

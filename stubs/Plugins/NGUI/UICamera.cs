@@ -76,7 +76,7 @@ public class UICamera : MonoBehaviour
     public static void Notify(GameObject go, string funcName, object obj)
     {
         if (go == null || !NGUITools.GetActive(go)) return;
-        NGUITools.SendMessageTo(go, funcName, obj);
+        go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
     }
 
     // What a mouse click on target does: press, release and click, with the touch state the handlers read.
