@@ -299,10 +299,11 @@ public class TypewriterEffect : MonoBehaviour
     UILabel mLabel;
     string mFullText;
     float mElapsed;
+    bool mDone;
 
     void Update()
     {
-        if (!Capture()) return;
+        if (mDone || !Capture()) return;
         mElapsed += RealTime.deltaTime;
         int shown = (int)Math.Min(mFullText.Length, Math.Floor(mElapsed * charsPerSecond));
         if (shown >= mFullText.Length) End();
@@ -320,6 +321,8 @@ public class TypewriterEffect : MonoBehaviour
 
     public void End()
     {
+        if (mDone) return;
+        mDone = true;
         if (Capture()) mLabel.text = mFullText;
         Destroy(this);
     }
