@@ -1,4 +1,5 @@
-// Stands in for the A* Pathfinding Project: no graph, every path runs straight from start to goal, answered on the next frame.
+// Stands in for the A* Pathfinding Project: there is no graph, so every path runs straight from start to goal,
+// answered in AstarPath's next Update.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -16,11 +17,9 @@ namespace Pathfinding
     {
         public List<Vector3> vectorPath = new List<Vector3>();
         public OnPathDelegate callback;
-        bool mError;
-        string mErrorLog = "";
 
-        public bool error => mError;
-        public string errorLog => mErrorLog;
+        public bool error { get; private set; }
+        public string errorLog { get; private set; } = "";
 
         public float GetTotalLength()
         {
@@ -31,8 +30,8 @@ namespace Pathfinding
 
         internal void Fail(string message)
         {
-            mError = true;
-            mErrorLog += message;
+            error = true;
+            errorLog += message;
         }
 
         internal abstract void Calculate();
@@ -48,15 +47,9 @@ namespace Pathfinding
         public Vector3 startPoint;
         public Vector3 endPoint;
 
-        public static ABPath Construct(Vector3 start, Vector3 end, OnPathDelegate callback = null)
-        {
-            return new ABPath { startPoint = start, endPoint = end, callback = callback };
-        }
+        public static ABPath Construct(Vector3 start, Vector3 end, OnPathDelegate callback = null) => new ABPath { startPoint = start, endPoint = end, callback = callback };
 
-        internal override void Calculate()
-        {
-            vectorPath = new List<Vector3> { startPoint, endPoint };
-        }
+        internal override void Calculate() { vectorPath = new List<Vector3> { startPoint, endPoint }; }
     }
 
     public static class AstarMath
@@ -64,12 +57,10 @@ namespace Pathfinding
         // The point of the segment lineStart-lineEnd nearest to point.
         public static Vector3 NearestPointStrict(Vector3 lineStart, Vector3 lineEnd, Vector3 point)
         {
-            Vector3 line = lineEnd - lineStart;
-            float lengthSq = line.x * line.x + line.y * line.y + line.z * line.z;
+            Vector3 line = lineEnd - lineStart, rel = point - lineStart;
+            float lengthSq = line.sqrMagnitude;
             if (lengthSq == 0f) return lineStart;
-            Vector3 rel = point - lineStart;
-            float t = (rel.x * line.x + rel.y * line.y + rel.z * line.z) / lengthSq;
-            return lineStart + line * Math.Clamp(t, 0f, 1f);
+            return lineStart + line * Math.Clamp((rel.x * line.x + rel.y * line.y + rel.z * line.z) / lengthSq, 0f, 1f);
         }
     }
 
@@ -83,29 +74,21 @@ namespace Pathfinding
         public abstract void Apply(Path p);
     }
 
+    // A straight path has no corners to pull tight or smooth: the modifiers only drop repeated points.
     public abstract class MonoModifier : MonoBehaviour, IPathModifier
     {
-        public abstract void Apply(Path p);
-
-        // Drops points that repeat the one before them.
-        protected static void RemoveRepeats(Path p)
+        public virtual void Apply(Path p)
         {
             for (int i = p.vectorPath.Count - 1; i > 0; i--)
                 if (p.vectorPath[i] == p.vectorPath[i - 1]) p.vectorPath.RemoveAt(i);
         }
     }
 
-    // Pins the path's ends to the requested start and end points (with no graph, the nodes are those points).
+    // Pins the path's ends to the requested points (with no graph, those points are the nodes).
     [Serializable]
     public class StartEndModifier : PathModifier
     {
-        public enum Exactness
-        {
-            SnapToNode,
-            Original,
-            Interpolate,
-            ClosestOnNode
-        }
+        public enum Exactness { SnapToNode, Original, Interpolate, ClosestOnNode }
 
         public Exactness exactEndPoint = Exactness.ClosestOnNode;
         public bool useGraphRaycasting;
@@ -119,21 +102,12 @@ namespace Pathfinding
         }
     }
 
-    // A straight path has no corners to pull tight; only repeated points go.
     public class FunnelModifier : MonoModifier
     {
-        public override void Apply(Path p)
-        {
-            RemoveRepeats(p);
-        }
     }
 
     public class SimpleSmoothModifier : MonoModifier
     {
-        public override void Apply(Path p)
-        {
-            RemoveRepeats(p);
-        }
     }
 }
 
@@ -146,18 +120,10 @@ public class AstarPath : MonoBehaviour
     public static AstarPath active;
     readonly List<Pathfinding.Path> mQueue = new List<Pathfinding.Path>();
 
-    void Awake()
-    {
-        active = this;
-    }
+    void Awake() { active = this; }
+    void OnDestroy() { if (active == this) active = null; }
 
-    void OnDestroy()
-    {
-        if (active == this) active = null;
-    }
-
-    // Queued paths are calculated and their callbacks called in the next Update, never within this call.
-    // With no AstarPath in the scene the path fails at once.
+    // The path is answered later, never within this call; with no AstarPath in the scene it fails at once.
     public static void StartPath(Pathfinding.Path p, bool pushToFront = false)
     {
         if (active == null)
@@ -165,10 +131,8 @@ public class AstarPath : MonoBehaviour
             p.Fail("There is no AstarPath object in the scene");
             Debug.LogError(p.errorLog);
             p.ReturnPath();
-            return;
         }
-        if (pushToFront) active.mQueue.Insert(0, p);
-        else active.mQueue.Add(p);
+        else active.mQueue.Insert(pushToFront ? 0 : active.mQueue.Count, p);
     }
 
     void Update()
@@ -183,8 +147,5 @@ public class AstarPath : MonoBehaviour
     }
 
     // Everywhere is walkable, so the nearest point is the position itself.
-    public Pathfinding.NNInfo GetNearest(Vector3 position)
-    {
-        return new Pathfinding.NNInfo { clampedPosition = position };
-    }
+    public Pathfinding.NNInfo GetNearest(Vector3 position) => new Pathfinding.NNInfo { clampedPosition = position };
 }

@@ -17,22 +17,11 @@ namespace Prime31
     {
         static readonly HashSet<string> testPurchases = new HashSet<string>();
 
-        public static bool initialized { get; private set; }
-
         // For tests only: the next purchase of productId succeeds.
-        public static void SetTestPurchase(string productId)
-        {
-            testPurchases.Add(productId);
-        }
-
-        public static void ClearTestPurchases()
-        {
-            testPurchases.Clear();
-        }
+        public static void SetTestPurchase(string productId) { testPurchases.Add(productId); }
 
         public static void init(string androidPublicKey)
         {
-            initialized = true;
             GoogleIABManager.RaiseBillingNotSupported("Billing is not available on this device");
         }
 
@@ -41,15 +30,9 @@ namespace Prime31
             if (completionHandler != null) completionHandler(new List<IAPProduct>());
         }
 
-        public static void purchaseConsumableProduct(string productId, Action<bool, string> completionHandler)
-        {
-            Purchase(productId, completionHandler);
-        }
+        public static void purchaseConsumableProduct(string productId, Action<bool, string> completionHandler) { Purchase(productId, completionHandler); }
 
-        public static void purchaseNonconsumableProduct(string productId, Action<bool, string> completionHandler)
-        {
-            Purchase(productId, completionHandler);
-        }
+        public static void purchaseNonconsumableProduct(string productId, Action<bool, string> completionHandler) { Purchase(productId, completionHandler); }
 
         static void Purchase(string productId, Action<bool, string> completionHandler)
         {
@@ -63,10 +46,7 @@ public static class GoogleIAB
 {
     public static bool serviceBound { get; private set; } = true;
 
-    public static void unbindService()
-    {
-        serviceBound = false;
-    }
+    public static void unbindService() { serviceBound = false; }
 }
 
 public class GoogleIABManager : MonoBehaviour
@@ -76,7 +56,6 @@ public class GoogleIABManager : MonoBehaviour
 
     internal static void RaiseBillingNotSupported(string error)
     {
-        Action<string> handler = billingNotSupportedEvent;
-        if (handler != null) handler(error);
+        if (billingNotSupportedEvent != null) billingNotSupportedEvent(error);
     }
 }

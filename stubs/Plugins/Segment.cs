@@ -27,39 +27,25 @@ namespace Segment.Model
         }
     }
 
-    public abstract class BaseAction
+    // Identify and Alias are recorded as a plain action with their data in Properties.
+    public class BaseAction
     {
         public string Type { get; set; }
         public string UserId { get; set; }
         public Options Options { get; set; }
-    }
-
-    public class Track : BaseAction
-    {
-        internal string EventName { get; set; }
         internal Properties Properties { get; set; }
     }
 
-    public class Identify : BaseAction
+    // The event name is read by reflection, as a non-public property.
+    public class Track : BaseAction
     {
-        public IDictionary<string, object> Traits { get; set; }
-    }
-
-    public class Alias : BaseAction
-    {
-        public string PreviousId { get; set; }
+        internal string EventName { get; set; }
     }
 }
 
 namespace Segment.Logger
 {
-    public enum Level
-    {
-        Debug,
-        Info,
-        Warning,
-        Error
-    }
+    public enum Level { Debug, Info, Warning, Error }
 }
 
 namespace Segment
@@ -72,10 +58,6 @@ namespace Segment
     {
         public bool Async { get; private set; } = true;
 
-        public Config()
-        {
-        }
-
         public Config SetAsync(bool async)
         {
             Async = async;
@@ -83,38 +65,32 @@ namespace Segment
         }
     }
 
+    // Nothing is sent, so nothing fails: Failed is never raised.
     public class Client
     {
         public event FailedHandler Failed;
-        public string WriteKey { get; }
-        public Config Config { get; }
         public List<BaseAction> Actions { get; } = new List<BaseAction>();
-
-        public Client(string writeKey, Config config)
-        {
-            WriteKey = writeKey;
-            Config = config;
-        }
 
         public void Identify(string userId, IDictionary<string, object> traits)
         {
-            Actions.Add(new Identify { Type = "identify", UserId = userId, Traits = traits });
+            Actions.Add(new BaseAction { Type = "identify", UserId = userId, Properties = Copy(traits) });
         }
 
         public void Track(string userId, string eventName, IDictionary<string, object> properties, Options options)
         {
-            Properties props = properties as Properties;
-            if (props == null && properties != null)
-            {
-                props = new Properties();
-                foreach (KeyValuePair<string, object> pair in properties) props[pair.Key] = pair.Value;
-            }
-            Actions.Add(new Track { Type = "track", UserId = userId, EventName = eventName, Properties = props, Options = options });
+            Actions.Add(new Track { Type = "track", UserId = userId, EventName = eventName, Properties = Copy(properties), Options = options });
         }
 
         public void Alias(string previousId, string userId)
         {
-            Actions.Add(new Alias { Type = "alias", UserId = userId, PreviousId = previousId });
+            Actions.Add(new BaseAction { Type = "alias", UserId = userId, Properties = new Properties { { "previousId", previousId } } });
+        }
+
+        static Properties Copy(IDictionary<string, object> values)
+        {
+            Properties props = new Properties();
+            if (values != null) foreach (KeyValuePair<string, object> pair in values) props[pair.Key] = pair.Value;
+            return props;
         }
     }
 
@@ -122,10 +98,12 @@ namespace Segment
     {
         public static Client Client { get; private set; }
         public static UnityEngine.MonoBehaviour MonoBehaviour { get; set; }
+        public static string WriteKey { get; private set; }
 
         public static void Initialize(string writeKey, Config config)
         {
-            Client = new Client(writeKey, config);
+            WriteKey = writeKey;
+            Client = new Client();
         }
     }
 }

@@ -14,24 +14,16 @@ namespace SimpleJSON
         {
         }
 
-        public static implicit operator JSONNode(string s)
-        {
-            return new JSONData(s);
-        }
+        public static implicit operator JSONNode(string s) => new JSONData(s);
 
-        internal virtual void Write(Utf8JsonWriter writer)
-        {
-            writer.WriteNullValue();
-        }
+        internal virtual void Write(Utf8JsonWriter writer) { writer.WriteNullValue(); }
 
         public override string ToString()
         {
             using (MemoryStream stream = new MemoryStream())
             {
                 using (Utf8JsonWriter writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
-                {
                     Write(writer);
-                }
                 return Encoding.UTF8.GetString(stream.ToArray());
             }
         }
@@ -39,19 +31,14 @@ namespace SimpleJSON
 
     public class JSONData : JSONNode
     {
-        readonly string mValue;
+        public string Value { get; }
 
-        public JSONData(string value)
-        {
-            mValue = value;
-        }
-
-        public string Value => mValue;
+        public JSONData(string value) { Value = value; }
 
         internal override void Write(Utf8JsonWriter writer)
         {
-            if (mValue == null) writer.WriteNullValue();
-            else writer.WriteStringValue(mValue);
+            if (Value == null) writer.WriteNullValue();
+            else writer.WriteStringValue(Value);
         }
     }
 
@@ -62,9 +49,8 @@ namespace SimpleJSON
 
         public override void Add(string aKey, JSONNode aItem)
         {
-            aKey = aKey ?? "";
-            int i = mItems.FindIndex(p => p.Key == aKey);
-            KeyValuePair<string, JSONNode> pair = new KeyValuePair<string, JSONNode>(aKey, aItem);
+            int i = mItems.FindIndex(p => p.Key == (aKey ?? ""));
+            KeyValuePair<string, JSONNode> pair = new KeyValuePair<string, JSONNode>(aKey ?? "", aItem);
             if (i >= 0) mItems[i] = pair;
             else mItems.Add(pair);
         }
@@ -75,8 +61,7 @@ namespace SimpleJSON
             foreach (KeyValuePair<string, JSONNode> pair in mItems)
             {
                 writer.WritePropertyName(pair.Key);
-                if (pair.Value == null) writer.WriteNullValue();
-                else pair.Value.Write(writer);
+                (pair.Value ?? new JSONNode()).Write(writer);
             }
             writer.WriteEndObject();
         }

@@ -5,20 +5,19 @@ using System.Collections.Generic;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
+// Each running tween is an iTween component on its object, removed when done.
 public class iTween : MonoBehaviour
 {
     public enum EaseType
     {
         easeInOutQuad,
         easeInOutSine,
-        EasingFunction // no ease of its own: callers read it as "use the default"; eases linearly
+        EasingFunction // callers' "use the default"; eases linearly
     }
 
-    bool mShake;
-    bool mLocal;
+    bool mShake, mLocal;
     Vector3 mFrom, mTo, mAmount;
     float mTime, mDelay, mElapsed;
-    EaseType mEase = EaseType.easeInOutQuad;
 
     public static void MoveTo(GameObject target, Vector3 position, float time)
     {
@@ -28,8 +27,8 @@ public class iTween : MonoBehaviour
         tw.mTime = time;
     }
 
-    // Args: "amount" (Vector3) or "x"/"y"/"z", "time" (default 1 s), "delay", "islocal". The object shakes
-    // by up to amount, less as time runs out, and then rests where it started.
+    // Args "amount" (Vector3) or "x"/"y"/"z", "time" (default 1 s), "delay", "islocal": the object shakes by up
+    // to amount, less as time runs out, and then rests where it started.
     public static void ShakePosition(GameObject target, Hashtable args)
     {
         iTween tw = target.AddComponent<iTween>();
@@ -41,58 +40,36 @@ public class iTween : MonoBehaviour
         tw.mFrom = tw.mLocal ? target.transform.localPosition : target.transform.position;
     }
 
-    static float Number(Hashtable args, string key, float fallback)
-    {
-        return args.ContainsKey(key) ? Convert.ToSingle(args[key]) : fallback;
-    }
+    internal static float Number(IDictionary args, string key, float fallback) => args.Contains(key) ? Convert.ToSingle(args[key]) : fallback;
 
     void Update()
     {
-        float dt = Time.deltaTime;
         if (mDelay > 0f)
         {
-            mDelay -= dt;
+            mDelay -= Time.deltaTime;
             return;
         }
-        mElapsed += dt;
-        float p = mTime > 0f ? Math.Min(1f, mElapsed / mTime) : 1f;
-        if (mShake)
-        {
-            float left = 1f - p;
-            Vector3 pos = mFrom + new Vector3(Random.Range(-mAmount.x, mAmount.x) * left, Random.Range(-mAmount.y, mAmount.y) * left, Random.Range(-mAmount.z, mAmount.z) * left);
-            if (mLocal) transform.localPosition = pos;
-            else transform.position = pos;
-        }
-        else
-        {
-            transform.position = GetEasingFunction(mFrom, mTo, p, mEase);
-        }
+        mElapsed += Time.deltaTime;
+        float p = mTime > 0f ? Math.Min(1f, mElapsed / mTime) : 1f, left = 1f - p;
+        Vector3 pos = mShake
+            ? mFrom + new Vector3(Random.Range(-mAmount.x, mAmount.x) * left, Random.Range(-mAmount.y, mAmount.y) * left, Random.Range(-mAmount.z, mAmount.z) * left)
+            : GetEasingFunction(mFrom, mTo, p, EaseType.easeInOutQuad);
+        if (mLocal) transform.localPosition = pos;
+        else transform.position = pos;
         if (p >= 1f) Destroy(this);
     }
 
     // value is clamped to 0..1, so past the end the result stays at end.
-    public static Vector3 GetEasingFunction(Vector3 start, Vector3 end, float value, EaseType ease)
-    {
-        return start + (end - start) * Ease(value, ease);
-    }
+    public static Vector3 GetEasingFunction(Vector3 start, Vector3 end, float value, EaseType ease) => start + (end - start) * Ease(value, ease);
 
-    public static float GetEasingFunction(float start, float end, float value, EaseType ease)
-    {
-        return start + (end - start) * Ease(value, ease);
-    }
+    public static float GetEasingFunction(float start, float end, float value, EaseType ease) => start + (end - start) * Ease(value, ease);
 
     static float Ease(float t, EaseType ease)
     {
         t = Math.Clamp(t, 0f, 1f);
-        switch (ease)
-        {
-            case EaseType.easeInOutQuad:
-                return t < 0.5f ? 2f * t * t : 1f - 2f * (1f - t) * (1f - t);
-            case EaseType.easeInOutSine:
-                return (1f - (float)Math.Cos(Math.PI * t)) * 0.5f;
-            default:
-                return t;
-        }
+        if (ease == EaseType.easeInOutQuad) return t < 0.5f ? 2f * t * t : 1f - 2f * (1f - t) * (1f - t);
+        if (ease == EaseType.easeInOutSine) return (1f - (float)Math.Cos(Math.PI * t)) * 0.5f;
+        return t;
     }
 }
 
@@ -105,27 +82,13 @@ public class iTweenEvent : MonoBehaviour
 
     public static iTweenEvent GetEvent(GameObject obj, string tweenName)
     {
-        if (obj == null) return null;
-        foreach (iTweenEvent e in obj.GetComponents<iTweenEvent>())
-            if (e.tweenName == tweenName) return e;
-        return null;
+        return obj == null ? null : Array.Find(obj.GetComponents<iTweenEvent>(), e => e.tweenName == tweenName);
     }
 
     public void Play()
     {
-        Hashtable args = new Hashtable();
-        foreach (KeyValuePair<string, object> pair in Values) args[pair.Key] = pair.Value;
-        switch (type)
-        {
-            case "MoveTo":
-                iTween.MoveTo(gameObject, (Vector3)args["position"], args.ContainsKey("time") ? Convert.ToSingle(args["time"]) : 1f);
-                break;
-            case "ShakePosition":
-                iTween.ShakePosition(gameObject, args);
-                break;
-            default:
-                Debug.LogError("iTweenEvent " + tweenName + ": unknown tween type " + type);
-                break;
-        }
+        if (type == "MoveTo") iTween.MoveTo(gameObject, (Vector3)Values["position"], iTween.Number(Values, "time", 1f));
+        else if (type == "ShakePosition") iTween.ShakePosition(gameObject, new Hashtable(Values));
+        else Debug.LogError("iTweenEvent " + tweenName + ": unknown tween type " + type);
     }
 }

@@ -11,8 +11,8 @@ public class UIButtonColor : UIWidgetContainer
     public GameObject tweenTarget;
     public Color disabledColor = new Color(0.5f, 0.5f, 0.5f, 1f);
     [SerializeField] protected Color mDefaultColor;
-    protected bool mInitDone;
     protected UIWidget mWidget;
+    bool mInitDone;
 
     // The default colour is the target widget's colour when the button first looks at it.
     protected void Init()
@@ -44,14 +44,13 @@ public class UIButton : UIButtonColor
     public static UIButton current;
     public List<EventDelegate> onClick = new List<EventDelegate>();
 
-    // Enabled means the script is enabled and its collider (if any) can be hit.
+    // Enabled: the script is on and its collider (if any) can be hit. A disabled button shows disabledColor.
     public override bool isEnabled
     {
         get
         {
-            if (!enabled) return false;
             Collider c = GetComponent<Collider>();
-            return c == null || c.enabled;
+            return enabled && (c == null || c.enabled);
         }
         set
         {
@@ -84,7 +83,7 @@ public class UIInput : MonoBehaviour
     [SerializeField] protected string mValue = "";
     protected string mDefaultText = "";
     protected Color mDefaultColor = new Color(1f, 1f, 1f, 1f);
-    protected bool mInitDone;
+    bool mInitDone;
 
     // What the label shows before anything is typed becomes the default text.
     protected void Init()
@@ -96,17 +95,11 @@ public class UIInput : MonoBehaviour
         UpdateLabel();
     }
 
-    void Start()
-    {
-        Init();
-    }
+    void Start() { Init(); }
 
-    public string defaultText
-    {
-        get { Init(); return mDefaultText; }
-        set { Init(); mDefaultText = value ?? ""; UpdateLabel(); }
-    }
+    public string defaultText { get { Init(); return mDefaultText; } set { Init(); mDefaultText = value ?? ""; UpdateLabel(); } }
 
+    // A new value is cut to characterLimit; a change runs onChange.
     public string value
     {
         get { return mValue; }
@@ -118,9 +111,7 @@ public class UIInput : MonoBehaviour
             if (mValue == value) return;
             mValue = value;
             UpdateLabel();
-            current = this;
-            try { EventDelegate.Execute(onChange); }
-            finally { current = null; }
+            Run(onChange);
         }
     }
 
@@ -142,28 +133,22 @@ public class UIInput : MonoBehaviour
         UpdateLabel();
     }
 
-    public void Submit()
+    public void Submit() { Run(onSubmit); }
+
+    void Run(List<EventDelegate> list)
     {
         current = this;
-        try { EventDelegate.Execute(onSubmit); }
+        try { EventDelegate.Execute(list); }
         finally { current = null; }
     }
 
-    // An empty, unselected input shows its default text in the label's own colour.
+    // An empty, unselected input shows its default text; a selected one shows its value in activeTextColor.
     protected void UpdateLabel()
     {
         if (label == null || !mInitDone) return;
         bool selected = isSelected;
-        if (string.IsNullOrEmpty(mValue) && !selected)
-        {
-            label.text = mDefaultText;
-            label.color = mDefaultColor;
-        }
-        else
-        {
-            label.text = mValue;
-            label.color = selected ? activeTextColor : mDefaultColor;
-        }
+        label.text = string.IsNullOrEmpty(mValue) && !selected ? mDefaultText : mValue;
+        label.color = selected ? activeTextColor : mDefaultColor;
     }
 }
 
@@ -189,62 +174,39 @@ public class UIScrollBar : UIProgressBar
 {
 }
 
+// In a group (group != 0) at most one toggle is on; a click does not turn the one that is on off.
 public class UIToggle : UIWidgetContainer
 {
     static readonly List<UIToggle> list = new List<UIToggle>();
     public static UIToggle current;
 
     public int group;
-    public bool startsActive;
     public List<EventDelegate> onChange = new List<EventDelegate>();
-    bool mIsActive;
-    bool mStarted;
+    [SerializeField] bool mIsActive;
 
     public bool value
     {
-        get { return mStarted ? mIsActive : startsActive; }
+        get { return mIsActive; }
         set
         {
-            if (!mStarted) startsActive = value;
-            else Set(value);
+            if (mIsActive == value) return;
+            if (value && group != 0)
+                foreach (UIToggle other in list.ToArray())
+                    if (other != this && other.group == group) other.value = false;
+            mIsActive = value;
+            UIToggle previous = current;
+            current = this;
+            try { EventDelegate.Execute(onChange); }
+            finally { current = previous; }
         }
     }
 
     void OnEnable() { if (!list.Contains(this)) list.Add(this); }
     void OnDisable() { list.Remove(this); }
-
-    void Start()
-    {
-        if (mStarted) return;
-        mStarted = true;
-        mIsActive = !startsActive;
-        Set(startsActive);
-    }
-
-    // In a group only one toggle is on: a click does not turn the active one off.
-    void OnClick()
-    {
-        if (!enabled) return;
-        if (group != 0 && mIsActive) return;
-        value = !value;
-    }
-
-    void Set(bool state)
-    {
-        if (mIsActive == state) return;
-        if (state && group != 0)
-        {
-            foreach (UIToggle other in list.ToArray())
-                if (other != this && other.group == group && other.mStarted) other.Set(false);
-        }
-        mIsActive = state;
-        UIToggle previous = current;
-        current = this;
-        try { EventDelegate.Execute(onChange); }
-        finally { current = previous; }
-    }
+    void OnClick() { if (enabled && !(group != 0 && mIsActive)) value = !value; }
 }
 
+// The list itself is not shown: the value is set by code (or the start) and a change runs onChange.
 public class UIPopupList : UIWidgetContainer
 {
     public static UIPopupList current;

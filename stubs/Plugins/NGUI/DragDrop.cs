@@ -7,11 +7,7 @@ public class DragDropRoot : MonoBehaviour
     public static Transform root;
 
     void OnEnable() { root = transform; }
-
-    void OnDisable()
-    {
-        if (root == transform) root = null;
-    }
+    void OnDisable() { if (root == transform) root = null; }
 }
 
 // A surface that takes dropped items, under reparentTarget when one is set.
@@ -20,14 +16,10 @@ public class DragDropContainer : MonoBehaviour
     public Transform reparentTarget;
 }
 
+// The drag steps that subclasses refine; the start's input has clicks only, so no drag is begun from outside.
 public class DragDropItem : MonoBehaviour
 {
-    public enum Restriction
-    {
-        None,
-        Horizontal,
-        Vertical
-    }
+    public enum Restriction { None, Horizontal, Vertical } // the drag axis an item accepts (kept for subclasses)
 
     public Restriction restriction;
     protected Transform mTrans;
@@ -38,40 +30,12 @@ public class DragDropItem : MonoBehaviour
     protected UITable mTable;
     protected UIDragScrollView mDragScrollView;
     protected int mTouchID = int.MinValue;
-    protected bool mDragging;
 
     protected virtual void Start()
     {
         mTrans = transform;
         mCollider = GetComponent<Collider>();
         mDragScrollView = GetComponent<UIDragScrollView>();
-    }
-
-    // A drag along the restricted axis moves the item; other drags are left to the scroll view.
-    void OnDragStart()
-    {
-        if (!enabled || mTouchID != int.MinValue) return;
-        if (restriction != Restriction.None && UICamera.currentTouch != null)
-        {
-            Vector2 d = UICamera.currentTouch.totalDelta;
-            bool vertical = System.Math.Abs(d.y) > System.Math.Abs(d.x);
-            if (vertical != (restriction == Restriction.Vertical)) return;
-        }
-        mTouchID = UICamera.currentTouchID;
-        mDragging = true;
-        OnDragDropStart();
-    }
-
-    void OnDrag(Vector2 delta)
-    {
-        if (mDragging && enabled && mTouchID == UICamera.currentTouchID) OnDragDropMove(new Vector3(delta.x, delta.y, 0f));
-    }
-
-    void OnDragEnd()
-    {
-        if (!mDragging || !enabled || mTouchID != UICamera.currentTouchID) return;
-        mDragging = false;
-        OnDragDropRelease(UICamera.hoveredObject);
     }
 
     // Lifts the item out of its grid or table and under the drag root.
@@ -93,14 +57,13 @@ public class DragDropItem : MonoBehaviour
         mTrans.localPosition = mTrans.localPosition + delta;
     }
 
-    // Drops the item into the container under the surface, or back where it came from.
+    // Drops the item into the container under the surface, or back where it came from, and relays that parent out.
     protected virtual void OnDragDropRelease(GameObject surface)
     {
         mTouchID = int.MinValue;
         if (mCollider != null) mCollider.enabled = true;
-        DragDropContainer container = surface != null ? NGUITools.FindInParents<DragDropContainer>(surface) : null;
-        if (container != null) mTrans.parent = container.reparentTarget != null ? container.reparentTarget : container.transform;
-        else mTrans.parent = mParent;
+        DragDropContainer container = NGUITools.FindInParents<DragDropContainer>(surface);
+        mTrans.parent = container == null ? mParent : container.reparentTarget != null ? container.reparentTarget : container.transform;
         if (mDragScrollView != null) mDragScrollView.enabled = true;
         UIGrid grid = NGUITools.FindInParents<UIGrid>(mTrans.parent);
         UITable table = NGUITools.FindInParents<UITable>(mTrans.parent);

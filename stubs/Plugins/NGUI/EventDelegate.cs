@@ -4,27 +4,19 @@ using UnityEngine;
 
 namespace AnimationOrTween
 {
-    public enum Direction
-    {
-        Reverse = -1,
-        Toggle = 0,
-        Forward = 1
-    }
+    public enum Direction { Reverse = -1, Toggle = 0, Forward = 1 }
 }
 
 public class EventDelegate
 {
     public delegate void Callback();
 
-    Callback mCallback;
+    readonly Callback mCallback;
     public bool oneShot;
 
-    public EventDelegate(Callback call)
-    {
-        mCallback = call;
-    }
+    public EventDelegate(Callback call) { mCallback = call; }
 
-    // A callback whose target object was destroyed is skipped, as NGUI does.
+    // A callback whose target object was destroyed is skipped.
     public bool isValid
     {
         get
@@ -42,10 +34,10 @@ public class EventDelegate
         return true;
     }
 
+    // Runs a copy of the list, so callbacks may change the list meanwhile.
     public static void Execute(List<EventDelegate> list)
     {
         if (list == null) return;
-        // A copy, so callbacks may add to or remove from the list while it runs.
         foreach (EventDelegate del in list.ToArray())
         {
             if (del == null) continue;
@@ -57,11 +49,9 @@ public class EventDelegate
     public static EventDelegate Add(List<EventDelegate> list, Callback callback)
     {
         if (list == null) return null;
-        foreach (EventDelegate del in list)
-            if (del != null && del.mCallback == callback) return del;
-        EventDelegate added = new EventDelegate(callback);
-        list.Add(added);
-        return added;
+        EventDelegate del = list.Find(d => d != null && d.mCallback == callback);
+        if (del == null) list.Add(del = new EventDelegate(callback));
+        return del;
     }
 
     public static void Set(List<EventDelegate> list, Callback callback)
@@ -73,16 +63,7 @@ public class EventDelegate
 
     public static bool Remove(List<EventDelegate> list, Callback callback)
     {
-        if (list == null) return false;
-        for (int i = 0; i < list.Count; i++)
-        {
-            if (list[i] != null && list[i].mCallback == callback)
-            {
-                list.RemoveAt(i);
-                return true;
-            }
-        }
-        return false;
+        return list != null && list.RemoveAll(d => d != null && d.mCallback == callback) > 0;
     }
 }
 

@@ -1,7 +1,5 @@
 // Stands in for NGUI's helpers NGUITools, NGUIMath and NGUIText (the members this project calls).
 using System;
-using System.Collections.Generic;
-using System.Text;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -11,14 +9,9 @@ public static class NGUITools
     public static Camera FindCameraForLayer(int layer)
     {
         foreach (UICamera uc in UICamera.list)
-        {
-            Camera cam = uc != null ? uc.GetComponent<Camera>() : null;
-            if (cam != null && uc.gameObject.layer == layer) return cam;
-        }
-        Camera[] cams = Object.FindObjectsOfType<Camera>();
-        if (cams != null)
-            foreach (Camera cam in cams)
-                if (cam != null && cam.gameObject.layer == layer) return cam;
+            if (uc != null && uc.gameObject.layer == layer && uc.GetComponent<Camera>() != null) return uc.GetComponent<Camera>();
+        foreach (Camera cam in Object.FindObjectsOfType<Camera>())
+            if (cam.gameObject.layer == layer) return cam;
         return Camera.main;
     }
 
@@ -27,16 +20,11 @@ public static class NGUITools
     {
     }
 
-    public static GameObject AddChild(GameObject parent, bool undo)
-    {
-        return Attach(parent, new GameObject());
-    }
+    public static GameObject AddChild(GameObject parent, bool undo) => Attach(parent, new GameObject());
 
-    public static GameObject AddChild(GameObject parent, GameObject prefab)
-    {
-        return Attach(parent, Object.Instantiate(prefab) as GameObject);
-    }
+    public static GameObject AddChild(GameObject parent, GameObject prefab) => Attach(parent, Object.Instantiate(prefab) as GameObject);
 
+    // Under parent, at its origin with unit scale, on its layer.
     static GameObject Attach(GameObject parent, GameObject go)
     {
         if (go == null || parent == null) return go;
@@ -44,15 +32,12 @@ public static class NGUITools
         t.parent = parent.transform;
         t.localPosition = Vector3.zero;
         t.localRotation = Quaternion.identity;
-        t.localScale = new Vector3(1f, 1f, 1f);
+        t.localScale = Vector3.one;
         go.layer = parent.layer;
         return go;
     }
 
-    public static T FindInParents<T>(GameObject go) where T : Component
-    {
-        return go == null ? null : FindInParents<T>(go.transform);
-    }
+    public static T FindInParents<T>(GameObject go) where T : Component => go == null ? null : FindInParents<T>(go.transform);
 
     public static T FindInParents<T>(Transform trans) where T : Component
     {
@@ -87,15 +72,6 @@ public static class NGUITools
     public static void MarkParentAsChanged(GameObject go)
     {
     }
-
-    // Active itself and in all its parents.
-    public static bool GetActive(GameObject go)
-    {
-        if (go == null) return false;
-        for (Transform t = go.transform; t != null; t = t.parent)
-            if (!t.gameObject.activeSelf) return false;
-        return true;
-    }
 }
 
 public static class NGUIMath
@@ -103,18 +79,8 @@ public static class NGUIMath
     // The world-space box around every enabled widget under trans.
     public static Bounds CalculateAbsoluteWidgetBounds(Transform trans)
     {
-        bool any = false;
-        Vector3 min = trans.position, max = min;
-        foreach (UIWidget w in trans.GetComponentsInChildren<UIWidget>())
-        {
-            if (!w.enabled) continue;
-            Vector3 lo, hi;
-            w.GetLocalRect(out lo, out hi);
-            Add(w.transform.TransformPoint(lo.x, lo.y, 0f), ref any, ref min, ref max);
-            Add(w.transform.TransformPoint(hi.x, hi.y, 0f), ref any, ref min, ref max);
-            Add(w.transform.TransformPoint(lo.x, hi.y, 0f), ref any, ref min, ref max);
-            Add(w.transform.TransformPoint(hi.x, lo.y, 0f), ref any, ref min, ref max);
-        }
+        Vector3 min, max;
+        RelativeRect(null, trans, out min, out max);
         return MakeBounds(min, max);
     }
 
@@ -126,31 +92,25 @@ public static class NGUIMath
         return MakeBounds(min, max);
     }
 
+    // Corners of the widgets under content, in relativeTo's space (world space when null).
     internal static void RelativeRect(Transform relativeTo, Transform content, out Vector3 min, out Vector3 max)
     {
         bool any = false;
-        min = max = Vector3.zero;
-        Matrix4x4 toLocal = relativeTo.worldToLocalMatrix;
+        min = max = relativeTo == null ? content.position : Vector3.zero;
         foreach (UIWidget w in content.GetComponentsInChildren<UIWidget>())
         {
             if (!w.enabled) continue;
             Vector3 lo, hi;
             w.GetLocalRect(out lo, out hi);
-            Add(toLocal.MultiplyPoint3x4(w.transform.TransformPoint(lo.x, lo.y, 0f)), ref any, ref min, ref max);
-            Add(toLocal.MultiplyPoint3x4(w.transform.TransformPoint(hi.x, hi.y, 0f)), ref any, ref min, ref max);
+            foreach (Vector3 corner in new[] { lo, hi, new Vector3(lo.x, hi.y, 0f), new Vector3(hi.x, lo.y, 0f) })
+            {
+                Vector3 p = w.transform.TransformPoint(corner);
+                if (relativeTo != null) p = relativeTo.worldToLocalMatrix.MultiplyPoint3x4(p);
+                min = any ? new Vector3(Math.Min(min.x, p.x), Math.Min(min.y, p.y), Math.Min(min.z, p.z)) : p;
+                max = any ? new Vector3(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z)) : p;
+                any = true;
+            }
         }
-    }
-
-    static void Add(Vector3 p, ref bool any, ref Vector3 min, ref Vector3 max)
-    {
-        if (!any)
-        {
-            min = max = p;
-            any = true;
-            return;
-        }
-        min = new Vector3(Math.Min(min.x, p.x), Math.Min(min.y, p.y), Math.Min(min.z, p.z));
-        max = new Vector3(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z));
     }
 
     static Bounds MakeBounds(Vector3 min, Vector3 max)
@@ -164,42 +124,8 @@ public static class NGUIMath
 
 public static class NGUIText
 {
-    // "RRGGBB" in hex, as written inside [..] colour codes.
-    public static string EncodeColor(Color c)
-    {
-        return Channel(c.r) + Channel(c.g) + Channel(c.b);
-    }
+    // "RRGGBB" in hex, as written inside NGUI's [..] colour codes.
+    public static string EncodeColor(Color c) => Channel(c.r) + Channel(c.g) + Channel(c.b);
 
-    static string Channel(float v)
-    {
-        return ((int)Math.Round(Math.Clamp(v, 0f, 1f) * 255f)).ToString("X2");
-    }
-
-    // Removes colour codes: [RRGGBB], [RRGGBBAA] and [-].
-    public static string StripSymbols(string text)
-    {
-        if (string.IsNullOrEmpty(text) || text.IndexOf('[') < 0) return text;
-        StringBuilder sb = new StringBuilder(text.Length);
-        for (int i = 0; i < text.Length; i++)
-        {
-            int len = SymbolLength(text, i);
-            if (len > 0) i += len - 1;
-            else sb.Append(text[i]);
-        }
-        return sb.ToString();
-    }
-
-    static int SymbolLength(string text, int i)
-    {
-        if (text[i] != '[') return 0;
-        if (i + 2 < text.Length && text[i + 1] == '-' && text[i + 2] == ']') return 3;
-        foreach (int digits in new[] { 6, 8 })
-        {
-            if (i + digits + 1 >= text.Length || text[i + digits + 1] != ']') continue;
-            bool hex = true;
-            for (int k = 1; k <= digits; k++) hex &= Uri.IsHexDigit(text[i + k]);
-            if (hex) return digits + 2;
-        }
-        return 0;
-    }
+    static string Channel(float v) => ((int)Math.Round(Math.Clamp(v, 0f, 1f) * 255f)).ToString("X2");
 }

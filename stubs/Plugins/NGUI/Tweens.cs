@@ -3,14 +3,12 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
+// The factor runs from 0 to 1 (or back) over duration seconds, starting delay seconds after the first update;
+// a Once tween then disables itself and runs onFinished.
 public abstract class UITweener : MonoBehaviour
 {
     public enum Style { Once, Loop, PingPong }
-
-    public enum TargetType
-    {
-        LocalRotationTargetType
-    }
+    public enum TargetType { LocalRotationTargetType }
 
     public static UITweener current;
 
@@ -27,11 +25,9 @@ public abstract class UITweener : MonoBehaviour
 
     public float Duration { get { return duration; } set { duration = value; } }
     public float AccumulatedDelay => delay;
-
     public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
     public AnimationOrTween.Direction direction => mForward ? AnimationOrTween.Direction.Forward : AnimationOrTween.Direction.Reverse;
 
-    // The factor runs from 0 to 1 (or back) over duration seconds, after delay seconds from the first update.
     protected virtual void Update()
     {
         float dt = RealTime.deltaTime;
@@ -46,20 +42,14 @@ public abstract class UITweener : MonoBehaviour
             if (mDelayLeft > 0f) return;
             dt = -mDelayLeft;
         }
-
         float step = duration > 0f ? dt / duration : 1f;
         mFactor += mForward ? step : -step;
-        if (style == Style.Loop)
-        {
-            if (mFactor > 1f) mFactor -= (float)Math.Floor(mFactor);
-            else if (mFactor < 0f) mFactor += (float)Math.Ceiling(-mFactor);
-        }
+        if (style == Style.Loop && (mFactor > 1f || mFactor < 0f)) mFactor -= (float)Math.Floor(mFactor);
         else if (style == Style.PingPong && (mFactor > 1f || mFactor < 0f))
         {
             mFactor = mFactor > 1f ? 2f - mFactor : -mFactor;
             mForward = !mForward;
         }
-
         if (style == Style.Once && (mFactor > 1f || mFactor < 0f)) Finish();
         else Sample(mFactor, false);
     }
@@ -78,39 +68,27 @@ public abstract class UITweener : MonoBehaviour
     public void Sample(float factor, bool isFinished)
     {
         float val = Mathf.Clamp01(factor);
-        if (animationCurve != null) val = animationCurve.Evaluate(val);
-        OnUpdate(val, isFinished);
+        OnUpdate(animationCurve != null ? animationCurve.Evaluate(val) : val, isFinished);
     }
 
     protected abstract void OnUpdate(float factor, bool isFinished);
 
-    public void Play()
-    {
-        Play(true);
-    }
+    public void Play() { Play(true); }
+    public void PlayForward() { Play(true); }
+    public void PlayReverse() { Play(false); }
 
     // A tween with neither duration nor delay ends at once; others run from the next frame.
     public void Play(bool forward)
     {
         mForward = forward;
-        if (duration <= 0f && (mStarted || delay <= 0f))
+        if (duration > 0f || (!mStarted && delay > 0f))
         {
-            mStarted = true;
-            mFactor = forward ? 1f : 0f;
-            Finish();
+            enabled = true;
             return;
         }
-        enabled = true;
-    }
-
-    public void PlayForward()
-    {
-        Play(true);
-    }
-
-    public void PlayReverse()
-    {
-        Play(false);
+        mStarted = true;
+        mFactor = forward ? 1f : 0f;
+        Finish();
     }
 
     public void ResetToBeginning()
@@ -120,12 +98,10 @@ public abstract class UITweener : MonoBehaviour
         Sample(mFactor, false);
     }
 
-    // Turns back from wherever the tween is: forward when at the start, otherwise in reverse.
-    public void Toggle()
-    {
-        Play(!(mFactor > 0f));
-    }
+    // Plays forward from the start, otherwise back towards it.
+    public void Toggle() { Play(!(mFactor > 0f)); }
 
+    // Gets or adds the tween on go and starts it from its current value (set by the caller as from).
     public static T Begin<T>(GameObject go, float duration) where T : UITweener
     {
         T comp = go.GetComponent<T>();
@@ -139,32 +115,27 @@ public abstract class UITweener : MonoBehaviour
         return comp;
     }
 
-    protected static T Finished<T>(T comp) where T : UITweener
+    protected static T Started<T>(T comp) where T : UITweener
     {
-        if (comp.duration <= 0f)
-        {
-            comp.Sample(1f, true);
-            comp.enabled = false;
-        }
+        if (comp.duration > 0f) return comp;
+        comp.Sample(1f, true);
+        comp.enabled = false;
         return comp;
     }
 }
 
+// The alpha of the widget or panel on this object.
 public class TweenAlpha : UITweener
 {
     public float from = 1f, to = 1f;
 
-    // The alpha of the widget or panel on this object.
     public float value
     {
         get { UIRect r = GetComponent<UIRect>(); return r != null ? r.alpha : 1f; }
         set { UIRect r = GetComponent<UIRect>(); if (r != null) r.alpha = value; }
     }
 
-    protected override void OnUpdate(float factor, bool isFinished)
-    {
-        value = Mathf.Lerp(from, to, factor);
-    }
+    protected override void OnUpdate(float factor, bool isFinished) { value = Mathf.Lerp(from, to, factor); }
 
     public static TweenAlpha Begin(GameObject go, float duration, float alpha, AnimationCurve curve)
     {
@@ -172,7 +143,7 @@ public class TweenAlpha : UITweener
         comp.from = comp.value;
         comp.to = alpha;
         comp.animationCurve = curve;
-        return Finished(comp);
+        return Started(comp);
     }
 }
 
@@ -186,8 +157,7 @@ public class TweenPosition : UITweener
 
     protected override void OnUpdate(float factor, bool isFinished)
     {
-        Vector3 now = value;
-        Vector3 v = Vector3.Lerp(from, to, factor);
+        Vector3 v = Vector3.Lerp(from, to, factor), now = value;
         if (dontTweenY) v.y = now.y;
         if (dontTweenZ) v.z = now.z;
         value = v;
@@ -199,7 +169,7 @@ public class TweenPosition : UITweener
         comp.from = comp.value;
         comp.to = pos;
         comp.animationCurve = curve;
-        return Finished(comp);
+        return Started(comp);
     }
 }
 
@@ -209,17 +179,14 @@ public class TweenScale : UITweener
 
     public Vector3 value { get { return transform.localScale; } set { transform.localScale = value; } }
 
-    protected override void OnUpdate(float factor, bool isFinished)
-    {
-        value = Vector3.Lerp(from, to, factor);
-    }
+    protected override void OnUpdate(float factor, bool isFinished) { value = Vector3.Lerp(from, to, factor); }
 
     public static TweenScale Begin(GameObject go, float duration, Vector3 scale)
     {
         TweenScale comp = Begin<TweenScale>(go, duration);
         comp.from = comp.value;
         comp.to = scale;
-        return Finished(comp);
+        return Started(comp);
     }
 }
 
@@ -238,16 +205,15 @@ public class TweenRotation : UITweener
 {
     public Vector3 from, to;
     public GameObject target; // the object turned; this one when unset
-    public TargetType targetType; // the local rotation is what turns
+    public TargetType targetType; // its local rotation is what turns
 
     protected override void OnUpdate(float factor, bool isFinished)
     {
-        Transform t = target != null ? target.transform : transform;
-        t.localRotation = Quaternion.Euler(Vector3.Lerp(from, to, factor));
+        (target != null ? target.transform : transform).localRotation = Quaternion.Euler(Vector3.Lerp(from, to, factor));
     }
 }
 
-// Scrolls a texture's UV offset at xySpeed per second, scaled per axis by a scroll view's momentum when one is given.
+// Scrolls a texture's UV offset at xySpeed per second while enabled, scaled per axis by a scroll view's momentum when one is given.
 public class TweenUVRect : UITweener
 {
     public UIScrollView scrollviewForMomentum;
@@ -257,13 +223,8 @@ public class TweenUVRect : UITweener
     protected override void Update()
     {
         float dt = RealTime.deltaTime;
-        Vector2 speed = xySpeed;
-        if (scrollviewForMomentum != null)
-        {
-            Vector3 m = scrollviewForMomentum.currentMomentum;
-            speed = new Vector2(speed.x * m.x, speed.y * m.y);
-        }
-        offset = new Vector2(offset.x + speed.x * dt, offset.y + speed.y * dt);
+        Vector3 m = scrollviewForMomentum != null ? scrollviewForMomentum.currentMomentum : new Vector3(1f, 1f, 1f);
+        offset = new Vector2(offset.x + xySpeed.x * m.x * dt, offset.y + xySpeed.y * m.y * dt);
     }
 
     protected override void OnUpdate(float factor, bool isFinished)
@@ -271,6 +232,7 @@ public class TweenUVRect : UITweener
     }
 }
 
+// Plays every tween of its group on the target (and the target's children when asked).
 public class UIPlayTween : MonoBehaviour
 {
     public GameObject tweenTarget;
@@ -278,12 +240,10 @@ public class UIPlayTween : MonoBehaviour
     public bool includeChildren;
     public bool resetOnPlay;
 
-    // Plays every tween of this group on the target (and its children when asked).
     public void Play(bool forward)
     {
         GameObject go = tweenTarget != null ? tweenTarget : gameObject;
-        UITweener[] tweens = includeChildren ? go.GetComponentsInChildren<UITweener>() : go.GetComponents<UITweener>();
-        foreach (UITweener tw in tweens)
+        foreach (UITweener tw in includeChildren ? go.GetComponentsInChildren<UITweener>() : go.GetComponents<UITweener>())
         {
             if (tw.tweenGroup != tweenGroup) continue;
             if (resetOnPlay) tw.ResetToBeginning();
@@ -292,7 +252,7 @@ public class UIPlayTween : MonoBehaviour
     }
 }
 
-// Types the label's text out at charsPerSecond; when all is shown (or End is called) it removes itself.
+// Types the label's text out at charsPerSecond; once all is shown (or End is called) it removes itself.
 public class TypewriterEffect : MonoBehaviour
 {
     public int charsPerSecond = 20;
@@ -314,9 +274,8 @@ public class TypewriterEffect : MonoBehaviour
     {
         if (mFullText != null) return true;
         mLabel = GetComponent<UILabel>();
-        if (mLabel == null) return false;
-        mFullText = mLabel.text;
-        return true;
+        if (mLabel != null) mFullText = mLabel.text;
+        return mLabel != null;
     }
 
     public void End()

@@ -6,11 +6,8 @@ public class UICamera : MonoBehaviour
 {
     public class MouseOrTouch
     {
-        public Vector2 pos;
-        public Vector2 delta;
-        public Vector2 totalDelta;
-        public GameObject current;
-        public GameObject pressed;
+        public Vector2 pos, delta, totalDelta;
+        public GameObject current, pressed;
     }
 
     public static readonly List<UICamera> list = new List<UICamera>();
@@ -19,81 +16,60 @@ public class UICamera : MonoBehaviour
     public static int currentTouchID = -1;
     public static MouseOrTouch currentTouch;
     public static GameObject fallThrough;
-    static GameObject mHover;
-    static GameObject mSelected;
+    static GameObject mHover, mSelected;
 
     public static GameObject hoveredObject
     {
         get { return mHover; }
-        set
-        {
-            if (mHover == value) return;
-            GameObject old = mHover;
-            mHover = value;
-            Notify(old, "OnHover", false);
-            Notify(value, "OnHover", true);
-        }
+        set { Change(ref mHover, value, "OnHover"); }
     }
 
     // The old selection hears OnSelect(false) before the new one hears OnSelect(true).
     public static GameObject selectedObject
     {
         get { return mSelected; }
-        set
-        {
-            if (mSelected == value) return;
-            GameObject old = mSelected;
-            mSelected = value;
-            Notify(old, "OnSelect", false);
-            Notify(value, "OnSelect", true);
-        }
+        set { Change(ref mSelected, value, "OnSelect"); }
+    }
+
+    static void Change(ref GameObject field, GameObject value, string message)
+    {
+        if (field == value) return;
+        GameObject old = field;
+        field = value;
+        Notify(old, message, false);
+        Notify(value, message, true);
     }
 
     public static Camera mainCamera
     {
         get
         {
-            foreach (UICamera uc in list)
-            {
-                Camera cam = uc != null && uc.enabled ? uc.GetComponent<Camera>() : null;
-                if (cam != null) return cam;
-            }
-            return null;
+            UICamera uc = list.Find(c => c != null && c.enabled && c.GetComponent<Camera>() != null);
+            return uc != null ? uc.GetComponent<Camera>() : null;
         }
     }
 
-    void OnEnable()
-    {
-        if (!list.Contains(this)) list.Add(this);
-    }
+    void OnEnable() { if (!list.Contains(this)) list.Add(this); }
+    void OnDisable() { list.Remove(this); }
 
-    void OnDisable()
-    {
-        list.Remove(this);
-    }
-
-    // Sends the message to every script on an active object; objects without a receiver are fine.
     public static void Notify(GameObject go, string funcName, object obj)
     {
-        if (go == null || !NGUITools.GetActive(go)) return;
-        go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
+        if (go != null && go.activeInHierarchy) go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
     }
 
-    // What a mouse click on target does: press, release and click, with the touch state the handlers read.
-    // A target that is inactive or whose collider is off cannot be hit, so the click falls through.
+    // What a mouse click on target does: hover, press (which selects), release and click, with the touch
+    // state the handlers read. A target that is inactive or whose collider is off cannot be hit, so the
+    // click goes to fallThrough (if set).
     public static void SimulateClick(GameObject target)
     {
         GameObject go = target;
-        if (go != null && !CanBeHit(go)) go = null;
+        Collider c = go != null ? go.GetComponent<Collider>() : null;
+        if (go != null && (!go.activeInHierarchy || (c != null && !c.enabled))) go = null;
         if (go == null) go = fallThrough;
         if (go == null) return;
 
         Camera cam = NGUITools.FindCameraForLayer(go.layer);
-        if (cam != null)
-        {
-            Vector3 screen = cam.WorldToScreenPoint(go.transform.position);
-            lastTouchPosition = new Vector2(screen.x, screen.y);
-        }
+        if (cam != null) lastTouchPosition = cam.WorldToScreenPoint(go.transform.position);
         RaycastHit hit = new RaycastHit();
         hit.point = go.transform.position;
         lastHit = hit;
@@ -111,12 +87,5 @@ public class UICamera : MonoBehaviour
         {
             currentTouch = null;
         }
-    }
-
-    static bool CanBeHit(GameObject go)
-    {
-        if (!NGUITools.GetActive(go)) return false;
-        Collider c = go.GetComponent<Collider>();
-        return c == null || c.enabled;
     }
 }

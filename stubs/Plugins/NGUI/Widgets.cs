@@ -1,10 +1,11 @@
 // Stands in for NGUI's widgets (UIRect, UIWidget, UISprite, UITexture, UILabel, UIPanel, UIRoot, UIAtlas): they hold state; nothing is drawn.
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 public abstract class UIRect : MonoBehaviour
 {
-    // One edge of a widget, placed relative to the target's edges: relative 0 = left/bottom, 1 = right/top, plus absolute pixels.
+    // One edge of a widget against its target: relative 0 = left/bottom edge, 1 = right/top, plus absolute pixels.
     public class AnchorPoint
     {
         public Transform target;
@@ -14,7 +15,7 @@ public abstract class UIRect : MonoBehaviour
         public void Set(float relative, float absolute)
         {
             this.relative = relative;
-            this.absolute = (int)System.Math.Floor(absolute + 0.5f);
+            this.absolute = (int)Math.Floor(absolute + 0.5f);
         }
     }
 
@@ -35,86 +36,43 @@ public class UIWidget : UIRect
     [SerializeField] protected int mDepth;
     [SerializeField] protected Material mMaterial;
     [SerializeField] protected Texture mTexture;
-    protected bool mChanged = true;
 
-    public Color color { get { return mColor; } set { mColor = value; mChanged = true; } }
-    public override float alpha { get { return mColor.a; } set { Color c = mColor; c.a = value; color = c; } }
+    public Color color { get { return mColor; } set { mColor = value; } }
+    public override float alpha { get { return mColor.a; } set { mColor.a = value; } }
     public Pivot pivot { get { return mPivot; } set { mPivot = value; } }
     public int depth { get { return mDepth; } set { mDepth = value; } }
-    public int width { get { return mWidth; } set { mWidth = System.Math.Max(minWidth, value); mChanged = true; } }
-    public int height { get { return mHeight; } set { mHeight = System.Math.Max(minHeight, value); mChanged = true; } }
+    public int width { get { return mWidth; } set { mWidth = Math.Max(minWidth, value); } }
+    public int height { get { return mHeight; } set { mHeight = Math.Max(2, value); } }
     public int minWidth => 2;
-    public int minHeight => 2;
     public virtual Material material { get { return mMaterial; } set { mMaterial = value; } }
     public virtual Texture mainTexture { get { return mTexture; } set { mTexture = value; } }
     public Vector2 localSize => new Vector2(mWidth, mHeight);
 
-    // Where the pivot sits inside the rectangle: (0,0) bottom-left, (1,1) top-right.
-    public Vector2 pivotOffset
-    {
-        get
-        {
-            int p = (int)mPivot;
-            return new Vector2((p % 3) * 0.5f, 1f - (p / 3) * 0.5f);
-        }
-    }
-
-    // Bottom-left and top-right corners in the widget's own space.
+    // Bottom-left and top-right corners in the widget's own space, from its pivot.
     public void GetLocalRect(out Vector3 min, out Vector3 max)
     {
-        Vector2 po = pivotOffset;
-        min = new Vector3(-po.x * mWidth, -po.y * mHeight, 0f);
+        int p = (int)mPivot;
+        min = new Vector3(-(p % 3) * 0.5f * mWidth, -(1f - (p / 3) * 0.5f) * mHeight, 0f);
         max = new Vector3(min.x + mWidth, min.y + mHeight, 0f);
     }
 
     public void ResizeCollider()
     {
         BoxCollider box = GetComponent<BoxCollider>();
-        if (box == null) return;
-        Vector3 size = box.size;
-        box.size = new Vector3(mWidth, mHeight, size.z);
+        if (box != null) box.size = new Vector3(mWidth, mHeight, box.size.z);
     }
 
-    // Marks the widget as changed; there is no geometry to rebuild.
+    // Nothing is drawn, so there is no geometry to rebuild.
     public void SetDirty()
     {
-        mChanged = true;
     }
 
+    // Whole-pixel position and unit scale; sprites and textures also take their art's size.
     public virtual void MakePixelPerfect()
     {
-        Vector3 pos = transform.localPosition;
-        transform.localPosition = new Vector3((float)System.Math.Round(pos.x), (float)System.Math.Round(pos.y), (float)System.Math.Round(pos.z));
-        Vector3 scale = transform.localScale;
-        transform.localScale = new Vector3(scale.x < 0f ? -1f : 1f, scale.y < 0f ? -1f : 1f, 1f);
-    }
-
-    protected virtual void LateUpdate()
-    {
-        UpdateAnchors();
-    }
-
-    // Left and right anchors against a target widget that shares this widget's parent.
-    void UpdateAnchors()
-    {
-        if (leftAnchor.target == null || rightAnchor.target == null) return;
-        float left = EdgeX(leftAnchor), right = EdgeX(rightAnchor);
-        if (right - left < minWidth) right = left + minWidth;
-        mWidth = (int)System.Math.Round(right - left);
-        Vector3 pos = transform.localPosition;
-        transform.localPosition = new Vector3(left + pivotOffset.x * mWidth, pos.y, pos.z);
-    }
-
-    static float EdgeX(AnchorPoint a)
-    {
-        float x = a.target.localPosition.x, min = x, max = x;
-        UIWidget w = a.target.GetComponent<UIWidget>();
-        if (w != null)
-        {
-            min = x - w.pivotOffset.x * w.width;
-            max = min + w.width;
-        }
-        return min + (max - min) * a.relative + a.absolute;
+        Vector3 pos = transform.localPosition, scale = transform.localScale;
+        transform.localPosition = new Vector3((float)Math.Round(pos.x), (float)Math.Round(pos.y), (float)Math.Round(pos.z));
+        transform.localScale = new Vector3(Math.Sign(scale.x) < 0 ? -1f : 1f, Math.Sign(scale.y) < 0 ? -1f : 1f, 1f);
     }
 }
 
@@ -122,7 +80,7 @@ public abstract class UIBasicSprite : UIWidget
 {
     [SerializeField] protected float mFillAmount = 1f;
 
-    public float fillAmount { get { return mFillAmount; } set { mFillAmount = Mathf.Clamp01(value); mChanged = true; } }
+    public float fillAmount { get { return mFillAmount; } set { mFillAmount = Mathf.Clamp01(value); } }
 }
 
 public class UISpriteData
@@ -132,13 +90,13 @@ public class UISpriteData
     public int borderLeft, borderRight, borderTop, borderBottom;
 }
 
+// A replacement atlas answers in this one's place.
 public class UIAtlas : MonoBehaviour
 {
     [SerializeField] Material material;
     [SerializeField] List<UISpriteData> mSprites = new List<UISpriteData>();
     [SerializeField] UIAtlas mReplacement;
 
-    // A replacement atlas answers in this one's place, as NGUI's reference atlases do.
     public Material spriteMaterial
     {
         get { return mReplacement != null ? mReplacement.spriteMaterial : material; }
@@ -151,19 +109,9 @@ public class UIAtlas : MonoBehaviour
         set { if (mReplacement != null) mReplacement.spriteList = value; else mSprites = value; }
     }
 
-    public UIAtlas replacement
-    {
-        get { return mReplacement; }
-        set { mReplacement = value == this ? null : value; }
-    }
+    public UIAtlas replacement { get { return mReplacement; } set { mReplacement = value == this ? null : value; } }
 
-    public UISpriteData GetSprite(string name)
-    {
-        if (string.IsNullOrEmpty(name)) return null;
-        foreach (UISpriteData sd in spriteList)
-            if (sd != null && sd.name == name) return sd;
-        return null;
-    }
+    public UISpriteData GetSprite(string name) => string.IsNullOrEmpty(name) ? null : spriteList.Find(sd => sd != null && sd.name == name);
 }
 
 public class UIFont : MonoBehaviour
@@ -175,14 +123,13 @@ public class UISprite : UIBasicSprite
     [SerializeField] UIAtlas mAtlas;
     [SerializeField] string mSpriteName;
 
-    public UIAtlas atlas { get { return mAtlas; } set { mAtlas = value; mChanged = true; } }
-    public string spriteName { get { return mSpriteName; } set { mSpriteName = value; mChanged = true; } }
-    public UISpriteData GetAtlasSprite() => mAtlas != null ? mAtlas.GetSprite(mSpriteName) : null;
+    public UIAtlas atlas { get { return mAtlas; } set { mAtlas = value; } }
+    public string spriteName { get { return mSpriteName; } set { mSpriteName = value; } }
 
     public override void MakePixelPerfect()
     {
         base.MakePixelPerfect();
-        UISpriteData sd = GetAtlasSprite();
+        UISpriteData sd = mAtlas != null ? mAtlas.GetSprite(mSpriteName) : null;
         if (sd == null) return;
         width = sd.width;
         height = sd.height;
@@ -191,28 +138,21 @@ public class UISprite : UIBasicSprite
 
 public class UITexture : UIBasicSprite
 {
-    public override Texture mainTexture { get { return mTexture; } set { mTexture = value; mChanged = true; } }
-    public override Material material { get { return mMaterial; } set { mMaterial = value; mChanged = true; } }
+    public override Texture mainTexture { get { return mTexture; } set { mTexture = value; } }
+    public override Material material { get { return mMaterial; } set { mMaterial = value; } }
 
     public override void MakePixelPerfect()
     {
         base.MakePixelPerfect();
-        Texture tex = mainTexture;
-        if (tex == null) return;
-        width = tex.width;
-        height = tex.height;
+        if (mTexture == null) return;
+        width = mTexture.width;
+        height = mTexture.height;
     }
 }
 
 public class UILabel : UIWidget
 {
-    public enum Overflow
-    {
-        ShrinkContent,
-        ClampContent,
-        ResizeFreely,
-        ResizeHeight
-    }
+    public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
 
     [SerializeField] string mText = "";
     [SerializeField] int mFontSize = 16;
@@ -222,17 +162,14 @@ public class UILabel : UIWidget
     [SerializeField] Overflow mOverflow = Overflow.ShrinkContent;
     [SerializeField] int mMaxLineCount;
 
-    public string text { get { return mText; } set { mText = value ?? ""; mChanged = true; } }
+    public string text { get { return mText; } set { mText = value ?? ""; } }
     public int fontSize { get { return mFontSize; } set { mFontSize = value; } }
     public Color gradientTop { get { return mGradientTop; } set { mGradientTop = value; } }
     public Color gradientBottom { get { return mGradientBottom; } set { mGradientBottom = value; } }
     public bool supportEncoding { get { return mEncoding; } set { mEncoding = value; } }
     public Overflow overflowMethod { get { return mOverflow; } set { mOverflow = value; } }
     public bool multiLine { get { return mMaxLineCount != 1; } set { mMaxLineCount = value ? 0 : 1; } }
-    public int maxLineCount { get { return mMaxLineCount; } set { mMaxLineCount = System.Math.Max(0, value); } }
-
-    // The text as shown: colour codes such as [FF0000] and [-] are removed when encoding is on.
-    public string processedText => mEncoding ? NGUIText.StripSymbols(mText) : mText;
+    public int maxLineCount { get { return mMaxLineCount; } set { mMaxLineCount = Math.Max(0, value); } }
 }
 
 public class UIPanel : UIRect
@@ -240,8 +177,7 @@ public class UIPanel : UIRect
     [SerializeField] float mAlpha = 1f;
     [SerializeField] int mDepth;
     [SerializeField] Vector2 mClipOffset;
-    // Centre x, y and size z (width), w (height) of the clipping rectangle, before the offset.
-    [SerializeField] Vector4 mClipRange;
+    [SerializeField] Vector4 mClipRange; // clipping centre x, y and size z (width), w (height), before the offset
 
     public override float alpha { get { return mAlpha; } set { mAlpha = Mathf.Clamp01(value); } }
     public int depth { get { return mDepth; } set { mDepth = value; } }
@@ -260,7 +196,7 @@ public class UIRoot : MonoBehaviour
     public int manualHeight = 720;
 }
 
-// Drives a widget's or panel's alpha from an animated field.
+// Drives the alpha of the widget or panel on its object from an animated field.
 public class AnimatedAlpha : MonoBehaviour
 {
     public float alpha = 1f;
