@@ -1,0 +1,446 @@
+// Stands in for the SmartFox 2X client API: the client object (connection, requests, local model, event queue).
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Sfs2X.Core;
+using Sfs2X.Entities;
+using Sfs2X.Entities.Data;
+using Sfs2X.Entities.Variables;
+using Sfs2X.Requests;
+using Sfs2X.Util;
+
+namespace Sfs2X
+{
+    public class SmartFox
+    {
+        private readonly object sync = new object();
+        private readonly Queue<KeyValuePair<string, ISFSObject>> inbox = new Queue<KeyValuePair<string, ISFSObject>>();
+        private readonly Dictionary<string, List<EventListenerDelegate>> listeners = new Dictionary<string, List<EventListenerDelegate>>();
+        private readonly Dictionary<int, SFSUser> users = new Dictionary<int, SFSUser>();
+        private readonly List<SFSRoom> rooms = new List<SFSRoom>();
+        private LocalConnection connection;
+
+        public SmartFox()
+        {
+            ThreadSafeMode = true;
+        }
+
+        public SmartFox(bool debug) : this()
+        {
+            Debug = debug;
+        }
+
+        public bool Debug { get; set; }
+        /// <summary>True (the default): events wait in a queue for ProcessEvents. False: they are dispatched as they arrive.</summary>
+        public bool ThreadSafeMode { get; set; }
+        public bool IsConnected { get { lock (sync) { return connection != null && connection.IsOpen; } } }
+        public bool IsJoining { get; private set; }
+        public string CurrentZone { get; private set; }
+        public User MySelf { get; set; }
+        public Room LastJoinedRoom { get; set; }
+        public List<Room> RoomList => rooms.Cast<Room>().ToList();
+        public List<Room> JoinedRooms => rooms.Where(r => r.IsJoined).Cast<Room>().ToList();
+
+        public Room GetRoomByName(string name) => rooms.FirstOrDefault(r => r.Name == name);
+        public Room GetRoomById(int id) => rooms.FirstOrDefault(r => r.Id == id);
+
+        /// <summary>Reaches the server registered at host:port; CONNECTION tells whether it answered.</summary>
+        public void Connect(string host, int port)
+        {
+            if (IsConnected)
+            {
+                return;
+            }
+
+            ILocalServer server = LocalEndpoints.Find(host, port);
+            LocalConnection conn = null;
+            if (server != null)
+            {
+                conn = new LocalConnection(server, (type, data) => Deliver(conn, type, data), reason => Lost(conn, reason));
+                lock (sync)
+                {
+                    connection = conn;
+                }
+                if (!server.Accept(conn))
+                {
+                    lock (sync)
+                    {
+                        connection = null;
+                    }
+                    conn = null;
+                }
+            }
+
+            var data0 = new SFSObject();
+            data0.PutBool("success", conn != null);
+            Enqueue(SFSEvent.CONNECTION, data0);
+        }
+
+        public void Disconnect() => Close("manual");
+
+        /// <summary>Drops the connection as a network fault would.</summary>
+        public void KillConnection() => Close("unknown");
+
+        private void Close(string reason)
+        {
+            LocalConnection conn;
+            lock (sync)
+            {
+                conn = connection;
+                connection = null;
+            }
+            if (conn == null || !conn.IsOpen)
+            {
+                return;
+            }
+            conn.CloseFromClient();
+            EnqueueLost(reason);
+        }
+
+        private void Deliver(LocalConnection conn, string type, ISFSObject data)
+        {
+            lock (sync)
+            {
+                if (conn != connection)
+                {
+                    return;
+                }
+            }
+            Enqueue(type, data);
+        }
+
+        private void Lost(LocalConnection conn, string reason)
+        {
+            lock (sync)
+            {
+                if (conn != connection)
+                {
+                    return;
+                }
+                connection = null;
+            }
+            EnqueueLost(reason);
+        }
+
+        private void EnqueueLost(string reason)
+        {
+            var data = new SFSObject();
+            data.PutUtfString("reason", reason);
+            Enqueue(SFSEvent.CONNECTION_LOST, data);
+        }
+
+        private void Enqueue(string type, ISFSObject data)
+        {
+            if (!ThreadSafeMode)
+            {
+                Handle(type, data);
+                return;
+            }
+            lock (sync)
+            {
+                inbox.Enqueue(new KeyValuePair<string, ISFSObject>(type, data));
+            }
+        }
+
+        /// <summary>Dispatches the events queued so far, on the caller's thread; events they cause wait for the next call.</summary>
+        public void ProcessEvents()
+        {
+            KeyValuePair<string, ISFSObject>[] batch;
+            lock (sync)
+            {
+                batch = inbox.ToArray();
+                inbox.Clear();
+            }
+            foreach (var message in batch)
+            {
+                Handle(message.Key, message.Value);
+            }
+        }
+
+        public void Send(IRequest request)
+        {
+            LocalConnection conn;
+            lock (sync)
+            {
+                conn = connection;
+            }
+            if (conn == null || !conn.IsOpen)
+            {
+                return;
+            }
+
+            Room last = LastJoinedRoom;
+            switch (request)
+            {
+                case ExtensionRequest r when r.Parameters is SFSObject p:
+                    request = new ExtensionRequest(r.Command, p.DeepCopy(), r.Room);
+                    break;
+                case JoinRoomRequest r:
+                    IsJoining = true;
+                    if (r.RoomIdToLeave == null && last != null)
+                    {
+                        request = new JoinRoomRequest(r.RoomRef, r.Password, last.Id, r.AsSpectator);
+                    }
+                    break;
+                case LeaveRoomRequest r when r.Room == null:
+                    request = new LeaveRoomRequest(last);
+                    break;
+                case SetRoomVariablesRequest r when r.Room == null:
+                    request = new SetRoomVariablesRequest(r.Variables, last);
+                    break;
+                case PublicMessageRequest r when r.Room == null:
+                    request = new PublicMessageRequest(r.Message, r.Parameters, last);
+                    break;
+            }
+            conn.Server.Receive(conn, request);
+        }
+
+        public void AddEventListener(string eventType, EventListenerDelegate listener)
+        {
+            if (!listeners.TryGetValue(eventType, out var list))
+            {
+                listeners[eventType] = list = new List<EventListenerDelegate>();
+            }
+            list.Add(listener);
+        }
+
+        public void RemoveEventListener(string eventType, EventListenerDelegate listener)
+        {
+            if (listeners.TryGetValue(eventType, out var list))
+            {
+                list.Remove(listener);
+            }
+        }
+
+        public void RemoveAllEventListeners() => listeners.Clear();
+
+        private void Dispatch(string type, Hashtable args)
+        {
+            if (!listeners.TryGetValue(type, out var list))
+            {
+                return;
+            }
+            var evt = new SFSEvent(type, args);
+            foreach (EventListenerDelegate listener in list.ToArray())
+            {
+                listener(evt);
+            }
+        }
+
+        private void ResetModel()
+        {
+            users.Clear();
+            rooms.Clear();
+            MySelf = null;
+            LastJoinedRoom = null;
+            CurrentZone = null;
+            IsJoining = false;
+        }
+
+        private SFSUser ReadUser(ISFSObject desc)
+        {
+            int id = desc.GetInt("id");
+            if (!users.TryGetValue(id, out var user))
+            {
+                users[id] = user = new SFSUser(id, desc.GetUtfString("name"), MySelf != null && MySelf.Id == id);
+            }
+            foreach (UserVariable v in Wire.ReadVars(desc.GetSFSArray("vars"), false))
+            {
+                user.SetVariable(v);
+            }
+            return user;
+        }
+
+        private SFSRoom ReadRoom(ISFSObject desc)
+        {
+            int id = desc.GetInt("id");
+            var room = rooms.FirstOrDefault(r => r.Id == id);
+            if (room == null)
+            {
+                rooms.Add(room = new SFSRoom(id, desc.GetUtfString("name")));
+            }
+            room.Name = desc.GetUtfString("name");
+            room.IsGame = desc.GetBool("isGame");
+            room.MaxUsers = desc.GetInt("maxUsers");
+            foreach (UserVariable v in Wire.ReadVars(desc.GetSFSArray("vars"), true))
+            {
+                room.SetVariable((RoomVariable)v);
+            }
+            if (desc.ContainsKey("users"))
+            {
+                foreach (ISFSObject u in desc.GetSFSArray("users"))
+                {
+                    room.AddUser(ReadUser(u));
+                }
+            }
+            return room;
+        }
+
+        private SFSRoom RoomOf(ISFSObject data) => rooms.FirstOrDefault(r => r.Id == data.GetInt("roomId"));
+
+        /// <summary>Applies a server message to the local model, then dispatches its event with the Params the API gives.</summary>
+        private void Handle(string type, ISFSObject data)
+        {
+            var args = new Hashtable();
+            if (type == SFSEvent.CONNECTION)
+            {
+                args["success"] = data.GetBool("success");
+            }
+            else if (type == SFSEvent.CONNECTION_LOST)
+            {
+                ResetModel();
+                args["reason"] = data.GetUtfString("reason");
+            }
+            else if (type == SFSEvent.LOGIN)
+            {
+                ResetModel();
+                CurrentZone = data.GetUtfString("zone");
+                ISFSObject me = data.GetSFSObject("user");
+                var myself = new SFSUser(me.GetInt("id"), me.GetUtfString("name"), true);
+                users[myself.Id] = myself;
+                MySelf = myself;
+                ReadUser(me);
+                foreach (ISFSObject r in data.GetSFSArray("rooms"))
+                {
+                    ReadRoom(r);
+                }
+                args["user"] = myself;
+                args["data"] = data.GetSFSObject("data") ?? new SFSObject();
+            }
+            else if (type == SFSEvent.LOGIN_ERROR || type == SFSEvent.ROOM_JOIN_ERROR || type == SFSEvent.ROOM_CREATION_ERROR)
+            {
+                if (type == SFSEvent.ROOM_JOIN_ERROR)
+                {
+                    IsJoining = false;
+                }
+                args["errorMessage"] = data.GetUtfString("errorMessage");
+                args["errorCode"] = (short)data.GetInt("errorCode");
+            }
+            else if (type == SFSEvent.LOGOUT)
+            {
+                ResetModel();
+                args["zoneName"] = data.GetUtfString("zone");
+            }
+            else if (type == SFSEvent.ROOM_ADD)
+            {
+                args["room"] = ReadRoom(data.GetSFSObject("room"));
+            }
+            else if (type == SFSEvent.ROOM_REMOVE)
+            {
+                SFSRoom room = RoomOf(data);
+                if (room == null)
+                {
+                    return;
+                }
+                rooms.Remove(room);
+                if (LastJoinedRoom == room)
+                {
+                    LastJoinedRoom = rooms.LastOrDefault(r => r.IsJoined);
+                }
+                args["room"] = room;
+            }
+            else if (type == SFSEvent.ROOM_JOIN)
+            {
+                SFSRoom room = ReadRoom(data.GetSFSObject("room"));
+                room.IsJoined = true;
+                // The last joined room goes to the end of the list, so LastJoinedRoom follows the join order.
+                rooms.Remove(room);
+                rooms.Add(room);
+                LastJoinedRoom = room;
+                IsJoining = false;
+                args["room"] = room;
+            }
+            else if (type == SFSEvent.USER_ENTER_ROOM || type == SFSEvent.USER_EXIT_ROOM)
+            {
+                SFSRoom room = RoomOf(data);
+                if (room == null)
+                {
+                    return;
+                }
+                SFSUser user = ReadUser(data.GetSFSObject("user"));
+                if (type == SFSEvent.USER_ENTER_ROOM)
+                {
+                    room.AddUser(user);
+                }
+                else
+                {
+                    room.RemoveUser(user);
+                    if (user.IsItMe)
+                    {
+                        room.IsJoined = false;
+                        if (LastJoinedRoom == room)
+                        {
+                            LastJoinedRoom = rooms.LastOrDefault(r => r.IsJoined);
+                        }
+                    }
+                }
+                args["user"] = user;
+                args["room"] = room;
+            }
+            else if (type == SFSEvent.USER_VARIABLES_UPDATE)
+            {
+                if (!users.TryGetValue(data.GetInt("userId"), out var user))
+                {
+                    return;
+                }
+                var changed = new ArrayList();
+                foreach (UserVariable v in Wire.ReadVars(data.GetSFSArray("vars"), false))
+                {
+                    user.SetVariable(v);
+                    changed.Add(v.Name);
+                }
+                args["user"] = user;
+                args["changedVars"] = changed;
+            }
+            else if (type == SFSEvent.ROOM_VARIABLES_UPDATE)
+            {
+                SFSRoom room = RoomOf(data);
+                if (room == null)
+                {
+                    return;
+                }
+                var changed = new ArrayList();
+                foreach (UserVariable v in Wire.ReadVars(data.GetSFSArray("vars"), true))
+                {
+                    room.SetVariable((RoomVariable)v);
+                    changed.Add(v.Name);
+                }
+                args["room"] = room;
+                args["changedVars"] = changed;
+            }
+            else if (type == SFSEvent.PUBLIC_MESSAGE)
+            {
+                SFSRoom room = RoomOf(data);
+                args["room"] = room;
+                args["sender"] = users.TryGetValue(data.GetInt("senderId"), out var sender) ? sender : null;
+                args["message"] = data.GetUtfString("message");
+                args["data"] = data.GetSFSObject("data");
+            }
+            else if (type == SFSEvent.ADMIN_MESSAGE || type == SFSEvent.MODERATOR_MESSAGE)
+            {
+                ISFSObject s = data.GetSFSObject("sender");
+                args["sender"] = new SFSUser(s.GetInt("id"), s.GetUtfString("name"));
+                args["message"] = data.GetUtfString("message");
+                args["data"] = data.GetSFSObject("data");
+            }
+            else if (type == SFSEvent.EXTENSION_RESPONSE)
+            {
+                args["cmd"] = data.GetUtfString("cmd");
+                args["params"] = (SFSObject)data.GetSFSObject("params") ?? new SFSObject();
+                if (data.ContainsKey("roomId"))
+                {
+                    args["sourceRoom"] = data.GetInt("roomId");
+                }
+            }
+            else
+            {
+                // Custom events a server sends (e.g. "BATTLE_ABORT_LOADING") pass their data's keys as Params.
+                foreach (string key in data.GetKeys())
+                {
+                    args[key] = data.GetData(key).Data;
+                }
+            }
+            Dispatch(type, args);
+        }
+    }
+}
