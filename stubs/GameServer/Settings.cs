@@ -1,0 +1,55 @@
+// Stands in for the game's SmartFox server: its settings file (settings.json).
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+
+namespace GameServerStandIn
+{
+    public class ServerSettings
+    {
+        public class Endpoint
+        {
+            public string Name { get; set; }
+            public string Host { get; set; } = "127.0.0.1";
+            public int Port { get; set; }
+        }
+
+        public class BundleConfigEntry
+        {
+            /// <summary>The newest bundle config version; a client with an older one is sent the file.</summary>
+            public int Version { get; set; }
+            /// <summary>The config file, relative to the settings file; none means every client is up to date.</summary>
+            public string File { get; set; }
+        }
+
+        public int ApiPort { get; set; } = 18080;
+        public string Version { get; set; } = "1.0.0";
+        public List<Endpoint> Servers { get; set; } = new List<Endpoint>();
+        public string AccountsFile { get; set; } = "accounts.json";
+        public string GameZone { get; set; } = "Aetherlight";
+        public bool RequireActivation { get; set; }
+        public List<string> AccessKeys { get; set; } = new List<string>();
+        public BundleConfigEntry BundleConfig { get; set; } = new BundleConfigEntry();
+
+        /// <summary>The folder of the settings file; data files are named relative to it.</summary>
+        public string Folder { get; set; }
+
+        internal static readonly JsonSerializerOptions Json = new JsonSerializerOptions
+        {
+            PropertyNameCaseInsensitive = true,
+            PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
+            WriteIndented = true,
+            ReadCommentHandling = JsonCommentHandling.Skip,
+            AllowTrailingCommas = true
+        };
+
+        public static ServerSettings Load(string path)
+        {
+            var settings = JsonSerializer.Deserialize<ServerSettings>(File.ReadAllText(path), Json);
+            settings.Folder = Path.GetDirectoryName(Path.GetFullPath(path));
+            return settings;
+        }
+
+        public string PathOf(string file) => file == null ? null : Path.Combine(Folder, file);
+    }
+}
