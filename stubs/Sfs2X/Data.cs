@@ -4,15 +4,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 
 namespace Sfs2X.Entities.Data
 {
     public enum SFSDataType
     {
-        NULL, BOOL, BYTE, SHORT, INT, LONG, FLOAT, DOUBLE, UTF_STRING,
-        BOOL_ARRAY, BYTE_ARRAY, SHORT_ARRAY, INT_ARRAY, LONG_ARRAY, FLOAT_ARRAY, DOUBLE_ARRAY, UTF_STRING_ARRAY,
-        SFS_ARRAY, SFS_OBJECT
+        NULL, BOOL, INT, LONG, FLOAT, DOUBLE, UTF_STRING, INT_ARRAY, UTF_STRING_ARRAY, SFS_ARRAY, SFS_OBJECT
     }
 
     public class SFSDataWrapper
@@ -33,20 +30,12 @@ namespace Sfs2X.Entities.Data
             {
                 case null: return new SFSDataWrapper(SFSDataType.NULL, null);
                 case bool b: return new SFSDataWrapper(SFSDataType.BOOL, b);
-                case byte b: return new SFSDataWrapper(SFSDataType.BYTE, b);
-                case short s: return new SFSDataWrapper(SFSDataType.SHORT, s);
                 case int i: return new SFSDataWrapper(SFSDataType.INT, i);
                 case long l: return new SFSDataWrapper(SFSDataType.LONG, l);
                 case float f: return new SFSDataWrapper(SFSDataType.FLOAT, f);
                 case double d: return new SFSDataWrapper(SFSDataType.DOUBLE, d);
                 case string s: return new SFSDataWrapper(SFSDataType.UTF_STRING, s);
-                case bool[] a: return new SFSDataWrapper(SFSDataType.BOOL_ARRAY, a);
-                case byte[] a: return new SFSDataWrapper(SFSDataType.BYTE_ARRAY, a);
-                case short[] a: return new SFSDataWrapper(SFSDataType.SHORT_ARRAY, a);
                 case int[] a: return new SFSDataWrapper(SFSDataType.INT_ARRAY, a);
-                case long[] a: return new SFSDataWrapper(SFSDataType.LONG_ARRAY, a);
-                case float[] a: return new SFSDataWrapper(SFSDataType.FLOAT_ARRAY, a);
-                case double[] a: return new SFSDataWrapper(SFSDataType.DOUBLE_ARRAY, a);
                 case string[] a: return new SFSDataWrapper(SFSDataType.UTF_STRING_ARRAY, a);
                 case ISFSArray a: return new SFSDataWrapper(SFSDataType.SFS_ARRAY, a);
                 case ISFSObject o: return new SFSDataWrapper(SFSDataType.SFS_OBJECT, o);
@@ -132,7 +121,6 @@ namespace Sfs2X.Entities.Data
         void PutSFSArray(string key, ISFSArray val);
         void PutSFSObject(string key, ISFSObject val);
         string ToJson();
-        string GetDump();
     }
 
     public class SFSObject : ISFSObject
@@ -141,14 +129,6 @@ namespace Sfs2X.Entities.Data
         private readonly List<string> order = new List<string>();
         private readonly Dictionary<string, SFSDataWrapper> data = new Dictionary<string, SFSDataWrapper>();
 
-        public SFSObject()
-        {
-        }
-
-        public static SFSObject NewInstance()
-        {
-            return new SFSObject();
-        }
 
         public bool ContainsKey(string key) => data.ContainsKey(key);
         public bool IsNull(string key) => !data.TryGetValue(key, out var w) || w.Data == null;
@@ -213,16 +193,6 @@ namespace Sfs2X.Entities.Data
 
         public string ToJson() => "{" + string.Join(",", order.Select(k => SFSDataWrapper.ToJson(k) + ":" + SFSDataWrapper.ToJson(data[k].Data))) + "}";
 
-        public string GetDump()
-        {
-            var sb = new StringBuilder();
-            foreach (string key in order)
-            {
-                sb.Append("(").Append(data[key].Type.ToString().ToLowerInvariant()).Append(") ").Append(key).Append(": ")
-                    .Append(SFSDataWrapper.ToJson(data[key].Data)).Append('\n');
-            }
-            return sb.ToString();
-        }
 
         public override string ToString() => ToJson();
     }
@@ -230,49 +200,28 @@ namespace Sfs2X.Entities.Data
     public interface ISFSArray : ICollection, IEnumerable
     {
         int Size();
-        bool Contains(object obj);
-        object GetElementAt(int index);
-        SFSDataWrapper GetWrappedElementAt(int index);
         object RemoveElementAt(int index);
         void Add(SFSDataWrapper val);
-        void AddNull();
-        void AddBool(bool val);
         void AddInt(int val);
-        void AddDouble(double val);
         void AddUtfString(string val);
         void AddSFSArray(ISFSArray val);
         void AddSFSObject(ISFSObject val);
-        bool GetBool(int index);
         int GetInt(int index);
-        double GetDouble(int index);
         string GetUtfString(int index);
-        ISFSArray GetSFSArray(int index);
         ISFSObject GetSFSObject(int index);
         string ToJson();
-        string GetDump();
     }
 
     public class SFSArray : ISFSArray
     {
         private readonly List<SFSDataWrapper> items = new List<SFSDataWrapper>();
 
-        public SFSArray()
-        {
-        }
-
-        public static SFSArray NewInstance()
-        {
-            return new SFSArray();
-        }
 
         public int Size() => items.Count;
         public int Count => items.Count;
         public bool IsSynchronized => false;
         public object SyncRoot => this;
 
-        public bool Contains(object obj) => items.Any(w => Equals(w.Data, obj));
-        public object GetElementAt(int index) => items[index].Data;
-        public SFSDataWrapper GetWrappedElementAt(int index) => items[index];
 
         public object RemoveElementAt(int index)
         {
@@ -300,19 +249,13 @@ namespace Sfs2X.Entities.Data
         }
 
         public void Add(SFSDataWrapper val) => items.Add(val ?? new SFSDataWrapper(SFSDataType.NULL, null));
-        public void AddNull() => Add(new SFSDataWrapper(SFSDataType.NULL, null));
-        public void AddBool(bool val) => Add(new SFSDataWrapper(SFSDataType.BOOL, val));
         public void AddInt(int val) => Add(new SFSDataWrapper(SFSDataType.INT, val));
-        public void AddDouble(double val) => Add(new SFSDataWrapper(SFSDataType.DOUBLE, val));
         public void AddUtfString(string val) => Add(new SFSDataWrapper(SFSDataType.UTF_STRING, val));
         public void AddSFSArray(ISFSArray val) => Add(new SFSDataWrapper(SFSDataType.SFS_ARRAY, val));
         public void AddSFSObject(ISFSObject val) => Add(new SFSDataWrapper(SFSDataType.SFS_OBJECT, val));
 
-        public bool GetBool(int index) => SFSDataWrapper.As<bool>(items[index], SFSDataType.BOOL);
         public int GetInt(int index) => SFSDataWrapper.As<int>(items[index], SFSDataType.INT);
-        public double GetDouble(int index) => SFSDataWrapper.As<double>(items[index], SFSDataType.DOUBLE);
         public string GetUtfString(int index) => SFSDataWrapper.As<string>(items[index], SFSDataType.UTF_STRING);
-        public ISFSArray GetSFSArray(int index) => SFSDataWrapper.As<ISFSArray>(items[index], SFSDataType.SFS_ARRAY);
         public ISFSObject GetSFSObject(int index) => SFSDataWrapper.As<ISFSObject>(items[index], SFSDataType.SFS_OBJECT);
 
         public SFSArray DeepCopy()
@@ -326,8 +269,6 @@ namespace Sfs2X.Entities.Data
         }
 
         public string ToJson() => "[" + string.Join(",", items.Select(w => SFSDataWrapper.ToJson(w.Data))) + "]";
-
-        public string GetDump() => string.Join("\n", items.Select(w => "(" + w.Type.ToString().ToLowerInvariant() + ") " + SFSDataWrapper.ToJson(w.Data)));
 
         public override string ToString() => ToJson();
     }

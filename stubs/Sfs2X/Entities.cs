@@ -40,9 +40,7 @@ namespace Sfs2X.Entities.Variables
     public class SFSUserVariable : UserVariable
     {
         /// <summary>The type follows the value: bool, whole numbers (INT), other numbers (DOUBLE), string, SFSObject, SFSArray or null.</summary>
-        public SFSUserVariable(string name, object val) : this(name, val, -1)
-        {
-        }
+        public SFSUserVariable(string name, object val) : this(name, val, -1) { }
 
         /// <summary>With a type of -1 the type follows the value; otherwise the value is converted to the given type.</summary>
         public SFSUserVariable(string name, object val, int type)
@@ -106,13 +104,8 @@ namespace Sfs2X.Entities.Variables
 
     public class SFSRoomVariable : SFSUserVariable, RoomVariable
     {
-        public SFSRoomVariable(string name, object val) : base(name, val)
-        {
-        }
-
-        public SFSRoomVariable(string name, object val, int type) : base(name, val, type)
-        {
-        }
+        public SFSRoomVariable(string name, object val) : base(name, val) { }
+        public SFSRoomVariable(string name, object val, int type) : base(name, val, type) { }
     }
 }
 
@@ -127,8 +120,6 @@ namespace Sfs2X.Entities
         bool IsItMe { get; }
 
         UserVariable GetVariable(string varName);
-        List<UserVariable> GetVariables();
-        bool ContainsVariable(string name);
     }
 
     public class SFSUser : User
@@ -170,15 +161,9 @@ namespace Sfs2X.Entities
     {
         int Id { get; }
         string Name { get; set; }
-        bool IsGame { get; }
-        bool IsJoined { get; }
-        int MaxUsers { get; }
-        int UserCount { get; }
         List<User> UserList { get; }
 
         User GetUserById(int id);
-        User GetUserByName(string name);
-        bool ContainsUser(User user);
         List<RoomVariable> GetVariables();
         RoomVariable GetVariable(string name);
         bool ContainsVariable(string name);

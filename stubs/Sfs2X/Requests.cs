@@ -21,10 +21,7 @@ namespace Sfs2X.Requests
 
         public LoginRequest(string userName, string password, string zoneName, ISFSObject parameters)
         {
-            UserName = userName;
-            Password = password;
-            ZoneName = zoneName;
-            Parameters = parameters;
+            (UserName, Password, ZoneName, Parameters) = (userName, password, zoneName, parameters);
         }
 
         public string UserName { get; }
@@ -39,15 +36,12 @@ namespace Sfs2X.Requests
 
     public class ExtensionRequest : BaseRequest
     {
-        public ExtensionRequest(string extCmd, ISFSObject parameters) : this(extCmd, parameters, null)
-        {
-        }
+        public ExtensionRequest(string extCmd, ISFSObject parameters) : this(extCmd, parameters, null) { }
 
+        /// <summary>A null room sends the request to the zone's extension.</summary>
         public ExtensionRequest(string extCmd, ISFSObject parameters, Room room)
         {
-            Command = extCmd;
-            Parameters = parameters ?? new SFSObject();
-            Room = room;
+            (Command, Parameters, Room) = (extCmd, parameters ?? new SFSObject(), room);
         }
 
         public string Command { get; }
@@ -59,13 +53,10 @@ namespace Sfs2X.Requests
     {
         public JoinRoomRequest(object id) : this(id, null, null, false) { }
 
-        /// <summary>id is a room id (int), a room name (string) or a Room. roomIdToLeave null leaves the last joined room, a negative one leaves none.</summary>
+        /// <summary>id is a room id, a room name or a Room. roomIdToLeave null leaves the last joined room, a negative one leaves none.</summary>
         public JoinRoomRequest(object id, string pass, int? roomIdToLeave, bool asSpect)
         {
-            RoomRef = id is Room r ? r.Id : id;
-            Password = pass;
-            RoomIdToLeave = roomIdToLeave;
-            AsSpectator = asSpect;
+            (RoomRef, Password, RoomIdToLeave, AsSpectator) = (id is Room r ? r.Id : id, pass, roomIdToLeave, asSpect);
         }
 
         public object RoomRef { get; }
@@ -74,12 +65,11 @@ namespace Sfs2X.Requests
         public bool AsSpectator { get; }
     }
 
+    /// <summary>A null room (here and in the requests below) means the last joined room.</summary>
     public class LeaveRoomRequest : BaseRequest
     {
         public LeaveRoomRequest() { }
         public LeaveRoomRequest(Room room) { Room = room; }
-
-        /// <summary>Null leaves the last joined room.</summary>
         public Room Room { get; }
     }
 
@@ -89,9 +79,7 @@ namespace Sfs2X.Requests
 
         public CreateRoomRequest(RoomSettings settings, bool autoJoin, Room roomToLeave)
         {
-            Settings = settings;
-            AutoJoin = autoJoin;
-            RoomToLeave = roomToLeave;
+            (Settings, AutoJoin, RoomToLeave) = (settings, autoJoin, roomToLeave);
         }
 
         public RoomSettings Settings { get; }
@@ -101,25 +89,14 @@ namespace Sfs2X.Requests
 
     public class SetUserVariablesRequest : BaseRequest
     {
-        public SetUserVariablesRequest(ICollection<UserVariable> userVariables)
-        {
-            Variables = userVariables.ToList();
-        }
-
+        public SetUserVariablesRequest(ICollection<UserVariable> userVariables) { Variables = userVariables.ToList(); }
         public List<UserVariable> Variables { get; }
     }
 
     public class SetRoomVariablesRequest : BaseRequest
     {
         public SetRoomVariablesRequest(ICollection<RoomVariable> roomVariables) : this(roomVariables, null) { }
-
-        /// <summary>A null room means the last joined room.</summary>
-        public SetRoomVariablesRequest(ICollection<RoomVariable> roomVariables, Room room)
-        {
-            Variables = roomVariables.ToList();
-            Room = room;
-        }
-
+        public SetRoomVariablesRequest(ICollection<RoomVariable> roomVariables, Room room) { (Variables, Room) = (roomVariables.ToList(), room); }
         public List<RoomVariable> Variables { get; }
         public Room Room { get; }
     }
@@ -127,15 +104,7 @@ namespace Sfs2X.Requests
     public class PublicMessageRequest : BaseRequest
     {
         public PublicMessageRequest(string message) : this(message, null, null) { }
-
-        /// <summary>A null room means the last joined room.</summary>
-        public PublicMessageRequest(string message, ISFSObject parameters, Room targetRoom)
-        {
-            Message = message;
-            Parameters = parameters;
-            Room = targetRoom;
-        }
-
+        public PublicMessageRequest(string message, ISFSObject parameters, Room targetRoom) { (Message, Parameters, Room) = (message, parameters, targetRoom); }
         public string Message { get; }
         public ISFSObject Parameters { get; }
         public Room Room { get; }
@@ -143,32 +112,21 @@ namespace Sfs2X.Requests
 
     public class RoomExtension
     {
-        public RoomExtension(string id, string className)
-        {
-            Id = id;
-            ClassName = className;
-        }
-
+        public RoomExtension(string id, string className) { (Id, ClassName) = (id, className); }
         public string Id { get; }
         public string ClassName { get; }
     }
 
     public class RoomSettings
     {
-        public RoomSettings(string name)
-        {
-            Name = name;
-            MaxUsers = 10;
-            MaxVariables = 5;
-            Variables = new List<RoomVariable>();
-        }
+        public RoomSettings(string name) { Name = name; }
 
         public string Name { get; set; }
         public string Password { get; set; }
         public bool IsGame { get; set; }
-        public short MaxUsers { get; set; }
-        public short MaxVariables { get; set; }
-        public List<RoomVariable> Variables { get; set; }
+        public short MaxUsers { get; set; } = 10;
+        public short MaxVariables { get; set; } = 5;
+        public List<RoomVariable> Variables { get; set; } = new List<RoomVariable>();
         public RoomExtension Extension { get; set; }
     }
 }

@@ -282,163 +282,131 @@ namespace Sfs2X
         private void Handle(string type, ISFSObject data)
         {
             var args = new Hashtable();
-            if (type == SFSEvent.CONNECTION)
+            SFSRoom room = rooms.FirstOrDefault(r => r.Id == data.GetInt("roomId"));
+            switch (type)
             {
-                args["success"] = data.GetBool("success");
-            }
-            else if (type == SFSEvent.CONNECTION_LOST)
-            {
-                ResetModel();
-                args["reason"] = data.GetUtfString("reason");
-            }
-            else if (type == SFSEvent.LOGIN)
-            {
-                ResetModel();
-                CurrentZone = data.GetUtfString("zone");
-                ISFSObject me = data.GetSFSObject("user");
-                var myself = new SFSUser(me.GetInt("id"), me.GetUtfString("name"), true);
-                users[myself.Id] = myself;
-                MySelf = myself;
-                ReadUser(me);
-                foreach (ISFSObject r in data.GetSFSArray("rooms"))
-                {
-                    ReadRoom(r);
-                }
-                args["user"] = myself;
-                args["data"] = data.GetSFSObject("data") ?? new SFSObject();
-            }
-            else if (type == SFSEvent.LOGIN_ERROR || type == SFSEvent.ROOM_JOIN_ERROR || type == SFSEvent.ROOM_CREATION_ERROR)
-            {
-                if (type == SFSEvent.ROOM_JOIN_ERROR)
-                {
-                    IsJoining = false;
-                }
-                args["errorMessage"] = data.GetUtfString("errorMessage");
-                args["errorCode"] = (short)data.GetInt("errorCode");
-            }
-            else if (type == SFSEvent.LOGOUT)
-            {
-                ResetModel();
-                args["zoneName"] = data.GetUtfString("zone");
-            }
-            else if (type == SFSEvent.ROOM_ADD)
-            {
-                args["room"] = ReadRoom(data.GetSFSObject("room"));
-            }
-            else if (type == SFSEvent.ROOM_REMOVE)
-            {
-                SFSRoom room = RoomOf(data);
-                if (room == null)
-                {
-                    return;
-                }
-                rooms.Remove(room);
-                if (LastJoinedRoom == room)
-                {
-                    LastJoinedRoom = rooms.LastOrDefault(r => r.IsJoined);
-                }
-                args["room"] = room;
-            }
-            else if (type == SFSEvent.ROOM_JOIN)
-            {
-                SFSRoom room = ReadRoom(data.GetSFSObject("room"));
-                room.IsJoined = true;
-                // The last joined room goes to the end of the list, so LastJoinedRoom follows the join order.
-                rooms.Remove(room);
-                rooms.Add(room);
-                LastJoinedRoom = room;
-                IsJoining = false;
-                args["room"] = room;
-            }
-            else if (type == SFSEvent.USER_ENTER_ROOM || type == SFSEvent.USER_EXIT_ROOM)
-            {
-                SFSRoom room = RoomOf(data);
-                if (room == null)
-                {
-                    return;
-                }
-                SFSUser user = ReadUser(data.GetSFSObject("user"));
-                if (type == SFSEvent.USER_ENTER_ROOM)
-                {
-                    room.AddUser(user);
-                }
-                else
-                {
-                    room.RemoveUser(user);
-                    if (user.IsItMe)
+                case "connection":
+                    args["success"] = data.GetBool("success");
+                    break;
+                case "connectionLost":
+                    ResetModel();
+                    args["reason"] = data.GetUtfString("reason");
+                    break;
+                case "login":
+                    ResetModel();
+                    CurrentZone = data.GetUtfString("zone");
+                    ISFSObject me = data.GetSFSObject("user");
+                    MySelf = users[me.GetInt("id")] = new SFSUser(me.GetInt("id"), me.GetUtfString("name"), true);
+                    args["user"] = ReadUser(me);
+                    args["data"] = data.GetSFSObject("data") ?? new SFSObject();
+                    foreach (ISFSObject r in data.GetSFSArray("rooms"))
                     {
-                        room.IsJoined = false;
-                        if (LastJoinedRoom == room)
-                        {
-                            LastJoinedRoom = rooms.LastOrDefault(r => r.IsJoined);
-                        }
+                        ReadRoom(r);
                     }
-                }
-                args["user"] = user;
-                args["room"] = room;
+                    break;
+                case "loginError":
+                case "roomJoinError":
+                case "roomCreationError":
+                    IsJoining &= type != SFSEvent.ROOM_JOIN_ERROR;
+                    args["errorMessage"] = data.GetUtfString("errorMessage");
+                    args["errorCode"] = (short)data.GetInt("errorCode");
+                    break;
+                case "logout":
+                    ResetModel();
+                    args["zoneName"] = data.GetUtfString("zone");
+                    break;
+                case "roomAdd":
+                    args["room"] = ReadRoom(data.GetSFSObject("room"));
+                    break;
+                case "roomRemove":
+                case "userEnterRoom":
+                case "userExitRoom":
+                    if (room == null)
+                    {
+                        return;
+                    }
+                    args["room"] = room;
+                    if (type == SFSEvent.ROOM_REMOVE)
+                    {
+                        rooms.Remove(room);
+                        break;
+                    }
+                    SFSUser user = ReadUser(data.GetSFSObject("user"));
+                    args["user"] = user;
+                    if (type == SFSEvent.USER_ENTER_ROOM)
+                    {
+                        room.AddUser(user);
+                        break;
+                    }
+                    room.RemoveUser(user);
+                    room.IsJoined &= !user.IsItMe;
+                    break;
+                case "roomJoin":
+                    room = ReadRoom(data.GetSFSObject("room"));
+                    room.IsJoined = true;
+                    // The joined room moves to the end of the list, so LastJoinedRoom follows the join order.
+                    rooms.Remove(room);
+                    rooms.Add(room);
+                    IsJoining = false;
+                    LastJoinedRoom = room;
+                    args["room"] = room;
+                    break;
+                case "userVariablesUpdate":
+                case "roomVariablesUpdate":
+                    bool roomVars = type == SFSEvent.ROOM_VARIABLES_UPDATE;
+                    SFSUser target = null;
+                    if (roomVars ? room == null : !users.TryGetValue(data.GetInt("userId"), out target))
+                    {
+                        return;
+                    }
+                    var changed = new ArrayList();
+                    foreach (UserVariable v in Wire.ReadVars(data.GetSFSArray("vars"), roomVars))
+                    {
+                        if (roomVars)
+                        {
+                            room.SetVariable((RoomVariable)v);
+                        }
+                        else
+                        {
+                            target.SetVariable(v);
+                        }
+                        changed.Add(v.Name);
+                    }
+                    args[roomVars ? "room" : "user"] = roomVars ? room : target;
+                    args["changedVars"] = changed;
+                    break;
+                case "publicMessage":
+                case "adminMessage":
+                case "moderatorMessage":
+                    ISFSObject s = data.GetSFSObject("sender");
+                    args["sender"] = s != null ? new SFSUser(s.GetInt("id"), s.GetUtfString("name")) : users.TryGetValue(data.GetInt("senderId"), out var sender) ? sender : null;
+                    args["message"] = data.GetUtfString("message");
+                    args["data"] = data.GetSFSObject("data");
+                    if (type == SFSEvent.PUBLIC_MESSAGE)
+                    {
+                        args["room"] = room;
+                    }
+                    break;
+                case "extensionResponse":
+                    args["cmd"] = data.GetUtfString("cmd");
+                    args["params"] = (SFSObject)data.GetSFSObject("params") ?? new SFSObject();
+                    if (data.ContainsKey("roomId"))
+                    {
+                        args["sourceRoom"] = data.GetInt("roomId");
+                    }
+                    break;
+                default:
+                    // Custom events a server sends (e.g. "BATTLE_ABORT_LOADING") pass their data's keys as Params.
+                    foreach (string key in data.GetKeys())
+                    {
+                        args[key] = data.GetData(key).Data;
+                    }
+                    break;
             }
-            else if (type == SFSEvent.USER_VARIABLES_UPDATE)
+            var last = LastJoinedRoom as SFSRoom;
+            if (last == null || !last.IsJoined || !rooms.Contains(last))
             {
-                if (!users.TryGetValue(data.GetInt("userId"), out var user))
-                {
-                    return;
-                }
-                var changed = new ArrayList();
-                foreach (UserVariable v in Wire.ReadVars(data.GetSFSArray("vars"), false))
-                {
-                    user.SetVariable(v);
-                    changed.Add(v.Name);
-                }
-                args["user"] = user;
-                args["changedVars"] = changed;
-            }
-            else if (type == SFSEvent.ROOM_VARIABLES_UPDATE)
-            {
-                SFSRoom room = RoomOf(data);
-                if (room == null)
-                {
-                    return;
-                }
-                var changed = new ArrayList();
-                foreach (UserVariable v in Wire.ReadVars(data.GetSFSArray("vars"), true))
-                {
-                    room.SetVariable((RoomVariable)v);
-                    changed.Add(v.Name);
-                }
-                args["room"] = room;
-                args["changedVars"] = changed;
-            }
-            else if (type == SFSEvent.PUBLIC_MESSAGE)
-            {
-                SFSRoom room = RoomOf(data);
-                args["room"] = room;
-                args["sender"] = users.TryGetValue(data.GetInt("senderId"), out var sender) ? sender : null;
-                args["message"] = data.GetUtfString("message");
-                args["data"] = data.GetSFSObject("data");
-            }
-            else if (type == SFSEvent.ADMIN_MESSAGE || type == SFSEvent.MODERATOR_MESSAGE)
-            {
-                ISFSObject s = data.GetSFSObject("sender");
-                args["sender"] = new SFSUser(s.GetInt("id"), s.GetUtfString("name"));
-                args["message"] = data.GetUtfString("message");
-                args["data"] = data.GetSFSObject("data");
-            }
-            else if (type == SFSEvent.EXTENSION_RESPONSE)
-            {
-                args["cmd"] = data.GetUtfString("cmd");
-                args["params"] = (SFSObject)data.GetSFSObject("params") ?? new SFSObject();
-                if (data.ContainsKey("roomId"))
-                {
-                    args["sourceRoom"] = data.GetInt("roomId");
-                }
-            }
-            else
-            {
-                // Custom events a server sends (e.g. "BATTLE_ABORT_LOADING") pass their data's keys as Params.
-                foreach (string key in data.GetKeys())
-                {
-                    args[key] = data.GetData(key).Data;
-                }
+                LastJoinedRoom = rooms.LastOrDefault(r => r.IsJoined);
             }
             Dispatch(type, args);
         }
