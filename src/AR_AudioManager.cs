@@ -1,13 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ExtensionMethods;
 using Bundles;
-using Json;
-using NewModel;
 using Requests;
-using Shared;
-using UI;
 using UnityEngine;
 
 /*

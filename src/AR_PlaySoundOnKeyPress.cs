@@ -14,7 +14,7 @@ public class AR_PlaySoundOnKeyPress : MonoBehaviour {
     void Start()
     {
         // The sound is added to the pool at start and again on each press.
-        AR_AudioManager.Instance.AddToSoundEffectsPool(soundKey, Bundles.Requests.RequestType.SoundEffectBundleDefault);
+        AR_AudioManager.Instance.AddToSoundEffectsPool(soundKey, Requests.RequestType.SoundEffectBundleDefault);
     }
 
     void Update()
@@ -23,7 +23,7 @@ public class AR_PlaySoundOnKeyPress : MonoBehaviour {
         // True only on the frame the key goes down, so holding it does not repeat.
         if( Input.GetKeyDown( testKey ) )
         {
-            AR_AudioManager.Instance.AddToSoundEffectsPool(soundKey, Bundles.Requests.RequestType.SoundEffectBundleDefault);
+            AR_AudioManager.Instance.AddToSoundEffectsPool(soundKey, Requests.RequestType.SoundEffectBundleDefault);
 
         }
     }

@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using Bundles;
 
-using Requests = Bundles.Requests;
 
 public class BundleViewer : MonoBehaviour {
 

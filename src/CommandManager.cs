@@ -5,7 +5,6 @@ using System.Text;
 
 using UnityEngine;
 using Item;
-using Logger;
 using QuestSystem;
 using Requests;
 using Sfs2X;
@@ -189,7 +188,7 @@ public class CommandManager : MonoBehaviour
         if (dialog != null)
         {
             // The speech point falls back to the prop's own transform when the avatar has none.
-            return UIGamePanelManager.Instance.BeginBanter(dialog, avatar.SpeechPoint ?? avatar.transform, avatar.avatar, (foreground ? UIDialog.DialogType.FOREGROUND : UIDialog.DialogType.BACKGROUND), npcPropKey, null);
+            return UIGamePanelManager.Instance.BeginBanter(dialog, avatar.SpeechPoint ?? avatar.transform, avatar.avatar, (foreground ? UIDialog.DialogType.Foreground : UIDialog.DialogType.Background), npcPropKey, null);
         }
         else
         {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Api;
 using Bundles;
 using Json = System.Collections.Generic.Dictionary<string, object>;
 

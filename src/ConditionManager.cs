@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using CustomAction;
 using QuestSystem;
 using Item;
 using InteractionSystem.Manager;

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System;
 using Item;
 using System.Reflection;
-using Lookup;
-using RegionMaster;
 using Requests;
-using KeyboardUI;
 
 
 /// <summary>

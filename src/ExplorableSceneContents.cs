@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using Requests;
 using QuestSystem;
-using SimpleLogging.Extensions;
 
 /// <summary>
 /// Serialized layout of an explorable scene. UpdateFromCurrentScene rebuilds it by finding each

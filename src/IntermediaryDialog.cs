@@ -1,7 +1,6 @@
 using TeamUtility.IO;
 using UnityEngine;
 using System.Collections.Generic;
-using CutScenes;
 using QuestSystem;
 using System;
 
@@ -16,7 +15,7 @@ public class IntermediaryDialog : MonoBehaviour {
     private Dictionary<TutorialType, UIDialog> dialogs = new Dictionary<TutorialType, UIDialog>();
 
     private void Start() {
-        if (UIGamePanelManager.Instance.TheHUD.Mode != UIHUD.Modes.Normal)
+        if (UIGamePanelManager.Instance.TheHUD.Mode != HUDMode.Explorable)
             return;
 
         tutorialManager = ((TutorialManager)GetComponentInParent(typeof(TutorialManager)));
@@ -24,7 +23,7 @@ public class IntermediaryDialog : MonoBehaviour {
         // Runs for every panel shown. Only banter panels are attached, and only while banter
         // teaching is on.
         UIGamePanelManager.Instance.OnShow.Subscribe(panel => {
-            if (UIGamePanelManager.Instance.TheHUD.Mode != UIHUD.Modes.Normal)
+            if (UIGamePanelManager.Instance.TheHUD.Mode != HUDMode.Explorable)
                 return;
 
             var banterPanel = panel as UIBanterPanel;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Energy;
 
 /// <summary>
 /// Holds mob settings as inspector fields and has no behaviour of its own.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Energy;
 
 /// <summary>
 /// Turns particles, objects, emission and sound on or off for each Mob.State. Only the first entry

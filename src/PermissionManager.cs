@@ -115,7 +115,7 @@ public class PermissionManager : Singleton<PermissionManager>
 
     public void PurchaseProduct(Product product, Action<PurchaseResult> onComplete)
     {
-        if (Utils.Store == Store.None)
+        if (Utils.Store == StoreType.None)
             throw new System.NotSupportedException();
 
         const string eventNameStart = "PurchaseProductStart";

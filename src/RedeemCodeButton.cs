@@ -1,5 +1,4 @@
 using System.Linq;
-using Extensions;
 using Item;
 using UnityEngine;
 

@@ -55,4 +55,30 @@ public static class SFSObjectExtensions
         }
     }
 
+    /// <summary>
+    /// Logs an error for every string (here or in a nested object) longer than the 32767
+    /// characters the server accepts in one string, naming tag and key. The object is sent
+    /// unchanged.
+    /// </summary>
+    public static void DoSendLimitCheck(this ISFSObject obj, string tag)
+    {
+        if (obj == null)
+        {
+            return;
+        }
+        foreach (string key in obj.GetKeys())
+        {
+            object data = obj.GetData(key).Data;
+            string text = data as string;
+            if (text != null && text.Length > 32767)
+            {
+                Debug.LogError(tag + ": \"" + key + "\" is " + text.Length + " characters, over the send limit of 32767");
+            }
+            ISFSObject nested = data as ISFSObject;
+            if (nested != null)
+            {
+                nested.DoSendLimitCheck(tag + "." + key);
+            }
+        }
+    }
 }

@@ -4,6 +4,11 @@
 public enum StoreType
 {
     /// <summary>
+    /// No store is available.
+    /// </summary>
+	None = -1,
+
+    /// <summary>
     /// Store was opened from the web.
     /// </summary>
 	Web,

@@ -130,7 +130,7 @@ public abstract class TAExtensionRequest<T>
 		// The listener is added before sending so that a quick reply is not missed. Each Send adds
 		// another listener.
 		sf.AddEventListener(SFSEvent.EXTENSION_RESPONSE, OnServerResponse);
-		SFSExtensions.DoSendLimitCheck(Vars, "[Requests] " + Id);
+		SFSObjectExtensions.DoSendLimitCheck(Vars, "[Requests] " + Id);
 		sf.Send(new ExtensionRequest(Id, Vars, room));
 		return true;
 	}

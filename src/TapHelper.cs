@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using Item;
-using Melsavik.SkiaFramework.GlobalTypes;
 
 /// <summary>
 /// Places the animated tap or drag pointer every LateUpdate according to a single static state,
@@ -332,7 +331,7 @@ tutorialManager.arrowHelper.TargetClose + "   state " + state);
                 tapSymbol.SetActive(false);
                 ShowPointer(false);
             } else {
-                if (UIGamePanelManager.Instance.TheHUD.Mode == UIHUD.Modes.Normal && !tutorialManager.arrowHelper.TargetClose) {
+                if (UIGamePanelManager.Instance.TheHUD.Mode == HUDMode.Explorable && !tutorialManager.arrowHelper.TargetClose) {
                     TutorialLog.UpdateLog("Target out of range - switching off tap helper.");
 
                     tapSymbol.SetActive(false);

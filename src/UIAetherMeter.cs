@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
-using Json;
 using Item;
 using Requests;
-using Simulation;
 using UnityEngine;
 using InteractionSystem;
 using InteractionSystem.Triggers;

@@ -58,7 +58,7 @@ public class UIBanterPanel : UIGamePanel
 			{
 				// turn off background dialog if we open a modal (on top of the HUD) and bring it back when the menu closes
 				if( UIGamePanelManager.Instance.IsModalShowing() ||
-						( UIGamePanelManager.Instance.TheHUD.Mode != HUDMode.Full && 
+						( UIGamePanelManager.Instance.TheHUD.Mode != HUDMode.Explorable && 
 							UIGamePanelManager.Instance.TheHUD.Mode != HUDMode.Battle ) )
 				{
 					animatedAlpha.alpha = 0;

@@ -1,7 +1,6 @@
 using System.Collections;
 using ExeQ;
 using QuestSystem;
-using Simulation;
 using UnityEngine;
 using Xml;
 using Action = System.Action;
@@ -262,7 +261,7 @@ public class UICommunicator : UIHUDElement
         {
             UIBanterPanel banter = UIGamePanelManager.Instance.GetPanel<UIBanterPanel>();
             // Do not interrupt banters with notification popups
-            if (banter && banter.DialogType == UIBanterPanel.BanterDialogType.BANTER )
+            if (banter && banter.DialogType == UIDialog.DialogType.Background )
             {
                 yield return 0;
             }

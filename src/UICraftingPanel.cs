@@ -2,8 +2,6 @@ using UnityEngine;
 
 using System.Collections;
 using System.Collections.Generic;
-using Constant;
-using Logger;
 using Item;
 
 /// <summary>

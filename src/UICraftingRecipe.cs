@@ -1,5 +1,4 @@
 using UnityEngine;
-using Constant;
 using Item;
 
 public class UICraftingRecipe : MonoBehaviour

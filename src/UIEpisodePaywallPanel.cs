@@ -75,7 +75,7 @@ public class UIEpisodePaywallPanel : UIGamePanel
     private void ShowPage(Episode currentEpisode)
     {
         StorePageReference pageReference = pages.Find(p => p.Store == Utils.Store && p.CurrentEpisode == currentEpisode.Code);
-        if (pageReference.CurrentEpisode == EpisodeCode.NONE)
+        if (pageReference.CurrentEpisode == EpisodeCode.None)
             throw new NotImplementedException();
 
         if (Utils.Store == StoreType.Game)

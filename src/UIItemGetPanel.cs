@@ -20,7 +20,7 @@ public class UIItemGetPanel : UIGamePanel {
     /// Auto-hide applies only to non-popup items, which hide after 1.5 s. Popup items stay until
     /// they are hidden.
     /// </summary>
-    public void Populate(Item.UserItem item, bool autoHide, bool animateHide){
+    public void Populate(Item.UserItem item, bool autoHide = false, bool animateHide = true){
         AutoHide = autoHide;
         AnimateHide = animateHide;
 

@@ -1,11 +1,7 @@
 using Bundles;
-using Extensions;
-using Logger;
-using Popups;
 using Requests;
 using System.Collections.Generic;
 using System.Linq;
-using UI.Todo;
 using UnityEngine;
 
 public class UIQuestRewardsManager : MonoBehaviour

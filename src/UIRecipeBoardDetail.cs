@@ -1,9 +1,6 @@
 using System;
-using Buildings;
 using Bundles;
 using Item;
-using Logger;
-using Popups;
 using Requests;
 using UnityEngine;
 using System.Linq;

@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Buildings;
 using Bundles;
 using Item;
-using Logger;
-using Popups;
-using Todo;
-using UI.Todo;
 using UnityEngine;
 using System.Linq;
 

@@ -1,4 +1,3 @@
-using Buildings;
 using Bundles;
 using Item;
 using Requests;

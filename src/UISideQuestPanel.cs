@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Buildings;
 using QuestSystem;
 using UnityEngine;
 

@@ -55,7 +55,7 @@ public partial class UpdateUserRoomElement : GenericTransactionElement<RoomUpdat
         SFSObject room = new SFSObject();
 
         room.PutUtfString("ROOM_KEY", this.Obj.RoomKey);
-        SFSExtensions.PutUtfStringOrArray(room, "DETAILS", this.Obj.UserDetailsXml);
+        SFSObjectExtensions.PutUtfStringOrArray(room, "DETAILS", this.Obj.UserDetailsXml);
 
         data.PutSFSObject("ROOM_CHANGE", room);
 

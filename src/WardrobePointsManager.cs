@@ -2,7 +2,7 @@ using System.Collections;
 using Item;
 using Requests;
 using UnityEngine;
-using VisualAvatar;
+using static VisualAvatar;
 
 /// <summary>
 /// Keeps one dye gauge each for hat, mask and costume. Spraying adds points, DrainPoints takes them

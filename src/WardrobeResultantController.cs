@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using VisualAvatar;
+using static VisualAvatar;
 
 /// <summary>
 /// A one-off "NICE!" popup tinted with the applied colours. One is spawned for each completed dye.

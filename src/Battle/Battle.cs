@@ -91,9 +91,10 @@ namespace Battle
     public enum StatusEffectType
     {
         /// <summary>
-        /// The numbers are not contiguous: 0, 3 and 10 are unused, and the negative members sit
-        /// below 0. Every member has an explicit value, so only renumbering changes stored values.
+        /// The numbers are not contiguous: 3 and 10 are unused, 0 is None, and the negative members
+        /// sit below 0. Every member has an explicit value, so only renumbering changes stored values.
         /// </summary>
+        None = 0,
         HasRage = -3,
         Armour = -2,
         Dodge = -1,

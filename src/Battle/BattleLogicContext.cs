@@ -428,7 +428,7 @@ namespace Battle
 		/// </summary>
 		private IEnumerator BattlePingCoroutine()
 		{
-			while (this.RoundState.WinState == RoundState.RoundWinState.None)
+			while (this.RoundState.WinState == RoundState.WinStateType.Pending)
 			{
 				SmartFox.Send(new ExtensionRequest("BATTLE_PING", new SFSObject(), BattleRoom));
 

@@ -1,12 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Battle.Animation;
-using Battle.Common;
-using Core.Character;
-using RSG;
 using UnityEngine;
-using Game;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Item;

@@ -1,5 +1,5 @@
 using System;
-using Battle.SpinnerData;
+using static Battle.SpinnerData;
 using Sfs2X.Entities.Data;
 
 namespace Battle
@@ -34,7 +34,7 @@ namespace Battle
             }
         }
 
-        public override SpinnerData.SpinnerData OnPreProcessSpinner(SpinnerData.SpinnerData data)
+        public override SpinnerData OnPreProcessSpinner(SpinnerData data)
         {
             data = base.OnPreProcessSpinner(data);
 

@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Linq;
-using Battle.SpinnerData;
+using static Battle.SpinnerData;
 using Item;
 using UnityEngine;
 using Object = UnityEngine.Object;

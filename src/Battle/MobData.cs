@@ -1,5 +1,3 @@
-using Logic;
-using Util;
 using InteractionSystem.Manager;
 
 namespace Battle

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
-using Logic;
 
 namespace Battle
 {
-    using Util;
 
-    using DailyCalendar;
 
     /// <summary>
     /// 

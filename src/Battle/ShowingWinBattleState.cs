@@ -66,7 +66,7 @@ namespace Battle
                         defeatedEnemies[npcKey] = 1;
                 }
             }
-            );
+            , false, false);
 
 
             foreach (var item in defeatedEnemies)

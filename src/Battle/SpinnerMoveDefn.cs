@@ -1,14 +1,11 @@
 using System;
-using Logic;
 
 namespace Battle
 {
     using System.Collections.Generic;
     using UnityEngine;
-    using Util;
 
 
-    using DailyCalendar;
 
     /// <summary>
     /// 

@@ -1,10 +1,7 @@
 using System;
-using Logic;
-using Util;
 
 namespace Battle
 {
-    using DailyCalendar;
 
 
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Bundles;
 using UnityEngine;
-using Util.Parsing;
 
 namespace Battle
 {

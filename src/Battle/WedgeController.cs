@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using Battle.SpinnerData;
+using static Battle.SpinnerData;
 
 namespace Battle
 {

@@ -369,7 +369,7 @@ namespace Bundles
 			}
 		}
 
-		public bool StartDownload(BundleKey bundleKey, RequestType type, bool retainBundleInMemory = false, bool cacheOnly = false)
+		public bool StartDownload(BundleKey bundleKey, RequestType type = RequestType.Default, bool retainBundleInMemory = false, bool cacheOnly = false)
 		{
 			return GetLoaderAndDownloadIfNotAlready(bundleKey, type, retainBundleInMemory, cacheOnly) != null;
 		}

@@ -1,4 +1,3 @@
-using Glu;
 using UnityEngine;
 
 namespace EvleNex

@@ -1,5 +1,4 @@
 using Sfs2X;
-using Glu;
 
 using System;
 using System.Collections;

@@ -183,7 +183,7 @@ namespace Item
 			key = itemNode.GetString("key");
 			name = itemNode.GetTextNode("name");
 			// A missing or empty "cat" defaults to CUR.
-			category = string.IsNullOrEmpty( itemNode.GetString("cat")) ? ItemCategory.CUR : (ItemCategory)StringUtil.ParseEnum<ItemCategory>(itemNode.GetString("cat"));
+			category = string.IsNullOrEmpty( itemNode.GetString("cat")) ? ItemCategory.Currency : (ItemCategory)StringUtil.ParseEnum<ItemCategory>(itemNode.GetString("cat"));
 			subCategory = itemNode.GetString("subcat");
 			maxAmount = itemNode.GetInteger("max", 1);
 			memberOnly = itemNode.GetBoolean("memberOnly", false);

@@ -3,9 +3,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ModalPanel;
-using Player;
-using Quests;
 using Requests;
 using Sfs2X;
 using Sfs2X.Core;
@@ -13,7 +10,6 @@ using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
 using Tracking;
 using Transition;
-using UiSystem;
 using UnityEngine;
 using Xml;
 using QuestEvent = QuestSystem.QuestEvent;
@@ -673,7 +669,7 @@ namespace Item {
 				return;
 			}
 
-			UserTransactionStack stack = Singleton<RequestManager>.Instance.UserTransactionStack;
+			Requests.UpdateUserTransactionStack stack = Singleton<RequestManager>.Instance.UserTransactionStack;
 			stack.Add(SmartFox, element);
 		}
 
@@ -819,7 +815,7 @@ namespace Item {
 				return;
 			}
 
-			UserTransactionStack stack = Singleton<RequestManager>.Instance.UserTransactionStack;
+			Requests.UpdateUserTransactionStack stack = Singleton<RequestManager>.Instance.UserTransactionStack;
 			stack.Add(SmartFox, element);
 		}
 

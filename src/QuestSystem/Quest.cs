@@ -493,7 +493,7 @@ namespace QuestSystem
 				// quest is handed in, its saved condition state is not loaded back.
 				if (!IsHandedIn)
 				{
-					foreach (XMLNode conditionNode in details.GetNodesOfType(QuestCondition.TypeName))
+					foreach (XMLNode conditionNode in details.GetNodesOfType(QuestCondition.NodeName))
 					{
 						string key = conditionNode.GetString( KeyAttrName );
 						QuestCondition qc = conditions.FirstOrDefault(c => c.key == key);
@@ -659,7 +659,7 @@ namespace QuestSystem
 					level = prerequisite.CharLevelId;
 				}
 				
-				foreach (XMLNode session in questNode.GetNodesOfType(QuestCondition.TypeName))
+				foreach (XMLNode session in questNode.GetNodesOfType(QuestCondition.NodeName))
 				{
 					QuestCondition c = QuestCondition.CreateFromXML(session);
 					if (c != null)

@@ -10,7 +10,7 @@ namespace QuestSystem
 		/// </summary>
 		/// <param name="type">Тип события.</param>
 		/// <param name="key">Ключ события.</param>
-		public QuestEvent(string type, string key)
+		public QuestEvent(string type, string key = null)
 		{
 			this.type = type;
 			this.key = key;

@@ -426,7 +426,7 @@ namespace QuestSystem {
 			if (Utils.IsEditor && UseInEpisodeOverride)
 				return episode == InEpisodeOverride;
 
-			if (episode == EpisodeCode.NONE)
+			if (episode == EpisodeCode.None)
 				return true;
 
 			if (!PermissionManager.Instance.HasEpisode(episode))
@@ -435,7 +435,7 @@ namespace QuestSystem {
 			var curEpisode = CurrentEpisode;
 
 			// With no current episode, any episode the player owns counts as being in.
-			if (curEpisode.Code == EpisodeCode.NONE)
+			if (curEpisode.Code == EpisodeCode.None)
 				return true;
 
 			return (curEpisode.Code == episode);
@@ -1248,7 +1248,7 @@ namespace QuestSystem {
 
 			// Empty prost event types are the only ones allowed to NOT set this, and should be expanded if possible so they set this in order to send off user data for
 			// a restore point
-			if (qe.Type != "GraphComplete" && q.ToShowStatus == Quest.UpdateStatus.Seen)
+			if (qe.Type != "GraphComplete" && q.ToShowStatus == Quest.UpdateStatus.None)
 				q.ToShowStatus = Quest.UpdateStatus.Updated;
 
 			// maintain the old functional behaviour for now. (to review what should be assigned / not assigned to to server)

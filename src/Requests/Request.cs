@@ -161,7 +161,7 @@ namespace Requests
                 // non-null whenever progress is read here.
                 return 
                      this.IsDownloading
-                    && this.CancelMode != RequestCancelMode.CannotCancel
+                    && this.CancelMode != RequestCancelMode.NeverCancel
                     && this.WWW.progress < Request.ProgressCancelThreshold;
             }
         }
@@ -210,9 +210,9 @@ namespace Requests
         public void UpdateType(RequestType type)
         {
             this.Type = type;
-            // Cached requests take Cached priority whatever the type; calling UpdateType later
+            // Cached requests take Highest priority whatever the type; calling UpdateType later
             // recomputes priority, cancel mode and thread priority together.
-            this.Priority = this.isCached ? RequestPriority.Cached : type.ToPriorityLevel();
+            this.Priority = this.isCached ? RequestPriority.Highest : type.ToPriorityLevel();
             this.CancelMode = type.ToCancelMode();
             this.BundleDecompressionThreadPriority = type.ToBundleDecompressionThreadPriority();
         }

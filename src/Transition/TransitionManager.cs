@@ -641,8 +641,8 @@ namespace Transition
             // Network reachable means the server side failed; unreachable means the player's own
             // connection failed.
             AetherlightMessage message = (hasNetwork == true)
-                ? AetherlightMessage.GenericNetworkError
-                : AetherlightMessage.PlayerNetworkError;
+                ? AetherlightMessage.SmartFoxConnectionLost
+                : AetherlightMessage.NoNetwork;
             Debug.LogError("[Transition] Showing message=" + message.ToMessage());
             var panel = InstantiatePanel(confirmationPanelPrefab, true);
             panel.Populate(

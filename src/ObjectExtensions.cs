@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Extension methods on engine objects and lists.
+/// </summary>
+public static class ObjectExtensions
+{
+	public static void SetXPos(this Transform t, float x)
+	{
+		Vector3 p = t.position;
+		p.x = x;
+		t.position = p;
+	}
+
+	public static void SetYPos(this Transform t, float y)
+	{
+		Vector3 p = t.position;
+		p.y = y;
+		t.position = p;
+	}
+
+	public static void SetZPos(this Transform t, float z)
+	{
+		Vector3 p = t.position;
+		p.z = z;
+		t.position = p;
+	}
+
+	public static void SetXPosLocal(this Transform t, float x)
+	{
+		Vector3 p = t.localPosition;
+		p.x = x;
+		t.localPosition = p;
+	}
+
+	public static void SetYPosLocal(this Transform t, float y)
+	{
+		Vector3 p = t.localPosition;
+		p.y = y;
+		t.localPosition = p;
+	}
+
+	/// <summary>
+	/// Parents child under parent; with resetLocal its local position, rotation and scale are
+	/// reset, as for a freshly added child, and it takes the parent's layer.
+	/// </summary>
+	public static void AddChild(this Transform parent, Transform child, bool resetLocal)
+	{
+		child.parent = parent;
+		if (resetLocal)
+		{
+			child.localPosition = Vector3.zero;
+			child.localRotation = Quaternion.identity;
+			child.localScale = Vector3.one;
+			child.gameObject.layer = parent.gameObject.layer;
+		}
+	}
+
+	/// <summary>
+	/// Plays the animation's clip backwards from its end.
+	/// </summary>
+	public static void Reverse(this Animation animation)
+	{
+		if (animation == null || animation.clip == null)
+		{
+			return;
+		}
+		AnimationState state = animation[animation.clip.name];
+		state.speed = -1f;
+		state.time = state.length;
+		animation.Play(animation.clip.name);
+	}
+
+	public static void SetLayerRecursively(this GameObject go, int layer)
+	{
+		go.layer = layer;
+		foreach (Transform child in go.transform)
+		{
+			child.gameObject.SetLayerRecursively(layer);
+		}
+	}
+
+	/// <summary>
+	/// Fisher-Yates shuffle in place.
+	/// </summary>
+	public static void Shuffle<T>(this List<T> list)
+	{
+		for (int i = list.Count - 1; i > 0; i--)
+		{
+			int j = Random.Range(0, i + 1);
+			T tmp = list[i];
+			list[i] = list[j];
+			list[j] = tmp;
+		}
+	}
+}
