@@ -1,0 +1,62 @@
+using System.IO;
+using GameServerStandIn;
+using Sfs2X;
+using Sfs2X.Requests;
+using UnityEngine;
+using Xunit;
+
+public class RedeemCodeTests
+{
+    internal static string Root
+    {
+        get
+        {
+            string dir = System.AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Game.sln")))
+            {
+                dir = Path.GetDirectoryName(dir);
+            }
+            return dir;
+        }
+    }
+
+    /// <summary>The server stand-in from its own data files, on ports of the test's own.</summary>
+    internal static ServerHost StartServer(int apiPort, int port)
+    {
+        string dir = Directory.CreateTempSubdirectory().FullName;
+        File.Copy(Path.Combine(Root, "stubs/GameServer/accounts.json"), Path.Combine(dir, "accounts.json"));
+        File.WriteAllText(Path.Combine(dir, "settings.json"),
+            "{ \"apiPort\": " + apiPort + ", \"servers\": [ { \"name\": \"Test\", \"host\": \"127.0.0.1\", \"port\": " + port + " } ] }");
+        return ServerHost.Start(Path.Combine(dir, "settings.json"));
+    }
+
+    [Fact]
+    public void EveryCodeIsRefused()
+    {
+        EngineHost.Init(Root, Directory.CreateTempSubdirectory().FullName);
+        ServerHost server = StartServer(18191, 19991);
+        try
+        {
+            var sf = new SmartFox();
+            sf.Connect("127.0.0.1", 19991);
+            sf.Send(new LoginRequest("tester", "secret1", "Aetherlight"));
+            sf.ProcessEvents();
+
+            var redeemer = new CodeRedeemer { redeemLabel = new GameObject("Code").AddComponent<UILabel>() };
+            string message = "none";
+            redeemer.redeemLabel.text = "";
+            redeemer.Redeem(sf, m => message = m);
+            Assert.Equal("Please enter a code.", message);
+
+            redeemer.redeemLabel.text = " FREE-YEAR ";
+            redeemer.Redeem(sf, m => message = m);
+            sf.ProcessEvents();
+            Assert.False(redeemer.Success);
+            Assert.Equal("This code can't be redeemed", message);
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+}
