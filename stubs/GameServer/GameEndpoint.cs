@@ -126,6 +126,9 @@ namespace GameServerStandIn
                     case PublicMessageRequest r:
                         PublicMessage(user, RoomOf(user.Zone, r.Room?.Id), r.Message, r.Parameters);
                         break;
+                    case ObjectMessageRequest r:
+                        ObjectMessage(user, RoomOf(user.Zone, r.Room?.Id), r.Message, r.Recipients?.Select(x => x.Id).ToList());
+                        break;
                 }
             }
         }
@@ -464,6 +467,21 @@ namespace GameServerStandIn
             foreach (ServerUser u in room.Users)
             {
                 u.Connection.Send(SFSEvent.PUBLIC_MESSAGE, msg);
+            }
+        }
+
+        private void ObjectMessage(ServerUser user, ServerRoom room, ISFSObject message, List<int> recipients)
+        {
+            if (room == null || !room.Users.Contains(user))
+            {
+                return;
+            }
+            var msg = new SFSObject();
+            msg.PutInt("senderId", user.Id);
+            msg.PutSFSObject("message", message ?? new SFSObject());
+            foreach (ServerUser u in room.Users.Where(x => x != user && (recipients == null || recipients.Contains(x.Id))))
+            {
+                u.Connection.Send(SFSEvent.OBJECT_MESSAGE, msg);
             }
         }
 

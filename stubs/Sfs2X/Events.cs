@@ -42,6 +42,7 @@ namespace Sfs2X.Core
         public static readonly string USER_ENTER_ROOM = "userEnterRoom";                 // "user", "room"
         public static readonly string USER_EXIT_ROOM = "userExitRoom";                   // "user", "room"
         public static readonly string PUBLIC_MESSAGE = "publicMessage";                  // "room", "sender" (SFSUser), "message", "data"
+        public static readonly string OBJECT_MESSAGE = "objectMessage";                  // "message" (SFSObject), "sender" (SFSUser)
         public static readonly string ADMIN_MESSAGE = "adminMessage";                    // "sender", "message", "data"
         public static readonly string MODERATOR_MESSAGE = "moderatorMessage";            // "sender", "message", "data"
     }

@@ -110,6 +110,16 @@ namespace Sfs2X.Requests
         public Room Room { get; }
     }
 
+    /// <summary>An SFSObject for the other users of the room (or only the recipients given).</summary>
+    public class ObjectMessageRequest : BaseRequest
+    {
+        public ObjectMessageRequest(ISFSObject obj) : this(obj, null, null) { }
+        public ObjectMessageRequest(ISFSObject obj, Room targetRoom, ICollection<User> recipients) { (Message, Room, Recipients) = (obj, targetRoom, recipients?.ToList()); }
+        public ISFSObject Message { get; }
+        public Room Room { get; }
+        public List<User> Recipients { get; }
+    }
+
     public class RoomExtension
     {
         public RoomExtension(string id, string className) { (Id, ClassName) = (id, className); }

@@ -191,6 +191,9 @@ namespace Sfs2X
                 case PublicMessageRequest r when r.Room == null:
                     request = new PublicMessageRequest(r.Message, r.Parameters, last);
                     break;
+                case ObjectMessageRequest r when r.Room == null:
+                    request = new ObjectMessageRequest(r.Message, last, r.Recipients);
+                    break;
             }
             conn.Server.Receive(conn, request);
         }
@@ -374,6 +377,10 @@ namespace Sfs2X
                     }
                     args[roomVars ? "room" : "user"] = roomVars ? room : target;
                     args["changedVars"] = changed;
+                    break;
+                case "objectMessage":
+                    args["sender"] = users.TryGetValue(data.GetInt("senderId"), out var from) ? from : null;
+                    args["message"] = (SFSObject)data.GetSFSObject("message");
                     break;
                 case "publicMessage":
                 case "adminMessage":
