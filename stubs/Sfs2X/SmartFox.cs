@@ -20,19 +20,12 @@ namespace Sfs2X
         private readonly List<SFSRoom> rooms = new List<SFSRoom>();
         private LocalConnection connection;
 
-        public SmartFox()
-        {
-            ThreadSafeMode = true;
-        }
-
-        public SmartFox(bool debug) : this()
-        {
-            Debug = debug;
-        }
+        public SmartFox() { }
+        public SmartFox(bool debug) { Debug = debug; }
 
         public bool Debug { get; set; }
         /// <summary>True (the default): events wait in a queue for ProcessEvents. False: they are dispatched as they arrive.</summary>
-        public bool ThreadSafeMode { get; set; }
+        public bool ThreadSafeMode { get; set; } = true;
         public bool IsConnected { get { lock (sync) { return connection != null && connection.IsOpen; } } }
         public bool IsJoining { get; private set; }
         public string CurrentZone { get; private set; }
@@ -44,6 +37,18 @@ namespace Sfs2X
         public Room GetRoomByName(string name) => rooms.FirstOrDefault(r => r.Name == name);
         public Room GetRoomById(int id) => rooms.FirstOrDefault(r => r.Id == id);
 
+        private LocalConnection Current { get { lock (sync) { return connection; } } }
+
+        private bool Replace(LocalConnection expected, LocalConnection next)
+        {
+            lock (sync)
+            {
+                bool match = connection == expected;
+                connection = match ? next : connection;
+                return match;
+            }
+        }
+
         /// <summary>Reaches the server registered at host:port; CONNECTION tells whether it answered.</summary>
         public void Connect(string host, int port)
         {
@@ -51,29 +56,25 @@ namespace Sfs2X
             {
                 return;
             }
-
             ILocalServer server = LocalEndpoints.Find(host, port);
             LocalConnection conn = null;
             if (server != null)
             {
-                conn = new LocalConnection(server, (type, data) => Deliver(conn, type, data), reason => Lost(conn, reason));
+                // Messages of an older connection are dropped; a loss reported by the server ends this one.
+                conn = new LocalConnection(server, (type, data) => { if (Current == conn) Enqueue(type, data); }, reason => { if (Replace(conn, null)) EnqueueLost(reason); });
                 lock (sync)
                 {
                     connection = conn;
                 }
                 if (!server.Accept(conn))
                 {
-                    lock (sync)
-                    {
-                        connection = null;
-                    }
+                    Replace(conn, null);
                     conn = null;
                 }
             }
-
-            var data0 = new SFSObject();
-            data0.PutBool("success", conn != null);
-            Enqueue(SFSEvent.CONNECTION, data0);
+            var result = new SFSObject();
+            result.PutBool("success", conn != null);
+            Enqueue(SFSEvent.CONNECTION, result);
         }
 
         public void Disconnect() => Close("manual");
@@ -83,43 +84,12 @@ namespace Sfs2X
 
         private void Close(string reason)
         {
-            LocalConnection conn;
-            lock (sync)
+            LocalConnection conn = Current;
+            if (conn != null && Replace(conn, null))
             {
-                conn = connection;
-                connection = null;
+                conn.CloseFromClient();
+                EnqueueLost(reason);
             }
-            if (conn == null || !conn.IsOpen)
-            {
-                return;
-            }
-            conn.CloseFromClient();
-            EnqueueLost(reason);
-        }
-
-        private void Deliver(LocalConnection conn, string type, ISFSObject data)
-        {
-            lock (sync)
-            {
-                if (conn != connection)
-                {
-                    return;
-                }
-            }
-            Enqueue(type, data);
-        }
-
-        private void Lost(LocalConnection conn, string reason)
-        {
-            lock (sync)
-            {
-                if (conn != connection)
-                {
-                    return;
-                }
-                connection = null;
-            }
-            EnqueueLost(reason);
         }
 
         private void EnqueueLost(string reason)
@@ -159,11 +129,7 @@ namespace Sfs2X
 
         public void Send(IRequest request)
         {
-            LocalConnection conn;
-            lock (sync)
-            {
-                conn = connection;
-            }
+            LocalConnection conn = Current;
             if (conn == null || !conn.IsOpen)
             {
                 return;
