@@ -120,6 +120,8 @@ namespace Sfs2X.Entities
         bool IsItMe { get; }
 
         UserVariable GetVariable(string varName);
+        List<UserVariable> GetVariables();
+        bool ContainsVariable(string name);
     }
 
     public class SFSUser : User
