@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Bundles;
 using Item;
-using Logger;
 using UnityEngine;
 using System.Linq;
 
