@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// Scene searches, transform/curve XML and placing NGUI widgets over world points.
 /// </summary>
-public static class GameObjectUtil
+public static partial class GameObjectUtil
 {
 	/// <summary>
 	/// &lt;trans&gt; with &lt;pos&gt;, &lt;rot&gt; (euler angles) and &lt;scale&gt; children as x/y/z
@@ -57,28 +57,6 @@ public static class GameObjectUtil
 		node.SetAttribute("x", Format(v.x));
 		node.SetAttribute("y", Format(v.y));
 		node.SetAttribute("z", Format(v.z));
-		return node;
-	}
-
-	/// <summary>
-	/// One &lt;kf t v i o&gt; child per key, as XMLNode.TryGetAnimationCurve reads them.
-	/// </summary>
-	public static XMLNode AnimationCurveToXml(AnimationCurve curve, string name)
-	{
-		XMLNode node = new XMLNode(name);
-		if (curve == null)
-		{
-			return node;
-		}
-		foreach (Keyframe key in curve.keys)
-		{
-			XMLNode kf = new XMLNode("kf");
-			kf.SetAttribute("t", Format(key.time));
-			kf.SetAttribute("v", Format(key.value));
-			kf.SetAttribute("i", Format(key.inTangent));
-			kf.SetAttribute("o", Format(key.outTangent));
-			node.AddNode(kf);
-		}
 		return node;
 	}
 
@@ -146,7 +124,7 @@ public static class GameObjectUtil
 		t.localPosition = NGUIVector3FromWorldPoint(t, worldPoint, Vector3.zero, false);
 	}
 
-	private static string Format(float f)
+	internal static string Format(float f)
 	{
 		return f.ToString(CultureInfo.InvariantCulture);
 	}

@@ -7,7 +7,8 @@ using UnityEngine;
 /// <summary>
 /// The game's tracking facade: code reports info lines, events and analytics counters here, and
 /// subscribers (the tracking manager) decide what to record and upload. Info lines also go to the
-/// console. SubscribeLog passes on every message the engine logs.
+/// console. SubscribeLog handlers get the engine's log messages once the engine reports them
+/// (Unity's log callback, which the engine stand-in does not offer yet).
 /// </summary>
 public static class Log
 {
@@ -15,15 +16,8 @@ public static class Log
 	private static event Action<string> onTrackInfo;
 	private static event Action<string, Plist, string> onTrackEvent;
 	private static event Action<string, float?, string> onTrackGA;
-	private static bool engineLogHooked;
-
 	public static void SubscribeLog(Action<string, string, LogType> handler)
 	{
-		if (!engineLogHooked)
-		{
-			Application.RegisterLogCallback(HandleEngineLog);
-			engineLogHooked = true;
-		}
 		onLog += handler;
 	}
 
@@ -83,14 +77,6 @@ public static class Log
 		if (onTrackGA != null)
 		{
 			onTrackGA(name, value, log);
-		}
-	}
-
-	private static void HandleEngineLog(string message, string stackTrace, LogType type)
-	{
-		if (onLog != null)
-		{
-			onLog(message, stackTrace, type);
 		}
 	}
 }

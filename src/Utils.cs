@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Runtime.InteropServices;
 using UnityEngine;
 
 /// <summary>
@@ -12,21 +11,9 @@ public static class Utils
 {
 	private const string ServerTimeFormat = "yyyy-MM-dd HH:mm:ss";
 
-	/// <summary>
-	/// The platform the game runs on. A desktop that is neither Windows nor OS X counts as the
-	/// Windows player, the desktop build the bundles exist for.
-	/// </summary>
 	public static RuntimePlatform Platform
 	{
-		get
-		{
-			bool osx = RuntimeInformation.IsOSPlatform(OSPlatform.OSX);
-			if (Application.isEditor)
-			{
-				return osx ? RuntimePlatform.OSXEditor : RuntimePlatform.WindowsEditor;
-			}
-			return osx ? RuntimePlatform.OSXPlayer : RuntimePlatform.WindowsPlayer;
-		}
+		get { return Application.platform; }
 	}
 
 	public static bool IsEditor
