@@ -14,6 +14,7 @@ using Sfs2X.Core;
 using Sfs2X.Requests;
 using Sfs2X.Entities.Variables;
 using Bundles;
+using DataObjectStore;
 using ItemManager = Item.ItemManager;
 using Transition;
 using EvleNex;
