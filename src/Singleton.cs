@@ -15,11 +15,7 @@ public abstract class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 	{
 		get
 		{
-			if (current == null)
-			{
-				current = (T)FindObjectOfType(typeof(T));
-			}
-			return current;
+			return (current != null) ? current : (T)FindObjectOfType(typeof(T));
 		}
 	}
 
@@ -35,12 +31,15 @@ public abstract class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 	{
 		get
 		{
-			if (instance == null)
+			if (current == null)
 			{
-				GameObject host = new GameObject(typeof(T).Name);
-				current = host.AddComponent<T>();
+				current = instance;
+				if (current == null)
+				{
+					current = new GameObject(typeof(T).Name).AddComponent<T>();
+				}
+				DontDestroyOnLoad(current.gameObject);
 			}
-			DontDestroyOnLoad(current.gameObject);
 			return current;
 		}
 	}
