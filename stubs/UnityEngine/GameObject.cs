@@ -74,6 +74,11 @@ namespace UnityEngine
 
         internal Component AddComponent(Type type)
         {
+            if (type.IsAbstract || !typeof(Component).IsAssignableFrom(type))
+            {
+                Debug.LogError("AddComponent: cannot add " + type.Name + " to " + name);
+                return null;
+            }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var req in new[] { rc.type1, rc.type2 })
                     if (req != null && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
@@ -85,7 +90,13 @@ namespace UnityEngine
 
         internal Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
 
-        public T GetComponent<T>() => components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
+        public T GetComponent<T>()
+        {
+            foreach (var c in components)
+                if (!c.destroyed && c is T t) return t;
+            return default;
+        }
+
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => trans.Descendants(false).SelectMany(t => t.gameObject.GetComponents<T>()).ToArray();
