@@ -205,12 +205,12 @@ public class AvatarConfig
 
 	#region Bundles
 	/// <summary>
-	/// Starts the download of the media bundle of every item worn. Items whose definition is not
-	/// known have nothing to download.
+	/// Starts the download of the media bundle of every item worn whose definition is known.
 	/// </summary>
 	public void DownloadConfigBundles()
 	{
-		foreach (BundleKey key in GetConfigBundleKeys())
+		bool definitionsMissing;
+		foreach (BundleKey key in GetConfigBundleKeys(out definitionsMissing))
 		{
 			BundleManager.Instance.StartDownload(key, RequestType.PCAvatarBundle);
 		}
@@ -218,39 +218,61 @@ public class AvatarConfig
 
 	/// <summary>
 	/// True once every bundle of the config is downloaded. progress is the mean download progress
-	/// (1 with nothing to download); errorDownloading is set when any of them failed.
+	/// (1 with nothing to download). errorDownloading is set when a download failed, or when an item
+	/// is not among the loaded item definitions. While the definitions are still loading the config
+	/// is not ready, and downloads of items that became known since are started here.
 	/// </summary>
 	public bool IsConfigBundlesReady(out float progress, out bool errorDownloading)
 	{
-		List<BundleKey> keys = GetConfigBundleKeys();
+		bool definitionsMissing;
+		List<BundleKey> keys = GetConfigBundleKeys(out definitionsMissing);
 		bool ready = true;
 		progress = 0f;
 		errorDownloading = false;
 
+		if (definitionsMissing)
+		{
+			if (ItemManager.Instance.IsReady)
+			{
+				errorDownloading = true;
+			}
+			ready = false;
+		}
+
 		foreach (BundleKey key in keys)
 		{
+			if (!BundleManager.Instance.IsAssetDownloadedAndStartIfNeeded(key, RequestType.PCAvatarBundle))
+			{
+				ready = false;
+			}
 			if (BundleManager.Instance.HasAssetDownloadFailed(key))
 			{
 				errorDownloading = true;
 			}
-			if (!BundleManager.Instance.IsAssetDownloaded(key))
-			{
-				ready = false;
-			}
 			progress += BundleManager.Instance.GetDownloadProgress(key);
 		}
 
-		progress = keys.Count == 0 ? 1f : progress / keys.Count;
+		progress = keys.Count == 0 ? (ready ? 1f : 0f) : progress / keys.Count;
 		return ready && !errorDownloading;
 	}
 
-	private List<BundleKey> GetConfigBundleKeys()
+	/// <summary>
+	/// The media bundle keys of the items worn, each once. Items whose definition is not known
+	/// have no key; definitionsMissing tells whether there were any.
+	/// </summary>
+	private List<BundleKey> GetConfigBundleKeys(out bool definitionsMissing)
 	{
 		List<BundleKey> keys = new List<BundleKey>();
+		definitionsMissing = false;
 		foreach (UserItem item in itemSlots.Values)
 		{
-			if (item == null || item.defn == null)
+			if (item == null)
 			{
+				continue;
+			}
+			if (item.defn == null)
+			{
+				definitionsMissing = true;
 				continue;
 			}
 			BundleKey key = ItemDefn.CreateMediaBundleKey(item.defn.key, item.defn.IsGendered, gender);
