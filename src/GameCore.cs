@@ -201,7 +201,6 @@ public class GameCore : Singleton<GameCore>
     #region Monobehaviours
     void Awake()
     {
-        DontDestroyOnLoad(gameObject);
         screenWidth = Screen.width;
         screenHeight = Screen.height;
     }
