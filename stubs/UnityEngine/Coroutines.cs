@@ -5,9 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class YieldInstruction
-    {
-    }
+    public class YieldInstruction { }
 
     public sealed class Coroutine : YieldInstruction
     {
@@ -31,9 +29,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     public class AsyncOperation : YieldInstruction
     {
@@ -51,7 +47,7 @@ namespace UnityEngine
             if (routine == null) return null;
             if (!owner || !owner.gameObject.live)
             {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + (owner ? owner.name : "null") + "' is inactive!");
+                Debug.LogError("Coroutine couldn't be started because the game object '" + (owner ? owner.name : "null") + "' is inactive!");
                 return new Coroutine { done = true };
             }
             var c = new Coroutine { owner = owner, routine = routine, methodName = methodName };

@@ -7,17 +7,36 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        Material shared, instance;
+        Material shared;
+        [NonSerialized] bool ownsMaterial;
         MaterialPropertyBlock block = new MaterialPropertyBlock();
 
-        // .material gives this renderer's own copy of the shared material, made on first use.
+        // .material gives this renderer's own copy of the shared material, made on first use (then shared too).
         public Material material
         {
-            get => instance ??= new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
-            set => shared = instance = value;
+            get
+            {
+                if (!ownsMaterial) shared = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
+                ownsMaterial = true;
+                return shared;
+            }
+            set
+            {
+                shared = value;
+                ownsMaterial = true;
+            }
         }
 
-        public Material sharedMaterial { get => shared ??= new Material { name = "Default-Material" }; set { shared = value; instance = null; } }
+        public Material sharedMaterial
+        {
+            get => shared ??= new Material { name = "Default-Material" };
+            set
+            {
+                shared = value;
+                ownsMaterial = false;
+            }
+        }
+
         public Material[] materials { get => new[] { material }; set => material = value?.FirstOrDefault(); }
         public Material[] sharedMaterials { get => new[] { sharedMaterial }; set => sharedMaterial = value?.FirstOrDefault(); }
         public bool enabled { get; set; } = true;
@@ -28,9 +47,7 @@ namespace UnityEngine
         public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.colors = new Dictionary<string, Color>(block.colors);
     }
 
-    public class MeshRenderer : Renderer
-    {
-    }
+    public class MeshRenderer : Renderer { }
 
     public class SkinnedMeshRenderer : Renderer
     {
@@ -83,9 +100,7 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
 
-        internal Material()
-        {
-        }
+        internal Material() { }
 
         public Material(Material source)
         {
@@ -172,9 +187,7 @@ namespace UnityEngine
             pixels = new Color[Math.Max(0, width * height)];
         }
 
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear) : this(width, height)
-        {
-        }
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear) : this(width, height) { }
 
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public Color[] GetPixels(int miplevel) => GetPixels();
@@ -194,18 +207,12 @@ namespace UnityEngine
             // Nothing to upload: there is no graphics device.
         }
 
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
-        {
-        }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
 
-    public sealed class Sprite : Object
-    {
-    }
+    public sealed class Sprite : Object { }
 
-    public sealed class Font : Object
-    {
-    }
+    public sealed class Font : Object { }
 
     public enum TextAnchor
     {
@@ -270,9 +277,7 @@ namespace UnityEngine
         public float intensity { get; set; } = 1f;
     }
 
-    public enum FogMode
-    {
-    }
+    public enum FogMode { }
 
     public sealed class RenderSettings : Object
     {
@@ -331,13 +336,9 @@ namespace UnityEngine
         public float angularVelocity { get; set; }
         public bool isKinematic { get; set; }
 
-        public void AddTorque(float torque)
-        {
-        }
+        public void AddTorque(float torque) { }
 
-        public void AddRelativeForce(Vector2 relativeForce)
-        {
-        }
+        public void AddRelativeForce(Vector2 relativeForce) { }
     }
 
     public class Collider2D : Behaviour
@@ -351,9 +352,7 @@ namespace UnityEngine
         public Vector2 center { get; set; }
     }
 
-    public sealed class PhysicsMaterial2D : Object
-    {
-    }
+    public sealed class PhysicsMaterial2D : Object { }
 
     public class ParticleSystem : Component
     {
@@ -403,16 +402,12 @@ namespace UnityEngine
             started = Time.timeD;
         }
 
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-        }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
 
         public void Stop() => playing = false;
         public void Pause() => playing = false;
 
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
-        {
-        }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
     }
 
     public sealed class AudioLowPassFilter : Behaviour
@@ -441,13 +436,9 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = Color.white;
 
-        public static void DrawLine(Vector3 from, Vector3 to)
-        {
-        }
+        public static void DrawLine(Vector3 from, Vector3 to) { }
 
-        public static void DrawSphere(Vector3 center, float radius)
-        {
-        }
+        public static void DrawSphere(Vector3 center, float radius) { }
     }
 
     public class GUIContent
@@ -470,9 +461,7 @@ namespace UnityEngine
     {
         internal string styleName = "";
 
-        public GUIStyle()
-        {
-        }
+        public GUIStyle() { }
 
         public GUIStyleState normal { get; set; } = new GUIStyleState();
         public Font font { get; set; }
@@ -486,39 +475,27 @@ namespace UnityEngine
     // Immediate-mode GUI draws nothing and no button is ever pressed (there is no input device).
     public class GUI
     {
-        public static void Label(Rect position, string text)
-        {
-        }
+        public static void Label(Rect position, string text) { }
 
         public static bool Button(Rect position, string text) => false;
         public static bool Button(Rect position, string text, GUIStyle style) => false;
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
 
-        public static void EndScrollView()
-        {
-        }
+        public static void EndScrollView() { }
     }
 
-    public sealed class GUILayoutOption
-    {
-    }
+    public sealed class GUILayoutOption { }
 
     public class GUILayout
     {
-        public static void Label(string text, params GUILayoutOption[] options)
-        {
-        }
+        public static void Label(string text, params GUILayoutOption[] options) { }
 
         public static bool Button(string text, params GUILayoutOption[] options) => false;
         public static string TextArea(string text, params GUILayoutOption[] options) => text;
 
-        public static void BeginArea(Rect screenRect)
-        {
-        }
+        public static void BeginArea(Rect screenRect) { }
 
-        public static void EndArea()
-        {
-        }
+        public static void EndArea() { }
 
         public static GUILayoutOption Height(float height) => new GUILayoutOption();
         public static GUILayoutOption MaxWidth(float maxWidth) => new GUILayoutOption();
