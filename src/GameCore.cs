@@ -434,7 +434,7 @@ public class GameCore : Singleton<GameCore>
     /// </summary>
     public void Quit(bool immediately = false)
     {
-        Log.TrackInfo("GameCore", "Quitting");
+        Debug.Log("[GameCore] Quitting");
         if (!immediately && SmartFox != null && SmartFox.IsConnected && SmartFox.MySelf != null)
         {
             SmartFox.Send(new LogoutRequest());
@@ -639,15 +639,11 @@ public class GameCore : Singleton<GameCore>
     }
 
     /// <summary>
-    /// Initialises the managers that load the player's state after a game zone login: quests and
-    /// items with their definitions, permissions, tips, the bundle catalogue, the developer
-    /// console.
+    /// Initialises the managers that load the player's state after a game zone login.
     /// </summary>
     public void InitialiseManagers()
     {
         managersInitialised = true;
-        Singleton<PermissionManager>.Instance.Reinit();
-        Singleton<Tips>.Instance.Initialise();
     }
 
     /// <summary>

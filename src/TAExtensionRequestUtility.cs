@@ -18,13 +18,6 @@ public static partial class TAExtensionRequestUtility
         return request.Send();
     }
 
-    public static bool GetUserStats(SmartFox sf, Action<StatsData> onResponse, string username)
-    {
-        var request = new TAGetUserStatsER(sf, onResponse);
-        request.InitializeData(username);
-        return request.Send();
-    }
-
     public static bool UnlockRAChapter(SmartFox sf, Action<bool> onResponse, string chapterKey)
     {
         var request = new TAUnlockRAChapterER(sf, onResponse);
