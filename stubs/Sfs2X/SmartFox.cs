@@ -20,19 +20,12 @@ namespace Sfs2X
         private readonly List<SFSRoom> rooms = new List<SFSRoom>();
         private LocalConnection connection;
 
-        public SmartFox()
-        {
-            ThreadSafeMode = true;
-        }
-
-        public SmartFox(bool debug) : this()
-        {
-            Debug = debug;
-        }
+        public SmartFox() { }
+        public SmartFox(bool debug) { Debug = debug; }
 
         public bool Debug { get; set; }
         /// <summary>True (the default): events wait in a queue for ProcessEvents. False: they are dispatched as they arrive.</summary>
-        public bool ThreadSafeMode { get; set; }
+        public bool ThreadSafeMode { get; set; } = true;
         public bool IsConnected { get { lock (sync) { return connection != null && connection.IsOpen; } } }
         public bool IsJoining { get; private set; }
         public string CurrentZone { get; private set; }
@@ -44,6 +37,18 @@ namespace Sfs2X
         public Room GetRoomByName(string name) => rooms.FirstOrDefault(r => r.Name == name);
         public Room GetRoomById(int id) => rooms.FirstOrDefault(r => r.Id == id);
 
+        private LocalConnection Current { get { lock (sync) { return connection; } } }
+
+        private bool Replace(LocalConnection expected, LocalConnection next)
+        {
+            lock (sync)
+            {
+                bool match = connection == expected;
+                connection = match ? next : connection;
+                return match;
+            }
+        }
+
         /// <summary>Reaches the server registered at host:port; CONNECTION tells whether it answered.</summary>
         public void Connect(string host, int port)
         {
@@ -51,29 +56,25 @@ namespace Sfs2X
             {
                 return;
             }
-
             ILocalServer server = LocalEndpoints.Find(host, port);
             LocalConnection conn = null;
             if (server != null)
             {
-                conn = new LocalConnection(server, (type, data) => Deliver(conn, type, data), reason => Lost(conn, reason));
+                // Messages of an older connection are dropped; a loss reported by the server ends this one.
+                conn = new LocalConnection(server, (type, data) => { if (Current == conn) Enqueue(type, data); }, reason => { if (Replace(conn, null)) EnqueueLost(reason); });
                 lock (sync)
                 {
                     connection = conn;
                 }
                 if (!server.Accept(conn))
                 {
-                    lock (sync)
-                    {
-                        connection = null;
-                    }
+                    Replace(conn, null);
                     conn = null;
                 }
             }
-
-            var data0 = new SFSObject();
-            data0.PutBool("success", conn != null);
-            Enqueue(SFSEvent.CONNECTION, data0);
+            var result = new SFSObject();
+            result.PutBool("success", conn != null);
+            Enqueue(SFSEvent.CONNECTION, result);
         }
 
         public void Disconnect() => Close("manual");
@@ -83,43 +84,12 @@ namespace Sfs2X
 
         private void Close(string reason)
         {
-            LocalConnection conn;
-            lock (sync)
+            LocalConnection conn = Current;
+            if (conn != null && Replace(conn, null))
             {
-                conn = connection;
-                connection = null;
+                conn.CloseFromClient();
+                EnqueueLost(reason);
             }
-            if (conn == null || !conn.IsOpen)
-            {
-                return;
-            }
-            conn.CloseFromClient();
-            EnqueueLost(reason);
-        }
-
-        private void Deliver(LocalConnection conn, string type, ISFSObject data)
-        {
-            lock (sync)
-            {
-                if (conn != connection)
-                {
-                    return;
-                }
-            }
-            Enqueue(type, data);
-        }
-
-        private void Lost(LocalConnection conn, string reason)
-        {
-            lock (sync)
-            {
-                if (conn != connection)
-                {
-                    return;
-                }
-                connection = null;
-            }
-            EnqueueLost(reason);
         }
 
         private void EnqueueLost(string reason)
@@ -159,11 +129,7 @@ namespace Sfs2X
 
         public void Send(IRequest request)
         {
-            LocalConnection conn;
-            lock (sync)
-            {
-                conn = connection;
-            }
+            LocalConnection conn = Current;
             if (conn == null || !conn.IsOpen)
             {
                 return;
@@ -190,6 +156,9 @@ namespace Sfs2X
                     break;
                 case PublicMessageRequest r when r.Room == null:
                     request = new PublicMessageRequest(r.Message, r.Parameters, last);
+                    break;
+                case ObjectMessageRequest r when r.Room == null:
+                    request = new ObjectMessageRequest(r.Message, last, r.Recipients);
                     break;
             }
             conn.Server.Receive(conn, request);
@@ -282,163 +251,135 @@ namespace Sfs2X
         private void Handle(string type, ISFSObject data)
         {
             var args = new Hashtable();
-            if (type == SFSEvent.CONNECTION)
+            SFSRoom room = rooms.FirstOrDefault(r => r.Id == data.GetInt("roomId"));
+            switch (type)
             {
-                args["success"] = data.GetBool("success");
-            }
-            else if (type == SFSEvent.CONNECTION_LOST)
-            {
-                ResetModel();
-                args["reason"] = data.GetUtfString("reason");
-            }
-            else if (type == SFSEvent.LOGIN)
-            {
-                ResetModel();
-                CurrentZone = data.GetUtfString("zone");
-                ISFSObject me = data.GetSFSObject("user");
-                var myself = new SFSUser(me.GetInt("id"), me.GetUtfString("name"), true);
-                users[myself.Id] = myself;
-                MySelf = myself;
-                ReadUser(me);
-                foreach (ISFSObject r in data.GetSFSArray("rooms"))
-                {
-                    ReadRoom(r);
-                }
-                args["user"] = myself;
-                args["data"] = data.GetSFSObject("data") ?? new SFSObject();
-            }
-            else if (type == SFSEvent.LOGIN_ERROR || type == SFSEvent.ROOM_JOIN_ERROR || type == SFSEvent.ROOM_CREATION_ERROR)
-            {
-                if (type == SFSEvent.ROOM_JOIN_ERROR)
-                {
-                    IsJoining = false;
-                }
-                args["errorMessage"] = data.GetUtfString("errorMessage");
-                args["errorCode"] = (short)data.GetInt("errorCode");
-            }
-            else if (type == SFSEvent.LOGOUT)
-            {
-                ResetModel();
-                args["zoneName"] = data.GetUtfString("zone");
-            }
-            else if (type == SFSEvent.ROOM_ADD)
-            {
-                args["room"] = ReadRoom(data.GetSFSObject("room"));
-            }
-            else if (type == SFSEvent.ROOM_REMOVE)
-            {
-                SFSRoom room = RoomOf(data);
-                if (room == null)
-                {
-                    return;
-                }
-                rooms.Remove(room);
-                if (LastJoinedRoom == room)
-                {
-                    LastJoinedRoom = rooms.LastOrDefault(r => r.IsJoined);
-                }
-                args["room"] = room;
-            }
-            else if (type == SFSEvent.ROOM_JOIN)
-            {
-                SFSRoom room = ReadRoom(data.GetSFSObject("room"));
-                room.IsJoined = true;
-                // The last joined room goes to the end of the list, so LastJoinedRoom follows the join order.
-                rooms.Remove(room);
-                rooms.Add(room);
-                LastJoinedRoom = room;
-                IsJoining = false;
-                args["room"] = room;
-            }
-            else if (type == SFSEvent.USER_ENTER_ROOM || type == SFSEvent.USER_EXIT_ROOM)
-            {
-                SFSRoom room = RoomOf(data);
-                if (room == null)
-                {
-                    return;
-                }
-                SFSUser user = ReadUser(data.GetSFSObject("user"));
-                if (type == SFSEvent.USER_ENTER_ROOM)
-                {
-                    room.AddUser(user);
-                }
-                else
-                {
-                    room.RemoveUser(user);
-                    if (user.IsItMe)
+                case "connection":
+                    args["success"] = data.GetBool("success");
+                    break;
+                case "connectionLost":
+                    ResetModel();
+                    args["reason"] = data.GetUtfString("reason");
+                    break;
+                case "login":
+                    ResetModel();
+                    CurrentZone = data.GetUtfString("zone");
+                    ISFSObject me = data.GetSFSObject("user");
+                    MySelf = users[me.GetInt("id")] = new SFSUser(me.GetInt("id"), me.GetUtfString("name"), true);
+                    args["user"] = ReadUser(me);
+                    args["data"] = data.GetSFSObject("data") ?? new SFSObject();
+                    foreach (ISFSObject r in data.GetSFSArray("rooms"))
                     {
-                        room.IsJoined = false;
-                        if (LastJoinedRoom == room)
-                        {
-                            LastJoinedRoom = rooms.LastOrDefault(r => r.IsJoined);
-                        }
+                        ReadRoom(r);
                     }
-                }
-                args["user"] = user;
-                args["room"] = room;
+                    break;
+                case "loginError":
+                case "roomJoinError":
+                case "roomCreationError":
+                    IsJoining &= type != SFSEvent.ROOM_JOIN_ERROR;
+                    args["errorMessage"] = data.GetUtfString("errorMessage");
+                    args["errorCode"] = (short)data.GetInt("errorCode");
+                    break;
+                case "logout":
+                    ResetModel();
+                    args["zoneName"] = data.GetUtfString("zone");
+                    break;
+                case "roomAdd":
+                    args["room"] = ReadRoom(data.GetSFSObject("room"));
+                    break;
+                case "roomRemove":
+                case "userEnterRoom":
+                case "userExitRoom":
+                    if (room == null)
+                    {
+                        return;
+                    }
+                    args["room"] = room;
+                    if (type == SFSEvent.ROOM_REMOVE)
+                    {
+                        rooms.Remove(room);
+                        break;
+                    }
+                    SFSUser user = ReadUser(data.GetSFSObject("user"));
+                    args["user"] = user;
+                    if (type == SFSEvent.USER_ENTER_ROOM)
+                    {
+                        room.AddUser(user);
+                        break;
+                    }
+                    room.RemoveUser(user);
+                    room.IsJoined &= !user.IsItMe;
+                    break;
+                case "roomJoin":
+                    room = ReadRoom(data.GetSFSObject("room"));
+                    room.IsJoined = true;
+                    // The joined room moves to the end of the list, so LastJoinedRoom follows the join order.
+                    rooms.Remove(room);
+                    rooms.Add(room);
+                    IsJoining = false;
+                    LastJoinedRoom = room;
+                    args["room"] = room;
+                    break;
+                case "userVariablesUpdate":
+                case "roomVariablesUpdate":
+                    bool roomVars = type == SFSEvent.ROOM_VARIABLES_UPDATE;
+                    SFSUser target = null;
+                    if (roomVars ? room == null : !users.TryGetValue(data.GetInt("userId"), out target))
+                    {
+                        return;
+                    }
+                    var changed = new ArrayList();
+                    foreach (UserVariable v in Wire.ReadVars(data.GetSFSArray("vars"), roomVars))
+                    {
+                        if (roomVars)
+                        {
+                            room.SetVariable((RoomVariable)v);
+                        }
+                        else
+                        {
+                            target.SetVariable(v);
+                        }
+                        changed.Add(v.Name);
+                    }
+                    args[roomVars ? "room" : "user"] = roomVars ? room : target;
+                    args["changedVars"] = changed;
+                    break;
+                case "objectMessage":
+                    args["sender"] = users.TryGetValue(data.GetInt("senderId"), out var from) ? from : null;
+                    args["message"] = (SFSObject)data.GetSFSObject("message");
+                    break;
+                case "publicMessage":
+                case "adminMessage":
+                case "moderatorMessage":
+                    ISFSObject s = data.GetSFSObject("sender");
+                    args["sender"] = s != null ? new SFSUser(s.GetInt("id"), s.GetUtfString("name")) : users.TryGetValue(data.GetInt("senderId"), out var sender) ? sender : null;
+                    args["message"] = data.GetUtfString("message");
+                    args["data"] = data.GetSFSObject("data");
+                    if (type == SFSEvent.PUBLIC_MESSAGE)
+                    {
+                        args["room"] = room;
+                    }
+                    break;
+                case "extensionResponse":
+                    args["cmd"] = data.GetUtfString("cmd");
+                    args["params"] = (SFSObject)data.GetSFSObject("params") ?? new SFSObject();
+                    if (data.ContainsKey("roomId"))
+                    {
+                        args["sourceRoom"] = data.GetInt("roomId");
+                    }
+                    break;
+                default:
+                    // Custom events a server sends (e.g. "BATTLE_ABORT_LOADING") pass their data's keys as Params.
+                    foreach (string key in data.GetKeys())
+                    {
+                        args[key] = data.GetData(key).Data;
+                    }
+                    break;
             }
-            else if (type == SFSEvent.USER_VARIABLES_UPDATE)
+            var last = LastJoinedRoom as SFSRoom;
+            if (last == null || !last.IsJoined || !rooms.Contains(last))
             {
-                if (!users.TryGetValue(data.GetInt("userId"), out var user))
-                {
-                    return;
-                }
-                var changed = new ArrayList();
-                foreach (UserVariable v in Wire.ReadVars(data.GetSFSArray("vars"), false))
-                {
-                    user.SetVariable(v);
-                    changed.Add(v.Name);
-                }
-                args["user"] = user;
-                args["changedVars"] = changed;
-            }
-            else if (type == SFSEvent.ROOM_VARIABLES_UPDATE)
-            {
-                SFSRoom room = RoomOf(data);
-                if (room == null)
-                {
-                    return;
-                }
-                var changed = new ArrayList();
-                foreach (UserVariable v in Wire.ReadVars(data.GetSFSArray("vars"), true))
-                {
-                    room.SetVariable((RoomVariable)v);
-                    changed.Add(v.Name);
-                }
-                args["room"] = room;
-                args["changedVars"] = changed;
-            }
-            else if (type == SFSEvent.PUBLIC_MESSAGE)
-            {
-                SFSRoom room = RoomOf(data);
-                args["room"] = room;
-                args["sender"] = users.TryGetValue(data.GetInt("senderId"), out var sender) ? sender : null;
-                args["message"] = data.GetUtfString("message");
-                args["data"] = data.GetSFSObject("data");
-            }
-            else if (type == SFSEvent.ADMIN_MESSAGE || type == SFSEvent.MODERATOR_MESSAGE)
-            {
-                ISFSObject s = data.GetSFSObject("sender");
-                args["sender"] = new SFSUser(s.GetInt("id"), s.GetUtfString("name"));
-                args["message"] = data.GetUtfString("message");
-                args["data"] = data.GetSFSObject("data");
-            }
-            else if (type == SFSEvent.EXTENSION_RESPONSE)
-            {
-                args["cmd"] = data.GetUtfString("cmd");
-                args["params"] = (SFSObject)data.GetSFSObject("params") ?? new SFSObject();
-                if (data.ContainsKey("roomId"))
-                {
-                    args["sourceRoom"] = data.GetInt("roomId");
-                }
-            }
-            else
-            {
-                // Custom events a server sends (e.g. "BATTLE_ABORT_LOADING") pass their data's keys as Params.
-                foreach (string key in data.GetKeys())
-                {
-                    args[key] = data.GetData(key).Data;
-                }
+                LastJoinedRoom = rooms.LastOrDefault(r => r.IsJoined);
             }
             Dispatch(type, args);
         }
