@@ -27,9 +27,11 @@ public class GameCore : Singleton<GameCore>
     public const string LoginZone = "Login";
     public const string GameZone = "Aetherlight";
 
-    // User status values the game zone login reports in its data
+    // User status value of the game zone login's data (USER_STATUS) for an account whose trial ended
     public const string UserStatusTrialEnded = "TRIAL_ENDED";
-    public const string UserStatusNotActivated = "NOT_ACTIVATED";
+
+    // Login error of an account that has not been activated yet
+    private const short ErrorNotActivated = 44;
 
     private const string ServerPrefKey = "GameServer";
     private const string SavedUsernamePrefKey = "SavedUsername";
@@ -550,16 +552,7 @@ public class GameCore : Singleton<GameCore>
     {
         var result = new LoginResult();
         result.Success = true;
-        result.UserStatus = data != null && data.ContainsKey("status") ? data.GetUtfString("status") : null;
-
-        if (result.UserStatus == UserStatusNotActivated)
-        {
-            result.Success = false;
-            SetMessage(stringActivationRequired, true);
-            Status = GameStatus.ActivationRequired;
-            onLoginResponseEvent.Fire(result);
-            return;
-        }
+        result.UserStatus = data != null && data.ContainsKey("USER_STATUS") ? data.GetUtfString("USER_STATUS") : null;
 
         mechanics.Clear();
         managersInitialised = false;
@@ -587,7 +580,7 @@ public class GameCore : Singleton<GameCore>
         {
             BeginRoomTransition(reconnectMode);
         }
-        else if (data != null && data.ContainsKey("firstLogin") && data.GetBool("firstLogin"))
+        else if (data != null && data.ContainsKey("FIRST_LOGIN") && data.GetBool("FIRST_LOGIN"))
         {
             onFirstLoginResponseEvent.Fire(this);
         }
@@ -599,7 +592,8 @@ public class GameCore : Singleton<GameCore>
 
     /// <summary>
     /// A refused game zone login leaves the client connected but in no zone; the next login goes
-    /// back through the Login zone. A refused Login zone login is a failed connection.
+    /// back through the Login zone. An account not activated yet gets ActivationRequired. A
+    /// refused Login zone login is a failed connection.
     /// </summary>
     private void OnLoginError(BaseEvent evt)
     {
@@ -614,12 +608,20 @@ public class GameCore : Singleton<GameCore>
         }
 
         isReconnecting = false;
-        SetMessage(string.IsNullOrEmpty(message) ? stringLogInFailed : stringLogInFailed + "\n" + message, true);
-        Status = GameStatus.Connected;
-
         var result = new LoginResult();
         result.Success = false;
         result.errorCode = errorCode;
+
+        if (errorCode == ErrorNotActivated)
+        {
+            SetMessage(stringActivationRequired, true);
+            Status = GameStatus.ActivationRequired;
+        }
+        else
+        {
+            SetMessage(string.IsNullOrEmpty(message) ? stringLogInFailed : stringLogInFailed + "\n" + message, true);
+            Status = GameStatus.Connected;
+        }
         onLoginResponseEvent.Fire(result);
     }
 
@@ -1015,8 +1017,8 @@ public class GameCore : Singleton<GameCore>
     /// </summary>
     public bool IsVerified()
     {
-        User user = LocalUser;
-        return user != null && user.ContainsVariable("verified") && user.GetVariable("verified").GetBoolValue();
+        UserVariable verified = LocalUser != null ? LocalUser.GetVariable("verified") : null;
+        return verified != null && verified.GetBoolValue();
     }
 
     /// <summary>

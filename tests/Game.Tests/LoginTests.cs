@@ -1,0 +1,89 @@
+using System.IO;
+using GameServerStandIn;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one world per process: tests that run frames must not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class LoginTests
+{
+    /// <summary>
+    /// A clean engine whose Resources/GameVersion.txt points at the server stand-in's list on
+    /// apiPort, and that server.
+    /// </summary>
+    private static ServerHost StartGame(int apiPort, int port)
+    {
+        string root = Directory.CreateTempSubdirectory().FullName;
+        Directory.CreateDirectory(Path.Combine(root, "Resources"));
+        File.WriteAllText(Path.Combine(root, "Resources", "GameVersion.txt"),
+            "{ \"applicationVersion\": \"1.0.0\", \"serverListUrl\": \"http://127.0.0.1:" + apiPort + "/servers\" }");
+        EngineHost.Init(root, Directory.CreateTempSubdirectory().FullName);
+        return RedeemCodeTests.StartServer(apiPort, port);
+    }
+
+    [Fact]
+    public void TheReadyAccountLogsIntoTheGameZone()
+    {
+        ServerHost server = StartGame(18194, 19994);
+        try
+        {
+            GameCore core = Singleton<GameCore>.Instance;
+            core.InitialiseAndConnect();
+            Assert.True(EngineHost.Until(() => core.Status == GameStatus.LoggedIn, 10));
+            Assert.Equal("Login", core.SmartFox.CurrentZone);
+
+            LoginResult? result = null;
+            core.OnLoginResponseEvent.Subscribe(r => result = r);
+            Assert.True(core.Login("Aetherlight", "tester", "secret1"));
+            Assert.True(EngineHost.Until(() => result != null, 10));
+
+            Assert.True(result.Value.Success);
+            Assert.Equal(GameStatus.LoggedIn, core.Status);
+            Assert.Equal("Aetherlight", core.SmartFox.CurrentZone);
+            Assert.Equal("tester", core.LocalUser.Name);
+            Assert.Equal("Log in successful!", core.LastMessage);
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    /// <summary>
+    /// A wrong password is refused with its error, and the client can log in again afterwards.
+    /// </summary>
+    [Fact]
+    public void AWrongPasswordIsRefusedAndTheNextLoginWorks()
+    {
+        ServerHost server = StartGame(18195, 19995);
+        try
+        {
+            GameCore core = Singleton<GameCore>.Instance;
+            core.InitialiseAndConnect();
+            Assert.True(EngineHost.Until(() => core.Status == GameStatus.LoggedIn, 10));
+
+            LoginResult? result = null;
+            core.OnLoginResponseEvent.Subscribe(r => result = r);
+            Assert.True(core.Login("Aetherlight", "tester", "wrong"));
+            Assert.True(EngineHost.Until(() => result != null, 10));
+
+            Assert.False(result.Value.Success);
+            Assert.Equal(ErrorCodes.WrongCredentials, result.Value.errorCode);
+            Assert.Equal(GameStatus.Connected, core.Status);
+            Assert.StartsWith("Log in failed.", core.LastMessage);
+            Assert.Null(core.LocalUser);
+
+            core.ReconnectFromLoginScene();
+            Assert.True(EngineHost.Until(() => core.Status == GameStatus.LoggedIn, 10));
+            result = null;
+            Assert.True(core.Login("Aetherlight", "tester", "secret1"));
+            Assert.True(EngineHost.Until(() => result != null, 10));
+            Assert.True(result.Value.Success);
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+}
