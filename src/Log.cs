@@ -7,8 +7,7 @@ using UnityEngine;
 /// <summary>
 /// The game's tracking facade: code reports info lines, events and analytics counters here, and
 /// subscribers (the tracking manager) decide what to record and upload. Info lines also go to the
-/// console. SubscribeLog handlers get the engine's log messages once the engine reports them
-/// (Unity's log callback, which the engine stand-in does not offer yet).
+/// console. SubscribeLog handlers get the engine's log messages (Unity's log callback).
 /// </summary>
 public static class Log
 {
@@ -19,6 +18,7 @@ public static class Log
 	public static void SubscribeLog(Action<string, string, LogType> handler)
 	{
 		onLog += handler;
+		Application.RegisterLogCallback((message, stackTrace, type) => onLog(message, stackTrace, type));
 	}
 
 	public static void SubscribeTrackInfo(Action<string> handler)

@@ -12,6 +12,15 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public AnimationClipPair[] clips { get; set; } = new AnimationClipPair[0];
+
+        readonly System.Collections.Generic.Dictionary<string, AnimationClip> overrides = new System.Collections.Generic.Dictionary<string, AnimationClip>();
+
+        // The clip that plays in place of the controller's clip of that name (null: the original).
+        public AnimationClip this[string name]
+        {
+            get { AnimationClip c; return overrides.TryGetValue(name, out c) ? c : null; }
+            set { overrides[name] = value; }
+        }
     }
 
     public class AnimationClipPair { }

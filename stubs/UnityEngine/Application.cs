@@ -24,8 +24,14 @@ namespace UnityEngine
         High = 4
     }
 
+    public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
     public static class Application
     {
+        internal static LogCallback logCallback;
+
+        // Unity 4: one handler gets every Debug.Log* message.
+        public static void RegisterLogCallback(LogCallback handler) => logCallback = handler;
         internal static bool quitRequested;
 
         public static bool isEditor => false;

@@ -232,30 +232,33 @@ namespace UnityEngine
 
     public class AnimationCurve
     {
-        List<Keyframe> keys = new List<Keyframe>();
+        List<Keyframe> list = new List<Keyframe>();
 
         public AnimationCurve() { }
 
-        // Hermite interpolation between the keys; clamped outside them.
+        public Keyframe[] keys => list.ToArray();
+
+
+        // Hermite interpolation between the list; clamped outside them.
         public float Evaluate(float time)
         {
-            if (keys.Count == 0) return 0f;
-            if (time <= keys[0].time) return keys[0].value;
-            var last = keys[keys.Count - 1];
+            if (list.Count == 0) return 0f;
+            if (time <= list[0].time) return list[0].value;
+            var last = list[list.Count - 1];
             if (time >= last.time) return last.value;
             int i = 1;
-            while (keys[i].time < time) i++;
-            Keyframe k0 = keys[i - 1], k1 = keys[i];
+            while (list[i].time < time) i++;
+            Keyframe k0 = list[i - 1], k1 = list[i];
             float dt = k1.time - k0.time, t = (time - k0.time) / dt, t2 = t * t, t3 = t2 * t;
             return (2 * t3 - 3 * t2 + 1) * k0.value + (t3 - 2 * t2 + t) * dt * k0.outTangent + (-2 * t3 + 3 * t2) * k1.value + (t3 - t2) * dt * k1.inTangent;
         }
 
         public int AddKey(Keyframe key)
         {
-            if (keys.Exists(k => k.time == key.time)) return -1;
-            int i = keys.FindIndex(k => k.time > key.time);
-            if (i < 0) i = keys.Count;
-            keys.Insert(i, key);
+            if (list.Exists(k => k.time == key.time)) return -1;
+            int i = list.FindIndex(k => k.time > key.time);
+            if (i < 0) i = list.Count;
+            list.Insert(i, key);
             return i;
         }
     }

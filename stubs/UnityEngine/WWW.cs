@@ -70,6 +70,8 @@ namespace UnityEngine
                 Finish(new byte[0], "Could not resolve host: " + uri.Host);
                 return;
             }
+            // The loopback servers here speak plain HTTP (no certificates on this machine): https goes as http.
+            if (uri.Scheme == "https") uri = new UriBuilder(uri) { Scheme = "http", Port = uri.Port }.Uri;
             var req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, uri);
             if (postData != null)
             {
