@@ -113,6 +113,10 @@ namespace Pathfinding
 
 namespace Pathfinding.RVO
 {
+    // CharacterAnimator imports this namespace and uses nothing from it; a namespace is seen only through a type.
+    internal static class NamespaceMarker
+    {
+    }
 }
 
 public class AstarPath : MonoBehaviour
