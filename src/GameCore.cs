@@ -21,8 +21,11 @@ using Sfs2X.Requests;
 /// chosen server and logs into the Login zone as a guest, then asks the server for its version.
 /// The status runs Connecting, Connected, LoggingIn, then LoggedIn, or NeedsUpdate when the
 /// server's version is newer than the application's.
+///
+/// Members that need classes of their own area are in GameCore.*.cs (the avatar, transaction
+/// elements).
 /// </summary>
-public class GameCore : Singleton<GameCore>
+public partial class GameCore : Singleton<GameCore>
 {
     public const string LoginZone = "Login";
     public const string GameZone = "Aetherlight";
@@ -557,6 +560,7 @@ public class GameCore : Singleton<GameCore>
         mechanics.Clear();
         managersInitialised = false;
         ChatEnabled = IsVerified();
+        ReadAvatar(data);
 
         SetMessage(stringLogInSuccessful);
         Status = GameStatus.LoggedIn;
@@ -695,6 +699,11 @@ public class GameCore : Singleton<GameCore>
         return new ExplorableRoomTransitionData(roomKey, spawnPointKey, false, roomKey, roomKey);
     }
     #endregion
+
+    /// <summary>
+    /// Takes the player's avatar from the game zone login's data (GameCore.Avatar.cs).
+    /// </summary>
+    partial void ReadAvatar(ISFSObject data);
 
     #region Messages
     private void SetMessage(string message, bool error = false)
