@@ -189,7 +189,6 @@ public partial class GameCore : Singleton<GameCore>
     // The login waiting for the logout from the zone the client is in
     private LoginRequest pendingLogin;
     private string loginZone;
-    private bool isDisconnecting;
     private bool managersInitialised;
     private int pendingRoomRequests;
     private TransitionRoomMode reconnectMode;
@@ -236,7 +235,6 @@ public partial class GameCore : Singleton<GameCore>
     {
         if (SmartFox != null && SmartFox.IsConnected)
         {
-            isDisconnecting = true;
             SmartFox.Disconnect();
         }
     }
@@ -272,7 +270,8 @@ public partial class GameCore : Singleton<GameCore>
             }
         }
 
-        if (!GameServersFetched)
+        // An empty list (the fetch failed) is fetched again, so a retry finds servers that are back.
+        if (!GameServersFetched || GameServers.Count == 0)
         {
             yield return StartCoroutine(FetchServersCoroutine());
         }
@@ -369,7 +368,6 @@ public partial class GameCore : Singleton<GameCore>
         pendingLogin = null;
         if (SmartFox != null && SmartFox.IsConnected)
         {
-            isDisconnecting = true;
             SmartFox.Disconnect();
         }
     }
@@ -747,14 +745,13 @@ public partial class GameCore : Singleton<GameCore>
     }
 
     /// <summary>
-    /// A disconnection the client asked for is not reported.
+    /// A disconnection the client asked for (reason "manual") is not reported.
     /// </summary>
     private void OnConnectionLost(BaseEvent evt)
     {
         pendingLogin = null;
-        if (isDisconnecting)
+        if ((string)evt.Params["reason"] == "manual")
         {
-            isDisconnecting = false;
             return;
         }
 

@@ -9,16 +9,20 @@ using Xunit;
 public class LoginTests
 {
     /// <summary>
-    /// A clean engine whose Resources/GameVersion.txt points at the server stand-in's list on
-    /// apiPort, and that server.
+    /// A clean engine whose Resources/GameVersion.txt points at the server list on apiPort.
     /// </summary>
-    private static ServerHost StartGame(int apiPort, int port)
+    private static void InitEngine(int apiPort)
     {
         string root = Directory.CreateTempSubdirectory().FullName;
         Directory.CreateDirectory(Path.Combine(root, "Resources"));
         File.WriteAllText(Path.Combine(root, "Resources", "GameVersion.txt"),
             "{ \"applicationVersion\": \"1.0.0\", \"serverListUrl\": \"http://127.0.0.1:" + apiPort + "/servers\" }");
         EngineHost.Init(root, Directory.CreateTempSubdirectory().FullName);
+    }
+
+    private static ServerHost StartGame(int apiPort, int port)
+    {
+        InitEngine(apiPort);
         return RedeemCodeTests.StartServer(apiPort, port);
     }
 
@@ -80,6 +84,30 @@ public class LoginTests
             Assert.True(core.Login("Aetherlight", "tester", "secret1"));
             Assert.True(EngineHost.Until(() => result != null, 10));
             Assert.True(result.Value.Success);
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    /// <summary>
+    /// With the server down the client fails to connect; once it is back, a retry connects.
+    /// </summary>
+    [Fact]
+    public void ARetryConnectsOnceTheServerIsBack()
+    {
+        InitEngine(18196);
+        GameCore core = Singleton<GameCore>.Instance;
+        core.InitialiseAndConnect();
+        Assert.True(EngineHost.Until(() => core.Status == GameStatus.FailedToConnect, 10));
+
+        ServerHost server = RedeemCodeTests.StartServer(18196, 19996);
+        try
+        {
+            core.InitialiseAndConnect();
+            Assert.True(EngineHost.Until(() => core.Status == GameStatus.LoggedIn, 10));
+            Assert.Equal("Test", core.CurrentGameServer.name);
         }
         finally
         {
