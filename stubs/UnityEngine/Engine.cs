@@ -25,14 +25,14 @@ namespace UnityEngine
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Dictionary<(Type, string, int), MethodInfo> methodCache = new Dictionary<(Type, string, int), MethodInfo>();
 
-        // A method of that name (any access, declared on the type or a base) taking paramCount parameters; -1: 0 or 1.
+        // A method of that name (any access, declared on the type or a base) taking paramCount parameters.
         internal static MethodInfo FindMethod(Type type, string name, int paramCount)
         {
             var key = (type, name, paramCount);
             if (methodCache.TryGetValue(key, out var m)) return m;
             for (var t = type; t != null && m == null && t != typeof(MonoBehaviour); t = t.BaseType)
                 m = t.GetMethods(Flags).FirstOrDefault(x => x.Name == name && !x.IsGenericMethodDefinition
-                    && (paramCount < 0 ? x.GetParameters().Length <= 1 : x.GetParameters().Length == paramCount));
+                    && x.GetParameters().Length == paramCount);
             return methodCache[key] = m;
         }
 
@@ -57,19 +57,23 @@ namespace UnityEngine
             if (Invoke(mb, m, null) is System.Collections.IEnumerator e && !mb.destroyed) mb.StartCoroutine(e);
         }
 
-        // SendMessage to every script of the object, enabled or not; true when one had the method.
+        // SendMessage to every script of an active object, enabled or not; true when one had the method.
+        // With a value, a one-parameter method that takes it is preferred; otherwise one without parameters.
         internal static bool Send(GameObject go, string name, object value)
         {
             bool any = false;
+            if (!go.live) return false;
             foreach (var mb in go.components.OfType<MonoBehaviour>().ToList())
             {
                 if (mb.destroyed) continue;
-                var m = FindMethod(mb.GetType(), name, -1);
-                if (m == null) continue;
-                var ps = m.GetParameters();
-                if (ps.Length == 1 && value != null && !ps[0].ParameterType.IsInstanceOfType(value)) continue;
+                var one = FindMethod(mb.GetType(), name, 1);
+                var none = FindMethod(mb.GetType(), name, 0);
+                var pt = one?.GetParameters()[0].ParameterType;
+                if (one != null && !(value == null ? none == null : pt.IsInstanceOfType(value))) one = null;
+                if (one == null && none == null) continue;
                 any = true;
-                Invoke(mb, m, ps.Length == 0 ? null : new[] { value ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) });
+                if (one != null) Invoke(mb, one, new[] { value ?? (pt.IsValueType ? Activator.CreateInstance(pt) : null) });
+                else Invoke(mb, none, null);
             }
             return any;
         }
@@ -86,19 +90,24 @@ namespace UnityEngine
             if (mb.isEnabled) Call(mb, "OnEnable");
         }
 
+        // The root changed between live and not live; so did each descendant reached through active children.
         internal static void ActivationChanged(GameObject root, bool nowLive)
         {
-            foreach (var t in root.transform.Descendants(true))
+            var affected = new List<GameObject>();
+            void Collect(GameObject g)
             {
-                var go = t.gameObject;
-                if (go.destroyed || go.live != nowLive) continue;
+                affected.Add(g);
+                foreach (var c in g.transform.children)
+                    if (c.gameObject.activeSelf) Collect(c.gameObject);
+            }
+            Collect(root);
+            foreach (var go in affected)
                 foreach (var mb in go.components.OfType<MonoBehaviour>().ToList())
                 {
-                    if (mb.destroyed || go.live != nowLive) continue;
-                    if (nowLive) Activate(mb);
-                    else Deactivate(mb);
+                    if (mb.destroyed) continue;
+                    if (!nowLive) Deactivate(mb);
+                    else if (go.live) Activate(mb);
                 }
-            }
         }
 
         static void Deactivate(MonoBehaviour mb)
@@ -135,8 +144,8 @@ namespace UnityEngine
                     if (mb.gameObject.live) Deactivate(mb);
                     if (mb.awoken) Call(mb, "OnDestroy");
                 }
+                c.gameObject.components.RemoveAll(x => ReferenceEquals(x, c));
                 c.destroyed = true;
-                c.gameObject.components.Remove(c);
             }
             else obj.destroyed = true;
         }
@@ -203,7 +212,7 @@ namespace UnityEngine
         {
             var level = pendingLevel;
             pendingLevel = null;
-            foreach (var go in gameObjects.Where(g => g.transform.parent is null && !g.dontDestroy).ToList())
+            foreach (var go in gameObjects.Where(g => g.transform.parent is null && !g.transform.Descendants(true).Any(t => t.gameObject.dontDestroy)).ToList())
                 DestroyNow(go);
             ProcessDestroys();
             EngineHost.LevelLoader?.Invoke(level);

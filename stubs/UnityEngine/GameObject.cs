@@ -24,13 +24,9 @@ namespace UnityEngine
         bool active = true;
         Transform trans;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
+        public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name) : this(name, false)
-        {
-        }
+        public GameObject(string name) : this(name, false) { }
 
         internal GameObject(string name, bool asset)
         {
@@ -74,6 +70,12 @@ namespace UnityEngine
 
         internal Component AddComponent(Type type)
         {
+            if (type.IsAbstract || !typeof(Component).IsAssignableFrom(type))
+            {
+                Debug.LogError("AddComponent: cannot add " + type.Name + " to " + name);
+                return null;
+            }
+            if (type == typeof(Transform)) return trans;
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var req in new[] { rc.type1, rc.type2 })
                     if (req != null && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
@@ -85,7 +87,13 @@ namespace UnityEngine
 
         internal Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
 
-        public T GetComponent<T>() => components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
+        public T GetComponent<T>()
+        {
+            foreach (var c in components)
+                if (!c.destroyed && c is T t) return t;
+            return default;
+        }
+
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => trans.Descendants(false).SelectMany(t => t.gameObject.GetComponents<T>()).ToArray();
@@ -108,6 +116,9 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
+        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
+
         public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool any = false;
@@ -126,14 +137,15 @@ namespace UnityEngine
             if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
 
-        // Active objects only; a name with '/' is a path from a root object ("A/B").
+        // Active objects only; a name with '/' is a path ("A/B"), from a root object when it starts with '/'.
         public static GameObject Find(string name)
         {
             if (name == null) return null;
             if (name.Contains('/'))
             {
                 var parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-                foreach (var root in Engine.gameObjects.Where(g => g.live && g.trans.parent is null && g.name == parts[0]).ToList())
+                bool fromRoot = name.StartsWith("/");
+                foreach (var root in Engine.gameObjects.Where(g => g.live && (!fromRoot || g.trans.parent is null) && g.name == parts[0]).ToList())
                 {
                     var t = parts.Length > 1 ? root.trans.Find(parts[1]) : root.trans;
                     if (t != null && t.gameObject.live) return t.gameObject;
