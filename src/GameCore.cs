@@ -728,6 +728,7 @@ public partial class GameCore : Singleton<GameCore>
         sf.AddEventListener(SFSEvent.USER_ENTER_ROOM, OnRoomEvent);
         sf.AddEventListener(SFSEvent.USER_EXIT_ROOM, OnRoomEvent);
         sf.AddEventListener(SFSEvent.PUBLIC_MESSAGE, OnRoomEvent);
+        sf.AddEventListener(SFSEvent.OBJECT_MESSAGE, OnRoomEvent);
     }
 
     private void OnConnection(BaseEvent evt)
@@ -750,6 +751,7 @@ public partial class GameCore : Singleton<GameCore>
     private void OnConnectionLost(BaseEvent evt)
     {
         pendingLogin = null;
+        pendingRoomRequests = 0;
         if ((string)evt.Params["reason"] == "manual")
         {
             return;
@@ -818,6 +820,10 @@ public partial class GameCore : Singleton<GameCore>
         else if (type == SFSEvent.PUBLIC_MESSAGE)
         {
             room.OnUserChat(evt);
+        }
+        else if (type == SFSEvent.OBJECT_MESSAGE)
+        {
+            room.OnObjectMessage(evt);
         }
     }
     #endregion
@@ -1023,8 +1029,8 @@ public partial class GameCore : Singleton<GameCore>
     /// </summary>
     public bool IsVerified()
     {
-        UserVariable verified = LocalUser != null ? LocalUser.GetVariable("verified") : null;
-        return verified != null && verified.GetBoolValue();
+        User user = LocalUser;
+        return user != null && user.ContainsVariable("verified") && user.GetVariable("verified").GetBoolValue();
     }
 
     /// <summary>
