@@ -21,8 +21,11 @@ using Sfs2X.Requests;
 /// chosen server and logs into the Login zone as a guest, then asks the server for its version.
 /// The status runs Connecting, Connected, LoggingIn, then LoggedIn, or NeedsUpdate when the
 /// server's version is newer than the application's.
+///
+/// Members that need classes of their own area are in GameCore.*.cs (the avatar, transaction
+/// elements).
 /// </summary>
-public class GameCore : Singleton<GameCore>
+public partial class GameCore : Singleton<GameCore>
 {
     public const string LoginZone = "Login";
     public const string GameZone = "Aetherlight";
@@ -186,7 +189,6 @@ public class GameCore : Singleton<GameCore>
     // The login waiting for the logout from the zone the client is in
     private LoginRequest pendingLogin;
     private string loginZone;
-    private bool isDisconnecting;
     private bool managersInitialised;
     private int pendingRoomRequests;
     private TransitionRoomMode reconnectMode;
@@ -233,7 +235,6 @@ public class GameCore : Singleton<GameCore>
     {
         if (SmartFox != null && SmartFox.IsConnected)
         {
-            isDisconnecting = true;
             SmartFox.Disconnect();
         }
     }
@@ -269,7 +270,8 @@ public class GameCore : Singleton<GameCore>
             }
         }
 
-        if (!GameServersFetched)
+        // An empty list (the fetch failed) is fetched again, so a retry finds servers that are back.
+        if (!GameServersFetched || GameServers.Count == 0)
         {
             yield return StartCoroutine(FetchServersCoroutine());
         }
@@ -366,7 +368,6 @@ public class GameCore : Singleton<GameCore>
         pendingLogin = null;
         if (SmartFox != null && SmartFox.IsConnected)
         {
-            isDisconnecting = true;
             SmartFox.Disconnect();
         }
     }
@@ -557,6 +558,7 @@ public class GameCore : Singleton<GameCore>
         mechanics.Clear();
         managersInitialised = false;
         ChatEnabled = IsVerified();
+        ReadAvatar(data);
 
         SetMessage(stringLogInSuccessful);
         Status = GameStatus.LoggedIn;
@@ -696,6 +698,11 @@ public class GameCore : Singleton<GameCore>
     }
     #endregion
 
+    /// <summary>
+    /// Takes the player's avatar from the game zone login's data (GameCore.Avatar.cs).
+    /// </summary>
+    partial void ReadAvatar(ISFSObject data);
+
     #region Messages
     private void SetMessage(string message, bool error = false)
     {
@@ -721,6 +728,7 @@ public class GameCore : Singleton<GameCore>
         sf.AddEventListener(SFSEvent.USER_ENTER_ROOM, OnRoomEvent);
         sf.AddEventListener(SFSEvent.USER_EXIT_ROOM, OnRoomEvent);
         sf.AddEventListener(SFSEvent.PUBLIC_MESSAGE, OnRoomEvent);
+        sf.AddEventListener(SFSEvent.OBJECT_MESSAGE, OnRoomEvent);
     }
 
     private void OnConnection(BaseEvent evt)
@@ -738,14 +746,14 @@ public class GameCore : Singleton<GameCore>
     }
 
     /// <summary>
-    /// A disconnection the client asked for is not reported.
+    /// A disconnection the client asked for (reason "manual") is not reported.
     /// </summary>
     private void OnConnectionLost(BaseEvent evt)
     {
         pendingLogin = null;
-        if (isDisconnecting)
+        pendingRoomRequests = 0;
+        if ((string)evt.Params["reason"] == "manual")
         {
-            isDisconnecting = false;
             return;
         }
 
@@ -812,6 +820,10 @@ public class GameCore : Singleton<GameCore>
         else if (type == SFSEvent.PUBLIC_MESSAGE)
         {
             room.OnUserChat(evt);
+        }
+        else if (type == SFSEvent.OBJECT_MESSAGE)
+        {
+            room.OnObjectMessage(evt);
         }
     }
     #endregion
@@ -1017,8 +1029,8 @@ public class GameCore : Singleton<GameCore>
     /// </summary>
     public bool IsVerified()
     {
-        UserVariable verified = LocalUser != null ? LocalUser.GetVariable("verified") : null;
-        return verified != null && verified.GetBoolValue();
+        User user = LocalUser;
+        return user != null && user.ContainsVariable("verified") && user.GetVariable("verified").GetBoolValue();
     }
 
     /// <summary>
