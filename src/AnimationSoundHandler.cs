@@ -2,14 +2,14 @@ using UnityEngine;
 
 /// <summary>
 /// CharacterAnimator puts this on every animated character: the character's animation events
-/// name a sound (the event's string), which is played at the character.
+/// name a sound, which is played at the character.
 /// </summary>
 public class AnimationSoundHandler : MonoBehaviour
 {
-	public void PlaySound(AnimationEvent evt)
+	public void PlaySound(string soundKey)
 	{
-		if (evt == null || string.IsNullOrEmpty(evt.stringParameter)) return;
+		if (string.IsNullOrEmpty(soundKey)) return;
 
-		AR_AudioManager.Instance.PlaySound(evt.stringParameter, transform);
+		AR_AudioManager.Instance.PlaySound(soundKey, transform);
 	}
 }
