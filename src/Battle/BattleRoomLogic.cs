@@ -291,6 +291,17 @@ namespace Battle
 
 		#region Private Methods
 
+		/// <summary>
+		/// However the battle ends, the other players see this one out of battle again.
+		/// </summary>
+		void OnDestroy()
+		{
+			if (context != null && Singleton<GameCore>.IsCreated)
+			{
+				Singleton<GameCore>.Instance.SendIsBattling(false);
+			}
+		}
+
 		private void CreateContext(SFSRoom room, MobData mobData, Action<bool> onLoaded, Action<float> onLoadingProgressChange)
 		{
 			StopAllCoroutines();
