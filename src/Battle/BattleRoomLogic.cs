@@ -166,9 +166,13 @@ namespace Battle
 		{
 			var sender = (User)evt.Params["sender"];
 			var message = evt.Params["message"] as string;
-			if (context == null || sender == null || string.IsNullOrEmpty(message)) return;
+			if (context == null || sender == null || message == null || message.Length < 4) return;
 
-			context.ShowChat(sender, message, sender.IsItMe ? DialogOptions.Originator.player : DialogOptions.Originator.remote);
+			// Messages are "TLK text" as in the explorable rooms; emotes have nobody to act them
+			// out in battle.
+			if (message.Substring(0, 3) != "TLK" || !Singleton<GameCore>.Instance.ChatEnabled) return;
+
+			context.ShowChat(sender, message.Substring(4), sender.IsItMe ? DialogOptions.Originator.player : DialogOptions.Originator.remote);
 		}
 
 		/// <summary>
