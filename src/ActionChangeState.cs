@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
-using InteractionSystem.Events.Parameters;
 using InteractionSystem.Triggers;
-using InteractionSystem.Triggers.Parameters;
 using InteractionSystem.Manager;
 
 /// <summary>

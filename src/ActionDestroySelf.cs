@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using InteractionSystem.Events.Parameters;
 
 [CinemaDirector.CutsceneItemAttribute("Props", "DestroySelf", (CinemaDirector.CutsceneItemGenre)9)]
 public class ActionDestroySelf : InteractionSystem.Actions.Action {

@@ -1,6 +1,4 @@
 using UnityEngine;
-using InteractionSystem.Events.Parameters;
-using InteractionSystem.Parameters;
 
 /// <summary>
 /// Moves a named prop from a start pose to a target pose over several frames; the action is

@@ -1,6 +1,4 @@
 using UnityEngine;
-using InteractionSystem.Events.Parameters;
-using InteractionSystem.Parameters;
 
 
 

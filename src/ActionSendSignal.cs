@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using InteractionSystem.Parameters;
 
 [CinemaDirector.CutsceneItemAttribute("Props", "SendSignal", (CinemaDirector.CutsceneItemGenre)9)]
 public class ActionSendSignal : InteractionSystem.Actions.Action {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using InteractionSystem.Parameters;
 
 [CinemaDirector.CutsceneItemAttribute("Props", "SetInteractive", (CinemaDirector.CutsceneItemGenre)9)]
 public class ActionSetPropInteractive : InteractionSystem.Actions.Action {

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using InteractionSystem.Events.Parameters;
-using InteractionSystem.Parameters;
 
 
 [CinemaDirector.CutsceneItemAttribute("Props", "SetMaterialFloat", (CinemaDirector.CutsceneItemGenre)9)]

@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using InteractionSystem.Events.Parameters;
-using InteractionSystem.Parameters;
 
 [CinemaDirector.CutsceneItemAttribute("Props", "SetParent", (CinemaDirector.CutsceneItemGenre)9)]
 public class ActionSetPropParent : InteractionSystem.Actions.Action {

@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 
-using InteractionSystem.Domain;
 using ExeQ;
 using Xml;
 using QuestSystem;

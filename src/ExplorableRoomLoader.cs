@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using InteractionSystem.Domain;
 using InteractionSystem.Manager;
 using Sfs2X;
 using Sfs2X.Core;

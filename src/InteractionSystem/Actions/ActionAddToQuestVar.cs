@@ -1,7 +1,5 @@
 using System;
 using InteractionSystem.Actions;
-using InteractionSystem.Inventory;
-using InteractionSystem.Lock;
 using QuestSystem;
 
 
