@@ -18,7 +18,7 @@ namespace InteractionSystem.Actions
 			string errors = ValidityErrors;
 			if (!string.IsNullOrEmpty(errors))
 			{
-				Debug.LogError("[Action] " + GetType().Name + " on " + gameObject.name + " is not set up correctly:" + errors);
+				Debug.LogWarning("[Action] " + GetType().Name + " on " + gameObject.name + " is not set up correctly:" + errors);
 			}
 
 			PreAction();

@@ -11,7 +11,7 @@ namespace InteractionSystem
 		/// <summary>
 		/// Base of every prop trigger. When fired, and every Condition on its object is met, it runs
 		/// TriggerImpl and then the actions on its object and its children (those whose nearest
-		/// trigger is this one), lowest Weight first, each waiting for the one before to finish.
+		/// object with a trigger is this one's), lowest Weight first, each waiting for the one before to finish.
 		/// </summary>
 		public abstract class Trigger : MonoBehaviour
 		{
@@ -51,7 +51,9 @@ namespace InteractionSystem
 				List<Action> actions = new List<Action>();
 				foreach (Action action in GetComponentsInChildren<Action>())
 				{
-					if (action.enabled && NGUITools.FindInParents<Trigger>(action.gameObject) == this)
+					// An action belongs to the triggers of the nearest object above it (or its own) that has any.
+					Trigger owner = NGUITools.FindInParents<Trigger>(action.gameObject);
+					if (action.enabled && owner != null && owner.gameObject == gameObject)
 						actions.Add(action);
 				}
 				if (actions.Count == 0)
