@@ -99,13 +99,13 @@ public class ConditionManager : MonoBehaviour
     
     public bool IsDialogueFinished(string dialogueKey)
     {
-        QuestSystem.Dialogue dialogue = QuestSystem.QuestManager.Instance.GetDialogueByKey(dialogueKey);
+        ExeQ.ExecutionGraph dialogue = QuestSystem.QuestManager.Instance.GetDialogueByKey(dialogueKey);
         return dialogue.CompletedByPlayer;
     }
     
     public bool IsDialogueSeen(string dialogueKey)
     {
-        QuestSystem.Dialogue dialogue = QuestSystem.QuestManager.Instance.GetDialogueByKey(dialogueKey);
+        ExeQ.ExecutionGraph dialogue = QuestSystem.QuestManager.Instance.GetDialogueByKey(dialogueKey);
         return dialogue.HasSeenPlayer;
     }
     
