@@ -45,7 +45,7 @@ public static class PanelTypeExtensions
             case PanelType.RecipeBoard:
                 return typeof(UIRecipeBoardPanel);
             case PanelType.MissionBoard:
-                return typeof(UIMissionBoardPanel);
+                return typeof(UIJobBoardPanel);
 			// Notification and confirmation share one panel class, so both values give the same
 			// Type.
 			case PanelType.GenericNotification:
