@@ -91,78 +91,42 @@ namespace EvleNex
 				}
 				
 				currentChapter = chapter;
-				
-				bool HasSeenActivity = false;
 
-				// Load chapter data
+				// Load chapter data; a null reply (request failed) leaves the panel as it is.
 				ChapterData data = null;
-
-				float progress = 0.0f;
-				
-				// LoadData's callbacks fill in data and the real progress. The loop below ends
-				// only when the bar is full.
-				chapter.LoadData(SmartFox, (ChapterData newData) => { data = newData; }, (float p) => progress = p);
+				bool waiting = true;
+				// waiting also ends when the request could not be sent.
+				waiting = TAExtensionRequestUtility.GetRAChapterData(SmartFox, (ChapterData newData) => { data = newData; waiting = false; }, chapter.Key) && waiting;
 				
 				// Show bridge panel
 				ShowBridgePanel(true);
-				
-				// Update bridgepanel per server response
-                Debug.Log("RESIST : " + bridgePanel);
-				bridgePanel.SetTitle(chapter);
-				
 
-				// The bar never moves backward because of Max. It jumps from 0 to 0.01, crawls at
-				// 0.01/s inside 0.1–0.5 and 0.75–0.9, and otherwise moves at 0.1/s below 0.75 and
-				// 0.05/s above. Crossing 0.1–0.5 alone would take 40 s unless real progress pushes
-				// ahead.
-				while(bridgePanel.Progress.fillAmount < 1.0f)
+				while(waiting)
 				{
-					// Add fraux progress
-					progress = Mathf.Max(bridgePanel.Progress.fillAmount, progress);
-
-					// Fraux progress bar
-					if(progress == 0.0f) progress += 0.01f;
-					else if((progress > 0.1f && progress < 0.5f) || 
-						(progress > 0.75 && progress < 0.9f)) progress += Time.deltaTime * 0.01f;
-					else if(progress < 0.75f) progress += Time.deltaTime * 0.1f;
-					else progress += Time.deltaTime * 0.05f;
-					
-					// Modify progress bar progress
-					bridgePanel.Progress.SetProgress(progress);
-					
 					yield return null;
 				}
 
-				// Load chapter description in panel
-				bridgePanel.SetDescription(data.ChapterDefinition);
+				if(data == null || data.ChapterDefinition == null)
+				{
+					Debug.LogError("[RES.OVERWATCH] Failed to load chapter " + chapter.Key);
+					yield break;
+				}
+
                 if(BridgeController.Instance != null)
                     BridgeController.Instance.SetChapter(data.ChapterDefinition);
 				
-				// Select first activity
-				if(data.ActivityList.Count > 0)
+				// Pair each of the user's activities with its definition and list them on the bridge
+				List<ActivityData> activities = new List<ActivityData>();
+				foreach(UserActivityData userActivity in data.MainUserActivities)
 				{
-					// If any activity is visible and unfinished, the last activity is selected.
-					// Otherwise the first is selected.
-					foreach(ActivityData d in data.ActivityList)
+					ActivityDefinition definition;
+					if(data.ChapterDefinition.TryGetMainActivity(userActivity.Key, out definition))
 					{
-						if(d.UserActivity != null && d.UserActivity.IsVisible && !d.UserActivity.IsComplete)
-						{
-							HasSeenActivity = true;
-							break;
-						}
-					}
-
-
-					if(!HasSeenActivity)
-					{
-						HasSeenActivity = true;
-						bridgePanel.SelectActivity(data.ActivityList[0]);
-					}
-					else
-					{
-						bridgePanel.SelectActivity(data.ActivityList[data.ActivityList.Count - 1]);
+						activities.Add(new ActivityData(definition, userActivity));
 					}
 				}
+
+				if(bridgePanel) bridgePanel.ShowActivities(activities);
 			}
 		}
 		

@@ -106,8 +106,8 @@ namespace EvleNex
 			// range.
 			JournalPage 				= NGUITools.AddChild( parentObject, JournalTemplates[ templateID ] );
 			
-			// Every template prefab needs a Template component on its root.
-			JournalPage.GetComponent< Template >().Fill( moduleData );
+			// Every template prefab needs a JournalViewerTemplate component on its root.
+			JournalPage.GetComponent< JournalViewerTemplate >().Fill( moduleData );
 		
 			// Reset again once the new content is in, so the scroll view starts from the top of
 			// the new page.
