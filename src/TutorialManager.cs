@@ -1,0 +1,312 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Item;
+
+/// <summary>
+/// The HUD's tutorial: which lessons are still taught, and where the tap pointer (TapHelper) and
+/// the path arrow (ArrowHelper) point. NGUI targets get only the pointer; world targets get the
+/// arrow in an explorable room, which shows the pointer once the player is close; inventory
+/// targets point at the item's slot on the inventory bar.
+/// </summary>
+public class TutorialManager : MonoBehaviour
+{
+	public TapHelper tapHelper;
+	public ArrowHelper arrowHelper;
+	public IntermediaryBattle intermediaryBattle;
+	public IntermediaryCrafting intermediaryCrafting;
+
+	// Optional label shown beside the pointer with a target's text.
+	public UILabel hintLabel;
+
+	public float DialogHelperDelay = 3f;
+
+	// Battle lessons run while below 2 (0: attack with a weapon, 1: open the enemy's info).
+	public int teachingBattle = 0;
+	public bool teachingCrafting = true;
+	public bool teachingHUDInteraction = true;
+	public bool teachingQuestInteraction = true;
+	public bool teachingBanterInteraction = true;
+
+	private HUDMode mode = HUDMode.Explorable;
+	private BattleRoomLogic subscribedBattle;
+
+	/// <summary>
+	/// Points at a GameObject. isNguiTarget: a UI widget, pointed at directly; otherwise a world
+	/// object. isAttackingEnemies picks the primary gesture (tap, left click) over the secondary
+	/// one (hold, right click); singleClick a single tap over repeated taps.
+	/// </summary>
+	public void SetTarget(GameObject target, bool isNguiTarget = false, float delay = 0f, Vector3 offset = default(Vector3), string text = null, bool isAttackingEnemies = true, bool singleClick = false)
+	{
+		if (target == null)
+		{
+			RemoveTarget();
+			return;
+		}
+
+		Prepare(text, isAttackingEnemies, singleClick);
+
+		if (isNguiTarget)
+		{
+			ClearWorldTarget();
+			tapHelper.SetTapHelpersNguiTarget(target, delay, offset);
+		}
+		else if (UseArrow)
+		{
+			arrowHelper.UpdatePlayers3dTarget(target, delay, offset);
+		}
+		else
+		{
+			ClearWorldTarget();
+			tapHelper.SetTapHelpersTarget(target, offset);
+			tapHelper.tapSymbol.SetActive(false);
+			ShowPointerAfter(delay);
+		}
+	}
+
+	/// <summary>
+	/// Points at a position in the tutorial panel's own coordinates.
+	/// </summary>
+	public void SetTarget(Vector3 position, float delay = 0f, bool performPrimary = true)
+	{
+		Prepare(null, performPrimary, false);
+		ClearWorldTarget();
+		tapHelper.SetTapHelpers2dTarget(position);
+		if (delay > 0f)
+		{
+			tapHelper.tapSymbol.SetActive(false);
+			ShowPointerAfter(delay);
+		}
+	}
+
+	/// <summary>
+	/// Points at the inventory slot of the first held item of the category, turning the bar to it.
+	/// Without such an item nothing is pointed at.
+	/// </summary>
+	public void SetTarget(ItemCategory category, float delay, Vector3 offset, string text, bool performPrimary, bool singleClick)
+	{
+		string itemKey = FindInventoryItemKey(category);
+		if (itemKey == null)
+		{
+			RemoveTarget(false);
+			return;
+		}
+
+		Prepare(text, performPrimary, singleClick);
+		ClearWorldTarget();
+		ScrollInventoryTo(itemKey);
+		tapHelper.SetTapHelpersInventoryTarget(itemKey, delay, offset);
+		tapHelper.tapSymbol.SetActive(false);
+		ShowPointerAfter(delay);
+	}
+
+	/// <summary>
+	/// Shows the item being dragged from the inventory bar onto target.
+	/// </summary>
+	public void SetInventoryDragTarget(string itemKey, GameObject target, float delay = 0f)
+	{
+		if (string.IsNullOrEmpty(itemKey) || target == null)
+		{
+			RemoveTarget();
+			return;
+		}
+
+		Prepare(null, true, true);
+		if (UseArrow)
+		{
+			arrowHelper.UpdatePlayers3dTarget(target, delay);
+		}
+		else
+		{
+			ClearWorldTarget();
+		}
+		ScrollInventoryTo(itemKey);
+		tapHelper.SetDragHelper(itemKey, target, delay);
+	}
+
+	public void SetInventoryDragTarget(ItemCategory category, GameObject target, float delay = 0f)
+	{
+		string itemKey = FindInventoryItemKey(category);
+		if (itemKey == null)
+		{
+			RemoveTarget(false);
+			return;
+		}
+		SetInventoryDragTarget(itemKey, target, delay);
+	}
+
+	/// <summary>
+	/// Hides the pointer and cancels any pending one. removeWorldTarget also drops the arrow's
+	/// world target; without it the arrow keeps its target for when the view returns.
+	/// </summary>
+	public void RemoveTarget(bool removeWorldTarget = true)
+	{
+		CancelInvoke("ShowDelayedPointer");
+		tapHelper.SetHelperStateOff();
+		if (hintLabel != null)
+		{
+			hintLabel.gameObject.SetActive(false);
+		}
+		if (removeWorldTarget)
+		{
+			ClearWorldTarget();
+		}
+	}
+
+	/// <summary>
+	/// Switching off hides the pointer and the arrow and stops the pointer from following its
+	/// target; the next target switches it on again.
+	/// </summary>
+	public void switchOnTapHelper(bool on)
+	{
+		tapHelper.enabled = on;
+		if (!on)
+		{
+			CancelInvoke("ShowDelayedPointer");
+			tapHelper.ShowPointer(false);
+			arrowHelper.CancelInvoke();
+			arrowHelper.HideHelperArrow();
+		}
+	}
+
+	/// <summary>
+	/// Called by the HUD on each mode change. A new mode drops the old pointer; the battle lessons
+	/// listen to the battle while the HUD is in battle mode.
+	/// </summary>
+	public void UpdateMode(HUDMode newMode)
+	{
+		if (tapHelper == null || arrowHelper == null)
+		{
+			mode = newMode;
+			return;
+		}
+		if (newMode != mode)
+		{
+			mode = newMode;
+			CancelInvoke("ShowDelayedPointer");
+			tapHelper.SetHelperStateOff();
+			arrowHelper.HideHelperArrow();
+		}
+
+		UnsubscribeBattle();
+		if (mode == HUDMode.Battle && teachingBattle < 2 && intermediaryBattle != null && BattleRoomLogic.Instance != null)
+		{
+			subscribedBattle = BattleRoomLogic.Instance;
+			subscribedBattle.stateChanged += intermediaryBattle.StateChanged;
+			UIGamePanelManager.Instance.OnShow.Subscribe(intermediaryBattle.HandlePanelShow);
+		}
+	}
+
+	void OnDestroy()
+	{
+		UnsubscribeBattle();
+	}
+
+	private void UnsubscribeBattle()
+	{
+		if (subscribedBattle == null)
+		{
+			return;
+		}
+		subscribedBattle.stateChanged -= intermediaryBattle.StateChanged;
+		if (UIGamePanelManager.Instance != null)
+		{
+			UIGamePanelManager.Instance.OnShow.Unsubscribe(intermediaryBattle.HandlePanelShow);
+		}
+		subscribedBattle = null;
+	}
+
+	// The path arrow needs an explorable room with a player to walk from.
+	private bool UseArrow
+	{
+		get { return ExplorableRoomLogic.instance != null && mode == HUDMode.Explorable; }
+	}
+
+	private void Prepare(string text, bool performPrimary, bool singleClick)
+	{
+		CancelInvoke("ShowDelayedPointer");
+		switchOnTapHelper(true);
+		if (tapHelper.tutorialTapIconController != null)
+		{
+			tapHelper.tutorialTapIconController.performPrimary = performPrimary;
+			tapHelper.tutorialTapIconController.singleClick = singleClick;
+		}
+		if (hintLabel != null)
+		{
+			hintLabel.text = text ?? string.Empty;
+			hintLabel.gameObject.SetActive(!string.IsNullOrEmpty(text));
+		}
+	}
+
+	private void ClearWorldTarget()
+	{
+		arrowHelper.CancelInvoke();
+		arrowHelper.UpdatePlayers3dTarget(null);
+	}
+
+	private void ShowPointerAfter(float delay)
+	{
+		if (delay > 0f)
+		{
+			Invoke("ShowDelayedPointer", delay);
+		}
+		else
+		{
+			ShowDelayedPointer();
+		}
+	}
+
+	// Shows the pointer for the current target, unless it was switched off meanwhile.
+	private void ShowDelayedPointer()
+	{
+		if (TapHelper.state == TapHelper.HelperStates.Off || !tapHelper.enabled)
+		{
+			return;
+		}
+		if (TapHelper.state == TapHelper.HelperStates.TapWorldObject)
+		{
+			tapHelper.ShowPointer(true);
+		}
+		else
+		{
+			tapHelper.tapSymbol.SetActive(true);
+		}
+	}
+
+	private void ScrollInventoryTo(string itemKey)
+	{
+		UIInventoryBarController bar = InventoryPanelTouchManager.Instance.controller;
+		if (bar != null && bar.FilteredItems != null)
+		{
+			bar.ScrollToItem(itemKey);
+		}
+	}
+
+	/// <summary>
+	/// The first item of the category as the inventory bar orders them, else as the inventory
+	/// lists them; only items the player holds count.
+	/// </summary>
+	private string FindInventoryItemKey(ItemCategory category)
+	{
+		UIInventoryBarController bar = InventoryPanelTouchManager.Instance.controller;
+		if (bar != null && bar.FilteredItems != null)
+		{
+			foreach (UserItem item in bar.FilteredItems)
+			{
+				if (item.defn != null && item.defn.category == category && item.Count > 0)
+				{
+					return item.ItemKey;
+				}
+			}
+		}
+
+		List<UserItem> items = ItemManager.FilterUserItemsByCategory(ItemManager.Instance.UserItemsToList(), category);
+		foreach (UserItem item in items)
+		{
+			if (item.Count > 0)
+			{
+				return item.ItemKey;
+			}
+		}
+		return null;
+	}
+}
