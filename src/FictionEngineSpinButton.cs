@@ -6,14 +6,11 @@ using UnityEngine;
 /// </summary>
 public class FictionEngineSpinButton : MonoBehaviour
 {
-    public Transform engineRoot;
-
     private void OnClick()
     {
-        Transform root = engineRoot != null ? engineRoot : transform.root;
         AR_AudioManager.Instance.PlaySound("SND_UI_RA_FictionEngine-Spin", transform);
 
-        foreach (FictionEnginePiece piece in root.GetComponentsInChildren<FictionEnginePiece>())
+        foreach (FictionEnginePiece piece in FindObjectsOfType(typeof(FictionEnginePiece)))
         {
             if (!piece.IsLinked)
             {
