@@ -33,7 +33,7 @@ public class AetherOutParticle : MonoBehaviour
 		this.angularSpeed = angularSpeed;
 		this.magnitude = magnitude;
 		this.frequency = frequency;
-		direction = Quaternion.Euler(0f, 0f, heading) * Vector3.right;
+		direction = Quaternion.Euler(0f, 0f, heading) * new Vector3(1f, 0f, 0f);
 		age = 0f;
 	}
 
