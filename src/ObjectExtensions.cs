@@ -58,6 +58,24 @@ public static class ObjectExtensions
 	}
 
 	/// <summary>
+	/// Back to the parent's origin: zero local position, no local rotation, unit local scale.
+	/// </summary>
+	public static void Reset(this Transform t)
+	{
+		t.localPosition = Vector3.zero;
+		t.localRotation = Quaternion.identity;
+		t.localScale = Vector3.one;
+	}
+
+	/// <summary>
+	/// Parents child under parent with its local position, rotation and scale reset.
+	/// </summary>
+	public static void AddChild(this GameObject parent, GameObject child)
+	{
+		parent.transform.AddChild(child.transform, true);
+	}
+
+	/// <summary>
 	/// Plays the animation's clip backwards from its end.
 	/// </summary>
 	public static void Reverse(this Animation animation)
