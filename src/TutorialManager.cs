@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Item;
+using Battle;
 
 /// <summary>
 /// The HUD's tutorial: which lessons are still taught, and where the tap pointer (TapHelper) and
