@@ -90,6 +90,22 @@ public static class ObjectExtensions
 		animation.Play(animation.clip.name);
 	}
 
+	/// <summary>
+	/// Back to the start: every state of the animation rewound and playing forwards again.
+	/// </summary>
+	public static void Reset(this Animation animation)
+	{
+		if (animation == null)
+		{
+			return;
+		}
+		foreach (AnimationState state in animation)
+		{
+			state.time = 0f;
+			state.speed = 1f;
+		}
+	}
+
 	public static void SetLayerRecursively(this GameObject go, int layer)
 	{
 		go.layer = layer;
