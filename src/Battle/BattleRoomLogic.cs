@@ -206,13 +206,15 @@ namespace Battle
 				}
 				else
 				{
-					Debug.LogError("[BATTLE] Server could not initialise battle with mob \"" + mobData.Key + "\"");
-					context.OnLoaded(false);
-					StartStates(new ErrorBattleState());
+					FailToInitialise();
 				}
 			});
 			request.InitializeData(mobData);
-			request.Send(room);
+			// The battle room's own extension sets the battle up.
+			if (!request.Send(room))
+			{
+				FailToInitialise();
+			}
 		}
 
 		/// <summary>
@@ -257,8 +259,9 @@ namespace Battle
 					currentState.OnAetherHeal(context);
 				}
 			});
+			// Requests that name the battle room go to the zone.
 			request.InitializeData(context.BattleRoom, data);
-			request.Send(context.BattleRoom);
+			request.Send();
 		}
 
 		public Transform GetPlayerTransform()
@@ -288,7 +291,7 @@ namespace Battle
 				Debug.Log("[BATTLE] Auto win " + (ok ? "accepted" : "refused"));
 			});
 			request.InitializeData(context.BattleRoom);
-			request.Send(context.BattleRoom);
+			request.Send();
 		}
 
 		#endregion Public Methods
@@ -304,6 +307,13 @@ namespace Battle
 			{
 				Singleton<GameCore>.Instance.SendIsBattling(false);
 			}
+		}
+
+		private void FailToInitialise()
+		{
+			Debug.LogError("[BATTLE] Server could not initialise battle with mob \"" + context.MobData.Key + "\"");
+			context.OnLoaded(false);
+			StartStates(new ErrorBattleState());
 		}
 
 		private void CreateContext(SFSRoom room, MobData mobData, Action<bool> onLoaded, Action<float> onLoadingProgressChange)

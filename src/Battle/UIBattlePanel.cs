@@ -112,8 +112,9 @@ namespace Battle
 		{
 			var room = Singleton<GameCore>.Instance.SmartFox.LastJoinedRoom as SFSRoom;
 			var request = new TABattleHelpSignal(Singleton<GameCore>.Instance.SmartFox, ok => { });
+			// The request names the battle room, so it goes to the zone.
 			request.InitializeData(room);
-			request.Send(room);
+			request.Send();
 			EnableHelpUi(false);
 		}
 
