@@ -34,7 +34,7 @@ public class JournalMoveScroll : MonoBehaviour
 		GameObject centred = centerOnChild.centeredObject;
 		if (craftingBookWorkAround || centred == null || !centred.activeInHierarchy || centred.transform.parent != parent)
 		{
-			Vector4 clip = scrollview.panel != null ? scrollview.panel.finalClipRegion : Vector4.zero;
+			Vector4 clip = scrollview.panel != null ? scrollview.panel.finalClipRegion : new Vector4(0f, 0f, 0f, 0f);
 			from = new Vector3(clip.x, clip.y, 0f);
 			craftingBookWorkAround = false;
 		}

@@ -63,7 +63,7 @@ public class ScrollViewRadial : MonoBehaviour
 			angles.z -= mMomentum.x * degreesPerMomentum * dt;
 			transform.eulerAngles = angles;
 
-			mMomentum *= Mathf.Exp(-dampenStrength * dt);
+			mMomentum *= (float)System.Math.Exp(-dampenStrength * dt);
 			if (Mathf.Abs(mMomentum.x) < 0.0005f)
 			{
 				mMomentum = Vector3.zero;
@@ -75,7 +75,7 @@ public class ScrollViewRadial : MonoBehaviour
 		}
 
 		// Rounded, so that an angle set to a whole slot (20) does not read back as 19.9999.
-		float angle = Mathf.Repeat(Mathf.Round(transform.eulerAngles.z * 1000f) / 1000f, 360f);
+		float angle = Mathf.Repeat((float)System.Math.Round(transform.eulerAngles.z * 1000f) / 1000f, 360f);
 		if (angle != lastAngle)
 		{
 			lastAngle = angle;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Item;
+using Battle;
 
 /// <summary>
 /// The HUD's tutorial: which lessons are still taught, and where the tap pointer (TapHelper) and
@@ -188,9 +189,9 @@ public class TutorialManager : MonoBehaviour
 		}
 
 		UnsubscribeBattle();
-		if (mode == HUDMode.Battle && teachingBattle < 2 && intermediaryBattle != null && BattleRoomLogic.Instance != null)
+		if (mode == HUDMode.Battle && teachingBattle < 2 && intermediaryBattle != null && BattleRoomLogic.instance != null)
 		{
-			subscribedBattle = BattleRoomLogic.Instance;
+			subscribedBattle = BattleRoomLogic.instance;
 			subscribedBattle.stateChanged += intermediaryBattle.StateChanged;
 			UIGamePanelManager.Instance.OnShow.Subscribe(intermediaryBattle.HandlePanelShow);
 		}

@@ -63,7 +63,9 @@ public class UIRPBar : UIHUDElement
 		}
 		if (slider.value != targetValue)
 		{
-			slider.value = Mathf.MoveTowards(slider.value, targetValue, fillSpeed * Time.deltaTime);
+			float step = fillSpeed * Time.deltaTime;
+			float gap = targetValue - slider.value;
+			slider.value = Mathf.Abs(gap) <= step ? targetValue : slider.value + Mathf.Sign(gap) * step;
 		}
 		if (holdingFull && slider.value >= 1f)
 		{
