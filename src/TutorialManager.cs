@@ -21,7 +21,8 @@ public class TutorialManager : MonoBehaviour
 
 	public float DialogHelperDelay = 3f;
 
-	// Battle lessons run while below 2 (0: attack with a weapon, 1: open the enemy's info).
+	// The battle lesson taught next: 0 drag a weapon onto an enemy, 1 open an enemy's info, 2 open
+	// a weapon's info; 3 and above: done.
 	public int teachingBattle = 0;
 	public bool teachingCrafting = true;
 	public bool teachingHUDInteraction = true;
@@ -170,8 +171,9 @@ public class TutorialManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Called by the HUD on each mode change. A new mode drops the old pointer; the battle lessons
-	/// listen to the battle while the HUD is in battle mode.
+	/// Called by the HUD on each mode change. A new mode drops a pointer at a widget and hides the
+	/// world pointer and the arrow outside explorable mode; the battle lessons listen to the
+	/// battle while the HUD is in battle mode.
 	/// </summary>
 	public void UpdateMode(HUDMode newMode)
 	{
@@ -184,12 +186,30 @@ public class TutorialManager : MonoBehaviour
 		{
 			mode = newMode;
 			CancelInvoke("ShowDelayedPointer");
-			tapHelper.SetHelperStateOff();
-			arrowHelper.HideHelperArrow();
+			// A pointer at a widget belongs to the view that is gone; a world target waits for the
+			// explorable view to come back.
+			TapHelper.HelperStates state = TapHelper.state;
+			if (state == TapHelper.HelperStates.TapWorldObject)
+			{
+				tapHelper.tapSymbol.SetActive(false);
+			}
+			else if (state != TapHelper.HelperStates.Off && state != TapHelper.HelperStates.Drag)
+			{
+				tapHelper.SetHelperStateOff();
+			}
 		}
 
+		// The path arrow only leads the player through an explorable room.
+		bool explorable = mode == HUDMode.Explorable;
+		if (!explorable && (arrowHelper.arrowHelperShowing || arrowHelper.arrowHelperDelay))
+		{
+			arrowHelper.CancelInvoke();
+			arrowHelper.HideHelperArrow();
+		}
+		arrowHelper.enabled = explorable;
+
 		UnsubscribeBattle();
-		if (mode == HUDMode.Battle && teachingBattle < 2 && intermediaryBattle != null && BattleRoomLogic.instance != null)
+		if (mode == HUDMode.Battle && teachingBattle <= 2 && intermediaryBattle != null && BattleRoomLogic.instance != null)
 		{
 			subscribedBattle = BattleRoomLogic.instance;
 			subscribedBattle.stateChanged += intermediaryBattle.StateChanged;
