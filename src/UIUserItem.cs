@@ -72,7 +72,8 @@ public class UIUserItem : MonoBehaviour
 		}
 		else
 		{
-			AvatarConfig avatar = Singleton<GameCore>.Instance.PlayerAvatarConfig;
+			GameCore core = Singleton<GameCore>.instance;
+			AvatarConfig avatar = core != null ? core.PlayerAvatarConfig : null;
 			key = ItemDefn.CreateIconBundleKey(item.ItemKey, item.defn.IsGendered, avatar != null ? avatar.gender : null);
 		}
 
