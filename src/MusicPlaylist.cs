@@ -73,6 +73,10 @@ public class MusicPlaylist : MonoBehaviour {
 	}
 
 	public void Play(MusicCondition condition) {
+		// A playlist that becomes active again starts from its first track.
+		if (metConditions.Count == 0) {
+			order.Clear();
+		}
 		if (!metConditions.Contains(condition)) {
 			metConditions.Add(condition);
 		}
