@@ -45,7 +45,6 @@ namespace EvleNex
 			{
 				if(c != picked) c.Hide();
 			}
-			picked.SetEnabled(false);
 
 			StartCoroutine(GoToQuestionCoroutine(FindQuestion(choice.nextQuestionId), picked));
 		}
