@@ -58,6 +58,28 @@ public static class ObjectExtensions
 	}
 
 	/// <summary>
+	/// Back to the parent's origin: local position zero, no local rotation, scale one.
+	/// </summary>
+	public static void Reset(this Transform t)
+	{
+		t.localPosition = Vector3.zero;
+		t.localRotation = Quaternion.identity;
+		t.localScale = Vector3.one;
+	}
+
+	/// <summary>
+	/// Every state back to its start, playing forwards (undoes Reverse).
+	/// </summary>
+	public static void Reset(this Animation animation)
+	{
+		foreach (AnimationState state in animation)
+		{
+			state.time = 0f;
+			state.speed = 1f;
+		}
+	}
+
+	/// <summary>
 	/// Plays the animation's clip backwards from its end.
 	/// </summary>
 	public static void Reverse(this Animation animation)
