@@ -156,9 +156,10 @@ namespace InteractionSystem.Manager
 				{
 					room.ChangePropActive(propKey, update.NewIsActive.Value);
 				}
-				if (update.NewState != null && room.FindProp(propKey) != null)
+				Prop live = room.FindProp(propKey);
+				if (update.NewState != null && live != null && live.stateMachine.ChangeState(update.NewState))
 				{
-					room.ChangePropState(propKey, update.NewState);
+					OnPropStateChanged(live);
 				}
 			}
 			return true;
