@@ -10,8 +10,8 @@ namespace InteractionSystem
 	{
 		/// <summary>
 		/// Base of every prop trigger. When fired, and every Condition on its object is met, it runs
-		/// TriggerImpl and then the actions on its object and its children (those whose nearest
-		/// object with a trigger is this one's), lowest Weight first, each waiting for the one before to finish.
+		/// TriggerImpl and then the actions on its object and its children (see Owns), lowest Weight
+		/// first, each waiting for the one before to finish.
 		/// </summary>
 		public abstract class Trigger : MonoBehaviour
 		{
@@ -51,9 +51,7 @@ namespace InteractionSystem
 				List<Action> actions = new List<Action>();
 				foreach (Action action in GetComponentsInChildren<Action>())
 				{
-					// An action belongs to the triggers of the nearest object above it (or its own) that has any.
-					Trigger owner = NGUITools.FindInParents<Trigger>(action.gameObject);
-					if (action.enabled && owner != null && owner.gameObject == gameObject)
+					if (action.enabled && Owns(action))
 						actions.Add(action);
 				}
 				if (actions.Count == 0)
@@ -70,6 +68,26 @@ namespace InteractionSystem
 				}
 
 				StartCoroutine(RunActions(ordered, context));
+			}
+
+			/// <summary>
+			/// An action belongs to the triggers of the nearest object (its own or above) holding a
+			/// trigger; a TriggerRealtime only re-fires the actions on its own object.
+			/// </summary>
+			bool Owns(Action action)
+			{
+				if (this is TriggerRealtime)
+					return action.gameObject == gameObject;
+
+				for (Transform t = action.transform; t != null; t = t.parent)
+				{
+					foreach (Trigger trigger in t.GetComponents<Trigger>())
+					{
+						if (!(trigger is TriggerRealtime))
+							return t == transform;
+					}
+				}
+				return false;
 			}
 
 			protected virtual void TriggerImpl(InteractionContext context = null)

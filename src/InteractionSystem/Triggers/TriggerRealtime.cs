@@ -3,13 +3,15 @@ using UnityEngine;
 namespace InteractionSystem.Triggers
 {
 	/// <summary>
-	/// Fires its actions again and again, each time after a random wait between minInterval and
-	/// maxInterval seconds of real time (game pauses and time scale do not hold it back).
+	/// Re-fires the actions on its own object after a random wait between minInterval and
+	/// maxInterval seconds of real time (pauses and time scale do not hold it back), again and again.
+	/// With maxInterval at zero (the default) it waits for good: it is only a hook that an action can
+	/// be given an interval through.
 	/// </summary>
 	public class TriggerRealtime : Trigger
 	{
-		public float minInterval = 5.0f;
-		public float maxInterval = 10.0f;
+		public float minInterval = 0.0f;
+		public float maxInterval = 0.0f;
 
 		float nextTriggerTime = -1.0f;
 
@@ -20,7 +22,7 @@ namespace InteractionSystem.Triggers
 
 		void Update()
 		{
-			if (Time.realtimeSinceStartup < nextTriggerTime)
+			if (nextTriggerTime < 0.0f || Time.realtimeSinceStartup < nextTriggerTime)
 				return;
 
 			ScheduleNext();
@@ -29,7 +31,12 @@ namespace InteractionSystem.Triggers
 
 		void ScheduleNext()
 		{
-			nextTriggerTime = Time.realtimeSinceStartup + Random.Range(minInterval, Mathf.Max(minInterval, maxInterval));
+			if (maxInterval <= 0.0f)
+			{
+				nextTriggerTime = -1.0f;
+				return;
+			}
+			nextTriggerTime = Time.realtimeSinceStartup + Random.Range(Mathf.Max(0.0f, minInterval), Mathf.Max(minInterval, maxInterval));
 		}
 	}
 }
