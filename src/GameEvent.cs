@@ -22,6 +22,14 @@ public class GameEvent<T> : ISubscribableGameEvent<T>
 		subscribers.Remove(subscriber);
 	}
 
+	/// <summary>
+	/// Drops every subscriber.
+	/// </summary>
+	public void Clear()
+	{
+		subscribers.Clear();
+	}
+
 	public void Fire(T arg)
 	{
 		foreach (Action<T> subscriber in subscribers.ToArray())

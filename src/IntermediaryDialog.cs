@@ -51,7 +51,7 @@ public class IntermediaryDialog : MonoBehaviour {
             }
 
             // Decide whether we're dealing with a conversation or player choice
-            if (node is ConversationNode) {
+            if (node is ExeQ.ConversationNode) {
                 // See IntermediaryDialog.TriggerTutorialAnimation()
                 TriggerTutorialAnimation(dialog, false);
             }

@@ -1455,7 +1455,7 @@ namespace QuestSystem {
 					return;
 
 				// Only offer side quests, not missions
-				if (q.questSubtype != Quest.QuestSubtype.Generic)
+				if (q.questSubtype != Quest.QuestSubtype.Character)
 					return;
 
 				// Check the prerequiste conditions of the quest match before offering
