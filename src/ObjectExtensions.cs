@@ -58,7 +58,7 @@ public static class ObjectExtensions
 	}
 
 	/// <summary>
-	/// Back to the parent's origin: local position zero, no local rotation, scale one.
+	/// Back to the parent's origin: zero local position, no local rotation, unit local scale.
 	/// </summary>
 	public static void Reset(this Transform t)
 	{
@@ -68,15 +68,25 @@ public static class ObjectExtensions
 	}
 
 	/// <summary>
-	/// Every state back to its start, playing forwards (undoes Reverse).
+	/// Parents child under parent with its local position, rotation and scale reset.
+	/// </summary>
+	public static void AddChild(this GameObject parent, GameObject child)
+	{
+		parent.transform.AddChild(child.transform, true);
+	}
+
+	/// <summary>
+	/// Sets the animation's clip back to its start, to play forwards.
 	/// </summary>
 	public static void Reset(this Animation animation)
 	{
-		foreach (AnimationState state in animation)
+		if (animation == null || animation.clip == null)
 		{
-			state.time = 0f;
-			state.speed = 1f;
+			return;
 		}
+		AnimationState state = animation[animation.clip.name];
+		state.speed = 1f;
+		state.time = 0f;
 	}
 
 	/// <summary>
