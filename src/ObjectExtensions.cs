@@ -76,6 +76,20 @@ public static class ObjectExtensions
 	}
 
 	/// <summary>
+	/// Puts the animation's clip back to its start, playing forwards (undoes Reverse).
+	/// </summary>
+	public static void Reset(this Animation animation)
+	{
+		if (animation == null || animation.clip == null)
+		{
+			return;
+		}
+		AnimationState state = animation[animation.clip.name];
+		state.speed = 1f;
+		state.time = 0f;
+	}
+
+	/// <summary>
 	/// Plays the animation's clip backwards from its end.
 	/// </summary>
 	public static void Reverse(this Animation animation)
