@@ -23,7 +23,7 @@ public class GameEvent<T> : ISubscribableGameEvent<T>
 	}
 
 	/// <summary>
-	/// Drops every subscriber (a one-off event after it has fired).
+	/// Drops every subscriber.
 	/// </summary>
 	public void Clear()
 	{

@@ -76,6 +76,20 @@ public static class ObjectExtensions
 	}
 
 	/// <summary>
+	/// Sets the animation's clip back to its start, to play forwards.
+	/// </summary>
+	public static void Reset(this Animation animation)
+	{
+		if (animation == null || animation.clip == null)
+		{
+			return;
+		}
+		AnimationState state = animation[animation.clip.name];
+		state.speed = 1f;
+		state.time = 0f;
+	}
+
+	/// <summary>
 	/// Plays the animation's clip backwards from its end.
 	/// </summary>
 	public static void Reverse(this Animation animation)
@@ -88,22 +102,6 @@ public static class ObjectExtensions
 		state.speed = -1f;
 		state.time = state.length;
 		animation.Play(animation.clip.name);
-	}
-
-	/// <summary>
-	/// Back to the start: every state of the animation rewound and playing forwards again.
-	/// </summary>
-	public static void Reset(this Animation animation)
-	{
-		if (animation == null)
-		{
-			return;
-		}
-		foreach (AnimationState state in animation)
-		{
-			state.time = 0f;
-			state.speed = 1f;
-		}
 	}
 
 	public static void SetLayerRecursively(this GameObject go, int layer)
