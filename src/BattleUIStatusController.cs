@@ -18,9 +18,12 @@ public class BattleUIStatusController : MonoBehaviour
 	public void AddStatusEffects(IEnumerable<BaseStatusEffect> statusEffects)
 	{
 		GameObject parent = grid ? grid.gameObject : gameObject;
+		// Taken off the grid at once, as Destroy waits for the frame's end.
 		for (int i = parent.transform.childCount - 1; i >= 0; i--)
 		{
-			Destroy(parent.transform.GetChild(i).gameObject);
+			Transform oldEntry = parent.transform.GetChild(i);
+			oldEntry.parent = null;
+			Destroy(oldEntry.gameObject);
 		}
 
 		int count = 0;
