@@ -22,6 +22,11 @@ public class GameEvent<T> : ISubscribableGameEvent<T>
 		subscribers.Remove(subscriber);
 	}
 
+	public void Clear()
+	{
+		subscribers.Clear();
+	}
+
 	public void Fire(T arg)
 	{
 		foreach (Action<T> subscriber in subscribers.ToArray())

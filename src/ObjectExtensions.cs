@@ -58,6 +58,27 @@ public static class ObjectExtensions
 	}
 
 	/// <summary>
+	/// Rewinds every state of the animation to its start, playing forwards again.
+	/// </summary>
+	public static void Reset(this Animation animation)
+	{
+		foreach (AnimationState state in animation)
+		{
+			state.speed = 1f;
+			state.time = 0f;
+		}
+	}
+
+	/// <summary>
+	/// Whether the centre of the renderer's bounds lies in front of the camera and inside its view.
+	/// </summary>
+	public static bool IsVisibleFrom(this Renderer renderer, Camera camera)
+	{
+		Vector3 p = camera.WorldToViewportPoint(renderer.bounds.center);
+		return p.z > 0f && p.x >= 0f && p.x <= 1f && p.y >= 0f && p.y <= 1f;
+	}
+
+	/// <summary>
 	/// Plays the animation's clip backwards from its end.
 	/// </summary>
 	public static void Reverse(this Animation animation)

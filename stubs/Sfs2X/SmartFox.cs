@@ -277,7 +277,7 @@ namespace Sfs2X
                 case "roomJoinError":
                 case "roomCreationError":
                     IsJoining &= type != SFSEvent.ROOM_JOIN_ERROR;
-                    args["errorMessage"] = data.GetUtfString("errorMessage");
+                    args["errorMessage"] = Util.SFSErrorCodes.GetErrorMessage(data.GetInt("errorCode"), data.GetUtfString("errorMessage"));
                     args["errorCode"] = (short)data.GetInt("errorCode");
                     break;
                 case "logout":

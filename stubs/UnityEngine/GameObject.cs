@@ -46,6 +46,7 @@ namespace UnityEngine
         internal bool live => !destroyed && !isAsset && activeInHierarchy;
         public Renderer renderer => GetComponent<Renderer>();
         public Animation animation => GetComponent<Animation>();
+        public Camera camera => GetComponent<Camera>();
         public ParticleSystem particleSystem => GetComponent<ParticleSystem>();
 
         public void SetActive(bool value)

@@ -57,7 +57,7 @@ namespace UnityEngine
 
         public void SetParent(Transform parent) => SetParent(parent, true);
 
-        internal void SetParent(Transform newParent, bool worldPositionStays)
+        public void SetParent(Transform newParent, bool worldPositionStays)
         {
             if (newParent == parentT) return;
             for (var p = newParent; p != null; p = p.parentT)
