@@ -159,7 +159,9 @@ namespace UnityEngine
 
     public struct Bounds
     {
-        Vector3 center, extents;
+        Vector3 extents;
+
+        public Vector3 center { get; set; }
 
         internal Bounds(Vector3 center, Vector3 size)
         {
