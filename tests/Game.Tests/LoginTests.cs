@@ -20,7 +20,7 @@ public class LoginTests
         EngineHost.Init(root, Directory.CreateTempSubdirectory().FullName);
     }
 
-    private static ServerHost StartGame(int apiPort, int port)
+    internal static ServerHost StartGame(int apiPort, int port)
     {
         InitEngine(apiPort);
         return RedeemCodeTests.StartServer(apiPort, port);
