@@ -35,6 +35,18 @@ namespace GameServerStandIn
             {
                 name = e.Name, host = e.Host, port = e.Port, onlinePlayers = e.OnlinePlayers
             }))));
+            // A password reset: there is no mail here, so the reset instructions are printed for a known user.
+            AddRoute("POST", "/user/reset-request", (body, req) =>
+            {
+                string name = JsonDocument.Parse(body).RootElement.TryGetProperty("username", out JsonElement n) ? n.GetString() : null;
+                Account account = name == null ? null : Accounts.Find(name);
+                if (account == null)
+                {
+                    return (404, "{\"error\":\"unknown user\"}");
+                }
+                Console.WriteLine("[GameServer] Password reset instructions for " + account.Username + " sent to " + account.Email);
+                return (200, "{\"success\":true}");
+            });
         }
 
         /// <summary>Reads the settings file, registers every game server endpoint and starts the HTTP API on 127.0.0.1:apiPort.
