@@ -22,9 +22,6 @@ public class GameEvent<T> : ISubscribableGameEvent<T>
 		subscribers.Remove(subscriber);
 	}
 
-	/// <summary>
-	/// Drops every subscriber.
-	/// </summary>
 	public void Clear()
 	{
 		subscribers.Clear();
