@@ -76,17 +76,24 @@ public static class ObjectExtensions
 	}
 
 	/// <summary>
-	/// Sets the animation's clip back to its start, to play forwards.
+	/// Rewinds every state of the animation to its start, playing forwards again.
 	/// </summary>
 	public static void Reset(this Animation animation)
 	{
-		if (animation == null || animation.clip == null)
+		foreach (AnimationState state in animation)
 		{
-			return;
+			state.speed = 1f;
+			state.time = 0f;
 		}
-		AnimationState state = animation[animation.clip.name];
-		state.speed = 1f;
-		state.time = 0f;
+	}
+
+	/// <summary>
+	/// Whether the centre of the renderer's bounds lies in front of the camera and inside its view.
+	/// </summary>
+	public static bool IsVisibleFrom(this Renderer renderer, Camera camera)
+	{
+		Vector3 p = camera.WorldToViewportPoint(renderer.bounds.center);
+		return p.z > 0f && p.x >= 0f && p.x <= 1f && p.y >= 0f && p.y <= 1f;
 	}
 
 	/// <summary>
