@@ -147,7 +147,7 @@ public class CraftingArea : MonoBehaviour
 		
 		if (UIGamePanelManager.Instance.TheHUD.UITutorial.teachingCrafting)
 		{
-			itemRequired += UIGamePanelManager.Instance.TheHUD.UITutorial.intermediaryCrafting.ItemRequired;
+			itemRequired += i => UIGamePanelManager.Instance.TheHUD.UITutorial.intermediaryCrafting.ItemRequired(i);
 		}
     }
 
