@@ -5,7 +5,8 @@ using InteractionSystem.Triggers;
 /// <summary>
 /// The states of a prop. Each direct child of this object is a state, named after the child; only
 /// the current state's child is active, so only its triggers and actions run. A machine with no
-/// state children has one state covering its own object.
+/// state children has one state covering its own object. An unknown state given to Initialise falls
+/// back to defaultState, then to the first child.
 /// IsInitialised turns true one frame after Initialise, once the first state's objects have started.
 /// </summary>
 public class PropStateMachine : MonoBehaviour
@@ -55,8 +56,12 @@ public class PropStateMachine : MonoBehaviour
 		CurrentState = null;
 		if (string.IsNullOrEmpty(stateName))
 			stateName = defaultState;
-		if (!ChangeState(stateName) && stateName != defaultState)
-			ChangeState(defaultState);
+		if (states.Count > 0 && !states.ContainsKey(stateName))
+		{
+			Debug.LogWarning("[PropStateMachine] " + name + " has no state [" + stateName + "], starting in its default");
+			stateName = states.ContainsKey(defaultState) ? defaultState : transform.GetChild(0).name;
+		}
+		ChangeState(stateName);
 		initialisedFrame = Time.frameCount;
 	}
 
