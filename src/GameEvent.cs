@@ -22,6 +22,9 @@ public class GameEvent<T> : ISubscribableGameEvent<T>
 		subscribers.Remove(subscriber);
 	}
 
+	/// <summary>
+	/// Drops every subscriber.
+	/// </summary>
 	public void Clear()
 	{
 		subscribers.Clear();

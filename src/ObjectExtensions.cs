@@ -58,24 +58,35 @@ public static class ObjectExtensions
 	}
 
 	/// <summary>
-	/// Rewinds every state of the animation to its start, playing forwards again.
+	/// Back to the parent's origin: zero local position, no local rotation, unit local scale.
 	/// </summary>
-	public static void Reset(this Animation animation)
+	public static void Reset(this Transform t)
 	{
-		foreach (AnimationState state in animation)
-		{
-			state.speed = 1f;
-			state.time = 0f;
-		}
+		t.localPosition = Vector3.zero;
+		t.localRotation = Quaternion.identity;
+		t.localScale = Vector3.one;
 	}
 
 	/// <summary>
-	/// Whether the centre of the renderer's bounds lies in front of the camera and inside its view.
+	/// Parents child under parent with its local position, rotation and scale reset.
 	/// </summary>
-	public static bool IsVisibleFrom(this Renderer renderer, Camera camera)
+	public static void AddChild(this GameObject parent, GameObject child)
 	{
-		Vector3 p = camera.WorldToViewportPoint(renderer.bounds.center);
-		return p.z > 0f && p.x >= 0f && p.x <= 1f && p.y >= 0f && p.y <= 1f;
+		parent.transform.AddChild(child.transform, true);
+	}
+
+	/// <summary>
+	/// Sets the animation's clip back to its start, to play forwards.
+	/// </summary>
+	public static void Reset(this Animation animation)
+	{
+		if (animation == null || animation.clip == null)
+		{
+			return;
+		}
+		AnimationState state = animation[animation.clip.name];
+		state.speed = 1f;
+		state.time = 0f;
 	}
 
 	/// <summary>
