@@ -147,7 +147,8 @@ public class CraftingArea : MonoBehaviour
 		
 		if (UIGamePanelManager.Instance.TheHUD.UITutorial.teachingCrafting)
 		{
-			itemRequired += UIGamePanelManager.Instance.TheHUD.UITutorial.intermediaryCrafting.ItemRequired;
+			IntermediaryCrafting intermediaryCrafting = UIGamePanelManager.Instance.TheHUD.UITutorial.intermediaryCrafting;
+			itemRequired += i => intermediaryCrafting.ItemRequired(i);
 		}
     }
 
