@@ -159,7 +159,7 @@ public partial class GameCore : Singleton<GameCore>
     /// <summary>
     /// The room a new session starts in.
     /// </summary>
-    public string DefaultRoom { get { return DefaultRoomKey; } }
+    public string DefaultRoom { get { return QuestSystem.QuestManager.Instance.CurrentRegionKey ?? DefaultRoomKey; } }
 
     /// <summary>
     /// The time in UTC, as the server's times (round ends, timers) are given.
@@ -537,6 +537,8 @@ public partial class GameCore : Singleton<GameCore>
             yield break;
         }
 
+        // The login screen's content check waits for the bundle config.
+        Bundles.BundleManager.Instance.Init();
         Status = GameStatus.LoggedIn;
 
         if (isReconnecting && !string.IsNullOrEmpty(Username))
@@ -648,6 +650,12 @@ public partial class GameCore : Singleton<GameCore>
     public void InitialiseManagers()
     {
         managersInitialised = true;
+        QuestSystem.QuestManager.Instance.Init();
+        Item.ItemManager.Instance.InitializeItemDefinitions();
+        Item.ItemManager.Instance.InitializeUserItems();
+        Singleton<PermissionManager>.Instance.Reinit();
+        Singleton<Tips>.Instance.Initialise();
+        Singleton<DevelopersConsole>.Instance.Init();
     }
 
     /// <summary>
@@ -684,12 +692,12 @@ public partial class GameCore : Singleton<GameCore>
 
     private void GoToExplorableRoom(ExplorableRoomTransitionData data)
     {
-        Debug.LogError("[GameCore] Cannot enter room " + data + ": no room transition (TransitionManager) in this build");
+        Transition.TransitionManager.GoToExplorableRoom(data);
     }
 
     private void ReturnToPreviousExplorableRoom()
     {
-        Debug.LogError("[GameCore] Cannot return to the previous room: no room transition (TransitionManager) in this build");
+        Transition.TransitionManager.ReturnToPreviousExplorableRoom();
     }
 
     public ExplorableRoomTransitionData GetExplorableRoomTransitionData(string roomKey, string spawnPointKey)
