@@ -28,9 +28,13 @@ namespace UnityEngine
         public static void LogError(object message) => Write("Error: ", message, LogType.Error);
         public static void LogError(object message, Object context) => Write("Error: ", message, LogType.Error);
         // One line: type, message and the innermost frames of the stack.
-        public static void LogException(Exception exception) => Write("Exception: ", exception.GetType().FullName + ": " + exception.Message + " | "
+        public static void LogException(Exception exception)
+        {
+            while (exception is System.Reflection.TargetInvocationException && exception.InnerException != null) exception = exception.InnerException;
+            Write("Exception: ", exception.GetType().FullName + ": " + exception.Message + " | "
             + string.Join(" | ", (exception.StackTrace ?? "").Split('\n').Select(l => l.Trim())
                 .TakeWhile(l => !l.Contains("System.Reflection.") && !l.Contains("InvokeStub_")).Where(l => l.Length > 0).Take(6)), LogType.Exception);
+        }
         public static void LogException(Exception exception, Object context) => LogException(exception);
 
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
