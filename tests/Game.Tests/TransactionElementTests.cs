@@ -1,7 +1,6 @@
 using Sfs2X.Entities.Data;
 using Xunit;
 
-// Waits for TransactionElement.cs to build (it needs ItemManager, QuestManager, PropManager, GameCore).
 public class TransactionElementTests
 {
     [Fact]

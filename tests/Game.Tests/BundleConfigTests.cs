@@ -4,7 +4,6 @@ using Bundles;
 using UnityEngine;
 using Xunit;
 
-// Waits for Bundles/BundleManager.cs to build (it needs GameCore, TAExtensionRequestUtility, AR_AudioManager).
 public class BundleConfigTests
 {
     [Fact]

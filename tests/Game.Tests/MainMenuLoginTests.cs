@@ -3,7 +3,6 @@ using GameServerStandIn;
 using UnityEngine;
 using Xunit;
 
-// Waits for MainMenu.cs to build (it needs AvatarConfig, UIValueTweener, the UI panels, BundleManager, Tips).
 public class MainMenuLoginTests
 {
     /// <summary>
