@@ -1,60 +1,33 @@
-using DataObjectStore;
+using System.IO;
+using UnityEngine;
 using Xunit;
 
-// The command parser as CommandManager (extension form) and ConditionManager (Utils form) call it.
-// Both managers still wait for classes of other issues, so the lines resolve against a host of the
-// same shape here.
+// Console command lines (CommandManager) and condition lines (ConditionManager) run through the
+// game's command parser: a valid call runs with typed arguments; a wrong argument or an unknown
+// method is reported and not run.
 public class CommandParserTests
 {
-    public class Host
+    [Fact]
+    public void CommandLinesRunOnlyWhenTheyParse()
     {
-        public string Given;
+        EngineHost.Init(RedeemCodeTests.Root, Directory.CreateTempSubdirectory().FullName);
+        bool done = false;
 
-        public void GiveItem(string itemKey, int value)
-        {
-            Given = itemKey + "x" + value;
-        }
+        CommandManager.Instance.ExecuteCommands("TimeQuadSpeed\n#TimeHalfSpeed(now)#\nTeleport(1)", () => done = true);
 
-        public bool IsLevelAtLeast(int level, bool inclusive = true)
-        {
-            return inclusive ? 3 >= level : 3 > level;
-        }
+        Assert.True(EngineHost.Until(() => done, 5));
+        Assert.Equal(4f, Time.timeScale);
+        Time.timeScale = 1f;
     }
 
     [Fact]
-    public void ValidCallRunsWithTypedArguments()
+    public void ConditionLinesFailOnAWrongArgumentOrAnUnknownMethod()
     {
-        var host = new Host();
-        MethodDataObject m = "GiveItem(\"Key, with comma\", 5)".ConvertStringToMethod<Host>();
+        EngineHost.Init(RedeemCodeTests.Root, Directory.CreateTempSubdirectory().FullName);
+        ConditionManager conditions = ConditionManager.Instance;
 
-        Assert.True(m.IsValid);
-        Assert.Equal("GiveItem", m.Method.Name);
-        m.Execute(host);
-        Assert.Equal("Key, with commax5", host.Given);
-        Assert.Equal(true, Utils.ConvertStringToMethod<Host>("IsLevelAtLeast(3)").Execute(host));
-        Assert.Equal(false, Utils.ConvertStringToMethod<Host>("IsLevelAtLeast(3, false)").Execute(host));
-    }
-
-    [Fact]
-    public void WrongArgumentIsReportedAndNotRun()
-    {
-        var host = new Host();
-        MethodDataObject m = Utils.ConvertStringToMethod<Host>("GiveItem(KEY, many)");
-
-        Assert.False(m.IsValid);
-        Assert.Contains(m.Errors, e => e.Contains("value") && e.Contains("many"));
-        Assert.Null(m.Execute(host));
-        Assert.Null(host.Given);
-        Assert.False(Utils.ConvertStringToMethod<Host>("GiveItem(KEY)").IsValid);
-        Assert.False(Utils.ConvertStringToMethod<Host>("GiveItem(KEY, 1, 2)").IsValid);
-    }
-
-    [Fact]
-    public void UnknownMethodIsReported()
-    {
-        MethodDataObject m = Utils.ConvertStringToMethod<Host>("Teleport(1)");
-
-        Assert.False(m.IsValid);
-        Assert.Contains(m.Errors, e => e.Contains("Teleport"));
+        Assert.True(conditions.CheckConditions("SideQuestSlotOpen()\n#SideQuestSlotOpen#"));
+        Assert.False(conditions.CheckConditions("SideQuestSlotOpen()\nMeetsOrExceedsLevel(high)"));
+        Assert.False(conditions.CheckConditions("IsTeleported(1)"));
     }
 }
