@@ -13,7 +13,11 @@ public class EventDelegate
 
     readonly Callback mCallback;
     public bool oneShot;
+    // As a scene or prefab wires it: a method of a component, called by name.
+    [SerializeField] MonoBehaviour mTarget;
+    [SerializeField] string mMethodName;
 
+    public EventDelegate() { }
     public EventDelegate(Callback call) { mCallback = call; }
 
     // A callback whose target object was destroyed is skipped.
@@ -21,7 +25,7 @@ public class EventDelegate
     {
         get
         {
-            if (mCallback == null) return false;
+            if (mCallback == null) return mTarget != null && !string.IsNullOrEmpty(mMethodName);
             Object target = mCallback.Target as Object;
             return ReferenceEquals(target, null) || target != null;
         }
@@ -30,7 +34,8 @@ public class EventDelegate
     public bool Execute()
     {
         if (!isValid) return false;
-        mCallback();
+        if (mCallback != null) mCallback();
+        else mTarget.GetType().GetMethod(mMethodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null).Invoke(mTarget, null);
         return true;
     }
 
