@@ -13,12 +13,6 @@ public static class Messenger<T>
         listeners[eventType] = current + handler;
     }
 
-    public static void RemoveListener(string eventType, Action<T> handler)
-    {
-        Action<T> current;
-        if (listeners.TryGetValue(eventType, out current)) listeners[eventType] = current - handler;
-    }
-
     // A broadcast nobody listens to is dropped.
     public static void Broadcast(string eventType, T arg1)
     {
