@@ -147,12 +147,8 @@ public class CraftingArea : MonoBehaviour
 		
 		if (UIGamePanelManager.Instance.TheHUD.UITutorial.teachingCrafting)
 		{
-<<<<<<< HEAD
 			IntermediaryCrafting intermediaryCrafting = UIGamePanelManager.Instance.TheHUD.UITutorial.intermediaryCrafting;
 			itemRequired += i => intermediaryCrafting.ItemRequired(i);
-=======
-			itemRequired += i => UIGamePanelManager.Instance.TheHUD.UITutorial.intermediaryCrafting.ItemRequired(i);
->>>>>>> w-props
 		}
     }
 
