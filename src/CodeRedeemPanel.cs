@@ -17,7 +17,6 @@ public class CodeRedeemPanel : UIGamePanel
 
     private void Awake()
     {
-        redeemer = new CodeRedeemer();
         messageLabel.text = null;
     }
 

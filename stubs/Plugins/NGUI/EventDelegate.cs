@@ -7,21 +7,27 @@ namespace AnimationOrTween
     public enum Direction { Reverse = -1, Toggle = 0, Forward = 1 }
 }
 
+// A delegate set in a prefab (a target and a method name) is serialized, so it survives Instantiate.
+[System.Serializable]
 public class EventDelegate
 {
     public delegate void Callback();
 
     readonly Callback mCallback;
+    [SerializeField] MonoBehaviour mTarget;
+    [SerializeField] string mMethodName;
     public bool oneShot;
 
     public EventDelegate(Callback call) { mCallback = call; }
+
+    public EventDelegate(MonoBehaviour target, string methodName) { mTarget = target; mMethodName = methodName; }
 
     // A callback whose target object was destroyed is skipped.
     public bool isValid
     {
         get
         {
-            if (mCallback == null) return false;
+            if (mCallback == null) return mTarget != null && !string.IsNullOrEmpty(mMethodName);
             Object target = mCallback.Target as Object;
             return ReferenceEquals(target, null) || target != null;
         }
@@ -30,7 +36,8 @@ public class EventDelegate
     public bool Execute()
     {
         if (!isValid) return false;
-        mCallback();
+        if (mCallback != null) mCallback();
+        else mTarget.GetType().GetMethod(mMethodName, System.Type.EmptyTypes).Invoke(mTarget, null);
         return true;
     }
 
