@@ -7,20 +7,18 @@ namespace AnimationOrTween
     public enum Direction { Reverse = -1, Toggle = 0, Forward = 1 }
 }
 
-// A delegate set in a prefab (a target and a method name) is serialized, so it survives Instantiate.
-[System.Serializable]
 public class EventDelegate
 {
     public delegate void Callback();
 
     readonly Callback mCallback;
+    public bool oneShot;
+    // As a scene or prefab wires it: a method of a component, called by name.
     [SerializeField] MonoBehaviour mTarget;
     [SerializeField] string mMethodName;
-    public bool oneShot;
 
+    public EventDelegate() { }
     public EventDelegate(Callback call) { mCallback = call; }
-
-    public EventDelegate(MonoBehaviour target, string methodName) { mTarget = target; mMethodName = methodName; }
 
     // A callback whose target object was destroyed is skipped.
     public bool isValid
@@ -37,7 +35,7 @@ public class EventDelegate
     {
         if (!isValid) return false;
         if (mCallback != null) mCallback();
-        else mTarget.GetType().GetMethod(mMethodName, System.Type.EmptyTypes).Invoke(mTarget, null);
+        else mTarget.GetType().GetMethod(mMethodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null).Invoke(mTarget, null);
         return true;
     }
 
