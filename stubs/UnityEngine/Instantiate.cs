@@ -106,8 +106,12 @@ namespace UnityEngine
         static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth)
         {
             foreach (var f in Fields(src.GetType()))
-                f.SetValue(dst, CopyValue(f.GetValue(src), map, depth));
+                // A script's serialized array or list is never null in Unity: a clone gets an empty one.
+                f.SetValue(dst, CopyValue(f.GetValue(src), map, depth) ?? (f.DeclaringType.Assembly != engineAssembly ? EmptyCollection(f.FieldType) : null));
         }
+
+        static object EmptyCollection(Type t) => t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
+            : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(t) : null;
 
         // A serialized value, copied; references to objects inside the cloned hierarchy point into the clone.
         static object CopyValue(object v, Dictionary<Object, Object> map, int depth)

@@ -81,12 +81,12 @@ public class LoginScreenTests
 
             Program.Run("type UI Root/Camera/Pages/ForgotPassword/Username Tester");
             Program.Run("click UI Root/Camera/Pages/ForgotPassword/RecoverButton");
-            Assert.True(EngineHost.Until(() => Text("UI Root/Camera/GenericNotificationPanel(Clone)/Title") == "SUCCESS", 10));
+            Assert.True(EngineHost.Until(() => Text("UI Root/Camera/Notification(Clone)/Title") == "SUCCESS", 10));
 
-            Program.Run("click UI Root/Camera/GenericNotificationPanel(Clone)/Button");
+            Program.Run("click UI Root/Camera/Notification(Clone)/Button");
             EngineHost.Seconds(0.5f);
             Assert.Equal("Login", Text("UI Root/Camera/Pages/Login/Title"));
-            Assert.Null(Text("UI Root/Camera/GenericNotificationPanel(Clone)/Title"));
+            Assert.Null(Text("UI Root/Camera/Notification(Clone)/Title"));
         }
         finally
         {
@@ -136,7 +136,7 @@ public class LoginScreenTests
         {
             server.SetServerVersion("1.0.1");
             Program.BuildLoginScene();
-            Assert.True(EngineHost.Until(() => Text("UI Root/Camera/GenericNotificationPanel(Clone)/Title") == "NEW UPDATE!", 10));
+            Assert.True(EngineHost.Until(() => Text("UI Root/Camera/Notification(Clone)/Title") == "NEW UPDATE!", 10));
             Assert.Equal(GameStatus.NeedsUpdate, Singleton<GameCore>.Instance.Status);
             Assert.False(Button("LoginButton").isEnabled);
         }

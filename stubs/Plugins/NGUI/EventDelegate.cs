@@ -7,6 +7,8 @@ namespace AnimationOrTween
     public enum Direction { Reverse = -1, Toggle = 0, Forward = 1 }
 }
 
+// Serializable, so a delegate a prefab wires survives Instantiate.
+[System.Serializable]
 public class EventDelegate
 {
     public delegate void Callback();
