@@ -147,7 +147,8 @@ public class CraftingArea : MonoBehaviour
 		
 		if (UIGamePanelManager.Instance.TheHUD.UITutorial.teachingCrafting)
 		{
-			itemRequired += i => UIGamePanelManager.Instance.TheHUD.UITutorial.intermediaryCrafting.ItemRequired(i);
+			IntermediaryCrafting intermediaryCrafting = UIGamePanelManager.Instance.TheHUD.UITutorial.intermediaryCrafting;
+			itemRequired += i => intermediaryCrafting.ItemRequired(i);
 		}
     }
 
