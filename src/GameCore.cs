@@ -539,6 +539,8 @@ public partial class GameCore : Singleton<GameCore>
 
         // The login screen's content check waits for the bundle config.
         Bundles.BundleManager.Instance.Init();
+        // The avatar page of the sign-up builds its choices from the item definitions.
+        Item.ItemManager.Instance.InitializeItemDefinitions();
         Status = GameStatus.LoggedIn;
 
         if (isReconnecting && !string.IsNullOrEmpty(Username))

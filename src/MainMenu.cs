@@ -1150,7 +1150,7 @@ public class MainMenu : MonoBehaviour
             return;
         }
 
-        GoToPage(PageType.Signup);
+        GoToPage(PageType.AgeCheck);
     }
 
     public void OnPlayerSafetyButtonPress()

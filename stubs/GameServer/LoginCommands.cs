@@ -1,7 +1,9 @@
 // Stands in for the game's SmartFox server: the extension commands of the login screen.
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Sfs2X.Entities.Data;
 
 namespace GameServerStandIn
@@ -24,6 +26,7 @@ namespace GameServerStandIn
             t.Register("AVATAR_CRTN", AvatarCreation);
             t.Register("SEND_VERIFICATION_EMAIL", SendVerificationEmail);
             t.Register("REDEEM_CODE", RedeemCode);
+            t.Register("GET_ITEM_DEFINITIONS", GetItemDefinitions);
         }
 
         private static SFSObject GetGameVersion(CommandContext ctx)
@@ -182,6 +185,19 @@ namespace GameServerStandIn
             ctx.Host.Accounts.Save();
             MailActivationCode(account);
             return CommandContext.Ok("A verification e-mail has been sent to " + account.Email);
+        }
+
+        /// <summary>Every item definition of the items file, each as its XML (the avatar page needs the body parts before any login).</summary>
+        private static SFSObject GetItemDefinitions(CommandContext ctx)
+        {
+            string file = ctx.Host.Settings.PathOf(ctx.Host.Settings.ItemsFile);
+            if (file == null || !File.Exists(file))
+            {
+                return CommandContext.Result("NO_ITEMS", "The server has no item definitions");
+            }
+            SFSObject res = CommandContext.Ok();
+            res.PutUtfStringArray("ITEMS", XDocument.Load(file).Root.Elements("item").Select(e => e.ToString(SaveOptions.DisableFormatting)).ToArray());
+            return res;
         }
 
         /// <summary>A licence check: no code is ever accepted here.</summary>

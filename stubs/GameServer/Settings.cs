@@ -26,6 +26,8 @@ namespace GameServerStandIn
         public string Version { get; set; } = "1.0.0";
         public List<Endpoint> Servers { get; set; } = new List<Endpoint>();
         public string AccountsFile { get; set; } = "accounts.json";
+        /// <summary>The item definitions (XML, one &lt;item&gt; each), relative to the settings file.</summary>
+        public string ItemsFile { get; set; }
         public string GameZone { get; set; } = "Aetherlight";
         public bool RequireActivation { get; set; }
         public List<string> AccessKeys { get; set; } = new List<string>();
