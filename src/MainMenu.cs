@@ -759,6 +759,7 @@ public class MainMenu : MonoBehaviour
             if (success == true)
             {
                 Debug.Log("Success, activation achieved");
+                EnterNetworkSensitiveMode(false);
                 GoToPage(PageType.Login);
             }
             else
