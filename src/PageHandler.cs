@@ -129,12 +129,12 @@ public class PageHandler : MonoBehaviour
 
 			var tween = TweenAlpha.Begin(oldPage.gameObject, tweenDuration, 0, alphaTweenCurve);
 			// isChangingPage stays true until the old page's fade ends, so GoToPage is refused for
-			// tweenDuration. One shot: the page's tween is reused when it is shown again.
+			// tweenDuration.
 			tween.onFinished.Add(new EventDelegate(() =>
 			{
 				isChangingPage = false;
 				oldPage.gameObject.SetActive(false);
-			}) { oneShot = true });
+			}));
 		}
 
 		// Updated at once, before the tweens finish.

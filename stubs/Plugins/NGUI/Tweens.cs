@@ -101,7 +101,8 @@ public abstract class UITweener : MonoBehaviour
     // Plays forward from the start, otherwise back towards it.
     public void Toggle() { Play(!(mFactor > 0f)); }
 
-    // Gets or adds the tween on go and starts it from its current value (set by the caller as from).
+    // Gets or adds the tween on go and starts it from its current value (set by the caller as from), with no
+    // onFinished of an earlier start.
     public static T Begin<T>(GameObject go, float duration) where T : UITweener
     {
         T comp = go.GetComponent<T>();
@@ -111,6 +112,7 @@ public abstract class UITweener : MonoBehaviour
         comp.mFactor = 0f;
         comp.mForward = true;
         comp.style = Style.Once;
+        comp.onFinished.Clear();
         comp.enabled = true;
         return comp;
     }
