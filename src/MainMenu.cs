@@ -759,6 +759,7 @@ public class MainMenu : MonoBehaviour
             if (success == true)
             {
                 Debug.Log("Success, activation achieved");
+                EnterNetworkSensitiveMode(false);
                 GoToPage(PageType.Login);
             }
             else
@@ -1150,7 +1151,7 @@ public class MainMenu : MonoBehaviour
             return;
         }
 
-        GoToPage(PageType.Signup);
+        GoToPage(PageType.AgeCheck);
     }
 
     public void OnPlayerSafetyButtonPress()
