@@ -308,8 +308,6 @@ namespace UnityEngine
         public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float MoveTowards(float current, float target, float maxDelta) => Math.Abs(target - current) <= maxDelta ? target : current + Math.Sign(target - current) * maxDelta;
-        public static float Exp(float power) => (float)Math.Exp(power);
         public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
 
         public static float LerpAngle(float a, float b, float t)

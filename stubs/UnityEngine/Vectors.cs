@@ -118,7 +118,6 @@ namespace UnityEngine
     public struct Vector4
     {
         public float x, y, z, w;
-        public static Vector4 zero => new Vector4(0, 0, 0, 0);
         public Vector4(float x, float y, float z, float w)
         {
             this.x = x;
