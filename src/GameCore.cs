@@ -887,21 +887,8 @@ public partial class GameCore : Singleton<GameCore>
             return;
         }
 
-        pendingRoomRequests++;
-        EventListenerDelegate onJoin = null;
-        EventListenerDelegate onError = null;
-        onJoin = (BaseEvent evt) =>
+        ListenForRoomJoin(SFSEvent.ROOM_JOIN_ERROR, onSuccess, (BaseEvent evt) =>
         {
-            SmartFox.RemoveEventListener(SFSEvent.ROOM_JOIN, onJoin);
-            SmartFox.RemoveEventListener(SFSEvent.ROOM_JOIN_ERROR, onError);
-            pendingRoomRequests--;
-            onSuccess();
-        };
-        onError = (BaseEvent evt) =>
-        {
-            SmartFox.RemoveEventListener(SFSEvent.ROOM_JOIN, onJoin);
-            SmartFox.RemoveEventListener(SFSEvent.ROOM_JOIN_ERROR, onError);
-            pendingRoomRequests--;
             Debug.LogError("[GameCore] Could not join room " + roomName + ": " + evt.Params["errorMessage"]);
             if (createIfMissing)
             {
@@ -911,9 +898,7 @@ public partial class GameCore : Singleton<GameCore>
             {
                 onFailure();
             }
-        };
-        SmartFox.AddEventListener(SFSEvent.ROOM_JOIN, onJoin);
-        SmartFox.AddEventListener(SFSEvent.ROOM_JOIN_ERROR, onError);
+        });
 
         Room current = SmartFox.LastJoinedRoom;
         SmartFox.Send(new JoinRoomRequest(roomName, null, current != null ? (int?)current.Id : null, false));
@@ -930,28 +915,33 @@ public partial class GameCore : Singleton<GameCore>
             return;
         }
 
-        pendingRoomRequests++;
-        EventListenerDelegate onJoin = null;
-        EventListenerDelegate onError = null;
-        onJoin = (BaseEvent evt) =>
+        ListenForRoomJoin(SFSEvent.ROOM_CREATION_ERROR, onSuccess, (BaseEvent evt) =>
         {
-            SmartFox.RemoveEventListener(SFSEvent.ROOM_JOIN, onJoin);
-            SmartFox.RemoveEventListener(SFSEvent.ROOM_CREATION_ERROR, onError);
-            pendingRoomRequests--;
-            onSuccess();
-        };
-        onError = (BaseEvent evt) =>
-        {
-            SmartFox.RemoveEventListener(SFSEvent.ROOM_JOIN, onJoin);
-            SmartFox.RemoveEventListener(SFSEvent.ROOM_CREATION_ERROR, onError);
-            pendingRoomRequests--;
             Debug.LogError("[GameCore] Could not create room " + settings.Name + ": " + evt.Params["errorMessage"]);
             onFailure();
-        };
-        SmartFox.AddEventListener(SFSEvent.ROOM_JOIN, onJoin);
-        SmartFox.AddEventListener(SFSEvent.ROOM_CREATION_ERROR, onError);
+        });
 
         SmartFox.Send(new Sfs2X.Requests.CreateRoomRequest(settings, true, SmartFox.LastJoinedRoom));
+    }
+
+    /// <summary>
+    /// Counts a room request until the join it brings, or its error event, arrives once.
+    /// </summary>
+    private void ListenForRoomJoin(string errorEvent, Action onSuccess, Action<BaseEvent> onError)
+    {
+        pendingRoomRequests++;
+        EventListenerDelegate onJoin = null;
+        EventListenerDelegate onFail = null;
+        Action stopListening = () =>
+        {
+            SmartFox.RemoveEventListener(SFSEvent.ROOM_JOIN, onJoin);
+            SmartFox.RemoveEventListener(errorEvent, onFail);
+            pendingRoomRequests--;
+        };
+        onJoin = (BaseEvent evt) => { stopListening(); onSuccess(); };
+        onFail = (BaseEvent evt) => { stopListening(); onError(evt); };
+        SmartFox.AddEventListener(SFSEvent.ROOM_JOIN, onJoin);
+        SmartFox.AddEventListener(errorEvent, onFail);
     }
 
     /// <summary>
