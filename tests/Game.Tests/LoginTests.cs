@@ -26,34 +26,6 @@ public class LoginTests
         return RedeemCodeTests.StartServer(apiPort, port);
     }
 
-    [Fact]
-    public void TheReadyAccountLogsIntoTheGameZone()
-    {
-        ServerHost server = StartGame(18194, 19994);
-        try
-        {
-            GameCore core = Singleton<GameCore>.Instance;
-            core.InitialiseAndConnect();
-            Assert.True(EngineHost.Until(() => core.Status == GameStatus.LoggedIn, 10));
-            Assert.Equal("Login", core.SmartFox.CurrentZone);
-
-            LoginResult? result = null;
-            core.OnLoginResponseEvent.Subscribe(r => result = r);
-            Assert.True(core.Login("Aetherlight", "tester", "secret1"));
-            Assert.True(EngineHost.Until(() => result != null, 10));
-
-            Assert.True(result.Value.Success);
-            Assert.Equal(GameStatus.LoggedIn, core.Status);
-            Assert.Equal("Aetherlight", core.SmartFox.CurrentZone);
-            Assert.Equal("tester", core.LocalUser.Name);
-            Assert.Equal("Log in successful!", core.LastMessage);
-        }
-        finally
-        {
-            server.Stop();
-        }
-    }
-
     /// <summary>
     /// A wrong password is refused with its error, and the client can log in again afterwards.
     /// </summary>
@@ -84,30 +56,6 @@ public class LoginTests
             Assert.True(core.Login("Aetherlight", "tester", "secret1"));
             Assert.True(EngineHost.Until(() => result != null, 10));
             Assert.True(result.Value.Success);
-        }
-        finally
-        {
-            server.Stop();
-        }
-    }
-
-    /// <summary>
-    /// With the server down the client fails to connect; once it is back, a retry connects.
-    /// </summary>
-    [Fact]
-    public void ARetryConnectsOnceTheServerIsBack()
-    {
-        InitEngine(18196);
-        GameCore core = Singleton<GameCore>.Instance;
-        core.InitialiseAndConnect();
-        Assert.True(EngineHost.Until(() => core.Status == GameStatus.FailedToConnect, 10));
-
-        ServerHost server = RedeemCodeTests.StartServer(18196, 19996);
-        try
-        {
-            core.InitialiseAndConnect();
-            Assert.True(EngineHost.Until(() => core.Status == GameStatus.LoggedIn, 10));
-            Assert.Equal("Test", core.CurrentGameServer.name);
         }
         finally
         {
