@@ -17,26 +17,8 @@ public class LoginScreenTests
     /// </summary>
     private static ServerHost StartGame(int apiPort, params int[] ports)
     {
-        string root = Directory.CreateTempSubdirectory().FullName;
-        foreach (string file in Directory.GetFiles(Path.Combine(RedeemCodeTests.Root, "Resources"), "*", SearchOption.AllDirectories))
-        {
-            string copy = Path.Combine(root, Path.GetRelativePath(RedeemCodeTests.Root, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy);
-        }
-        File.WriteAllText(Path.Combine(root, "Resources", "GameVersion.txt"),
-            "{ \"applicationVersion\": \"1.0.0\", \"serverListUrl\": \"http://127.0.0.1:" + apiPort + "/servers\" }");
-        EngineHost.Init(root, Directory.CreateTempSubdirectory().FullName);
-        return StartServer(apiPort, ports);
-    }
-
-    private static ServerHost StartServer(int apiPort, params int[] ports)
-    {
-        string dir = Directory.CreateTempSubdirectory().FullName;
-        File.Copy(Path.Combine(RedeemCodeTests.Root, "stubs/GameServer/accounts.json"), Path.Combine(dir, "accounts.json"));
-        string servers = string.Join(", ", ports.Select((p, i) => "{ \"name\": \"Local " + (i + 1) + "\", \"port\": " + p + " }"));
-        File.WriteAllText(Path.Combine(dir, "settings.json"), "{ \"apiPort\": " + apiPort + ", \"servers\": [ " + servers + " ] }");
-        return ServerHost.Start(Path.Combine(dir, "settings.json"));
+        LoginTests.InitEngine(apiPort);
+        return RedeemCodeTests.StartServer(apiPort, ports);
     }
 
     /// <summary>The login scene, waited on until the screen takes input.</summary>
@@ -174,7 +156,7 @@ public class LoginScreenTests
             }
             else
             {
-                server = StartServer(18214, 19964);
+                server = RedeemCodeTests.StartServer(18214, 19964);
             }
             Assert.Equal("Retry", Text("UI Root/Camera/Toast/Button/Label"));
             Program.Run("click UI Root/Camera/Toast/Button");

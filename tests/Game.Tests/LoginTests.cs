@@ -9,15 +9,23 @@ using Xunit;
 public class LoginTests
 {
     /// <summary>
-    /// A clean engine whose Resources/GameVersion.txt points at the server list on apiPort.
+    /// A clean engine with the project's prefabs, whose Resources/GameVersion.txt points at the
+    /// server list on apiPort. Returns the player's data folder.
     /// </summary>
-    private static void InitEngine(int apiPort)
+    internal static string InitEngine(int apiPort)
     {
         string root = Directory.CreateTempSubdirectory().FullName;
-        Directory.CreateDirectory(Path.Combine(root, "Resources"));
+        foreach (string file in Directory.GetFiles(Path.Combine(RedeemCodeTests.Root, "Resources"), "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(root, Path.GetRelativePath(RedeemCodeTests.Root, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
         File.WriteAllText(Path.Combine(root, "Resources", "GameVersion.txt"),
             "{ \"applicationVersion\": \"1.0.0\", \"serverListUrl\": \"http://127.0.0.1:" + apiPort + "/servers\" }");
-        EngineHost.Init(root, Directory.CreateTempSubdirectory().FullName);
+        string data = Directory.CreateTempSubdirectory().FullName;
+        EngineHost.Init(root, data);
+        return data;
     }
 
     internal static ServerHost StartGame(int apiPort, int port)

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.IO;
 using GameServerStandIn;
 using Sfs2X;
@@ -20,13 +21,16 @@ public class RedeemCodeTests
         }
     }
 
-    /// <summary>The server stand-in from its own data files, on ports of the test's own.</summary>
-    internal static ServerHost StartServer(int apiPort, int port)
+    /// <summary>The server stand-in from its own data files, with one game server ("Local 1",
+    /// "Local 2"...) on each of the test's own ports.</summary>
+    internal static ServerHost StartServer(int apiPort, params int[] ports)
     {
         string dir = Directory.CreateTempSubdirectory().FullName;
         File.Copy(Path.Combine(Root, "stubs/GameServer/accounts.json"), Path.Combine(dir, "accounts.json"));
+        File.Copy(Path.Combine(Root, "stubs/GameServer/items.xml"), Path.Combine(dir, "items.xml"));
+        string servers = string.Join(", ", ports.Select((p, i) => "{ \"name\": \"Local " + (i + 1) + "\", \"port\": " + p + " }"));
         File.WriteAllText(Path.Combine(dir, "settings.json"),
-            "{ \"apiPort\": " + apiPort + ", \"servers\": [ { \"name\": \"Test\", \"host\": \"127.0.0.1\", \"port\": " + port + " } ] }");
+            "{ \"apiPort\": " + apiPort + ", \"itemsFile\": \"items.xml\", \"servers\": [ " + servers + " ] }");
         return ServerHost.Start(Path.Combine(dir, "settings.json"));
     }
 

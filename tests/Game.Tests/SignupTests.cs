@@ -15,25 +15,9 @@ public class SignupTests
     /// </summary>
     private static ServerHost StartLoginScreen(int apiPort, int port)
     {
-        string root = Directory.CreateTempSubdirectory().FullName;
-        foreach (string file in Directory.GetFiles(Path.Combine(RedeemCodeTests.Root, "Resources"), "*", SearchOption.AllDirectories))
-        {
-            string to = Path.Combine(root, Path.GetRelativePath(RedeemCodeTests.Root, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(to));
-            File.Copy(file, to);
-        }
-        File.WriteAllText(Path.Combine(root, "Resources", "GameVersion.txt"),
-            "{ \"applicationVersion\": \"1.0.0\", \"serverListUrl\": \"http://127.0.0.1:" + apiPort + "/servers\" }");
-        string data = Directory.CreateTempSubdirectory().FullName;
-        EngineHost.Init(root, data);
+        string data = LoginTests.InitEngine(apiPort);
         Program.InstallBundles(RedeemCodeTests.Root, data);
-
-        string dir = Directory.CreateTempSubdirectory().FullName;
-        File.Copy(Path.Combine(RedeemCodeTests.Root, "stubs/GameServer/accounts.json"), Path.Combine(dir, "accounts.json"));
-        File.WriteAllText(Path.Combine(dir, "settings.json"), "{ \"apiPort\": " + apiPort + ", \"itemsFile\": \""
-            + Path.Combine(RedeemCodeTests.Root, "stubs/GameServer/items.xml").Replace("\\", "/")
-            + "\", \"servers\": [ { \"name\": \"Test\", \"host\": \"127.0.0.1\", \"port\": " + port + " } ] }");
-        ServerHost server = ServerHost.Start(Path.Combine(dir, "settings.json"));
+        ServerHost server = RedeemCodeTests.StartServer(apiPort, port);
 
         Program.BuildLoginScene();
         Assert.True(EngineHost.Until(() => Singleton<GameCore>.Instance.Status == GameStatus.LoggedIn, 10));
