@@ -196,8 +196,10 @@ namespace UnityEngine
         {
             ProcessDestroys();      // what the host destroyed between frames
             Time.Advance(dt);
+            Input.NextFrame();
             EachBehaviour(mb => mb.awoken && !mb.started, mb => { mb.started = true; Call(mb, "Start"); });
             EachBehaviour(mb => mb.started, mb => Call(mb, "FixedUpdate"));
+            Physics.Step();
             EachBehaviour(mb => mb.started, mb => Call(mb, "Update"));
             RunInvokes();
             WWW.WaitPending(dt);
@@ -229,6 +231,8 @@ namespace UnityEngine
             invokes.Clear();
             Coroutines.running.Clear();
             pendingLevel = null;
+            Physics.touching.Clear();
+            Input.Reset();
             Time.Reset();
         }
     }

@@ -35,6 +35,26 @@ namespace UnityEngine
 
         public static void Frame() => Engine.Frame(FrameDelta);
 
+        // The mouse in screen pixels (origin at the bottom left, as Input.mousePosition).
+        public static Vector3 MousePosition { get => Input.mouse; set => Input.mouse = value; }
+
+        // Presses or releases a mouse button (0 left, 1 right, 2 middle); it shows from the next frame on,
+        // one change per button per frame in the order asked.
+        public static void MouseButton(int button, bool pressed)
+        {
+            if (button < 0 || button > 2) throw new ArgumentOutOfRangeException(nameof(button));
+            Input.pending.Add((button, pressed));
+        }
+
+        // Moves the mouse there and clicks the left button: GetMouseButtonDown(0) in the next frame,
+        // GetMouseButtonUp(0) in the frame after.
+        public static void MouseClick(Vector3 screenPosition)
+        {
+            MousePosition = screenPosition;
+            MouseButton(0, true);
+            MouseButton(0, false);
+        }
+
         public static void Frames(int n)
         {
             for (int i = 0; i < n; i++) Frame();

@@ -197,9 +197,11 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
+        internal float distance;
+
         public Vector3 point { get; set; }
-        public Collider collider => null;
-        public Transform transform => null;
+        public Collider collider { get; internal set; }
+        public Transform transform => collider?.transform;
     }
 
     public struct LayerMask

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine: renderer, materials, camera, physics, audio, GUI and input as plain state holders.
+// Part of the stand-in for the Unity engine: renderer, materials, camera, audio and GUI as plain state holders; physics (rays and triggers over collider geometry) and the host-driven mouse.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -88,9 +88,11 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
     }
 
+    // A prefab declares a mesh by its vertices and triangles (see Prefabs.ParseElement); colliders hit its triangles.
     public sealed class Mesh : Object
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
+        public int[] triangles { get; set; } = new int[0];
         public Vector4[] tangents { get; set; } = new Vector4[0];
         public Color32[] colors32 { get; set; } = new Color32[0];
         public Bounds bounds { get; set; }
@@ -291,16 +293,67 @@ namespace UnityEngine
         public static Material skybox { get; set; }
     }
 
-    // There is no physics world: rays hit nothing.
+    // Rays and triggers over the enabled colliders of active objects. Rays hit trigger colliders too (Unity 4's
+    // raycastsHitTriggers). The trigger step, run by the frame loop before Update, pairs a trigger with another
+    // collider on another object when one of them belongs to a Rigidbody (on its object or a parent) and their
+    // world bounds overlap; both objects' scripts get OnTriggerEnter, OnTriggerStay and OnTriggerExit(Collider other).
     public static class Physics
     {
+        internal static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = default;
-            return false;
+            bool any = false;
+            foreach (Collider c in Engine.FindLive(typeof(Collider)))
+                if ((layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(ray, out var hit, maxDistance) && (!any || hit.distance < hitInfo.distance))
+                {
+                    hitInfo = hit;
+                    any = true;
+                }
+            return any;
+        }
+
+        static Rigidbody Body(Collider c)
+        {
+            for (var t = c.transform; t != null; t = t.parent)
+                if (t.gameObject.GetComponent<Rigidbody>() is Rigidbody r) return r;
+            return null;
+        }
+
+        static bool Overlap(Bounds a, Bounds b) => a.min.x <= b.max.x && b.min.x <= a.max.x && a.min.y <= b.max.y
+            && b.min.y <= a.max.y && a.min.z <= b.max.z && b.min.z <= a.max.z;
+
+        internal static void Step()
+        {
+            var live = Engine.FindLive(typeof(Collider)).Cast<Collider>().Where(c => c.enabled).ToList();
+            var now = new HashSet<(Collider, Collider)>();
+            if (live.Any(c => c.isTrigger))
+            {
+                var shapes = live.Select(c => (c, b: c.WorldBounds(), body: Body(c))).Where(x => x.b != null).ToList();
+                foreach (var t in shapes.Where(x => x.c.isTrigger))
+                    foreach (var o in shapes)
+                        if (o.c.gameObject != t.c.gameObject && (t.body != null || o.body != null) && t.body != o.body && Overlap(t.b.Value, o.b.Value))
+                            now.Add(t.c.instanceId < o.c.instanceId ? (t.c, o.c) : (o.c, t.c));
+            }
+            foreach (var p in touching.Where(p => !now.Contains(p)).ToList()) Notify(p, "OnTriggerExit");
+            foreach (var p in now) Notify(p, touching.Contains(p) ? "OnTriggerStay" : "OnTriggerEnter");
+            touching = now;
+        }
+
+        // Objects that are gone or inactive get nothing (Engine.Send skips them).
+        static void Notify((Collider a, Collider b) p, string message)
+        {
+            Engine.Send(p.a.gameObject, message, p.b);
+            Engine.Send(p.b.gameObject, message, p.a);
         }
     }
 
+    // A plain body: it only makes its colliders (and its children's) take part in triggers; nothing is simulated.
+    public class Rigidbody : Component { }
+
+    // Geometry in the object's world transform. A ray starting inside a box or sphere does not hit it, and a mesh
+    // is hit on the front of its triangles only (the side Cross(b - a, c - a) points to), as in Unity.
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
@@ -309,24 +362,127 @@ namespace UnityEngine
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
+            if (!enabled || !gameObject.live || !Hit(ray, out float d) || d > maxDistance) return false;
+            hitInfo = new RaycastHit { point = ray.GetPoint(d), distance = d, collider = this };
+            return true;
+        }
+
+        // The distance along the ray to the surface, if it is hit.
+        internal virtual bool Hit(Ray ray, out float distance)
+        {
+            distance = 0f;
             return false;
+        }
+
+        // The world-aligned box around the collider; null when it has no geometry.
+        internal virtual Bounds? WorldBounds() => null;
+
+        // The ray in local space; its parameter stays the world distance, as the world direction has length 1.
+        internal (Vector3 o, Vector3 d) Local(Ray ray)
+        {
+            var o = transform.InverseTransformPoint(ray.origin);
+            return (o, transform.InverseTransformPoint(ray.origin + ray.direction) - o);
+        }
+
+        internal Bounds? Enclose(IEnumerable<Vector3> localPoints)
+        {
+            var w = localPoints.Select(transform.TransformPoint).ToList();
+            if (w.Count == 0) return null;
+            var lo = new Vector3(w.Min(p => p.x), w.Min(p => p.y), w.Min(p => p.z));
+            var hi = new Vector3(w.Max(p => p.x), w.Max(p => p.y), w.Max(p => p.z));
+            return new Bounds((lo + hi) * 0.5f, hi - lo);
         }
     }
 
     public class BoxCollider : Collider
     {
+        public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
+
+        internal override bool Hit(Ray ray, out float distance)
+        {
+            static float At(Vector3 v, int i) => i == 0 ? v.x : i == 1 ? v.y : v.z;
+            var (o, d) = Local(ray);
+            float near = float.NegativeInfinity, far = float.PositiveInfinity;
+            distance = 0f;
+            for (int i = 0; i < 3; i++)
+            {
+                float oi = At(o, i), di = At(d, i), lo = At(center, i) - Math.Abs(At(size, i)) * 0.5f, hi = lo + Math.Abs(At(size, i));
+                if (Math.Abs(di) < 1e-9f)
+                {
+                    if (oi < lo || oi > hi) return false;
+                    continue;
+                }
+                float t1 = (lo - oi) / di, t2 = (hi - oi) / di;
+                near = Math.Max(near, Math.Min(t1, t2));
+                far = Math.Min(far, Math.Max(t1, t2));
+            }
+            distance = near;
+            return near >= 0f && near <= far;
+        }
+
+        internal override Bounds? WorldBounds()
+        {
+            var h = size * 0.5f;
+            return Enclose(from x in new[] { -h.x, h.x } from y in new[] { -h.y, h.y } from z in new[] { -h.z, h.z } select center + new Vector3(x, y, z));
+        }
     }
 
     public class SphereCollider : Collider
     {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
+
+        // Unity scales the radius by the largest axis of the object's scale.
+        float WorldRadius
+        {
+            get
+            {
+                var s = transform.lossyScale;
+                return Math.Abs(radius) * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
+            }
+        }
+
+        internal override bool Hit(Ray ray, out float distance)
+        {
+            float r = WorldRadius;
+            var m = ray.origin - transform.TransformPoint(center);
+            float b = Vector3.Dot(m, ray.direction), c = m.sqrMagnitude - r * r, disc = b * b - c;
+            distance = -b - (float)Math.Sqrt(Math.Max(0f, disc));
+            return c > 0f && b < 0f && disc >= 0f;
+        }
+
+        internal override Bounds? WorldBounds() => new Bounds(transform.TransformPoint(center), Vector3.one * (2f * WorldRadius));
     }
 
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
+
+        // Nearest front-facing triangle (Moller-Trumbore, in local space).
+        internal override bool Hit(Ray ray, out float distance)
+        {
+            distance = float.PositiveInfinity;
+            if (sharedMesh == null) return false;
+            var (o, d) = Local(ray);
+            var v = sharedMesh.vertices;
+            var tri = sharedMesh.triangles;
+            for (int i = 0; i + 2 < tri.Length; i += 3)
+            {
+                Vector3 a = v[tri[i]], e1 = v[tri[i + 1]] - a, e2 = v[tri[i + 2]] - a, p = Vector3.Cross(d, e2);
+                float det = Vector3.Dot(e1, p);
+                if (det < 1e-12f) continue;
+                var s = o - a;
+                float u = Vector3.Dot(s, p) / det;
+                if (u < 0f || u > 1f) continue;
+                var q = Vector3.Cross(s, e1);
+                float w = Vector3.Dot(d, q) / det, t = Vector3.Dot(e2, q) / det;
+                if (w >= 0f && u + w <= 1f && t >= 0f && t < distance) distance = t;
+            }
+            return distance < float.PositiveInfinity;
+        }
+
+        internal override Bounds? WorldBounds() => sharedMesh == null ? null : Enclose(sharedMesh.vertices);
     }
 
     // No simulation: forces are not integrated.
@@ -516,18 +672,48 @@ namespace UnityEngine
         KeypadEnter = 271,
     }
 
-    // No input device: no key or button is ever down and the mouse rests at (0, 0).
+    // No keyboard: no key is ever down. The mouse is where the host puts it, and its buttons change as the host
+    // asks (EngineHost.MousePosition, MouseButton, MouseClick): at most one change per button at each frame's start.
     public static class Input
     {
-        public static Vector3 mousePosition => Vector3.zero;
+        internal static Vector3 mouse;
+        internal static readonly List<(int button, bool pressed)> pending = new List<(int, bool)>();
+        static readonly bool[] held = new bool[3], down = new bool[3], up = new bool[3];
+
+        public static Vector3 mousePosition => mouse;
         public static bool anyKeyDown => false;
 
         public static bool GetKeyDown(KeyCode key) => false;
         public static bool GetKeyDown(string name) => false;
         public static bool GetKeyUp(KeyCode key) => false;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetMouseButton(int button) => held[button];
+        public static bool GetMouseButtonDown(int button) => down[button];
+        public static bool GetMouseButtonUp(int button) => up[button];
         public static float GetAxis(string axisName) => 0f;
+
+        internal static void NextFrame()
+        {
+            for (int b = 0; b < held.Length; b++)
+            {
+                down[b] = up[b] = false;
+                int i = pending.FindIndex(p => p.button == b);
+                if (i < 0) continue;
+                bool pressed = pending[i].pressed;
+                pending.RemoveAt(i);
+                if (pressed == held[b]) continue;
+                held[b] = pressed;
+                down[b] = pressed;
+                up[b] = !pressed;
+            }
+        }
+
+        internal static void Reset()
+        {
+            mouse = Vector3.zero;
+            pending.Clear();
+            Array.Clear(held);
+            Array.Clear(down);
+            Array.Clear(up);
+        }
     }
 }
