@@ -377,6 +377,8 @@ namespace UnityEngine
         // The world-aligned box around the collider; null when it has no geometry.
         internal virtual Bounds? WorldBounds() => null;
 
+        public Bounds bounds => WorldBounds() ?? new Bounds(transform.position, Vector3.zero);
+
         // The ray in local space; its parameter stays the world distance, as the world direction has length 1.
         internal (Vector3 o, Vector3 d) Local(Ray ray)
         {
