@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using Sfs2X.Core;
 using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;
@@ -28,6 +29,12 @@ namespace GameServerStandIn
             Port = settings.Port;
             zones[LoginZone] = new Zone(LoginZone, false);
             zones[gameZone] = new Zone(gameZone, true);
+            // The game's explorable rooms are there from the start and stay when empty.
+            foreach (XElement room in host.Data.ExplorableRooms)
+            {
+                CreateRoom(zones[gameZone], (string)room.Attribute("key"), false, (int?)room.Attribute("maxUsers") ?? 20,
+                    (int?)room.Attribute("maxVariables") ?? 20, null, GameData.RoomVariables(room), false);
+            }
         }
 
         public string Name { get; }
@@ -395,6 +402,13 @@ namespace GameServerStandIn
             lock (host.Sync)
             {
                 var changed = Apply(user.Variables, variables);
+                // The quest globals are kept with the account: GET_USER_QUEST_GLOBALS answers them at the next login.
+                UserVariable globals = changed.LastOrDefault(v => v.Name == GameCommands.GlobalsVariable);
+                if (globals != null && user.Account != null)
+                {
+                    user.Account.State[GameCommands.GlobalsVariable] = globals.IsNull() ? null : globals.GetStringValue();
+                    host.Accounts.Save();
+                }
                 var msg = new SFSObject();
                 msg.PutInt("userId", user.Id);
                 msg.PutSFSArray("vars", Wire.Vars(changed));

@@ -29,8 +29,10 @@ namespace GameServerStandIn
             RequireActivation = settings.RequireActivation;
             accessKeys = new HashSet<string>(settings.AccessKeys ?? new List<string>());
             Accounts = new AccountStore(settings.PathOf(settings.AccountsFile), dataFolder == null ? null : Path.Combine(dataFolder, "accounts.json"));
+            Data = new GameData(settings);
             Endpoints = settings.Servers.Select(s => new GameEndpoint(this, s, settings.GameZone)).ToList();
             LoginCommands.Register(Commands);
+            GameCommands.Register(Commands);
             AddRoute("GET", "/servers", (body, req) => (200, JsonSerializer.Serialize(Endpoints.Select(e => new
             {
                 name = e.Name, host = e.Host, port = e.Port, onlinePlayers = e.OnlinePlayers
@@ -64,6 +66,7 @@ namespace GameServerStandIn
 
         public ServerSettings Settings { get; }
         public AccountStore Accounts { get; }
+        public GameData Data { get; }
         public CommandTable Commands { get; } = new CommandTable();
         public List<GameEndpoint> Endpoints { get; }
         /// <summary>The server version GET_GAME_VERSION reports.</summary>

@@ -28,6 +28,16 @@ namespace GameServerStandIn
         public string AccountsFile { get; set; } = "accounts.json";
         /// <summary>The item definitions (XML, one &lt;item&gt; each), relative to the settings file.</summary>
         public string ItemsFile { get; set; }
+        /// <summary>The game's rooms (XML: each room's key, variables and ROOM_CONFIG), relative to the settings file.</summary>
+        public string RoomsFile { get; set; }
+        /// <summary>The prop definitions (XML, one &lt;prop key="prefab"&gt; each, with its dialogue graphs).</summary>
+        public string PropsFile { get; set; }
+        /// <summary>The NPC definitions (XML, one &lt;npc&gt; each).</summary>
+        public string NpcsFile { get; set; }
+        /// <summary>The quest definitions (XML, one &lt;quest&gt; each, with its rooms).</summary>
+        public string QuestsFile { get; set; }
+        /// <summary>The character levels (XML, one &lt;level&gt; each, with the RP it needs and its rewards).</summary>
+        public string LevelsFile { get; set; }
         public string GameZone { get; set; } = "Aetherlight";
         public bool RequireActivation { get; set; }
         public List<string> AccessKeys { get; set; } = new List<string>();

@@ -1,0 +1,408 @@
+// Stands in for the game's SmartFox server: the game zone's extension commands (items, quests, NPCs, stats, room configs,
+// props) and UPDATE_USER_TRANSACTION, answered from the data files and the user's stored state (Account.State).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Xml.Linq;
+using Sfs2X.Entities.Data;
+
+namespace GameServerStandIn
+{
+    /// <summary>
+    /// Account.State holds: "items" {itemKey: {count, isSeen, details}}, "quests" {questKey: {status, details}},
+    /// "rooms" {roomKey: the user's room config XML (&lt;room&gt; with &lt;prop&gt; and &lt;rule&gt; nodes)} and
+    /// "globals" (the quest globals XML, kept from the user variable of that name).
+    /// </summary>
+    public static class GameCommands
+    {
+        public const string GlobalsVariable = "globals";
+        private const string RpKey = "CUR_RP";
+        /// <summary>Longer strings go as a string array of chunks (read back by the client's GetUtfStringOrArray).</summary>
+        private const int MaxStringLength = 30000;
+
+        public static void Register(CommandTable t)
+        {
+            t.Register("GET_USER_ITEMS", ForUser(GetUserItems));
+            t.Register("GET_USER_STATS", ForUser(GetUserStats));
+            t.Register("GET_USER_QUESTS", ForUser(GetUserQuests));
+            t.Register("GET_USER_QUEST_GLOBALS", ForUser(GetUserQuestGlobals));
+            t.Register("GET_NEXT_MAIN_QUEST", ForUser(GetNextMainQuest));
+            t.Register("GET_NPC_DEFINITIONS", ctx => Strings("NPCS", ctx.Host.Data.Npcs.Elements("npc")));
+            t.Register("GET_ROOM_CONFIG", ForUser(GetRoomConfig));
+            t.Register("GET_PROP_DEFINITIONS", ctx => Strings("PROPS",
+                (ctx.Params.GetUtfStringArray("PROPS") ?? new string[0]).Distinct().Select(ctx.Host.Data.Prop).Where(p => p != null)));
+            t.Register("UPDATE_USER_TRANSACTION", ForUser(UpdateUserTransaction));
+        }
+
+        private static SFSObject Strings(string key, IEnumerable<XElement> elements)
+        {
+            SFSObject res = CommandContext.Ok();
+            res.PutUtfStringArray(key, elements.Select(GameData.Xml).ToArray());
+            return res;
+        }
+
+        /// <summary>A part of the stored state, made when first used.</summary>
+        private static JsonObject Part(JsonObject state, string name)
+        {
+            if (!(state[name] is JsonObject part))
+            {
+                part = new JsonObject();
+                state[name] = part;
+            }
+            return part;
+        }
+
+        /// <summary>A command that reads the logged-in user's stored state.</summary>
+        private static CommandHandler ForUser(Func<CommandContext, State, SFSObject> handler) =>
+            ctx => ctx.Account == null ? NotLoggedIn() : handler(ctx, new State(ctx.Account.State));
+
+        private class State
+        {
+            public State(JsonObject root) => Root = root;
+            public JsonObject Root { get; }
+            public JsonObject Items => Part(Root, "items");
+            public JsonObject Quests => Part(Root, "quests");
+            public JsonObject Rooms => Part(Root, "rooms");
+            public int Count(string itemKey) => (int?)Items[itemKey]?["count"] ?? 0;
+        }
+
+        private static SFSObject NotLoggedIn() => CommandContext.Result("NOT_LOGGED_IN", "Log in to the game first");
+
+        /// <summary>INV: &lt;inv&gt; with a &lt;useritem itemkey count isSeen&gt; (and its &lt;details&gt;) for each stored item.</summary>
+        private static SFSObject GetUserItems(CommandContext ctx, State state)
+        {
+            var inv = new XElement("inv", state.Items.Select(kv => new XElement("useritem",
+                new XAttribute("itemkey", kv.Key),
+                new XAttribute("count", (int)kv.Value["count"]),
+                (bool?)kv.Value["isSeen"] == true ? new XAttribute("isSeen", "true") : null,
+                kv.Value["details"] == null ? null : XElement.Parse((string)kv.Value["details"]))));
+            SFSObject res = CommandContext.Ok();
+            res.PutUtfString("INV", GameData.Xml(inv));
+            return res;
+        }
+
+        /// <summary>char_levels from the level table; curr_level is the level the user's RP has reached
+        /// (a level's rp is what it takes to leave it; the last level needs none).</summary>
+        private static SFSObject GetUserStats(CommandContext ctx, State state)
+        {
+            int rp = state.Count(RpKey);
+            int current = 0;
+            bool reached = false;
+            var levels = new SFSArray();
+            foreach (XElement level in ctx.Host.Data.Levels.Elements("level").OrderBy(l => (int)l.Attribute("id")))
+            {
+                int id = (int)level.Attribute("id");
+                int required = (int?)level.Attribute("rp") ?? 0;
+                if (!reached)
+                {
+                    current = id;
+                    reached = required <= 0 || rp < required;
+                }
+                var data = new SFSObject();
+                data.PutInt("char_level_id", id);
+                data.PutInt("required_rp", required);
+                data.PutUtfString("rewards", level.Element("package") == null ? "" : GameData.Xml(level.Element("package")));
+                levels.AddSFSObject(data);
+            }
+            SFSObject res = CommandContext.Ok();
+            res.PutInt("curr_level", current);
+            res.PutSFSArray("char_levels", levels);
+            return res;
+        }
+
+        /// <summary>QUESTS: each quest the user has started, its definition with the user's STATUS and DETAILS.</summary>
+        private static SFSObject GetUserQuests(CommandContext ctx, State state)
+        {
+            var quests = new SFSArray();
+            foreach (var kv in state.Quests)
+            {
+                XElement quest = ctx.Host.Data.Quest(kv.Key);
+                if (quest != null)
+                {
+                    SFSObject q = QuestObject(quest);
+                    q.PutUtfString("STATUS", (string)kv.Value["status"]);
+                    PutLong(q, "DETAILS", (string)kv.Value["details"]);
+                    quests.AddSFSObject(q);
+                }
+            }
+            SFSObject res = CommandContext.Ok();
+            res.PutSFSArray("QUESTS", quests);
+            return res;
+        }
+
+        /// <summary>QUEST: the first active MAIN quest of the quest file that the user has not started; none when there is none.</summary>
+        private static SFSObject GetNextMainQuest(CommandContext ctx, State state)
+        {
+            XElement next = ctx.Host.Data.Quests.Elements("quest").FirstOrDefault(q =>
+                string.Equals((string)q.Attribute("type"), "MAIN", StringComparison.OrdinalIgnoreCase)
+                && (bool?)q.Attribute("isActive") != false && state.Quests[(string)q.Attribute("key")] == null);
+            SFSObject res = CommandContext.Ok();
+            if (next != null)
+            {
+                res.PutSFSObject("QUEST", QuestObject(next));
+            }
+            return res;
+        }
+
+        /// <summary>A &lt;quest key type name subtype isActive priority&gt; with its &lt;defn&gt; and the &lt;room key unique&gt; instances it uses.</summary>
+        private static SFSObject QuestObject(XElement quest)
+        {
+            var q = new SFSObject();
+            q.PutUtfString("KEY", (string)quest.Attribute("key"));
+            q.PutUtfString("TYPE", (string)quest.Attribute("type") ?? "");
+            q.PutUtfString("NAME", (string)quest.Attribute("name") ?? "");
+            q.PutUtfString("SUBTYPE", (string)quest.Attribute("subtype") ?? "");
+            q.PutBool("isActive", (bool?)quest.Attribute("isActive") ?? true);
+            q.PutBool("priority", (bool?)quest.Attribute("priority") ?? false);
+            PutLong(q, "DEFINITION", quest.Element("defn") == null ? null : GameData.Xml(quest.Element("defn")));
+            var rooms = new SFSArray();
+            foreach (XElement room in quest.Elements("room"))
+            {
+                var r = new SFSObject();
+                r.PutUtfString("KEY", (string)room.Attribute("key"));
+                r.PutBool("ISUNIQUE", (bool?)room.Attribute("unique") ?? false);
+                rooms.AddSFSObject(r);
+            }
+            q.PutSFSArray("ROOMS", rooms);
+            return q;
+        }
+
+        /// <summary>globals: the quest globals the user last set (absent before the first).</summary>
+        private static SFSObject GetUserQuestGlobals(CommandContext ctx, State state)
+        {
+            SFSObject res = CommandContext.Ok();
+            if (state.Root[GlobalsVariable] != null)
+            {
+                res.PutUtfString(GlobalsVariable, (string)state.Root[GlobalsVariable]);
+            }
+            return res;
+        }
+
+        /// <summary>ROOM_KEY and QUESTS in; ROOM_CONFIG (the room's config), USER_CONFIG (the user's saved props and rules
+        /// of the room, &lt;room/&gt; when none) and QUEST_CONFIG (&lt;quests&gt; with the &lt;room&gt; nodes of the given
+        /// quests for this room) out.</summary>
+        private static SFSObject GetRoomConfig(CommandContext ctx, State state)
+        {
+            string key = ctx.Params.GetUtfString("ROOM_KEY");
+            XElement room = ctx.Host.Data.Room(key);
+            if (room == null)
+            {
+                return CommandContext.Result("UNKNOWN_ROOM", "There is no room " + key);
+            }
+            var quests = new XElement("quests", (ctx.Params.GetUtfStringArray("QUESTS") ?? new string[0])
+                .Select(ctx.Host.Data.Quest).Where(q => q != null)
+                .SelectMany(q => q.Elements("room").Where(r => (string)r.Attribute("key") == key)));
+            SFSObject res = CommandContext.Ok();
+            PutLong(res, "ROOM_CONFIG", GameData.Xml(room.Element("config") ?? new XElement("config")));
+            PutLong(res, "USER_CONFIG", (string)state.Rooms[key] ?? "<room/>");
+            res.PutUtfString("QUEST_CONFIG", GameData.Xml(quests));
+            return res;
+        }
+
+        private static void PutLong(ISFSObject o, string key, string value)
+        {
+            if (value == null)
+            {
+                return;
+            }
+            if (value.Length <= MaxStringLength)
+            {
+                o.PutUtfString(key, value);
+                return;
+            }
+            o.PutUtfStringArray(key, Enumerable.Range(0, (value.Length + MaxStringLength - 1) / MaxStringLength)
+                .Select(i => value.Substring(i * MaxStringLength, Math.Min(MaxStringLength, value.Length - i * MaxStringLength))).ToArray());
+        }
+
+        private static string GetLong(ISFSObject o, string key) =>
+            o.GetData(key)?.Data is string[] chunks ? string.Concat(chunks) : o.GetUtfString(key);
+
+        /// <summary>elements: each applied in turn to a copy of the state, kept only when none is refused; a refused element
+        /// makes the answer a failure (RESULT_MESSAGE names it), and the state stays as it was.</summary>
+        private static SFSObject UpdateUserTransaction(CommandContext ctx, State current)
+        {
+            var state = new State((JsonObject)current.Root.DeepClone());
+            ISFSArray elements = ctx.Params.GetSFSArray("elements");
+            for (int i = 0; i < (elements?.Count ?? 0); i++)
+            {
+                ISFSObject e = elements.GetSFSObject(i);
+                string refused = Apply(ctx.Host.Data, state, e);
+                if (refused != null)
+                {
+                    Console.WriteLine("[GameServer] " + ctx.Account.Username + ": transaction refused, " + e.GetUtfString("type") + ": " + refused);
+                    return CommandContext.Result("REFUSED", e.GetUtfString("type") + ": " + refused);
+                }
+            }
+            ctx.Account.State = state.Root;
+            ctx.Host.Accounts.Save();
+            return CommandContext.Ok();
+        }
+
+        /// <summary>Applies one element; the reason it is refused, or null.</summary>
+        private static string Apply(GameData data, State state, ISFSObject e)
+        {
+            switch (e.GetUtfString("type"))
+            {
+                case "UPDATE_USER_ITEM":
+                {
+                    ISFSObject c = e.GetSFSObject("ITEM_CHANGE");
+                    string refused = c == null ? "no ITEM_CHANGE" : SetCount(data, state, c.GetUtfString("ITEM_KEY"), c.GetInt("COUNT"));
+                    if (refused != null)
+                    {
+                        return refused;
+                    }
+                    JsonObject item = (JsonObject)state.Items[c.GetUtfString("ITEM_KEY")];
+                    if (c.ContainsKey("IS_SEEN"))
+                    {
+                        item["isSeen"] = c.GetBool("IS_SEEN");
+                    }
+                    if (c.ContainsKey("DETAILS"))
+                    {
+                        string details = c.GetUtfString("DETAILS");
+                        if (!IsXml(details))
+                        {
+                            return "the details are not XML";
+                        }
+                        item["details"] = details;
+                    }
+                    return null;
+                }
+                case "ADD_USER_ITEM_PACKAGE":
+                {
+                    ISFSArray changes = e.GetSFSArray("ITEM_CHANGES");
+                    for (int i = 0; i < (changes?.Count ?? 0); i++)
+                    {
+                        ISFSObject c = changes.GetSFSObject(i);
+                        string itemKey = c.GetUtfString("ITEM_KEY");
+                        string refused = SetCount(data, state, itemKey, state.Count(itemKey) + c.GetInt("COUNT"));
+                        if (refused != null)
+                        {
+                            return refused;
+                        }
+                    }
+                    return null;
+                }
+                case "UPDATE_USER_ROOM":
+                {
+                    ISFSObject c = e.GetSFSObject("ROOM_CHANGE");
+                    string details = c == null ? null : GetLong(c, "DETAILS");
+                    if (data.Room(c?.GetUtfString("ROOM_KEY")) == null)
+                    {
+                        return "no such room";
+                    }
+                    if (!IsXml(details))
+                    {
+                        return "the room details are not XML";
+                    }
+                    state.Rooms[c.GetUtfString("ROOM_KEY")] = details;
+                    return null;
+                }
+                case "UPDATE_USER_PROP":
+                {
+                    ISFSObject c = e.GetSFSObject("PROP_CHANGE");
+                    string roomKey = c?.GetUtfString("ROOM_KEY");
+                    string propKey = c?.GetUtfString("PROP_KEY");
+                    XElement prop = data.Room(roomKey)?.Element("config")?.Elements("prop").FirstOrDefault(p => (string)p.Attribute("key") == propKey);
+                    if (prop == null)
+                    {
+                        return "no prop " + propKey + " in room " + roomKey;
+                    }
+                    if (c.ContainsKey("ACTIVE") && !bool.TryParse(c.GetUtfString("ACTIVE"), out _))
+                    {
+                        return "ACTIVE is not True or False";
+                    }
+                    // The user's prop node replaces the room's (the client keeps only its rule), so it starts as a copy.
+                    XElement user = XElement.Parse((string)state.Rooms[roomKey] ?? "<room/>");
+                    XElement saved = user.Elements("prop").FirstOrDefault(p => (string)p.Attribute("key") == propKey);
+                    if (saved == null)
+                    {
+                        saved = new XElement(prop);
+                        user.Add(saved);
+                    }
+                    if (c.ContainsKey("STATE"))
+                    {
+                        saved.SetAttributeValue("state", c.GetUtfString("STATE"));
+                    }
+                    if (c.ContainsKey("ACTIVE"))
+                    {
+                        saved.SetAttributeValue("isActive", bool.Parse(c.GetUtfString("ACTIVE")) ? "true" : "false");
+                    }
+                    state.Rooms[roomKey] = GameData.Xml(user);
+                    return null;
+                }
+                case "START_USER_QUEST":
+                {
+                    string questKey = e.GetUtfString("QUEST_KEY");
+                    if (data.Quest(questKey) == null)
+                    {
+                        return "no quest " + questKey;
+                    }
+                    if ((string)state.Quests[questKey]?["status"] == "H")
+                    {
+                        return "quest " + questKey + " is handed in already";
+                    }
+                    state.Quests[questKey] = new JsonObject { ["status"] = "S" };
+                    return null;
+                }
+                case "UPDATE_USER_QUEST":
+                {
+                    ISFSObject c = e.GetSFSObject("QUEST_CHANGE");
+                    string questKey = c?.GetUtfString("QUEST_KEY");
+                    string status = c?.GetUtfString("STATUS");
+                    if (questKey == null || state.Quests[questKey] == null)
+                    {
+                        return "quest " + questKey + " is not started";
+                    }
+                    if (status != "N" && status != "S" && status != "C" && status != "H")
+                    {
+                        return "no quest status " + status;
+                    }
+                    state.Quests[questKey] = new JsonObject { ["status"] = status, ["details"] = GetLong(c, "DETAILS") };
+                    return null;
+                }
+                default:
+                    // END_USER_EPISODE among them: the server keeps no episodes yet.
+                    return "not supported by this server";
+            }
+        }
+
+        /// <summary>Sets an item's count: refused for an unknown or member-only item and below zero; capped at the item's max.</summary>
+        private static string SetCount(GameData data, State state, string itemKey, int count)
+        {
+            XElement defn = data.Item(itemKey);
+            if (defn == null)
+            {
+                return "no item " + itemKey;
+            }
+            if ((bool?)defn.Attribute("memberOnly") == true)
+            {
+                return "item " + itemKey + " is for members";
+            }
+            if (count < 0)
+            {
+                return "item " + itemKey + " would go below zero";
+            }
+            if (!(state.Items[itemKey] is JsonObject item))
+            {
+                item = new JsonObject();
+                state.Items[itemKey] = item;
+            }
+            item["count"] = Math.Min(count, (int?)defn.Attribute("max") ?? 1);
+            return null;
+        }
+
+        private static bool IsXml(string text)
+        {
+            try
+            {
+                XElement.Parse(text ?? "");
+                return true;
+            }
+            catch (System.Xml.XmlException)
+            {
+                return false;
+            }
+        }
+    }
+}
