@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Xml.Linq;
 using Sfs2X.Entities.Data;
 
 namespace GameServerStandIn
@@ -190,13 +189,12 @@ namespace GameServerStandIn
         /// <summary>Every item definition of the items file, each as its XML (the avatar page needs the body parts before any login).</summary>
         private static SFSObject GetItemDefinitions(CommandContext ctx)
         {
-            string file = ctx.Host.Settings.PathOf(ctx.Host.Settings.ItemsFile);
-            if (file == null || !File.Exists(file))
+            if (!ctx.Host.Data.Items.Elements("item").Any())
             {
                 return CommandContext.Result("NO_ITEMS", "The server has no item definitions");
             }
             SFSObject res = CommandContext.Ok();
-            res.PutUtfStringArray("ITEMS", XDocument.Load(file).Root.Elements("item").Select(e => e.ToString(SaveOptions.DisableFormatting)).ToArray());
+            res.PutUtfStringArray("ITEMS", ctx.Host.Data.Items.Elements("item").Select(GameData.Xml).ToArray());
             return res;
         }
 
