@@ -79,8 +79,9 @@ public class Prop : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Spawns the prefab under root and sets it up from its config node. Returns null (and spawns
-	/// nothing) when the prefab has no Prop on its root.
+	/// Puts the prop's object (the copy that BundleManager.GetSingleAsset made of the bundle's
+	/// prefab) under root and sets it up from its config node. Returns null when the object has no
+	/// Prop on its root.
 	/// </summary>
 	public static Prop InitialiseWithUserXml(Transform root, GameObject prefab, XMLNode node, string roomConfigKey)
 	{
@@ -89,7 +90,7 @@ public class Prop : MonoBehaviour
 			return null;
 		}
 
-		GameObject go = (GameObject)Instantiate(prefab);
+		GameObject go = prefab;
 		go.transform.parent = root;
 		XMLNode trans = node.GetFirstNodeOfType("trans");
 		if (trans != null)

@@ -101,7 +101,8 @@ namespace Transition
             Progress = RoomConfigProgress;
 
             Log.TrackInfo("ExplorableTransition", "Initialising scene");
-            var room = UnityEngine.Object.Instantiate(roomPrefab) as GameObject;
+            // GetSingleAsset hands out a copy of the bundle's prefab: that copy is the room.
+            var room = roomPrefab;
             var roomDefinition = room.GetComponentInChildren<RoomDefinition>();
             var logic = room.GetComponentInChildren<ExplorableRoomLogic>();
             if (logic == null)
