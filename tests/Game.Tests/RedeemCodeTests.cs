@@ -1,5 +1,6 @@
 using System.Linq;
 using System.IO;
+using System.Text.Json.Nodes;
 using GameServerStandIn;
 using Sfs2X;
 using Sfs2X.Requests;
@@ -21,16 +22,19 @@ public class RedeemCodeTests
         }
     }
 
-    /// <summary>The server stand-in from its own data files, with one game server ("Local 1",
-    /// "Local 2"...) on each of the test's own ports.</summary>
+    /// <summary>The server stand-in from its own settings and data files, with one game server
+    /// ("Local 1", "Local 2"...) on each of the test's own ports.</summary>
     internal static ServerHost StartServer(int apiPort, params int[] ports)
     {
         string dir = Directory.CreateTempSubdirectory().FullName;
-        File.Copy(Path.Combine(Root, "stubs/GameServer/accounts.json"), Path.Combine(dir, "accounts.json"));
-        File.Copy(Path.Combine(Root, "stubs/GameServer/items.xml"), Path.Combine(dir, "items.xml"));
-        string servers = string.Join(", ", ports.Select((p, i) => "{ \"name\": \"Local " + (i + 1) + "\", \"port\": " + p + " }"));
-        File.WriteAllText(Path.Combine(dir, "settings.json"),
-            "{ \"apiPort\": " + apiPort + ", \"itemsFile\": \"items.xml\", \"servers\": [ " + servers + " ] }");
+        foreach (string file in Directory.GetFiles(Path.Combine(Root, "stubs/GameServer"), "*.*").Where(f => f.EndsWith(".xml") || f.EndsWith(".json")))
+        {
+            File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+        }
+        JsonNode settings = JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "settings.json")));
+        settings["apiPort"] = apiPort;
+        settings["servers"] = new JsonArray(ports.Select((p, i) => (JsonNode)new JsonObject { ["name"] = "Local " + (i + 1), ["port"] = p }).ToArray());
+        File.WriteAllText(Path.Combine(dir, "settings.json"), settings.ToJsonString());
         return ServerHost.Start(Path.Combine(dir, "settings.json"));
     }
 

@@ -1,0 +1,175 @@
+using System.Collections.Generic;
+using System.Linq;
+using GameServerStandIn;
+using Sfs2X;
+using Sfs2X.Entities.Variables;
+using Sfs2X.Requests;
+using Transition;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The rooms after a login, from the scene the start builds and its input lines, against the
+/// server stand-in and the project's room bundles.
+/// </summary>
+public class RoomTests
+{
+    /// <summary>A clean engine with the project's bundles and the server stand-in with its data.</summary>
+    private static ServerHost StartGame(int apiPort, int port)
+    {
+        Program.InstallBundles(RedeemCodeTests.Root, LoginTests.InitEngine(apiPort));
+        return RedeemCodeTests.StartServer(apiPort, port);
+    }
+
+    /// <summary>The login scene, then tester logs in and the first room is entered.</summary>
+    private static GameCore LogIn()
+    {
+        Program.BuildLoginScene();
+        GameCore core = Singleton<GameCore>.Instance;
+        Assert.True(EngineHost.Until(() => core.Status == GameStatus.LoggedIn, 10));
+        Assert.True(EngineHost.Until(() => Object.FindObjectsOfType<UIButton>().First(b => b.name == "LoginButton").isEnabled, 10));
+        Program.Run("type UI Root/Camera/Pages/Login/Username tester");
+        Program.Run("type UI Root/Camera/Pages/Login/Password secret1");
+        Program.Run("click UI Root/Camera/Pages/Login/LoginButton");
+        Assert.True(EngineHost.Until(() => InRoom("NML_Town"), 40));
+        return core;
+    }
+
+    private static bool InRoom(string roomKey)
+    {
+        ExplorableRoomLogic room = ExplorableRoomLogic.instance;
+        return room != null && room.Initialised && room.RoomKey == roomKey && !TransitionManager.IsTransitioning;
+    }
+
+    private static string PropState(string propKey)
+    {
+        return Object.FindObjectsOfType<Prop>().Single(p => p.propKey == propKey).stateMachine.CurrentState.StateName;
+    }
+
+    private static Vector3 PlayerPosition()
+    {
+        return Object.FindObjectOfType<LocalPlayer>().position;
+    }
+
+    [Fact]
+    public void ALoginEntersTheFirstRoom()
+    {
+        ServerHost server = StartGame(18221, 19971);
+        try
+        {
+            GameCore core = LogIn();
+            Assert.Equal("NML_Town", core.SmartFox.LastJoinedRoom.Name);
+            Assert.Equal(0f, PlayerPosition().x, 1);
+            Assert.Equal("Off", PropState("PRP_Lamp01"));
+            Assert.NotNull(UIGamePanelManager.Instance.TheHUD);
+
+            ServerUser user = server.GetEndpoint("Local 1").GetZone("Aetherlight").FindUser("tester");
+            Assert.Equal("NML_Town", user.LastJoinedRoom.Name);
+            Assert.True(user.Variables["spawnPointSet"].GetBoolValue());
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    /// <summary>
+    /// The player walks up to the lamp and it turns on; the server keeps the state, so a new
+    /// login finds it on.
+    /// </summary>
+    [Fact]
+    public void AClickedPropKeepsItsStateAfterANewLogin()
+    {
+        ServerHost server = StartGame(18222, 19972);
+        try
+        {
+            LogIn();
+            Program.Run("click DynamicProps/PRP_Lamp01");
+            Assert.True(EngineHost.Until(() => PropState("PRP_Lamp01") == "On", 10));
+            Assert.True(Vector3.Distance(PlayerPosition(), new Vector3(5f, 0f, -2f)) < 0.5f);
+            Assert.True(EngineHost.Until(() => !Singleton<Requests.RequestManager>.Instance.UserTransactionStack.HasTransactionInProgress, 10));
+
+            Singleton<GameCore>.Instance.Quit();
+            Program.InstallBundles(RedeemCodeTests.Root, LoginTests.InitEngine(18222));
+            LogIn();
+            Assert.Equal("On", PropState("PRP_Lamp01"));
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    /// <summary>
+    /// Walking into a portal counts down, then takes the player to the other room, at the portal's
+    /// arrival point; the other room's portal leads back.
+    /// </summary>
+    [Fact]
+    public void APortalLeadsToTheOtherRoomAndBack()
+    {
+        ServerHost server = StartGame(18223, 19973);
+        try
+        {
+            GameCore core = LogIn();
+            Program.Run("click mainAsset(Clone)/Ground 8,0,0");
+            Assert.True(EngineHost.Until(() => InRoom("NML_BusinessDistrict"), 30));
+            Assert.Equal("NML_BusinessDistrict", core.SmartFox.LastJoinedRoom.Name);
+            Assert.Equal(-5f, PlayerPosition().x, 1);
+            Assert.Equal("Off", PropState("PRP_Lamp02"));
+
+            Program.Run("click mainAsset(Clone)/Ground -8,0,0");
+            Assert.True(EngineHost.Until(() => InRoom("NML_Town"), 30));
+            Assert.Equal(5f, PlayerPosition().x, 1);
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    /// <summary>
+    /// A second client in the room: the game shows it as a remote player that arrives, walks and
+    /// leaves, and the second client sees the game's player walk.
+    /// </summary>
+    [Fact]
+    public void TwoClientsInARoomSeeEachOther()
+    {
+        ServerHost server = StartGame(18224, 19974);
+        try
+        {
+            Account tester = server.Accounts.Find("tester");
+            server.Accounts.Add(new Account { Username = "second", Password = "secret2", Avatar = tester.Avatar, Activated = true });
+            LogIn();
+
+            var other = new SmartFox();
+            other.Connect("127.0.0.1", 19974);
+            other.Send(new LoginRequest("second", "secret2", "Aetherlight"));
+            other.Send(new JoinRoomRequest("NML_Town"));
+            other.Send(new SetUserVariablesRequest(new List<UserVariable>
+            {
+                new SFSUserVariable("x", 2.0), new SFSUserVariable("y", 0.0), new SFSUserVariable("z", 2.0), new SFSUserVariable("rot", 0.0),
+                new SFSUserVariable("spawnPointSet", true), new SFSUserVariable("battling", false)
+            }));
+            System.Func<RemotePlayer> remote = () => Object.FindObjectsOfType<RemotePlayer>().FirstOrDefault(p => p.user.Name == "second");
+            Assert.True(EngineHost.Until(() => remote() != null, 10));
+            Assert.Equal(2f, remote().position.x, 1);
+
+            other.Send(new SetUserVariablesRequest(new List<UserVariable> { new SFSUserVariable("x", -3.0), new SFSUserVariable("y", 0.0), new SFSUserVariable("z", -3.0) }));
+            Assert.True(EngineHost.Until(() => Vector3.Distance(remote().position, new Vector3(-3f, 0f, -3f)) < 0.5f, 10));
+
+            Program.Run("click mainAsset(Clone)/Ground 3,0,-4");
+            EngineHost.Seconds(2f);
+            other.ProcessEvents();
+            Sfs2X.Entities.User seen = ((Sfs2X.Entities.SFSRoom)other.LastJoinedRoom).GetUserByName("tester");
+            Assert.Equal(3.0, seen.GetVariable("x").GetDoubleValue(), 0);
+            Assert.Equal(-4.0, seen.GetVariable("z").GetDoubleValue(), 0);
+
+            other.Send(new LeaveRoomRequest());
+            Assert.True(EngineHost.Until(() => remote() == null, 10));
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+}
