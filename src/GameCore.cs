@@ -675,7 +675,9 @@ public partial class GameCore : Singleton<GameCore>
     }
 
     /// <summary>
-    /// The room to go to after a reconnect, or after a battle (GoToStartRoom).
+    /// The room to go to after a reconnect, or after a battle (GoToStartRoom). The transition that
+    /// failed is still running then, so it is redirected there; with no room to return to yet (the
+    /// first room failed) that is the start room.
     /// </summary>
     public void BeginRoomTransition(TransitionRoomMode mode)
     {
@@ -685,7 +687,7 @@ public partial class GameCore : Singleton<GameCore>
                 GoToExplorableRoom(GetExplorableRoomTransitionData(DefaultRoom, DefaultSpawnPointKey));
                 break;
             case TransitionRoomMode.GoToReturnRoom:
-                ReturnToPreviousExplorableRoom();
+                GoToExplorableRoom(Transition.TransitionManager.ExplorableReturnData ?? GetExplorableRoomTransitionData(DefaultRoom, DefaultSpawnPointKey));
                 break;
             case TransitionRoomMode.StayInCurrentRoom:
                 break;
@@ -695,11 +697,6 @@ public partial class GameCore : Singleton<GameCore>
     private void GoToExplorableRoom(ExplorableRoomTransitionData data)
     {
         Transition.TransitionManager.GoToExplorableRoom(data);
-    }
-
-    private void ReturnToPreviousExplorableRoom()
-    {
-        Transition.TransitionManager.ReturnToPreviousExplorableRoom();
     }
 
     public ExplorableRoomTransitionData GetExplorableRoomTransitionData(string roomKey, string spawnPointKey)

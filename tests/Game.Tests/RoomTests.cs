@@ -14,9 +14,12 @@ using Xunit;
 /// </summary>
 public class RoomTests
 {
-    /// <summary>A clean engine with the project's bundles and the server stand-in with its data.</summary>
+    /// <summary>A clean engine with the project's bundles and the server stand-in with its data; no
+    /// room visited before, as in a new process.</summary>
     private static ServerHost StartGame(int apiPort, int port)
     {
+        typeof(TransitionManager).GetProperty("CurrentExplorableData").SetValue(null, null);
+        typeof(TransitionManager).GetProperty("ExplorableReturnData").SetValue(null, null);
         Program.InstallBundles(RedeemCodeTests.Root, LoginTests.InitEngine(apiPort));
         return RedeemCodeTests.StartServer(apiPort, port);
     }
@@ -125,6 +128,59 @@ public class RoomTests
         {
             server.Stop();
         }
+    }
+
+    /// <summary>
+    /// When the first room can't be entered, the notice's Retry connects again and goes on to the
+    /// room once the server has it; from a room, a room that can't be entered leaves the player
+    /// where they are (Back) or quits (Logout).
+    /// </summary>
+    [Fact]
+    public void TheTransitionsErrorNoticeRetriesGoesBackOrQuits()
+    {
+        ServerHost server = StartGame(18225, 19975);
+        try
+        {
+            GameEndpoint endpoint = server.GetEndpoint("Local 1");
+            Zone zone = endpoint.GetZone("Aetherlight");
+            zone.Rooms.RemoveAll(r => r.Name == "NML_Town");
+            Program.BuildLoginScene();
+            Assert.True(EngineHost.Until(() => Object.FindObjectsOfType<UIButton>().Any(b => b.name == "LoginButton" && b.isEnabled), 10));
+            Program.Run("type UI Root/Camera/Pages/Login/Username tester");
+            Program.Run("type UI Root/Camera/Pages/Login/Password secret1");
+            Program.Run("click UI Root/Camera/Pages/Login/LoginButton");
+            const string notice = "UI (loading)(Clone)/Confirmation(Clone)";
+            Assert.True(EngineHost.Until(() => LabelText(notice + "/Confirm/Label") == "Retry", 30));
+
+            endpoint.CreateRoom(zone, "NML_Town", false, 30, 20, null, null, false);
+            Program.Run("click " + notice + "/Confirm");
+            Assert.True(EngineHost.Until(() => InRoom("NML_Town"), 30));
+
+            Program.Run("cmd ChangeRoom(\"NML_Nowhere\")");
+            Assert.True(EngineHost.Until(() => LabelText(notice + "/Confirm/Label") == "Back", 30));
+            Program.Run("click " + notice + "/Confirm");
+            Assert.True(EngineHost.Until(() => InRoom("NML_Town") && LabelText(notice + "/Title") == null, 10));
+
+            Program.Run("cmd ChangeRoom(\"NML_Nowhere\")");
+            Assert.True(EngineHost.Until(() => LabelText(notice + "/Decline/Label") == "Logout", 30));
+            Program.Run("click " + notice + "/Decline");
+            Assert.True(EngineHost.Until(() => EngineHost.QuitRequested, 10));
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    private static string LabelText(string path)
+    {
+        UILabel label = Object.FindObjectsOfType<UILabel>().FirstOrDefault(l => l.gameObject.activeInHierarchy && Path(l.transform) == path);
+        return label != null ? label.text : null;
+    }
+
+    private static string Path(Transform t)
+    {
+        return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
     }
 
     /// <summary>
