@@ -36,7 +36,7 @@ public class LoginScreenTests
         return Object.FindObjectsOfType<UIButton>().First(b => b.name == name);
     }
 
-    private static string Text(string path)
+    internal static string Text(string path)
     {
         UILabel label = Object.FindObjectsOfType<UILabel>().FirstOrDefault(l => l.gameObject.activeInHierarchy && PathOf(l.transform) == path);
         return label != null ? label.text : null;

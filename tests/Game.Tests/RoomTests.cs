@@ -150,19 +150,19 @@ public class RoomTests
             Program.Run("type UI Root/Camera/Pages/Login/Password secret1");
             Program.Run("click UI Root/Camera/Pages/Login/LoginButton");
             const string notice = "UI (loading)(Clone)/Confirmation(Clone)";
-            Assert.True(EngineHost.Until(() => LabelText(notice + "/Confirm/Label") == "Retry", 30));
+            Assert.True(EngineHost.Until(() => LoginScreenTests.Text(notice + "/Confirm/Label") == "Retry", 30));
 
             endpoint.CreateRoom(zone, "NML_Town", false, 30, 20, null, null, false);
             Program.Run("click " + notice + "/Confirm");
             Assert.True(EngineHost.Until(() => InRoom("NML_Town"), 30));
 
             Program.Run("cmd ChangeRoom(\"NML_Nowhere\")");
-            Assert.True(EngineHost.Until(() => LabelText(notice + "/Confirm/Label") == "Back", 30));
+            Assert.True(EngineHost.Until(() => LoginScreenTests.Text(notice + "/Confirm/Label") == "Back", 30));
             Program.Run("click " + notice + "/Confirm");
-            Assert.True(EngineHost.Until(() => InRoom("NML_Town") && LabelText(notice + "/Title") == null, 10));
+            Assert.True(EngineHost.Until(() => InRoom("NML_Town") && LoginScreenTests.Text(notice + "/Title") == null, 10));
 
             Program.Run("cmd ChangeRoom(\"NML_Nowhere\")");
-            Assert.True(EngineHost.Until(() => LabelText(notice + "/Decline/Label") == "Logout", 30));
+            Assert.True(EngineHost.Until(() => LoginScreenTests.Text(notice + "/Decline/Label") == "Logout", 30));
             Program.Run("click " + notice + "/Decline");
             Assert.True(EngineHost.Until(() => EngineHost.QuitRequested, 10));
         }
@@ -170,17 +170,6 @@ public class RoomTests
         {
             server.Stop();
         }
-    }
-
-    private static string LabelText(string path)
-    {
-        UILabel label = Object.FindObjectsOfType<UILabel>().FirstOrDefault(l => l.gameObject.activeInHierarchy && Path(l.transform) == path);
-        return label != null ? label.text : null;
-    }
-
-    private static string Path(Transform t)
-    {
-        return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
     }
 
     /// <summary>
