@@ -16,7 +16,7 @@ public class RoomTests
 {
     /// <summary>A clean engine with the project's bundles and the server stand-in with its data; no
     /// room visited before, as in a new process.</summary>
-    private static ServerHost StartGame(int apiPort, int port)
+    internal static ServerHost StartGame(int apiPort, int port)
     {
         typeof(TransitionManager).GetProperty("CurrentExplorableData").SetValue(null, null);
         typeof(TransitionManager).GetProperty("ExplorableReturnData").SetValue(null, null);
@@ -25,7 +25,7 @@ public class RoomTests
     }
 
     /// <summary>The login scene, then tester logs in and the first room is entered.</summary>
-    private static GameCore LogIn()
+    internal static GameCore LogIn()
     {
         Program.BuildLoginScene();
         GameCore core = Singleton<GameCore>.Instance;
@@ -38,7 +38,7 @@ public class RoomTests
         return core;
     }
 
-    private static bool InRoom(string roomKey)
+    internal static bool InRoom(string roomKey)
     {
         ExplorableRoomLogic room = ExplorableRoomLogic.instance;
         return room != null && room.Initialised && room.RoomKey == roomKey && !TransitionManager.IsTransitioning;
