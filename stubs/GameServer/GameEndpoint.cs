@@ -14,6 +14,7 @@ namespace GameServerStandIn
     public class GameEndpoint : ILocalServer
     {
         public const string LoginZone = "Login";
+        public const string AvatarVariable = "avatar";
 
         private readonly ServerHost host;
         private readonly List<LocalConnection> connections = new List<LocalConnection>();
@@ -220,6 +221,11 @@ namespace GameServerStandIn
             }
 
             var user = new ServerUser(nextUserId++, name, zone, connection, account);
+            // The avatar the account keeps is the user's "avatar" variable from the start.
+            if (account != null)
+            {
+                user.Variables[AvatarVariable] = new SFSUserVariable(AvatarVariable, account.Avatar);
+            }
             zone.Users.Add(user);
             connection.Session = user;
 
@@ -407,6 +413,13 @@ namespace GameServerStandIn
                 if (globals != null && user.Account != null)
                 {
                     user.Account.State[GameCommands.GlobalsVariable] = globals.IsNull() ? null : globals.GetStringValue();
+                    host.Accounts.Save();
+                }
+                // So is the avatar (GameCore.SaveAvatar): the next login starts with it.
+                UserVariable avatar = changed.LastOrDefault(v => v.Name == AvatarVariable);
+                if (avatar != null && !avatar.IsNull() && user.Account != null)
+                {
+                    user.Account.Avatar = avatar.GetStringValue();
                     host.Accounts.Save();
                 }
                 var msg = new SFSObject();
