@@ -12,9 +12,11 @@ namespace GameServerStandIn
     /// <summary>
     /// Account.State holds: "items" {itemKey: {count, isSeen, details}}, "quests" {questKey: {status, details}},
     /// "rooms" {roomKey: the user's room config XML (&lt;room&gt; with &lt;prop&gt; and &lt;rule&gt; nodes)} and
-    /// "globals" (the quest globals XML, kept from the user variable of that name).
+    /// "globals" (the quest globals XML, kept from the user variable of that name), "episode" {code, ended} (the
+    /// episode the user plays, the first of the quest file before any) and "permission" (the permission codes the
+    /// account has bought, as the user variable of that name holds them; nothing here grants any).
     /// </summary>
-    public static class GameCommands
+    public static partial class GameCommands
     {
         public const string GlobalsVariable = "globals";
         private const string RpKey = "CUR_RP";
@@ -27,8 +29,8 @@ namespace GameServerStandIn
             t.Register("GET_USER_STATS", ForUser(GetUserStats));
             t.Register("GET_USER_QUESTS", ForUser(GetUserQuests));
             t.Register("GET_USER_QUEST_GLOBALS", ForUser(GetUserQuestGlobals));
-            t.Register("GET_NEXT_MAIN_QUEST", ForUser(GetNextMainQuest));
             t.Register("GET_NPC_DEFINITIONS", ctx => Strings("NPCS", ctx.Host.Data.Npcs.Elements("npc")));
+            RegisterQuests(t);
             t.Register("GET_ROOM_CONFIG", ForUser(GetRoomConfig));
             t.Register("GET_PROP_DEFINITIONS", ctx => Strings("PROPS",
                 (ctx.Params.GetUtfStringArray("PROPS") ?? new string[0]).Distinct().Select(ctx.Host.Data.Prop).Where(p => p != null)));
@@ -64,6 +66,7 @@ namespace GameServerStandIn
             public JsonObject Items => Part(Root, "items");
             public JsonObject Quests => Part(Root, "quests");
             public JsonObject Rooms => Part(Root, "rooms");
+            public JsonObject Episode => Part(Root, "episode");
             public int Count(string itemKey) => (int?)Items[itemKey]?["count"] ?? 0;
         }
 
@@ -86,29 +89,28 @@ namespace GameServerStandIn
         /// (a level's rp is what it takes to leave it; the last level needs none).</summary>
         private static SFSObject GetUserStats(CommandContext ctx, State state)
         {
-            int rp = state.Count(RpKey);
-            int current = 0;
-            bool reached = false;
             var levels = new SFSArray();
-            foreach (XElement level in ctx.Host.Data.Levels.Elements("level").OrderBy(l => (int)l.Attribute("id")))
+            foreach (XElement level in Levels(ctx.Host.Data))
             {
-                int id = (int)level.Attribute("id");
-                int required = (int?)level.Attribute("rp") ?? 0;
-                if (!reached)
-                {
-                    current = id;
-                    reached = required <= 0 || rp < required;
-                }
                 var data = new SFSObject();
-                data.PutInt("char_level_id", id);
-                data.PutInt("required_rp", required);
+                data.PutInt("char_level_id", (int)level.Attribute("id"));
+                data.PutInt("required_rp", (int?)level.Attribute("rp") ?? 0);
                 data.PutUtfString("rewards", level.Element("package") == null ? "" : GameData.Xml(level.Element("package")));
                 levels.AddSFSObject(data);
             }
             SFSObject res = CommandContext.Ok();
-            res.PutInt("curr_level", current);
+            res.PutInt("curr_level", CurrentLevel(ctx.Host.Data, state));
             res.PutSFSArray("char_levels", levels);
             return res;
+        }
+
+        private static IEnumerable<XElement> Levels(GameData data) => data.Levels.Elements("level").OrderBy(l => (int)l.Attribute("id"));
+
+        private static int CurrentLevel(GameData data, State state)
+        {
+            int rp = state.Count(RpKey);
+            XElement level = Levels(data).FirstOrDefault(l => ((int?)l.Attribute("rp") ?? 0) <= 0 || rp < (int)l.Attribute("rp")) ?? Levels(data).LastOrDefault();
+            return level == null ? 0 : (int)level.Attribute("id");
         }
 
         /// <summary>QUESTS: each quest the user has started, its definition with the user's STATUS and DETAILS.</summary>
@@ -128,20 +130,6 @@ namespace GameServerStandIn
             }
             SFSObject res = CommandContext.Ok();
             res.PutSFSArray("QUESTS", quests);
-            return res;
-        }
-
-        /// <summary>QUEST: the first active MAIN quest of the quest file that the user has not started; none when there is none.</summary>
-        private static SFSObject GetNextMainQuest(CommandContext ctx, State state)
-        {
-            XElement next = ctx.Host.Data.Quests.Elements("quest").FirstOrDefault(q =>
-                string.Equals((string)q.Attribute("type"), "MAIN", StringComparison.OrdinalIgnoreCase)
-                && (bool?)q.Attribute("isActive") != false && state.Quests[(string)q.Attribute("key")] == null);
-            SFSObject res = CommandContext.Ok();
-            if (next != null)
-            {
-                res.PutSFSObject("QUEST", QuestObject(next));
-            }
             return res;
         }
 
@@ -361,8 +349,9 @@ namespace GameServerStandIn
                     state.Quests[questKey] = new JsonObject { ["status"] = status, ["details"] = GetLong(c, "DETAILS") };
                     return null;
                 }
+                case "END_USER_EPISODE":
+                    return EndEpisode(data, state, e.GetUtfString("episodeCode"));
                 default:
-                    // END_USER_EPISODE among them: the server keeps no episodes yet.
                     return "not supported by this server";
             }
         }

@@ -125,7 +125,8 @@ namespace GameServerStandIn
                         CreateRoom(user, r);
                         break;
                     case SetUserVariablesRequest r:
-                        SetUserVariables(user, r.Variables);
+                        // What the account owns and where it is in the story are the server's to set.
+                        SetUserVariables(user, r.Variables.Where(v => !GameCommands.ServerVariables.Contains(v.Name)));
                         break;
                     case SetRoomVariablesRequest r:
                         SetRoomVariables(user, RoomOf(user.Zone, r.Room?.Id), r.Variables.Cast<UserVariable>());
@@ -234,6 +235,11 @@ namespace GameServerStandIn
             msg.PutSFSObject("data", data);
             msg.PutSFSArray("rooms", rooms);
             connection.Send(SFSEvent.LOGIN, msg);
+            // The game's server tells the user their episode after the login, as a variable update.
+            if (account != null)
+            {
+                SetUserVariables(user, GameCommands.EpisodeVariables(host.Data, account));
+            }
         }
 
         private void RemoveUser(ServerUser user)
