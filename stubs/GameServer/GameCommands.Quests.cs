@@ -71,15 +71,15 @@ namespace GameServerStandIn
 
         /// <summary>The side quests of a subtype the user may take: active, never started, of an episode the user has
         /// reached, with every prerequisite of the definition met.</summary>
-        private static IEnumerable<XElement> SideQuests(GameData data, State state, string subtype)
-        {
-            int reached = EpisodeIndex(data, CurrentEpisode(data, state));
-            return data.Quests.Elements("quest").Where(q => Type(q) == "SIDE" && IsActive(q)
+        private static IEnumerable<XElement> SideQuests(GameData data, State state, string subtype) =>
+            data.Quests.Elements("quest").Where(q => Type(q) == "SIDE" && IsActive(q)
                 && string.Equals((string)q.Attribute("subtype") ?? "Mission", subtype, StringComparison.OrdinalIgnoreCase)
-                && state.Quests[(string)q.Attribute("key")] == null
-                && (q.Attribute("episode") == null || EpisodeIndex(data, (string)q.Attribute("episode")) <= reached)
+                && state.Quests[(string)q.Attribute("key")] == null && IsReached(data, state, q)
                 && (q.Element("defn")?.Elements("prereq") ?? Enumerable.Empty<XElement>()).All(p => IsMet(data, state, p)));
-        }
+
+        /// <summary>A quest of no episode, or of the user's episode or an earlier one.</summary>
+        private static bool IsReached(GameData data, State state, XElement quest) =>
+            quest.Attribute("episode") == null || EpisodeIndex(data, (string)quest.Attribute("episode")) <= EpisodeIndex(data, CurrentEpisode(data, state));
 
         /// <summary>A &lt;prereq type=".."&gt; of a definition: a quest completed, an item count or a level reached.</summary>
         private static bool IsMet(GameData data, State state, XElement prereq)

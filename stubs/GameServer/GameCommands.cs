@@ -330,6 +330,10 @@ namespace GameServerStandIn
                     {
                         return "quest " + questKey + " is handed in already";
                     }
+                    if (!IsReached(data, state, data.Quest(questKey)))
+                    {
+                        return "quest " + questKey + " is in an episode the user has not reached";
+                    }
                     state.Quests[questKey] = new JsonObject { ["status"] = "S" };
                     return null;
                 }

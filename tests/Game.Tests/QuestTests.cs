@@ -127,7 +127,8 @@ public class QuestTests
     /// <summary>
     /// At the prologue's end, Episode 1 stays locked: its quest icon opens the paywall, the server
     /// will not start the episode (not when the client claims a permission, not once the prologue
-    /// is ended) and gives no quest of it.
+    /// is ended), gives no quest of it and refuses to start one (the client then drops the
+    /// connection, as on any refused transaction).
     /// </summary>
     [Fact]
     public void TheNextEpisodeStaysLockedWithoutItsPermission()
@@ -165,6 +166,10 @@ public class QuestTests
             Assert.True(EngineHost.Until(() => answered, 10));
             Assert.Null(next);
             Assert.Equal(EpisodeCode.EP00, QuestManager.Instance.CurrentEpisode.Code);
+
+            Program.Run("cmd StartQuest(MQ_EP01_Arrival)");
+            Assert.True(EngineHost.Until(() => core.Status == GameStatus.Disconnected, 10));
+            Assert.Null(Stored(server, "quests", "MQ_EP01_Arrival"));
         }
         finally
         {
