@@ -1,10 +1,27 @@
-// Part of the stand-in for the Unity engine: Animator and legacy Animation as plain state holders (no clips are played).
+// Part of the stand-in for the Unity engine: Animator and legacy Animation as plain state holders (no clips are played);
+// an Animator follows its controller's transitions between states.
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
-    public class RuntimeAnimatorController : Object { }
+    // A controller asset (a Resources .asset file of this type) holds its state machine: the state it starts in and
+    // the transitions, tried in order once a frame.
+    public class RuntimeAnimatorController : Object
+    {
+        public string defaultState;
+        public List<AnimatorTransition> transitions = new List<AnimatorTransition>();
+    }
+
+    // From a state (none: from any state) to another when each condition holds: a parameter set, or "!name" unset;
+    // a trigger that a transition takes is used up.
+    public class AnimatorTransition
+    {
+        public string from;
+        public string to;
+        public string[] conditions = new string[0];
+    }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
@@ -46,6 +63,8 @@ namespace UnityEngine
     // Keeps the parameters and the state last played; a state's normalized time runs with game time (one second long).
     public class Animator : Behaviour
     {
+        static readonly List<Animator> all = new List<Animator>();
+        readonly HashSet<string> triggers = new HashSet<string>();
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
@@ -58,8 +77,10 @@ namespace UnityEngine
         public Vector3 deltaPosition => Vector3.zero;
         public Quaternion deltaRotation => Quaternion.identity;
 
-        public void SetTrigger(string name) => bools[name] = true;
-        public void ResetTrigger(string name) => bools[name] = false;
+        public Animator() => all.Add(this);
+
+        public void SetTrigger(string name) { bools[name] = true; triggers.Add(name); }
+        public void ResetTrigger(string name) { bools[name] = false; triggers.Remove(name); }
         public void SetBool(string name, bool value) => bools[name] = value;
         public bool GetBool(string name) => bools.TryGetValue(name, out var b) && b;
         public void SetFloat(string name, float value) => floats[name] = value;
@@ -81,6 +102,28 @@ namespace UnityEngine
         public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) => default;
         public bool IsInTransition(int layerIndex) => false;
         public void SetLayerWeight(int layerIndex, float weight) => layerWeights[layerIndex] = weight;
+
+        // The engine's animation step: each active animator with a controller takes its first transition that holds.
+        internal static void Step()
+        {
+            all.RemoveAll(a => a.destroyed);
+            foreach (var a in all.ToArray())
+            {
+                var c = a.runtimeAnimatorController;
+                if (c == null || !a.isEnabled || a.gameObject == null || !a.gameObject.live) continue;
+                if (a.stateHash == 0 && !string.IsNullOrEmpty(c.defaultState)) a.Play(c.defaultState, 0);
+                foreach (var t in c.transitions)
+                {
+                    if (!string.IsNullOrEmpty(t.from) && StringToHash(t.from) != a.stateHash) continue;
+                    if (!t.conditions.All(n => n.StartsWith("!") ? !a.GetBool(n.Substring(1)) : a.GetBool(n))) continue;
+                    foreach (var n in t.conditions) if (a.triggers.Remove(n)) a.bools[n] = false;
+                    a.Play(t.to, 0);
+                    break;
+                }
+            }
+        }
+
+        internal static void Reset() => all.Clear();
 
         // A stable id for a name (FNV-1a).
         public static int StringToHash(string name)

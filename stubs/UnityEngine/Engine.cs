@@ -204,6 +204,7 @@ namespace UnityEngine
             RunInvokes();
             WWW.WaitPending(dt);
             Coroutines.Resume(false);
+            Animator.Step();
             EachBehaviour(mb => mb.started, mb => Call(mb, "LateUpdate"));
             ProcessDestroys();
             Coroutines.Resume(true);
@@ -232,6 +233,7 @@ namespace UnityEngine
             Coroutines.running.Clear();
             pendingLevel = null;
             Physics.touching.Clear();
+            Animator.Reset();
             Input.Reset();
             Time.Reset();
         }

@@ -182,6 +182,9 @@ namespace UnityEngine
     {
         Color[] pixels;
 
+        // A blank texture, as an asset file gives it (art is not rebuilt).
+        Texture2D() : this(2, 2) { }
+
         public Texture2D(int width, int height)
         {
             this.width = width;

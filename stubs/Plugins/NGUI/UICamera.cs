@@ -1,4 +1,5 @@
-// Stands in for NGUI's UICamera: event state, and clicks delivered as OnPress/OnClick messages (there is no pointer to raycast).
+// Stands in for NGUI's UICamera: event state, and clicks, presses and releases delivered as OnPress/OnClick/OnDrop
+// messages (there is no pointer to raycast).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -62,19 +63,8 @@ public class UICamera : MonoBehaviour
     // click goes to fallThrough (if set).
     public static void SimulateClick(GameObject target)
     {
-        GameObject go = target;
-        Collider c = go != null ? go.GetComponent<Collider>() : null;
-        if (go != null && (!go.activeInHierarchy || (c != null && !c.enabled))) go = null;
-        if (go == null) go = fallThrough;
+        GameObject go = Touch(target);
         if (go == null) return;
-
-        Camera cam = NGUITools.FindCameraForLayer(go.layer);
-        if (cam != null) lastTouchPosition = cam.WorldToScreenPoint(go.transform.position);
-        RaycastHit hit = new RaycastHit();
-        hit.point = go.transform.position;
-        lastHit = hit;
-        currentTouchID = -1;
-        currentTouch = new MouseOrTouch { pos = lastTouchPosition, current = go, pressed = go };
         try
         {
             hoveredObject = go;
@@ -87,5 +77,66 @@ public class UICamera : MonoBehaviour
         {
             currentTouch = null;
         }
+    }
+
+    static GameObject mPressed;
+
+    // The left mouse button pressed over target (hit as a click hits it) and held down: hover, press, select.
+    public static void SimulatePress(GameObject target)
+    {
+        GameObject go = Touch(target);
+        if (go == null) return;
+        EngineHost.MouseButton(0, true);
+        mPressed = go;
+        try
+        {
+            hoveredObject = go;
+            Notify(go, "OnPress", true);
+            selectedObject = go;
+        }
+        finally
+        {
+            currentTouch = null;
+        }
+    }
+
+    // The held button let go over target: the pressed object hears the release, then target hears a click
+    // (if it is the pressed object) or the drop of the pressed object on it.
+    public static void SimulateRelease(GameObject target)
+    {
+        GameObject pressed = mPressed;
+        GameObject go = Touch(target, pressed);
+        mPressed = null;
+        EngineHost.MouseButton(0, false);
+        try
+        {
+            hoveredObject = go;
+            Notify(pressed, "OnPress", false);
+            if (go != null && go == pressed) Notify(go, "OnClick", null);
+            else Notify(go, "OnDrop", pressed);
+        }
+        finally
+        {
+            currentTouch = null;
+        }
+    }
+
+    // The object a touch over target hits, with the touch state set for it (pressed: where the touch began).
+    static GameObject Touch(GameObject target, GameObject pressed = null)
+    {
+        GameObject go = target;
+        Collider c = go != null ? go.GetComponent<Collider>() : null;
+        if (go != null && (!go.activeInHierarchy || (c != null && !c.enabled))) go = null;
+        if (go == null) go = fallThrough;
+        if (go == null) return null;
+
+        Camera cam = NGUITools.FindCameraForLayer(go.layer);
+        if (cam != null) lastTouchPosition = cam.WorldToScreenPoint(go.transform.position);
+        RaycastHit hit = new RaycastHit();
+        hit.point = go.transform.position;
+        lastHit = hit;
+        currentTouchID = -1;
+        currentTouch = new MouseOrTouch { pos = lastTouchPosition, current = go, pressed = pressed != null ? pressed : go };
+        return go;
     }
 }
