@@ -23,6 +23,8 @@ namespace GameServerStandIn
         public bool Activated { get; set; }
         public string ActivationCode { get; set; }
         public DateTime? LastLogin { get; set; }
+        /// <summary>A bought membership (the login's user variable "membership"); no account is given one, only a purchase sets it.</summary>
+        public bool Membership { get; set; }
         /// <summary>The user's stored game state (items, quests, stats...), kept by the commands that own each part.</summary>
         public JsonObject State { get; set; } = new JsonObject();
     }

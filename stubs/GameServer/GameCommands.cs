@@ -69,21 +69,24 @@ namespace GameServerStandIn
 
         private static SFSObject NotLoggedIn() => CommandContext.Result("NOT_LOGGED_IN", "Log in to the game first");
 
-        /// <summary>INV: &lt;inv&gt; with a &lt;useritem itemkey count isSeen&gt; (and its &lt;details&gt;) for each stored item.</summary>
+        /// <summary>INV: &lt;inv&gt; with a &lt;useritem itemkey count isSeen memberonly&gt; (and its &lt;details&gt;) for each stored
+        /// item; memberonly marks a member-only item, or a recipe whose target is one.</summary>
         private static SFSObject GetUserItems(CommandContext ctx, State state)
         {
             var inv = new XElement("inv", state.Items.Select(kv => new XElement("useritem",
                 new XAttribute("itemkey", kv.Key),
                 new XAttribute("count", (int)kv.Value["count"]),
                 (bool?)kv.Value["isSeen"] == true ? new XAttribute("isSeen", "true") : null,
+                MemberOnly(ctx.Host.Data, kv.Key) ? new XAttribute("memberonly", "true") : null,
                 kv.Value["details"] == null ? null : XElement.Parse((string)kv.Value["details"]))));
             SFSObject res = CommandContext.Ok();
             res.PutUtfString("INV", GameData.Xml(inv));
             return res;
         }
 
-        /// <summary>char_levels from the level table; curr_level is the level the user's RP has reached
-        /// (a level's rp is what it takes to leave it; the last level needs none).</summary>
+        /// <summary>char_levels from the level table, each with its reward package (an empty one for a level without
+        /// rewards); curr_level is the level the user's RP has reached (a level's rp is what it takes to leave it; the
+        /// last level needs none).</summary>
         private static SFSObject GetUserStats(CommandContext ctx, State state)
         {
             int rp = state.Count(RpKey);
@@ -102,7 +105,7 @@ namespace GameServerStandIn
                 var data = new SFSObject();
                 data.PutInt("char_level_id", id);
                 data.PutInt("required_rp", required);
-                data.PutUtfString("rewards", level.Element("package") == null ? "" : GameData.Xml(level.Element("package")));
+                data.PutUtfString("rewards", GameData.Xml(level.Element("package") ?? new XElement("package")));
                 levels.AddSFSObject(data);
             }
             SFSObject res = CommandContext.Ok();
@@ -227,7 +230,7 @@ namespace GameServerStandIn
             for (int i = 0; i < (elements?.Count ?? 0); i++)
             {
                 ISFSObject e = elements.GetSFSObject(i);
-                string refused = Apply(ctx.Host.Data, state, e);
+                string refused = Apply(ctx.Host.Data, state, e, ctx.Account.Membership);
                 if (refused != null)
                 {
                     Console.WriteLine("[GameServer] " + ctx.Account.Username + ": transaction refused, " + e.GetUtfString("type") + ": " + refused);
@@ -240,14 +243,14 @@ namespace GameServerStandIn
         }
 
         /// <summary>Applies one element; the reason it is refused, or null.</summary>
-        private static string Apply(GameData data, State state, ISFSObject e)
+        private static string Apply(GameData data, State state, ISFSObject e, bool member)
         {
             switch (e.GetUtfString("type"))
             {
                 case "UPDATE_USER_ITEM":
                 {
                     ISFSObject c = e.GetSFSObject("ITEM_CHANGE");
-                    string refused = c == null ? "no ITEM_CHANGE" : SetCount(data, state, c.GetUtfString("ITEM_KEY"), c.GetInt("COUNT"));
+                    string refused = c == null ? "no ITEM_CHANGE" : SetCount(data, state, c.GetUtfString("ITEM_KEY"), c.GetInt("COUNT"), member);
                     if (refused != null)
                     {
                         return refused;
@@ -275,7 +278,7 @@ namespace GameServerStandIn
                     {
                         ISFSObject c = changes.GetSFSObject(i);
                         string itemKey = c.GetUtfString("ITEM_KEY");
-                        string refused = SetCount(data, state, itemKey, state.Count(itemKey) + c.GetInt("COUNT"));
+                        string refused = SetCount(data, state, itemKey, state.Count(itemKey) + c.GetInt("COUNT"), member);
                         if (refused != null)
                         {
                             return refused;
@@ -367,15 +370,16 @@ namespace GameServerStandIn
             }
         }
 
-        /// <summary>Sets an item's count: refused for an unknown or member-only item and below zero; capped at the item's max.</summary>
-        private static string SetCount(GameData data, State state, string itemKey, int count)
+        /// <summary>Sets an item's count: refused for an unknown item, a member-only item for a non-member and below zero;
+        /// capped at the item's max.</summary>
+        private static string SetCount(GameData data, State state, string itemKey, int count, bool member)
         {
             XElement defn = data.Item(itemKey);
             if (defn == null)
             {
                 return "no item " + itemKey;
             }
-            if ((bool?)defn.Attribute("memberOnly") == true)
+            if ((bool?)defn.Attribute("memberOnly") == true && !member)
             {
                 return "item " + itemKey + " is for members";
             }
@@ -390,6 +394,13 @@ namespace GameServerStandIn
             }
             item["count"] = Math.Min(count, (int?)defn.Attribute("max") ?? 1);
             return null;
+        }
+
+        private static bool MemberOnly(GameData data, string itemKey)
+        {
+            XElement defn = data.Item(itemKey);
+            XElement recipe = defn?.Element("details")?.Elements().FirstOrDefault(n => n.Name == "recipe" || n.Name == "craft");
+            return (bool?)defn?.Attribute("memberOnly") == true || recipe != null && MemberOnly(data, (string)recipe.Attribute("target"));
         }
 
         private static bool IsXml(string text)

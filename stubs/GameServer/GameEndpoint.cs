@@ -220,6 +220,10 @@ namespace GameServerStandIn
             }
 
             var user = new ServerUser(nextUserId++, name, zone, connection, account);
+            if (account != null)
+            {
+                user.Variables["membership"] = new SFSUserVariable("membership", account.Membership);
+            }
             zone.Users.Add(user);
             connection.Session = user;
 
