@@ -15,9 +15,10 @@ using Xunit;
 public class RoomTests
 {
     /// <summary>A clean engine with the project's bundles and the server stand-in with its data; no
-    /// room visited before, as in a new process.</summary>
+    /// room visited before and no transition under way, as in a new process.</summary>
     internal static ServerHost StartGame(int apiPort, int port)
     {
+        typeof(TransitionManager).GetProperty("IsTransitioning").SetValue(null, false);
         typeof(TransitionManager).GetProperty("CurrentExplorableData").SetValue(null, null);
         typeof(TransitionManager).GetProperty("ExplorableReturnData").SetValue(null, null);
         Program.InstallBundles(RedeemCodeTests.Root, LoginTests.InitEngine(apiPort));
