@@ -222,10 +222,11 @@ namespace GameServerStandIn
             }
 
             var user = new ServerUser(nextUserId++, name, zone, connection, account);
-            // The avatar the account keeps is the user's "avatar" variable from the start.
+            // The avatar the account keeps is the user's "avatar" variable from the start; so is its membership.
             if (account != null)
             {
                 user.Variables[AvatarVariable] = new SFSUserVariable(AvatarVariable, account.Avatar);
+                user.Variables["membership"] = new SFSUserVariable("membership", account.Membership);
             }
             zone.Users.Add(user);
             connection.Session = user;
