@@ -21,11 +21,11 @@ public class JournalTests
         }
     }
 
-    /// <summary>The journal, picked from the bar's only slot, dropped on the player.</summary>
+    /// <summary>The journal, picked from the bar, dropped on the player.</summary>
     private static UIJournalViewer OpenJournal()
     {
         EngineHost.Seconds(0.5f);
-        Program.Run("click UI(Clone)/Camera/UIHUDPanel(Clone)/InventoryBar/Wheel/Cog00/InventoryCogSegment(Clone)/Link/Item");
+        Program.Run("click " + RoomTests.BarItem("ITM_PostmansJournal"));
         Program.Run("click LocalPlayer");
         Assert.True(EngineHost.Until(() => Object.FindObjectOfType<UIJournalViewer>() != null, 5));
         EngineHost.Seconds(1f);

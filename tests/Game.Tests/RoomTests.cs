@@ -40,6 +40,19 @@ public class RoomTests
         return core;
     }
 
+    /// <summary>The path of the inventory bar's item of that key, as the start's lines name it.</summary>
+    internal static string BarItem(string itemKey)
+    {
+        UIUserItem item = Object.FindObjectsOfType<UIUserItem>().First(i => i.gameObject.activeInHierarchy && i.UserItem != null
+            && i.UserItem.ItemKey == itemKey && i.GetComponentInParent<UIInventoryBarController>() != null);
+        string path = item.name;
+        for (Transform t = item.transform.parent; t != null; t = t.parent)
+        {
+            path = t.name + "/" + path;
+        }
+        return path;
+    }
+
     internal static bool InRoom(string roomKey)
     {
         ExplorableRoomLogic room = ExplorableRoomLogic.instance;

@@ -9,16 +9,11 @@ using Xunit;
 /// </summary>
 public class WardrobeTests
 {
-    private const string Bar = "UI(Clone)/Camera/UIHUDPanel(Clone)/InventoryBar/Wheel/";
     private const string Wardrobe = "UI(Clone)/Camera/WardrobeManagerPanel(Clone)/";
     private const string Red = "RGBA(0.933, 0.000, 0.000, 1.000)";
 
-    /// <summary>The bar item in the cog; the wardrobe's bar lists the clothes (the starter rags,
-    /// then the hat), then the dyes.</summary>
-    private static string Cog(int i) => Bar + "Cog0" + i + "/InventoryCogSegment(Clone)/Link/Item";
-
     /// <summary>Logs in, gets the wardrobe, a hat and two dyes, and opens the wardrobe by using it
-    /// on the player (the bar's first item).</summary>
+    /// on the player.</summary>
     private static void OpenWardrobe()
     {
         RoomTests.LogIn();
@@ -27,7 +22,7 @@ public class WardrobeTests
         Program.Run("cmd GiveItem(\"DYE_RedGold\",2)");
         Assert.True(EngineHost.Until(() => Item.ItemManager.Instance.GetUserItem("DYE_RedGold") != null && !Transactions.HasTransactionInProgress, 10));
         EngineHost.Seconds(1f);
-        Program.Run("click " + Cog(0));
+        Program.Run("click " + RoomTests.BarItem("ITM_Wardrobe"));
         Program.Run("click LocalPlayer");
         Assert.True(EngineHost.Until(() => UIGamePanelManager.Instance.IsPanelShowing<WardrobeManagerPanel>(), 5));
         EngineHost.Seconds(1f);
@@ -44,10 +39,10 @@ public class WardrobeTests
         try
         {
             OpenWardrobe();
-            Program.Run("click " + Cog(1));
+            Program.Run("click " + RoomTests.BarItem("HAT_Bowler"));
             Program.Run("click " + Wardrobe + "Hat");
             EngineHost.Seconds(1f);
-            Program.Run("drag " + Cog(2) + " " + Wardrobe + "Hat 5");
+            Program.Run("drag " + RoomTests.BarItem("DYE_RedGold") + " " + Wardrobe + "Hat 5");
             Assert.True(EngineHost.Until(() => !Transactions.HasTransactionInProgress, 10));
 
             Assert.Equal(Red, XElementOf(StoredItem(server, "HAT_Bowler")).Attribute("clr1").Value);
@@ -80,7 +75,7 @@ public class WardrobeTests
         try
         {
             OpenWardrobe();
-            Program.Run("drag " + Cog(2) + " " + Wardrobe + "Mask 5");
+            Program.Run("drag " + RoomTests.BarItem("DYE_RedGold") + " " + Wardrobe + "Mask 5");
             EngineHost.Seconds(3f);
 
             Assert.Equal(2, Item.ItemManager.Instance.GetUserItem("DYE_RedGold").Count);
