@@ -328,8 +328,8 @@ public partial class GameCore : Singleton<GameCore>
     }
 
     /// <summary>
-    /// Remembers the choice and connects to that server, back at the Login zone. Unknown names are
-    /// ignored.
+    /// Remembers the choice and connects to that server, back at the Login zone; from inside the
+    /// game the player logs in there again and returns to the room. Unknown names are ignored.
     /// </summary>
     public void ChangeGameServer(string serverName)
     {
@@ -341,6 +341,11 @@ public partial class GameCore : Singleton<GameCore>
         }
 
         PlayerPrefs.SetString(ServerPrefKey, server.name);
+        if (SmartFox != null && SmartFox.CurrentZone == GameZone)
+        {
+            reconnectMode = TransitionRoomMode.GoToReturnRoom;
+            isReconnecting = true;
+        }
         Connect(server);
     }
 

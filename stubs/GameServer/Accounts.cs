@@ -23,6 +23,8 @@ namespace GameServerStandIn
         public bool Activated { get; set; }
         public string ActivationCode { get; set; }
         public DateTime? LastLogin { get; set; }
+        /// <summary>The permission codes the account holds (the user variable "permission"), e.g. CANCHT to chat.</summary>
+        public List<string> Permissions { get; set; } = new List<string>();
         /// <summary>The user's stored game state (items, quests, stats...), kept by the commands that own each part.</summary>
         public JsonObject State { get; set; } = new JsonObject();
     }

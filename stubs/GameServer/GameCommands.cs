@@ -228,6 +228,10 @@ namespace GameServerStandIn
             {
                 ISFSObject e = elements.GetSFSObject(i);
                 string refused = Apply(ctx.Host.Data, state, e);
+                if (refused == MembersOnly)
+                {
+                    return MembershipNeeded(ctx, current, e);
+                }
                 if (refused != null)
                 {
                     Console.WriteLine("[GameServer] " + ctx.Account.Username + ": transaction refused, " + e.GetUtfString("type") + ": " + refused);
@@ -367,7 +371,36 @@ namespace GameServerStandIn
             }
         }
 
-        /// <summary>Sets an item's count: refused for an unknown or member-only item and below zero; capped at the item's max.</summary>
+        private const string MembersOnly = "the item is for members";
+
+        /// <summary>A transaction that would give a non-member a member-only item changes nothing; its answer's outcomes
+        /// prompt the membership (MEMBERSHIP_NEEDED) and put back the item's stored count.</summary>
+        private static SFSObject MembershipNeeded(CommandContext ctx, State current, ISFSObject element)
+        {
+            Console.WriteLine("[GameServer] " + ctx.Account.Username + ": transaction needs a membership, nothing changed");
+            var outcomes = new SFSArray();
+            var prompt = new SFSObject();
+            prompt.PutUtfString("type", "MEMBERSHIP_NEEDED");
+            prompt.PutUtfString("message", "Become a member to get this item.");
+            outcomes.AddSFSObject(prompt);
+            string itemKey = element.GetSFSObject("ITEM_CHANGE")?.GetUtfString("ITEM_KEY");
+            if (itemKey != null)
+            {
+                var change = new SFSObject();
+                change.PutUtfString("ITEM_KEY", itemKey);
+                change.PutInt("COUNT", current.Count(itemKey));
+                var item = new SFSObject();
+                item.PutUtfString("type", "UPDATE_USER_ITEM");
+                item.PutSFSObject("ITEM_CHANGE", change);
+                outcomes.AddSFSObject(item);
+            }
+            SFSObject res = CommandContext.Ok();
+            res.PutSFSArray("outcomes", outcomes);
+            return res;
+        }
+
+        /// <summary>Sets an item's count: refused for an unknown item, for a member-only item without a membership and below
+        /// zero; capped at the item's max.</summary>
         private static string SetCount(GameData data, State state, string itemKey, int count)
         {
             XElement defn = data.Item(itemKey);
@@ -375,9 +408,9 @@ namespace GameServerStandIn
             {
                 return "no item " + itemKey;
             }
-            if ((bool?)defn.Attribute("memberOnly") == true)
+            if ((bool?)defn.Attribute("memberOnly") == true && state.Root["membership"] == null)
             {
-                return "item " + itemKey + " is for members";
+                return MembersOnly;
             }
             if (count < 0)
             {

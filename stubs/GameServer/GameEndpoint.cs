@@ -131,7 +131,10 @@ namespace GameServerStandIn
                         SetRoomVariables(user, RoomOf(user.Zone, r.Room?.Id), r.Variables.Cast<UserVariable>());
                         break;
                     case PublicMessageRequest r:
-                        PublicMessage(user, RoomOf(user.Zone, r.Room?.Id), r.Message, r.Parameters);
+                        if (SocialCommands.MayPublish(user, r.Message))
+                        {
+                            PublicMessage(user, RoomOf(user.Zone, r.Room?.Id), r.Message, r.Parameters);
+                        }
                         break;
                     case ObjectMessageRequest r:
                         ObjectMessage(user, RoomOf(user.Zone, r.Room?.Id), r.Message, r.Recipients?.Select(x => x.Id).ToList());
@@ -222,6 +225,13 @@ namespace GameServerStandIn
             var user = new ServerUser(nextUserId++, name, zone, connection, account);
             zone.Users.Add(user);
             connection.Session = user;
+            // The game zone's user variables come with the login, and are announced once it is done, as the zone's
+            // join handler sets them.
+            List<UserVariable> joinVariables = account != null ? SocialCommands.LoginVariables(host, account) : new List<UserVariable>();
+            foreach (UserVariable v in joinVariables)
+            {
+                user.Variables[v.Name] = v;
+            }
 
             var rooms = new SFSArray();
             foreach (ServerRoom room in zone.Rooms)
@@ -234,6 +244,10 @@ namespace GameServerStandIn
             msg.PutSFSObject("data", data);
             msg.PutSFSArray("rooms", rooms);
             connection.Send(SFSEvent.LOGIN, msg);
+            if (joinVariables.Count > 0)
+            {
+                SetUserVariables(user, joinVariables);
+            }
         }
 
         private void RemoveUser(ServerUser user)
@@ -464,7 +478,8 @@ namespace GameServerStandIn
             return changed;
         }
 
-        private void PublicMessage(ServerUser user, ServerRoom room, string message, ISFSObject parameters)
+        /// <summary>A message from the user to everyone in the room (the user included).</summary>
+        public void PublicMessage(ServerUser user, ServerRoom room, string message, ISFSObject parameters = null)
         {
             if (room == null || !room.Users.Contains(user))
             {

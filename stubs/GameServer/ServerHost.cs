@@ -33,6 +33,7 @@ namespace GameServerStandIn
             Endpoints = settings.Servers.Select(s => new GameEndpoint(this, s, settings.GameZone)).ToList();
             LoginCommands.Register(Commands);
             GameCommands.Register(Commands);
+            SocialCommands.Register(Commands);
             AddRoute("GET", "/servers", (body, req) => (200, JsonSerializer.Serialize(Endpoints.Select(e => new
             {
                 name = e.Name, host = e.Host, port = e.Port, onlinePlayers = e.OnlinePlayers
@@ -75,6 +76,8 @@ namespace GameServerStandIn
         public bool RequireActivation { get; set; }
         /// <summary>host:port of the HTTP API, as GET_GAME_VERSION gives it (the client puts the scheme in front).</summary>
         public string ApiAddress => "127.0.0.1:" + Settings.ApiPort;
+        /// <summary>The player reports (REPORT_USER) and feedback (SAVE_USER_REPORT) received, in order.</summary>
+        public List<UserReport> Reports { get; } = new List<UserReport>();
 
         public GameEndpoint GetEndpoint(string name) => Endpoints.FirstOrDefault(e => e.Name == name);
 
@@ -115,6 +118,42 @@ namespace GameServerStandIn
         }
 
         public void SetServerVersion(string version) => Version = version;
+
+        private readonly HashSet<string> acceptedPayments = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The user's next PAYMENT is paid (no card is charged otherwise).</summary>
+        public void AcceptNextPayment(string userName)
+        {
+            lock (acceptedPayments)
+            {
+                acceptedPayments.Add(userName);
+            }
+        }
+
+        internal bool TakeAcceptedPayment(string userName)
+        {
+            lock (acceptedPayments)
+            {
+                return acceptedPayments.Remove(userName);
+            }
+        }
+
+        /// <summary>Gives the account a permission (e.g. an episode, as a verified purchase would), and tells the user if logged in.</summary>
+        public void GrantPermission(string userName, string code) =>
+            SocialCommands.Grant(this, Accounts.Find(userName) ?? throw new ArgumentException("No account " + userName), code);
+
+        /// <summary>Sets a user variable of the named user on every server where they are logged into the game zone.</summary>
+        internal void SetOnlineUserVariable(string userName, Sfs2X.Entities.Variables.UserVariable variable)
+        {
+            foreach (GameEndpoint e in Endpoints)
+            {
+                ServerUser user = e.GetZone(Settings.GameZone)?.FindUser(userName);
+                if (user != null)
+                {
+                    e.SetUserVariables(user, new[] { variable });
+                }
+            }
+        }
 
         public string GetActivationCode(string userName) => Accounts.Find(userName)?.ActivationCode;
 

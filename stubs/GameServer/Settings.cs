@@ -38,6 +38,10 @@ namespace GameServerStandIn
         public string QuestsFile { get; set; }
         /// <summary>The character levels (XML, one &lt;level&gt; each, with the RP it needs and its rewards).</summary>
         public string LevelsFile { get; set; }
+        /// <summary>The memberships the store sells (XML, one &lt;membership id name cost&gt; each).</summary>
+        public string StoreFile { get; set; }
+        /// <summary>The episodes in order (XML, one &lt;episode code name maxLevel active&gt; each).</summary>
+        public string EpisodesFile { get; set; }
         public string GameZone { get; set; } = "Aetherlight";
         public bool RequireActivation { get; set; }
         public List<string> AccessKeys { get; set; } = new List<string>();

@@ -36,7 +36,7 @@ namespace UnityEngine
 
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
+        public static RuntimePlatform platform => EngineHost.Platform;
         public static string dataPath { get; internal set; } = Path.Combine(Directory.GetCurrentDirectory(), "Data");
         public static string persistentDataPath { get; internal set; } = Path.Combine(Directory.GetCurrentDirectory(), "Persistent");
         public static string streamingAssetsPath { get; internal set; } = Path.Combine(Directory.GetCurrentDirectory(), "StreamingAssets");

@@ -22,7 +22,12 @@ namespace UnityEngine
             Caching.Clear();
             PlayerPrefs.Load(Path.Combine(dataRoot, "PlayerPrefs.txt"));
             QuitRequested = false;
+            Platform = RuntimePlatform.WindowsPlayer;
+            Screen.SetResolution(1024, 768, false);
         }
+
+        // The device the game runs on (Application.platform): a desktop player unless the host says otherwise.
+        public static RuntimePlatform Platform { get; set; } = RuntimePlatform.WindowsPlayer;
 
         public static float FrameDelta { get; set; } = 1f / 30f;
         public static int FrameCount => Time.frameCount;

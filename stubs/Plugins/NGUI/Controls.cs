@@ -174,6 +174,10 @@ public class UIScrollBar : UIProgressBar
 {
 }
 
+public class UISlider : UIProgressBar
+{
+}
+
 // In a group (group != 0) at most one toggle is on; a click does not turn the one that is on off.
 public class UIToggle : UIWidgetContainer
 {
