@@ -1,6 +1,7 @@
 // Stands in for DarkTonic Master Audio: sound groups are the children of the MasterAudio object (variations are
 // their children, each with an AudioSource); it keeps volumes, pitches (recorded only), mutes and what is playing,
-// and waits out each sound's clip. Nothing is heard.
+// and waits out each sound's clip. Nothing is heard. A DynamicSoundGroupCreator (the root of a sound bundle) hands its
+// groups to the MasterAudio object as it wakes.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -116,5 +117,18 @@ public class MasterAudio : MonoBehaviour
         for (float t = 0f; t < length && !playing.stopped; t += Time.deltaTime) yield return null;
         if (src != null) src.Stop();
         ma.mPlaying.Remove(playing);
+    }
+}
+
+// The sound groups a bundle brings: its children become groups of the scene's MasterAudio.
+public class DynamicSoundGroupCreator : MonoBehaviour
+{
+    void Awake()
+    {
+        MasterAudio ma = MasterAudio.Instance;
+        if (ma == null) return;
+        var groups = new List<Transform>();
+        foreach (Transform group in transform) groups.Add(group);
+        foreach (Transform group in groups) group.parent = ma.transform;
     }
 }

@@ -16,12 +16,13 @@ public class RoomTests
 {
     /// <summary>A clean engine with the project's bundles and the server stand-in with its data; no
     /// room visited before, as in a new process.</summary>
-    internal static ServerHost StartGame(int apiPort, int port)
+    internal static ServerHost StartGame(int apiPort, params int[] ports)
     {
         typeof(TransitionManager).GetProperty("CurrentExplorableData").SetValue(null, null);
         typeof(TransitionManager).GetProperty("ExplorableReturnData").SetValue(null, null);
+        typeof(TransitionManager).GetProperty("IsTransitioning").SetValue(null, false);
         Program.InstallBundles(RedeemCodeTests.Root, LoginTests.InitEngine(apiPort));
-        return RedeemCodeTests.StartServer(apiPort, port);
+        return RedeemCodeTests.StartServer(apiPort, ports);
     }
 
     /// <summary>The login scene, then tester logs in and the first room is entered.</summary>
