@@ -25,6 +25,8 @@ namespace GameServerStandIn
         public DateTime? LastLogin { get; set; }
         /// <summary>A bought membership (the login's user variable "membership"); no account is given one, only a purchase sets it.</summary>
         public bool Membership { get; set; }
+        /// <summary>The permission codes the account holds (the user variable "permission"), e.g. CANCHT to chat.</summary>
+        public List<string> Permissions { get; set; } = new List<string>();
         /// <summary>The user's stored game state (items, quests, stats...), kept by the commands that own each part.</summary>
         public JsonObject State { get; set; } = new JsonObject();
     }

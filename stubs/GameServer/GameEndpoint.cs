@@ -133,7 +133,10 @@ namespace GameServerStandIn
                         SetRoomVariables(user, RoomOf(user.Zone, r.Room?.Id), r.Variables.Cast<UserVariable>());
                         break;
                     case PublicMessageRequest r:
-                        PublicMessage(user, RoomOf(user.Zone, r.Room?.Id), r.Message, r.Parameters);
+                        if (SocialCommands.MayPublish(user, r.Message))
+                        {
+                            PublicMessage(user, RoomOf(user.Zone, r.Room?.Id), r.Message, r.Parameters);
+                        }
                         break;
                     case ObjectMessageRequest r:
                         ObjectMessage(user, RoomOf(user.Zone, r.Room?.Id), r.Message, r.Recipients?.Select(x => x.Id).ToList());
@@ -222,14 +225,20 @@ namespace GameServerStandIn
             }
 
             var user = new ServerUser(nextUserId++, name, zone, connection, account);
-            // The avatar the account keeps is the user's "avatar" variable from the start; so is its membership.
+            // The avatar the account keeps is the user's "avatar" variable from the start.
             if (account != null)
             {
                 user.Variables[AvatarVariable] = new SFSUserVariable(AvatarVariable, account.Avatar);
-                user.Variables["membership"] = new SFSUserVariable("membership", account.Membership);
             }
             zone.Users.Add(user);
             connection.Session = user;
+            // The game zone's user variables come with the login, and are announced once it is done, as the zone's
+            // join handler sets them.
+            List<UserVariable> joinVariables = account != null ? SocialCommands.LoginVariables(host, account) : new List<UserVariable>();
+            foreach (UserVariable v in joinVariables)
+            {
+                user.Variables[v.Name] = v;
+            }
 
             var rooms = new SFSArray();
             foreach (ServerRoom room in zone.Rooms)
@@ -242,10 +251,9 @@ namespace GameServerStandIn
             msg.PutSFSObject("data", data);
             msg.PutSFSArray("rooms", rooms);
             connection.Send(SFSEvent.LOGIN, msg);
-            // The game's server tells the user their episode after the login, as a variable update.
-            if (account != null)
+            if (joinVariables.Count > 0)
             {
-                SetUserVariables(user, GameCommands.EpisodeVariables(host.Data, account));
+                SetUserVariables(user, joinVariables);
             }
         }
 
@@ -484,7 +492,8 @@ namespace GameServerStandIn
             return changed;
         }
 
-        private void PublicMessage(ServerUser user, ServerRoom room, string message, ISFSObject parameters)
+        /// <summary>A message from the user to everyone in the room (the user included).</summary>
+        public void PublicMessage(ServerUser user, ServerRoom room, string message, ISFSObject parameters = null)
         {
             if (room == null || !room.Users.Contains(user))
             {
