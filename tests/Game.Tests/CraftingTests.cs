@@ -98,8 +98,8 @@ public class CraftingTests
 
     /// <summary>
     /// A recipe that makes a member-only item shows Get Membership, without its craft button, to tester, who is no
-    /// member (a login brings the recipe's flag), and the server refuses the member-only item, which ends the
-    /// connection; once the account is a member, the next login shows Craft and the server gives the item.
+    /// member (a login brings the recipe's flag), and the server gives no member-only item to a non-member (it asks for
+    /// a membership instead); once the account is a member, the next login shows Craft and the server gives the item.
     /// </summary>
     [Fact]
     public void AMemberOnlyRecipeShowsGetMembershipAndItsItemIsForMembers()
@@ -111,7 +111,7 @@ public class CraftingTests
             Line("cmd GiveItem(\"ITM_CraftingTable\",1)");
             Line("cmd GiveItem(\"ITM_ClockworkBird_Recipe\",1)");
             Assert.True(EngineHost.Until(Settled, 10));
-            GameCore core = LogInAgain();
+            LogInAgain();
 
             OpenCraftingTable();
             Assert.Equal("Clockwork Bird", LoginScreenTests.Text(Page + "/Title"));
@@ -119,7 +119,7 @@ public class CraftingTests
             Assert.Empty(Object.FindObjectsOfType<CraftSelectedButton>());
             var bird = new Package(new[] { new PackageItem("ITM_ClockworkBird", 1) });
             ItemManager.Instance.AddPackage(bird);
-            Assert.True(EngineHost.Until(() => core.Status == GameStatus.Disconnected, 10));
+            Assert.True(EngineHost.Until(Settled, 10));
             Assert.Equal(0, Count(server, "ITM_ClockworkBird"));
 
             server.Accounts.Find("tester").Membership = true;
