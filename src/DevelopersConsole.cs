@@ -104,6 +104,8 @@ public class DevelopersConsole : Singleton<DevelopersConsole>
 
     private void Awake()
     {
+        // The debug tools start with the console: the touch buttons that open it and the debug displays.
+        TouchDebugUIController.Show();
         SetupStyle();
         backgroundColor = backgroundColorGreen;
 
@@ -134,6 +136,48 @@ public class DevelopersConsole : Singleton<DevelopersConsole>
             // without any compile error. The 5-second delay comes before the command is sent.
             Invoke("RepelOn", 5);
             backgroundColor = backgroundColorGrey;
+        }
+    }
+
+    /// <summary>
+    /// The open console: the command line with its Execute button, and the pages its show flags turn on.
+    /// </summary>
+    private void OnGUI()
+    {
+        if (!showDevelopersConsole)
+        {
+            return;
+        }
+
+        GUI.backgroundColor = backgroundColor;
+        developerCommand = GUI.TextField(new Rect(xPos, yPos, 500, CommandButtonHeight), developerCommand);
+        if (GUI.Button(new Rect(xPos + 500 + CommandButtonPadding, yPos, 100, CommandButtonHeight), "Execute"))
+        {
+            Execute(developerCommand);
+        }
+
+        if (showLevels || showLevelSelector)
+        {
+            ShowLevels();
+        }
+        if (showItemSelector)
+        {
+            if (pageState == PageState.ItemIngredents)
+            {
+                ShowRecipeItems();
+            }
+            else
+            {
+                ShowItems();
+            }
+        }
+        if (showMapSelector)
+        {
+            ShowMap();
+        }
+        if (showSideQuestSelector)
+        {
+            ShowSidequests();
         }
     }
 

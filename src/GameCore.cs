@@ -956,10 +956,13 @@ public partial class GameCore : Singleton<GameCore>
             return;
         }
 
+        var rooms = new Dictionary<string, string>();
         foreach (Room room in SmartFox.RoomList)
         {
-            Debug.Log("[GameCore] Room " + room.Name + ": " + string.Join(", ", room.UserList.Select(u => u.Name).ToArray()));
+            rooms[room.Name] = string.Join(", ", room.UserList.Select(u => u.Name).ToArray());
+            Debug.Log("[GameCore] Room " + room.Name + ": " + rooms[room.Name]);
         }
+        Singleton<DevelopersConsole>.Instance.SetRoomDictionary(rooms);
     }
     #endregion
 

@@ -206,6 +206,7 @@ namespace UnityEngine
             Coroutines.Resume(false);
             Animator.Step();
             EachBehaviour(mb => mb.started, mb => Call(mb, "LateUpdate"));
+            EachBehaviour(mb => mb.started, mb => Call(mb, "OnGUI"));
             ProcessDestroys();
             Coroutines.Resume(true);
             ProcessDestroys();

@@ -60,6 +60,11 @@ namespace UnityEngine
             MouseButton(0, false);
         }
 
+        // What the host types into the text field, and the button it presses, that the next OnGUI pass draws.
+        public static void GuiType(string text) => GUI.typed = text;
+
+        public static void GuiPress(string buttonText) => GUI.pressed = buttonText;
+
         public static void Frames(int n)
         {
             for (int i = 0; i < n; i++) Frame();

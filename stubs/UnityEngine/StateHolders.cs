@@ -634,12 +634,33 @@ namespace UnityEngine
     }
 
     // Immediate-mode GUI draws nothing and no button is ever pressed (there is no input device).
+    // Immediate-mode GUI: nothing is drawn. A text field takes what the host typed (EngineHost.GuiType) and a button
+    // is pressed when the host pressed the button of that text (EngineHost.GuiPress), in the next OnGUI pass that draws it.
     public class GUI
     {
+        internal static string typed, pressed;
+
+        public static Color backgroundColor { get; set; } = Color.white;
+
         public static void Label(Rect position, string text) { }
 
-        public static bool Button(Rect position, string text) => false;
-        public static bool Button(Rect position, string text, GUIStyle style) => false;
+        public static string TextField(Rect position, string text)
+        {
+            if (typed == null) return text;
+            text = typed;
+            typed = null;
+            return text;
+        }
+
+        public static bool Button(Rect position, string text) => Pressed(text);
+        public static bool Button(Rect position, string text, GUIStyle style) => Pressed(text);
+
+        internal static bool Pressed(string text)
+        {
+            if (pressed == null || pressed != text) return false;
+            pressed = null;
+            return true;
+        }
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
 
         public static void EndScrollView() { }
@@ -651,7 +672,7 @@ namespace UnityEngine
     {
         public static void Label(string text, params GUILayoutOption[] options) { }
 
-        public static bool Button(string text, params GUILayoutOption[] options) => false;
+        public static bool Button(string text, params GUILayoutOption[] options) => GUI.Pressed(text);
         public static string TextArea(string text, params GUILayoutOption[] options) => text;
 
         public static void BeginArea(Rect screenRect) { }
