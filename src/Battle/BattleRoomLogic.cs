@@ -95,7 +95,9 @@ namespace Battle
 
 		/// <summary>
 		/// "roundState" tells that the round is over (a new round id or a result); "&lt;name&gt;_status"
-		/// carries that player's move results; "npcs" rescales the enemies while that is allowed.
+		/// carries that player's move results when it holds a "move" (else it only refreshes their
+		/// state, e.g. after an aether heal, which the syncs read); "npcs" rescales the enemies while
+		/// that is allowed.
 		/// </summary>
 		public void OnRoomVariableUpdate(BaseEvent evt)
 		{
@@ -127,7 +129,7 @@ namespace Battle
 				{
 					User user = context.BattleRoom.GetUserByName(varName.Substring(0, varName.Length - "_status".Length));
 					RoomVariable statusVar = context.BattleRoom.GetVariable(varName);
-					if (user != null && statusVar != null)
+					if (user != null && statusVar != null && statusVar.GetSFSObjectValue().ContainsKey("move"))
 					{
 						currentState.OnReceivedPcMoveResults(context, user, statusVar.GetSFSObjectValue());
 					}

@@ -7,9 +7,10 @@ namespace Battle
 	/// <summary>
 	/// Sits on a combatant and takes the local player's input on it (NGUI OnClick/OnDrop). With an
 	/// inventory item selected: aether heals an ally, a weapon's battle move is used on the
-	/// combatant. With nothing selected, the combatant's info panel opens.
+	/// combatant. With nothing selected, the combatant's info panel opens. Aether let go over it from
+	/// the aether meter heals an ally too.
 	/// </summary>
-	public class CombatantInteractionListener : MonoBehaviour
+	public class CombatantInteractionListener : MonoBehaviour, IAetherConsumerMB
 	{
 		private const string AetherKey = "CUR_Aether";
 
@@ -47,6 +48,21 @@ namespace Battle
 			if (controller == null || !InventoryPanelTouchManager.Instance.IsItemSelected) return;
 
 			UseSelectedItem();
+		}
+
+		/// <summary>
+		/// The aether meter's aether heals an ally still standing; what the heal does not use goes
+		/// back to the meter.
+		/// </summary>
+		public bool TryConsumeAether(float aetherAmount, out float amountLeftover, out bool needToUpdateAether)
+		{
+			amountLeftover = aetherAmount;
+			needToUpdateAether = false;
+			if (controller == null || !controller.IsAlly || !controller.IsAlive || onAetherHeal == null || aetherAmount <= 0f) return false;
+
+			amountLeftover = onAetherHeal(aetherAmount);
+			needToUpdateAether = true;
+			return true;
 		}
 
 		/// <summary>

@@ -32,7 +32,7 @@ namespace Battle
                 {
                     // AvatarXml stays null without an "avatar" variable, and CurrentLevel stays 0
                     // without a "level" variable.
-                    AvatarXml = avatarVariable.ToString();
+                    AvatarXml = avatarVariable.GetStringValue();
                 }
 
                 UserVariable levelVariable;

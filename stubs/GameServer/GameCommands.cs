@@ -57,7 +57,7 @@ namespace GameServerStandIn
         private static CommandHandler ForUser(Func<CommandContext, State, SFSObject> handler) =>
             ctx => ctx.Account == null ? NotLoggedIn() : handler(ctx, new State(ctx.Account.State));
 
-        private class State
+        internal class State
         {
             public State(JsonObject root) => Root = root;
             public JsonObject Root { get; }
@@ -368,7 +368,7 @@ namespace GameServerStandIn
         }
 
         /// <summary>Sets an item's count: refused for an unknown or member-only item and below zero; capped at the item's max.</summary>
-        private static string SetCount(GameData data, State state, string itemKey, int count)
+        internal static string SetCount(GameData data, State state, string itemKey, int count)
         {
             XElement defn = data.Item(itemKey);
             if (defn == null)

@@ -1,4 +1,4 @@
-// Stands in for the game's SmartFox server: its game data files (items, rooms, props, NPCs, quests, character levels), read at start.
+// Stands in for the game's SmartFox server: its game data files (items, rooms, props, NPCs, quests, character levels, battles), read at start.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +19,7 @@ namespace GameServerStandIn
             Npcs = Load(s.PathOf(s.NpcsFile), "npcs");
             Quests = Load(s.PathOf(s.QuestsFile), "quests");
             Levels = Load(s.PathOf(s.LevelsFile), "levels");
+            Battles = Load(s.PathOf(s.BattlesFile), "battles");
         }
 
         public XElement Items { get; }
@@ -27,11 +28,14 @@ namespace GameServerStandIn
         public XElement Npcs { get; }
         public XElement Quests { get; }
         public XElement Levels { get; }
+        public XElement Battles { get; }
 
         public XElement Item(string key) => Find(Items, "item", key);
         public XElement Room(string key) => Find(Rooms, "room", key);
         public XElement Prop(string key) => Find(Props, "prop", key);
         public XElement Quest(string key) => Find(Quests, "quest", key);
+        public XElement MobType(string key) => Find(Battles, "mobType", key);
+        public XElement LootTable(string key) => Find(Battles, "lootTable", key);
 
         /// <summary>The rooms the server makes at start: those marked explorable.</summary>
         public IEnumerable<XElement> ExplorableRooms => Rooms.Elements("room").Where(r => (bool?)r.Attribute("explorable") == true);

@@ -220,6 +220,15 @@ namespace GameServerStandIn
             }
 
             var user = new ServerUser(nextUserId++, name, zone, connection, account);
+            // The game zone's user variables that come with the account: the avatar the others see and the character's name.
+            if (account != null)
+            {
+                user.Variables["avatar"] = new SFSUserVariable("avatar", account.Avatar);
+                if (!string.IsNullOrEmpty(account.CharacterName))
+                {
+                    user.Variables["charName"] = new SFSUserVariable("charName", account.CharacterName);
+                }
+            }
             zone.Users.Add(user);
             connection.Session = user;
 
@@ -383,6 +392,7 @@ namespace GameServerStandIn
             }
             room.Users.Remove(user);
             user.Rooms.Remove(room);
+            room.UserLeft?.Invoke(user);
 
             if (room.RemoveWhenEmpty && room.Users.Count == 0)
             {

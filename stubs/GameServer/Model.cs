@@ -52,6 +52,9 @@ namespace GameServerStandIn
         public bool RemoveWhenEmpty { get; set; }
         public Dictionary<string, UserVariable> Variables { get; } = new Dictionary<string, UserVariable>();
         public List<ServerUser> Users { get; } = new List<ServerUser>();
+        /// <summary>The room extension's own state (a battle), and what it does when a user leaves the room.</summary>
+        public object ExtensionState { get; set; }
+        public System.Action<ServerUser> UserLeft { get; set; }
 
         public SFSObject Describe(bool withUsers) =>
             Wire.Room(Id, Name, IsGame, MaxUsers, Variables.Values, withUsers ? Users.Select(u => u.Describe()) : null);

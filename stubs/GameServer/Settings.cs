@@ -38,6 +38,8 @@ namespace GameServerStandIn
         public string QuestsFile { get; set; }
         /// <summary>The character levels (XML, one &lt;level&gt; each, with the RP it needs and its rewards).</summary>
         public string LevelsFile { get; set; }
+        /// <summary>The battles (XML: the mob types with their combatants and moves, the loot tables).</summary>
+        public string BattlesFile { get; set; }
         public string GameZone { get; set; } = "Aetherlight";
         public bool RequireActivation { get; set; }
         public List<string> AccessKeys { get; set; } = new List<string>();

@@ -231,7 +231,13 @@ namespace Sfs2X
             room.Name = desc.GetUtfString("name");
             room.IsGame = desc.GetBool("isGame");
             room.MaxUsers = desc.GetInt("maxUsers");
-            foreach (UserVariable v in Wire.ReadVars(desc.GetSFSArray("vars"), true))
+            List<UserVariable> vars = Wire.ReadVars(desc.GetSFSArray("vars"), true);
+            // A description names all the room's variables: one it leaves out has gone meanwhile.
+            foreach (RoomVariable gone in room.GetVariables().Where(o => vars.All(v => v.Name != o.Name)))
+            {
+                room.SetVariable(new SFSRoomVariable(gone.Name, null));
+            }
+            foreach (UserVariable v in vars)
             {
                 room.SetVariable((RoomVariable)v);
             }

@@ -674,8 +674,9 @@ namespace UnityEngine
         KeypadEnter = 271,
     }
 
-    // No keyboard: no key is ever down. The mouse is where the host puts it, and its buttons change as the host
-    // asks (EngineHost.MousePosition, MouseButton, MouseClick): at most one change per button at each frame's start.
+    // No keyboard: no key is ever down (anyKeyDown is a mouse button going down, as in Unity). The mouse is where the
+    // host puts it, and its buttons change as the host asks (EngineHost.MousePosition, MouseButton, MouseClick): at
+    // most one change per button at each frame's start.
     public static class Input
     {
         internal static Vector3 mouse;
@@ -683,7 +684,7 @@ namespace UnityEngine
         static readonly bool[] held = new bool[3], down = new bool[3], up = new bool[3];
 
         public static Vector3 mousePosition => mouse;
-        public static bool anyKeyDown => false;
+        public static bool anyKeyDown => down[0] || down[1] || down[2];
 
         public static bool GetKeyDown(KeyCode key) => false;
         public static bool GetKeyDown(string name) => false;
