@@ -501,7 +501,7 @@ namespace GameServerStandIn
                 b.Host.Accounts.Save();
             }
             Update(b, b.Players, true, winState == Won, new SFSRoomVariable("stars", stars));
-            SetMob(b, m => m.SetAttributeValue("inBattle", "false"), winState == Won);
+            SetMob(b, Free, winState == Won);
             return CommandContext.Ok();
         }
 
@@ -511,7 +511,7 @@ namespace GameServerStandIn
         {
             if (b.WinState == Pending && b.Room.Users.Count == 0)
             {
-                SetMob(b, m => m.SetAttributeValue("inBattle", "false"));
+                SetMob(b, Free);
             }
             else
             {
@@ -612,6 +612,13 @@ namespace GameServerStandIn
                 }
             }
             return null;
+        }
+
+        /// <summary>The mob out of battle, no longer calling for help.</summary>
+        private static void Free(XElement mob)
+        {
+            mob.SetAttributeValue("inBattle", "false");
+            mob.SetAttributeValue("help", null);
         }
 
         /// <summary>Changes the battle's mob in its room (the room's users see it change), or takes it out.</summary>

@@ -78,8 +78,8 @@ public class BattleTests
     }
 
     /// <summary>
-    /// Walking into the mob starts a battle with it; the wrench's hits take the enemy's health down and the mob hits
-    /// back each round, until the enemy is down. The win panel shows the loot, which is the player's; back in the
+    /// Walking into the mob starts a battle with it; the wrench's hits take the enemy's health down (its special
+    /// stuns the mob, which then misses its turn) and the mob hits back each round, until the enemy is down. The win panel shows the loot, which is the player's; back in the
     /// room the mob is gone and the crate it guarded is open, for good.
     /// </summary>
     [Fact]
@@ -93,10 +93,13 @@ public class BattleTests
             Assert.Equal(40, Health("HealthBar_1"));
             Assert.Equal(100, Health("HealthBar_2"));
 
+            Assert.True(Move("S"));
+            Assert.InRange(Health("HealthBar_1"), 22, 26);
+            Assert.Equal(100, Health("HealthBar_2"));
             Assert.True(Move("N"));
-            Assert.InRange(Health("HealthBar_1"), 28, 32);
+            Assert.InRange(Health("HealthBar_1"), 10, 18);
             Assert.InRange(Health("HealthBar_2"), 80, 85);
-            for (int round = 0; round < 6 && Move("N"); round++)
+            for (int round = 0; round < 3 && Move("N"); round++)
             {
             }
             Assert.Equal(0, Health("HealthBar_1"));
@@ -149,8 +152,8 @@ public class BattleTests
     }
 
     /// <summary>
-    /// Another player starts a battle with the mob; the mob shows it is in battle, and walking into it joins that
-    /// battle, with both players on the panel. A round ends only once both have moved.
+    /// Another player starts a battle with the mob; the mob shows it is in battle (and the other's call for help), and
+    /// walking into it joins that battle, with both players on the panel. A round ends only once both have moved.
     /// </summary>
     [Fact]
     public void ASecondPlayerJoinsTheBattle()
@@ -176,6 +179,8 @@ public class BattleTests
             other.Send(new ExtensionRequest("INIT_BATTLE_ROOM", init, other.LastJoinedRoom));
 
             Assert.True(EngineHost.Until(() => ExplorableRoomLogic.instance.Mobs.Values.Single().GetComponent<Mob>().InBattle, 10));
+            other.Send(new ExtensionRequest("BATTLE_HELP_SIGNAL", Params("room", BattleRoom)));
+            Assert.True(EngineHost.Until(() => Singleton<GameCore>.Instance.SmartFox.LastJoinedRoom.GetVariable("mob1").GetStringValue().Contains("help=\"true\""), 10));
             EnterBattle();
             Assert.Equal(BattleRoom, Singleton<GameCore>.Instance.SmartFox.LastJoinedRoom.Name);
             Assert.Equal(40, Health("HealthBar_1"));
@@ -240,5 +245,75 @@ public class BattleTests
         {
             server.Stop();
         }
+    }
+
+    /// <summary>
+    /// The battle extension's rules, asked by a client of its own: a battle only with a mob of the room and once; a
+    /// move only in its round, once, with a weapon held and on an enemy; loot only after a win, one draw a star.
+    /// </summary>
+    [Fact]
+    public void TheServerRefusesWhatTheRulesForbid()
+    {
+        EngineHost.Init(RedeemCodeTests.Root, System.IO.Directory.CreateTempSubdirectory().FullName);
+        ServerHost server = RedeemCodeTests.StartServer(18295, 19895);
+        try
+        {
+            var sf = new SmartFox();
+            var answers = new List<ISFSObject>();
+            sf.AddEventListener(Sfs2X.Core.SFSEvent.EXTENSION_RESPONSE, e => answers.Add((ISFSObject)e.Params["params"]));
+            System.Func<string, ISFSObject, string> ask = (cmd, o) =>
+            {
+                sf.Send(new ExtensionRequest(cmd, o, cmd == "INIT_BATTLE_ROOM" ? sf.LastJoinedRoom : null));
+                sf.ProcessEvents();
+                return answers.Last().GetUtfString("RESULT_CODE");
+            };
+            System.Func<string, string, ISFSObject> init = (mob, type) => Params("mobKey", mob, "mobTypeKey", type, "mobRoomKey", "NML_Town");
+            System.Func<int, int, string, ISFSObject> move = (round, target, weapon) => Params("room", BattleRoom, "data",
+                Params("roundId", round, "tarId", target, "moveKey", "WrenchWhack", "actionType", "N", "weaponKey", weapon));
+            System.Func<int, ISFSObject> loot = count => Params("key", "LT_Bombardier", "count", count);
+
+            sf.Connect("127.0.0.1", 19895);
+            sf.Send(new LoginRequest("tester", "secret1", "Aetherlight"));
+            Assert.Equal("NO_LOOT", ask("GET_LOOT_TABLE_REWARDS", loot(3)));
+            sf.Send(new CreateRoomRequest(new RoomSettings(BattleRoom) { MaxVariables = 20, Extension = new RoomExtension("__lib__", "") }, true, null));
+            sf.ProcessEvents();
+            Assert.Equal("UNKNOWN_MOB", ask("INIT_BATTLE_ROOM", init("Bombardier01", "MOB_Nobody")));
+            Assert.Equal("UNKNOWN_MOB", ask("INIT_BATTLE_ROOM", init("Nobody01", "MOB_Bombardier")));
+            Assert.Equal("OK", ask("INIT_BATTLE_ROOM", init("Bombardier01", "MOB_Bombardier")));
+            Assert.Equal("ALREADY_STARTED", ask("INIT_BATTLE_ROOM", init("Bombardier01", "MOB_Bombardier")));
+
+            Assert.Equal("NO_SUCH_MOVE", ask("SELECT_BATTLE_MOVE", move(1, 1, "WPN_BrassWrench")));
+            server.Accounts.Find("tester").State["items"] = new JsonObject { ["WPN_BrassWrench"] = new JsonObject { ["count"] = 1 } };
+            Assert.Equal("WRONG_ROUND", ask("SELECT_BATTLE_MOVE", move(2, 1, "WPN_BrassWrench")));
+            Assert.Equal("BAD_TARGET", ask("SELECT_BATTLE_MOVE", move(1, 2, "WPN_BrassWrench")));
+            Assert.Equal("OK", ask("SELECT_BATTLE_MOVE", move(1, 1, "WPN_BrassWrench")));
+            Assert.Equal("MOVED", ask("SELECT_BATTLE_MOVE", move(1, 1, "WPN_BrassWrench")));
+
+            Assert.Equal("OK", ask("DEBUG_AUTO_WIN_BATTLE", Params("room", BattleRoom)));
+            Assert.Equal("BATTLE_OVER", ask("SELECT_BATTLE_MOVE", move(1, 1, "WPN_BrassWrench")));
+            Assert.Equal("OK", ask("GET_LOOT_TABLE_REWARDS", loot(5)));
+            int drawn = answers.Last().GetIntArray("REWARDSQUANTITY").Sum();
+            Assert.InRange(drawn, 3, 6);
+            Assert.Equal("NO_LOOT", ask("GET_LOOT_TABLE_REWARDS", loot(1)));
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    private static ISFSObject Params(params object[] pairs)
+    {
+        var o = new SFSObject();
+        for (int i = 0; i < pairs.Length; i += 2)
+        {
+            switch (pairs[i + 1])
+            {
+                case int n: o.PutInt((string)pairs[i], n); break;
+                case string t: o.PutUtfString((string)pairs[i], t); break;
+                case ISFSObject c: o.PutSFSObject((string)pairs[i], c); break;
+            }
+        }
+        return o;
     }
 }
