@@ -404,6 +404,7 @@ namespace GameServerStandIn
             }
             room.Users.Remove(user);
             user.Rooms.Remove(room);
+            room.UserLeft?.Invoke(user);
 
             if (room.RemoveWhenEmpty && room.Users.Count == 0)
             {

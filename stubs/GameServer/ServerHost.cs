@@ -34,6 +34,7 @@ namespace GameServerStandIn
             LoginCommands.Register(Commands);
             GameCommands.Register(Commands);
             SocialCommands.Register(Commands);
+            BattleCommands.Register(Commands);
             AddRoute("GET", "/servers", (body, req) => (200, JsonSerializer.Serialize(Endpoints.Select(e => new
             {
                 name = e.Name, host = e.Host, port = e.Port, onlinePlayers = e.OnlinePlayers

@@ -40,6 +40,8 @@ namespace GameServerStandIn
         public string LevelsFile { get; set; }
         /// <summary>The memberships the store sells (XML, one &lt;membership id name cost&gt; each).</summary>
         public string StoreFile { get; set; }
+        /// <summary>The battles (XML: the mob types with their combatants and moves, the loot tables).</summary>
+        public string BattlesFile { get; set; }
         public string GameZone { get; set; } = "Aetherlight";
         public bool RequireActivation { get; set; }
         public List<string> AccessKeys { get; set; } = new List<string>();
