@@ -22,6 +22,16 @@ public static partial class TAExtensionRequestUtility
     }
 
     /// <summary>
+    /// The activities of the chapter that the completed one opens.
+    /// </summary>
+    public static bool GetNextRAActivities(SmartFox sf, Action<List<ActivityData>> onResponse, ChapterDefinition chapter, string completedActivityKey)
+    {
+        var request = new TAGetNextRAActivityER(sf, onResponse);
+        request.InitializeData(chapter, completedActivityKey);
+        return request.Send();
+    }
+
+    /// <summary>
     /// onResponse may be null when the caller does not wait for the answer.
     /// </summary>
     public static bool UpdateRAUserActivity(SmartFox sf, Action<bool> onResponse, UserActivityData userActivity)

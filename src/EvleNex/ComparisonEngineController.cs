@@ -61,9 +61,8 @@ namespace EvleNex
                 }
                 this.picketController.soundsOn = true;
                 this.picketController.playerCanWin = true;
-                // Needs LearningMachineController.Instance. The check runs on its panel's current
-                // engine.
-                LearningMachineController.Instance.ComparisonEnginePanel.CurrentEngine.PicketController.CheckAssignments();
+                // The restored answers are checked on this engine.
+                this.picketController.CheckAssignments();
             }
         }
     }

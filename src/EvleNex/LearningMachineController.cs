@@ -9,7 +9,7 @@ namespace EvleNex
 	/// The learning machine panel. A chapter key put in its keyhole loads that chapter: the header
 	/// shows the chapter's name, each of the user's activities gets a card and each tool those
 	/// activities need gets a button at the side. A card opens its activity; completing the activity
-	/// grants its rewards once and tells the server.
+	/// grants its rewards once and tells the server, and the activities it opens get their cards.
 	/// </summary>
 	public class LearningMachineController : UIGamePanel
 	{
@@ -94,6 +94,7 @@ namespace EvleNex
 		private void AddActivityCard(ActivityData activity, int index)
 		{
 			GameObject go = NGUITools.AddChild(activityParent, activityPrefab.gameObject);
+			go.name = activity.ActivityDefinition.Key;
 			LearningMachineEngineActivityController card = go.GetComponent<LearningMachineEngineActivityController>();
 			card.Populate(activity, activity.UserActivity.IsComplete);
 			card.TweenIn(new Vector3(index * gapBetweenActivities, 0f, 0f), (activityPipes != null && index < activityPipes.Length) ? activityPipes[index] : null, index * 0.2f);
@@ -108,6 +109,7 @@ namespace EvleNex
 			if(definition.ToolType == ToolType.None || LearningMachineTools.ContainsKey(definition.ToolType)) return;
 
 			GameObject go = NGUITools.AddChild(toolParent, toolPrefab.gameObject);
+			go.name = definition.ToolType.ToString();
 			go.transform.localPosition = new Vector3(0f, LearningMachineTools.Count * gapBetweenTools, 0f);
 			LearningMachineToolController tool = go.GetComponent<LearningMachineToolController>();
 			tool.Populate(definition);
@@ -203,11 +205,32 @@ namespace EvleNex
 				{
 					Debug.LogError("[RES.LEARNINGMACHINE] Failed to tell server that activity " + activity.ActivityDefinition.Key + " is complete");
 				}
-				else if(onComplete != null)
+				else
 				{
-					onComplete();
+					LoadNextActivities(activity);
+					if(onComplete != null) onComplete();
 				}
 			}, activity.UserActivity);
+		}
+
+		/// <summary>
+		/// The activities that the completed one opens get their cards and tools.
+		/// </summary>
+		private void LoadNextActivities(ActivityData completed)
+		{
+			TAExtensionRequestUtility.GetNextRAActivities(SmartFox, (List<ActivityData> next) =>
+			{
+				if(next == null) return;
+
+				foreach(ActivityData activity in next)
+				{
+					if(activity == null || activity.UserActivity == null || activityCards.ContainsKey(activity.ActivityDefinition.Key)) continue;
+
+					activities.Add(activity);
+					AddActivityCard(activity, activities.Count - 1);
+					AddTool(activity.ActivityDefinition);
+				}
+			}, chapter.ChapterDefinition, completed.ActivityDefinition.Key);
 		}
 	}
 }

@@ -59,8 +59,6 @@ namespace EvleNex
 
 		private void Awake ()
 		{
-            StartCoroutine(UIGamePanelManager.InstantiateUICoroutine(true));
-
             instance = this;
 			Loader = new EvleNexLoader();
 			isLoadingChapter = false;

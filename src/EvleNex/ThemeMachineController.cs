@@ -91,6 +91,7 @@ namespace EvleNex
 			for(int i = 0; i < question.choices.Count; i++)
 			{
 				GameObject go = NGUITools.AddChild(choiceParent, choicePrefab.gameObject);
+				go.name = "Choice" + i;
 				go.transform.localPosition = new Vector3(0f, i * gapBetweenChoices, 0f);
 				ThemeMachineChoiceController c = go.GetComponent<ThemeMachineChoiceController>();
 				c.Initialise(this, question.choices[i]);

@@ -1,4 +1,4 @@
-// Stands in for the game's SmartFox server: its game data files (items, rooms, props, NPCs, quests, character levels), read at start.
+// Stands in for the game's SmartFox server: its game data files (items, rooms, props, NPCs, quests, character levels, the academy), read at start.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +19,7 @@ namespace GameServerStandIn
             Npcs = Load(s.PathOf(s.NpcsFile), "npcs");
             Quests = Load(s.PathOf(s.QuestsFile), "quests");
             Levels = Load(s.PathOf(s.LevelsFile), "levels");
+            Academy = Load(s.PathOf(s.AcademyFile), "academy");
         }
 
         public XElement Items { get; }
@@ -27,6 +28,7 @@ namespace GameServerStandIn
         public XElement Npcs { get; }
         public XElement Quests { get; }
         public XElement Levels { get; }
+        public XElement Academy { get; }
 
         public XElement Item(string key) => Find(Items, "item", key);
         public XElement Room(string key) => Find(Rooms, "room", key);

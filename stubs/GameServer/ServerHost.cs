@@ -33,6 +33,7 @@ namespace GameServerStandIn
             Endpoints = settings.Servers.Select(s => new GameEndpoint(this, s, settings.GameZone)).ToList();
             LoginCommands.Register(Commands);
             GameCommands.Register(Commands);
+            AcademyCommands.Register(Commands);
             AddRoute("GET", "/servers", (body, req) => (200, JsonSerializer.Serialize(Endpoints.Select(e => new
             {
                 name = e.Name, host = e.Host, port = e.Port, onlinePlayers = e.OnlinePlayers

@@ -38,6 +38,8 @@ namespace GameServerStandIn
         public string QuestsFile { get; set; }
         /// <summary>The character levels (XML, one &lt;level&gt; each, with the RP it needs and its rewards).</summary>
         public string LevelsFile { get; set; }
+        /// <summary>The academy's chapters and their learning activities (XML, one &lt;chapter&gt; each).</summary>
+        public string AcademyFile { get; set; }
         public string GameZone { get; set; } = "Aetherlight";
         public bool RequireActivation { get; set; }
         public List<string> AccessKeys { get; set; } = new List<string>();

@@ -20,6 +20,7 @@ public class RoomTests
     {
         typeof(TransitionManager).GetProperty("CurrentExplorableData").SetValue(null, null);
         typeof(TransitionManager).GetProperty("ExplorableReturnData").SetValue(null, null);
+        typeof(TransitionManager).GetProperty("IsTransitioning").SetValue(null, false);
         Program.InstallBundles(RedeemCodeTests.Root, LoginTests.InitEngine(apiPort));
         return RedeemCodeTests.StartServer(apiPort, port);
     }

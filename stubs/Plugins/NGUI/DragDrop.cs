@@ -16,7 +16,7 @@ public class DragDropContainer : MonoBehaviour
     public Transform reparentTarget;
 }
 
-// The drag steps that subclasses refine; the start's input has clicks only, so no drag is begun from outside.
+// The drag steps that subclasses refine; a drag (UICamera.SimulateDrag) reaches only the subclasses' own OnDrag... handlers.
 public class DragDropItem : MonoBehaviour
 {
     public enum Restriction { None, Horizontal, Vertical } // the drag axis an item accepts (kept for subclasses)

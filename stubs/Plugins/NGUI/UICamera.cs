@@ -1,4 +1,4 @@
-// Stands in for NGUI's UICamera: event state, and clicks delivered as OnPress/OnClick messages (there is no pointer to raycast).
+// Stands in for NGUI's UICamera: event state, and clicks and drags delivered as OnPress/OnClick/OnDrag... messages (there is no pointer to raycast).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -82,6 +82,46 @@ public class UICamera : MonoBehaviour
             selectedObject = go;
             Notify(go, "OnPress", false);
             Notify(go, "OnClick", null);
+        }
+        finally
+        {
+            currentTouch = null;
+        }
+    }
+
+    // What a mouse drag from source, released over target, does: press on source, OnDragStart, one OnDrag move by the
+    // screen distance between the two (the touch's totalDelta), then the release over target (lastHit names target's
+    // collider): OnDragEnd and release on source, OnDrop on target.
+    public static void SimulateDrag(GameObject source, GameObject target)
+    {
+        if (source == null || target == null || !source.activeInHierarchy) return;
+        Camera cam = NGUITools.FindCameraForLayer(source.layer);
+        Vector2 from = cam.WorldToScreenPoint(source.transform.position), to = cam.WorldToScreenPoint(target.transform.position);
+        lastTouchPosition = from;
+        currentTouchID = -1;
+        currentTouch = new MouseOrTouch { pos = from, current = source, pressed = source };
+        try
+        {
+            hoveredObject = source;
+            Notify(source, "OnPress", true);
+            selectedObject = source;
+            Notify(source, "OnDragStart", null);
+            currentTouch.delta = currentTouch.totalDelta = to - from;
+            currentTouch.pos = lastTouchPosition = to;
+            currentTouch.current = target;
+            Notify(source, "OnDrag", to - from);
+            Collider c = target.GetComponent<Collider>();
+            Vector3 forward = cam.transform.forward;
+            RaycastHit hit;
+            if (c == null || !c.Raycast(new Ray(target.transform.position - forward * 100f, forward), out hit, 200f))
+            {
+                hit = new RaycastHit();
+                hit.point = target.transform.position;
+            }
+            lastHit = hit;
+            Notify(source, "OnDragEnd", null);
+            Notify(source, "OnPress", false);
+            Notify(target, "OnDrop", source);
         }
         finally
         {
