@@ -1,4 +1,4 @@
-// Stands in for the game's SmartFox server: its game data files (items, rooms, props, NPCs, quests, character levels, store, battles), read at start.
+// Stands in for the game's SmartFox server: its game data files (items, rooms, props, NPCs, quests, character levels, store, battles, the academy), read at start.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,6 +21,7 @@ namespace GameServerStandIn
             Levels = Load(s.PathOf(s.LevelsFile), "levels");
             Store = Load(s.PathOf(s.StoreFile), "store");
             Battles = Load(s.PathOf(s.BattlesFile), "battles");
+            Academy = Load(s.PathOf(s.AcademyFile), "academy");
         }
 
         public XElement Items { get; }
@@ -31,6 +32,7 @@ namespace GameServerStandIn
         public XElement Levels { get; }
         public XElement Store { get; }
         public XElement Battles { get; }
+        public XElement Academy { get; }
 
         public XElement Item(string key) => Find(Items, "item", key);
         public XElement Room(string key) => Find(Rooms, "room", key);

@@ -35,6 +35,7 @@ namespace GameServerStandIn
             GameCommands.Register(Commands);
             SocialCommands.Register(Commands);
             BattleCommands.Register(Commands);
+            AcademyCommands.Register(Commands);
             AddRoute("GET", "/servers", (body, req) => (200, JsonSerializer.Serialize(Endpoints.Select(e => new
             {
                 name = e.Name, host = e.Host, port = e.Port, onlinePlayers = e.OnlinePlayers

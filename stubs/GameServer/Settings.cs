@@ -42,6 +42,8 @@ namespace GameServerStandIn
         public string StoreFile { get; set; }
         /// <summary>The battles (XML: the mob types with their combatants and moves, the loot tables).</summary>
         public string BattlesFile { get; set; }
+        /// <summary>The academy's chapters and their learning activities (XML, one &lt;chapter&gt; each).</summary>
+        public string AcademyFile { get; set; }
         public string GameZone { get; set; } = "Aetherlight";
         public bool RequireActivation { get; set; }
         public List<string> AccessKeys { get; set; } = new List<string>();
