@@ -159,7 +159,7 @@ public class UIHUDPanel : UIGamePanel
     }
 
     /// <summary>
-    /// Recomputed on every Show. Map and Settings are not set here; their flags change only through
+    /// Recomputed on every Show. Settings is not set here; its flag changes only through
     /// OnMechanicUnlocked.
     /// </summary>
     private void UpdateEnabled()
@@ -179,6 +179,7 @@ public class UIHUDPanel : UIGamePanel
         elementsEnabled[HUDElement.Communicator] = GameCore.Instance.IsMechanicEnabled(GameMechanic.Telegraph);
         elementsEnabled[HUDElement.Acadamy] = GameCore.Instance.IsMechanicEnabled(GameMechanic.Academy);
         elementsEnabled[HUDElement.Crafting] = GameCore.Instance.IsMechanicEnabled(GameMechanic.Crafting);
+        elementsEnabled[HUDElement.Map] = GameCore.Instance.IsMechanicEnabled(GameMechanic.Map);
     }
 
     /// <summary>
@@ -384,6 +385,7 @@ public class UIHUDPanel : UIGamePanel
         ShowElement(HUDElement.FeedbackButton);
         ShowElement(HUDElement.Acadamy);
         ShowElement(HUDElement.Crafting);
+        ShowElement(HUDElement.Map);
         ShowElement(HUDElement.Settings);
         ShowElement(HUDElement.Wardrobe);
         ShowElement(HUDElement.ChatButton);

@@ -41,6 +41,8 @@ public class UIItemInteractionHandler : MonoBehaviour {
     }
 
     void Show() {
+        // Read again: a reused widget (an inventory bar cog) may show another item since Start.
+        userItem = GetComponent<UIUserItem>().UserItem;
         panel = UIGamePanelManager.Instance.Show<UIItemDescriptionPanel>();
         panel.Populate(userItem.defn);
         panel.OnHide = OnHide;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 using Item;
 
@@ -46,6 +47,16 @@ public class UIRPBar : UIHUDElement
 	protected override void Start()
 	{
 		base.Start();
+		StartCoroutine(ShowLevelCoroutine());
+	}
+
+	// The level and its share are shown once the stats have come (the bar may wake before them).
+	private IEnumerator ShowLevelCoroutine()
+	{
+		while (!StatsManager.Instance.IsInitialized)
+		{
+			yield return null;
+		}
 		targetValue = LevelShare();
 		if (slider != null)
 		{

@@ -65,6 +65,8 @@ namespace GameServerStandIn
             public JsonObject Quests => Part(Root, "quests");
             public JsonObject Rooms => Part(Root, "rooms");
             public int Count(string itemKey) => (int?)Items[itemKey]?["count"] ?? 0;
+            /// <summary>Set when an item's count was capped at its max, so the client's own count is not the stored one.</summary>
+            public bool Capped { get; set; }
         }
 
         private static SFSObject NotLoggedIn() => CommandContext.Result("NOT_LOGGED_IN", "Log in to the game first");
@@ -219,7 +221,8 @@ namespace GameServerStandIn
             o.GetData(key)?.Data is string[] chunks ? string.Concat(chunks) : o.GetUtfString(key);
 
         /// <summary>elements: each applied in turn to a copy of the state, kept only when none is refused; a refused element
-        /// makes the answer a failure (RESULT_MESSAGE names it), and the state stays as it was.</summary>
+        /// makes the answer a failure (RESULT_MESSAGE names it), and the state stays as it was. A count capped at the item's
+        /// max is pushed back to the client (UPDATE_USER_ITEMS).</summary>
         private static SFSObject UpdateUserTransaction(CommandContext ctx, State current)
         {
             var state = new State((JsonObject)current.Root.DeepClone());
@@ -236,6 +239,11 @@ namespace GameServerStandIn
             }
             ctx.Account.State = state.Root;
             ctx.Host.Accounts.Save();
+            if (state.Capped)
+            {
+                // The client applied the change as it asked it; the push (INV, as GET_USER_ITEMS) gives it the stored counts.
+                ctx.Server.SendExtension(ctx.User, "UPDATE_USER_ITEMS", GetUserItems(ctx, state));
+            }
             return CommandContext.Ok();
         }
 
@@ -388,7 +396,9 @@ namespace GameServerStandIn
                 item = new JsonObject();
                 state.Items[itemKey] = item;
             }
-            item["count"] = Math.Min(count, (int?)defn.Attribute("max") ?? 1);
+            int max = (int?)defn.Attribute("max") ?? 1;
+            state.Capped |= count > max;
+            item["count"] = Math.Min(count, max);
             return null;
         }
 

@@ -220,6 +220,11 @@ namespace GameServerStandIn
             }
 
             var user = new ServerUser(nextUserId++, name, zone, connection, account);
+            if (account != null)
+            {
+                // The players in a room are drawn from their user variable "avatar" (NetworkedPlayer).
+                user.Variables["avatar"] = new SFSUserVariable("avatar", account.Avatar);
+            }
             zone.Users.Add(user);
             connection.Session = user;
 
@@ -407,6 +412,13 @@ namespace GameServerStandIn
                 if (globals != null && user.Account != null)
                 {
                     user.Account.State[GameCommands.GlobalsVariable] = globals.IsNull() ? null : globals.GetStringValue();
+                    host.Accounts.Save();
+                }
+                // So is the avatar (GameCore.SaveAvatar): the next login's AVATAR is the one last set.
+                UserVariable avatar = changed.LastOrDefault(v => v.Name == "avatar" && v.Value is string);
+                if (avatar != null && user.Account != null)
+                {
+                    user.Account.Avatar = avatar.GetStringValue();
                     host.Accounts.Save();
                 }
                 var msg = new SFSObject();

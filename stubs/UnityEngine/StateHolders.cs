@@ -191,6 +191,9 @@ namespace UnityEngine
 
         public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear) : this(width, height) { }
 
+        // A texture asset of a bundle or a prefab (a blank placeholder).
+        Texture2D() : this(0, 0) { }
+
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public Color[] GetPixels(int miplevel) => GetPixels();
         public void SetPixel(int x, int y, Color color)

@@ -1,0 +1,252 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using GameServerStandIn;
+using Item;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Items after a login, through the start's scene and input lines: items given through the console
+/// reach the inventory bar and unlock their HUD buttons, a held item opens its description, the
+/// aether meter gives aether to the Great Engine, RP levels the player up, and an item change the
+/// server refuses drops the connection.
+/// </summary>
+public class ItemTests
+{
+    private const string Hud = "UI(Clone)/Camera/UIHUDPanel(Clone)";
+
+    /// <summary>The keys of the items the inventory bar shows, in its order.</summary>
+    private static string[] BarItems()
+    {
+        return Object.FindObjectsOfType<InventoryCogSegment>().Where(c => c.CogLink.activeInHierarchy && c.HasItem())
+            .OrderBy(c => c.itemListIndex).Select(c => c.uiUserItem.UserItem.ItemKey).ToArray();
+    }
+
+    private static string BarItemPath(string itemKey)
+    {
+        InventoryCogSegment cog = Object.FindObjectsOfType<InventoryCogSegment>().Single(c => c.CogLink.activeInHierarchy && c.HasItem() && c.uiUserItem.UserItem.ItemKey == itemKey);
+        return Hud + "/InventoryBar/Wheel/" + cog.transform.parent.name + "/InventoryCogSegment(Clone)/Link/Item";
+    }
+
+    private static int StoredCount(ServerHost server, string itemKey)
+    {
+        return (int?)server.Accounts.Find("tester").State["items"]?[itemKey]?["count"] ?? 0;
+    }
+
+    private static void GiveAndWait(string itemKey, int count)
+    {
+        Program.Run("cmd GiveItem(\"" + itemKey + "\"," + count + ")");
+        Assert.True(EngineHost.Until(() => !Singleton<Requests.RequestManager>.Instance.UserTransactionStack.HasTransactionInProgress, 10));
+    }
+
+    private static bool IsShown(string path)
+    {
+        return Object.FindObjectsOfType<Transform>().Any(t => t.gameObject.activeInHierarchy && PathOf(t) == path);
+    }
+
+    private static string PathOf(Transform t)
+    {
+        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+    }
+
+    /// <summary>
+    /// The map unlocks its HUD button and joins the bar; the server keeps one (its max) and tells the
+    /// client so, and the next login's HUD shows both again.
+    /// </summary>
+    [Fact]
+    public void AGivenItemUnlocksItsButtonAndJoinsTheBar()
+    {
+        ServerHost server = RoomTests.StartGame(18231, 19981);
+        try
+        {
+            RoomTests.LogIn();
+            Assert.False(IsShown(Hud + "/MapButton"));
+            Assert.Empty(BarItems());
+
+            GiveAndWait("ITM_Map", 2);
+            GiveAndWait("WPN_Sabre", 1);
+            EngineHost.Frames(2);
+            Assert.True(Singleton<GameCore>.Instance.IsMechanicEnabled(GameMechanic.Map));
+            Assert.True(IsShown(Hud + "/MapButton"));
+            Assert.Equal(new[] { "ITM_Map", "WPN_Sabre" }, BarItems());
+            Assert.Equal(1, StoredCount(server, "ITM_Map"));
+            Assert.Equal(1, ItemManager.Instance.GetUserItem("ITM_Map").Count);
+
+            Singleton<GameCore>.Instance.Quit();
+            Program.InstallBundles(RedeemCodeTests.Root, LoginTests.InitEngine(18231));
+            RoomTests.LogIn();
+            Assert.True(IsShown(Hud + "/MapButton"));
+            Assert.Equal(new[] { "ITM_Map", "WPN_Sabre" }, BarItems());
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    /// <summary>
+    /// Holding an item of the bar opens the description of the item it shows now (the map, got
+    /// after the rifle, takes the rifle's slot): its name and text, and Use for an item with a use;
+    /// a weapon's shows its battle actions from the item definition's behaviour. A click on the
+    /// background closes it.
+    /// </summary>
+    [Fact]
+    public void AHeldBarItemShowsItsDescription()
+    {
+        ServerHost server = RoomTests.StartGame(18232, 19982);
+        try
+        {
+            RoomTests.LogIn();
+            GiveAndWait("WPN_Rifle", 1);
+            EngineHost.Frames(2);
+            GiveAndWait("ITM_Map", 1);
+            EngineHost.Frames(2);
+            const string panel = "UI(Clone)/Camera/UIItemDescriptionPanel(Clone)";
+
+            Program.Run("press " + BarItemPath("ITM_Map"));
+            EngineHost.Seconds(1f);
+            Program.Run("release");
+            Assert.Equal("Map", LoginScreenTests.Text(panel + "/Container/Standard/Name"));
+            Assert.Equal("A map of the city and the regions around it.", LoginScreenTests.Text(panel + "/Container/Standard/Description"));
+            Assert.True(IsShown(panel + "/Container/UseButton"));
+            Assert.False(InventoryPanelTouchManager.Instance.Selected);
+            Program.Run("click " + panel + "/Background");
+            EngineHost.Frames(2);
+            Assert.False(IsShown(panel));
+
+            Program.Run("press " + BarItemPath("WPN_Rifle"));
+            EngineHost.Seconds(1f);
+            Program.Run("release");
+            Assert.Equal("Spark Rifle", LoginScreenTests.Text(panel + "/Container/Battle/Title"));
+            Assert.Equal("[000000]Deals[-] [B82603]2[-] [000000]-[-] [B82603]6[-] [FFFB64]Electric [-][000000]damage[-][000000] to target[-]",
+                LoginScreenTests.Text(panel + "/Container/Battle/Normal/Description"));
+            Assert.Contains("to all enemies", LoginScreenTests.Text(panel + "/Container/Battle/Special/Description"));
+            Assert.False(IsShown(panel + "/Container/UseButton"));
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    /// <summary>
+    /// Aether drawn from the HUD's meter and let go over the Great Engine raises the room's
+    /// aetherLevel, and the giver earns as much RP; the server keeps both counts.
+    /// </summary>
+    [Fact]
+    public void TheAetherMeterGivesAetherToTheGreatEngine()
+    {
+        ServerHost server = RoomTests.StartGame(18233, 19983);
+        try
+        {
+            RoomTests.LogIn();
+            GiveAndWait("ITM_AetherMeter", 1);
+            GiveAndWait("ITM_RPContainer", 1);
+            GiveAndWait("CUR_Aether", 60);
+            Assert.True(IsShown(Hud + "/Aether"));
+
+            Program.Run("press " + Hud + "/Aether");
+            EngineHost.Seconds(2f);
+            Program.Run("release mainAsset(Clone)/GreatEngine");
+            Assert.True(EngineHost.Until(() => StoredCount(server, "CUR_Aether") < 60, 10));
+
+            double engine = server.GetEndpoint("Local 1").GetZone("Aetherlight").Rooms.Single(r => r.Name == "NML_Town").Variables["aetherLevel"].GetDoubleValue();
+            Assert.InRange(engine, 10, 30);
+            Assert.Equal(60, StoredCount(server, "CUR_Aether") + StoredCount(server, "CUR_RP"), 1.0);
+            Assert.Equal(StoredCount(server, "CUR_Aether"), ItemManager.Instance.Aether.Count);
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    /// <summary>
+    /// RP counts only once the RP gauge is held; RP past the level's need shows the level-up panel
+    /// with the reward of the level left, which the player then holds, and the RP bar moves on to
+    /// the new level when the panel is closed.
+    /// </summary>
+    [Fact]
+    public void RPReachingALevelShowsTheLevelUpPanel()
+    {
+        ServerHost server = RoomTests.StartGame(18234, 19984);
+        try
+        {
+            RoomTests.LogIn();
+            Assert.Equal("1", LoginScreenTests.Text(Hud + "/RPBar/Level"));
+            Program.Run("cmd GiveItem(\"CUR_RP\",120)");
+            EngineHost.Seconds(1f);
+            Assert.Equal(0, ItemManager.Instance.RP.Count);
+
+            GiveAndWait("ITM_RPContainer", 1);
+            GiveAndWait("CUR_RP", 120);
+            const string panel = "UI(Clone)/Camera/UILevelUpPanel(Clone)";
+            Assert.True(EngineHost.Until(() => LoginScreenTests.Text(panel + "/Level") == "2", 10));
+            Assert.Equal("WPN_Sabre", Object.FindObjectsOfType<UIUserItem>().Single(i => i.gameObject.activeInHierarchy && PathOf(i.transform) == panel + "/Rewards/Grid/Item0").UserItem.ItemKey);
+            Assert.Equal(1, StoredCount(server, "WPN_Sabre"));
+            Assert.Equal(120, StoredCount(server, "CUR_RP"));
+
+            EngineHost.Seconds(2f);
+            Program.Run("click " + panel + "/HideCollider");
+            Assert.True(EngineHost.Until(() => LoginScreenTests.Text(panel + "/Level") == null, 10));
+            Assert.Equal("2", LoginScreenTests.Text(Hud + "/RPBar/Level"));
+            Assert.Equal(2, StatsManager.Instance.CurrentLevel);
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    /// <summary>
+    /// A member-only item is refused by the server; the transaction stack then drops the
+    /// connection, and the next login's items are the server's, without it.
+    /// </summary>
+    [Fact]
+    public void ARefusedItemChangeDropsTheConnection()
+    {
+        ServerHost server = RoomTests.StartGame(18235, 19985);
+        try
+        {
+            GameCore core = RoomTests.LogIn();
+            Program.Run("cmd GiveItem(\"WPN_GoldPistol\",1)");
+            Assert.True(EngineHost.Until(() => core.Status == GameStatus.Disconnected, 10));
+            Assert.Equal(0, StoredCount(server, "WPN_GoldPistol"));
+
+            core.Quit();
+            Program.InstallBundles(RedeemCodeTests.Root, LoginTests.InitEngine(18235));
+            RoomTests.LogIn();
+            Assert.Null(ItemManager.Instance.GetUserItem("WPN_GoldPistol"));
+            Assert.Empty(BarItems());
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    /// <summary>
+    /// The avatar the game saves (the user variable "avatar") is the one the next login gets.
+    /// </summary>
+    [Fact]
+    public void ASavedAvatarIsTheNextLoginsAvatar()
+    {
+        ServerHost server = RoomTests.StartGame(18236, 19986);
+        try
+        {
+            GameCore core = RoomTests.LogIn();
+            core.PlayerAvatarConfig = AvatarConfig.CreateDefault(false);
+            string saved = core.PlayerAvatarConfig.ToString();
+            core.SaveAvatar();
+            Assert.True(EngineHost.Until(() => server.Accounts.Find("tester").Avatar == saved, 10));
+
+            core.Quit();
+            Program.InstallBundles(RedeemCodeTests.Root, LoginTests.InitEngine(18236));
+            Assert.Equal(saved, RoomTests.LogIn().PlayerAvatarConfig.ToString());
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+}
