@@ -15,11 +15,13 @@ using Xunit;
 public class RoomTests
 {
     /// <summary>A clean engine with the project's bundles and the server stand-in with its data; no
-    /// room visited before, as in a new process.</summary>
+    /// room visited before and no transition under way (an earlier test may have quit during one),
+    /// as in a new process.</summary>
     internal static ServerHost StartGame(int apiPort, int port)
     {
         typeof(TransitionManager).GetProperty("CurrentExplorableData").SetValue(null, null);
         typeof(TransitionManager).GetProperty("ExplorableReturnData").SetValue(null, null);
+        typeof(TransitionManager).GetProperty("IsTransitioning").SetValue(null, false);
         Program.InstallBundles(RedeemCodeTests.Root, LoginTests.InitEngine(apiPort));
         return RedeemCodeTests.StartServer(apiPort, port);
     }
