@@ -100,12 +100,12 @@ public class UICamera : MonoBehaviour
         }
     }
 
-    // The held button let go over target: the pressed object hears the release, then target hears a click
-    // (if it is the pressed object) or the drop of the pressed object on it.
+    // The held button let go over target (none: where it went down): the pressed object hears the release, then
+    // target hears a click (if it is the pressed object) or the drop of the pressed object on it.
     public static void SimulateRelease(GameObject target)
     {
         GameObject pressed = mPressed;
-        GameObject go = Touch(target, pressed);
+        GameObject go = Touch(target ?? pressed, pressed);
         mPressed = null;
         EngineHost.MouseButton(0, false);
         try
