@@ -182,9 +182,6 @@ namespace UnityEngine
     {
         Color[] pixels;
 
-        // A blank texture, as an asset file gives it (art is not rebuilt).
-        Texture2D() : this(2, 2) { }
-
         public Texture2D(int width, int height)
         {
             this.width = width;
@@ -193,9 +190,6 @@ namespace UnityEngine
         }
 
         public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear) : this(width, height) { }
-
-        // A texture asset of a bundle or a prefab (a blank placeholder).
-        Texture2D() : this(0, 0) { }
 
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public Color[] GetPixels(int miplevel) => GetPixels();
