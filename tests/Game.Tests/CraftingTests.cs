@@ -81,7 +81,7 @@ public class CraftingTests
             {
                 Line("click " + Table);
             }
-            Assert.True(EngineHost.Until(() => LoginScreenTests.Text("UI(Clone)/Camera/UIItemGetPanel(Clone)/Default/ItemName") == "Pocket Lamp", 5));
+            Assert.True(EngineHost.Until(() => LoginScreenTests.Text("UI(Clone)/Camera/UIItemGetPanel(Clone)/Default/Name") == "Pocket Lamp", 5));
             Assert.True(EngineHost.Until(Settled, 10));
 
             Assert.Equal(3, Count(server, "ITM_Cog"));

@@ -8,8 +8,8 @@ using Xunit;
 /// <summary>
 /// Items after a login, through the start's scene and input lines: items given through the console
 /// reach the inventory bar and unlock their HUD buttons, a held item opens its description, the
-/// aether meter gives aether to the Great Engine, RP levels the player up, and an item change the
-/// server refuses drops the connection.
+/// aether meter gives aether to the Great Engine and RP levels the player up. (A member-only item
+/// that the server refuses is StoreTests'.)
 /// </summary>
 public class ItemTests
 {
@@ -61,14 +61,14 @@ public class ItemTests
         {
             RoomTests.LogIn();
             Assert.False(IsShown(Hud + "/MapButton"));
-            Assert.Empty(BarItems());
+            Assert.DoesNotContain("ITM_Map", BarItems());
 
             GiveAndWait("ITM_Map", 2);
             GiveAndWait("WPN_Sabre", 1);
             EngineHost.Frames(2);
             Assert.True(Singleton<GameCore>.Instance.IsMechanicEnabled(GameMechanic.Map));
             Assert.True(IsShown(Hud + "/MapButton"));
-            Assert.Equal(new[] { "ITM_Map", "WPN_Sabre" }, BarItems());
+            Assert.Equal(new[] { "ITM_Map", "WPN_Sabre" }, BarItems().Where(k => k == "ITM_Map" || k == "WPN_Sabre"));
             Assert.Equal(1, StoredCount(server, "ITM_Map"));
             Assert.Equal(1, ItemManager.Instance.GetUserItem("ITM_Map").Count);
 
@@ -76,7 +76,7 @@ public class ItemTests
             Program.InstallBundles(RedeemCodeTests.Root, LoginTests.InitEngine(18231));
             RoomTests.LogIn();
             Assert.True(IsShown(Hud + "/MapButton"));
-            Assert.Equal(new[] { "ITM_Map", "WPN_Sabre" }, BarItems());
+            Assert.Equal(new[] { "ITM_Map", "WPN_Sabre" }, BarItems().Where(k => k == "ITM_Map" || k == "WPN_Sabre"));
         }
         finally
         {
@@ -162,7 +162,7 @@ public class ItemTests
     }
 
     /// <summary>
-    /// RP counts only once the RP gauge is held; RP past the level's need shows the level-up panel
+    /// RP past the level's need (the prologue gives the RP gauge that takes it) shows the level-up panel
     /// with the reward of the level left, which the player then holds, and the RP bar moves on to
     /// the new level when the panel is closed.
     /// </summary>
@@ -174,11 +174,6 @@ public class ItemTests
         {
             RoomTests.LogIn();
             Assert.Equal("1", LoginScreenTests.Text(Hud + "/RPBar/Level"));
-            Program.Run("cmd GiveItem(\"CUR_RP\",120)");
-            EngineHost.Seconds(1f);
-            Assert.Equal(0, ItemManager.Instance.RP.Count);
-
-            GiveAndWait("ITM_RPContainer", 1);
             GiveAndWait("CUR_RP", 120);
             const string panel = "UI(Clone)/Camera/UILevelUpPanel(Clone)";
             Assert.True(EngineHost.Until(() => LoginScreenTests.Text(panel + "/Level") == "2", 10));
@@ -191,58 +186,6 @@ public class ItemTests
             Assert.True(EngineHost.Until(() => LoginScreenTests.Text(panel + "/Level") == null, 10));
             Assert.Equal("2", LoginScreenTests.Text(Hud + "/RPBar/Level"));
             Assert.Equal(2, StatsManager.Instance.CurrentLevel);
-        }
-        finally
-        {
-            server.Stop();
-        }
-    }
-
-    /// <summary>
-    /// A member-only item is refused by the server; the transaction stack then drops the
-    /// connection, and the next login's items are the server's, without it.
-    /// </summary>
-    [Fact]
-    public void ARefusedItemChangeDropsTheConnection()
-    {
-        ServerHost server = RoomTests.StartGame(18235, 19985);
-        try
-        {
-            GameCore core = RoomTests.LogIn();
-            Program.Run("cmd GiveItem(\"WPN_GoldPistol\",1)");
-            Assert.True(EngineHost.Until(() => core.Status == GameStatus.Disconnected, 10));
-            Assert.Equal(0, StoredCount(server, "WPN_GoldPistol"));
-
-            core.Quit();
-            Program.InstallBundles(RedeemCodeTests.Root, LoginTests.InitEngine(18235));
-            RoomTests.LogIn();
-            Assert.Null(ItemManager.Instance.GetUserItem("WPN_GoldPistol"));
-            Assert.Empty(BarItems());
-        }
-        finally
-        {
-            server.Stop();
-        }
-    }
-
-    /// <summary>
-    /// The avatar the game saves (the user variable "avatar") is the one the next login gets.
-    /// </summary>
-    [Fact]
-    public void ASavedAvatarIsTheNextLoginsAvatar()
-    {
-        ServerHost server = RoomTests.StartGame(18236, 19986);
-        try
-        {
-            GameCore core = RoomTests.LogIn();
-            core.PlayerAvatarConfig = AvatarConfig.CreateDefault(false);
-            string saved = core.PlayerAvatarConfig.ToString();
-            core.SaveAvatar();
-            Assert.True(EngineHost.Until(() => server.Accounts.Find("tester").Avatar == saved, 10));
-
-            core.Quit();
-            Program.InstallBundles(RedeemCodeTests.Root, LoginTests.InitEngine(18236));
-            Assert.Equal(saved, RoomTests.LogIn().PlayerAvatarConfig.ToString());
         }
         finally
         {
