@@ -60,6 +60,9 @@ namespace UnityEngine
             MouseButton(0, false);
         }
 
+        // Presses a key for a frame: GetKeyDown(key) in the next frame, GetKeyUp(key) in the frame after.
+        public static void KeyPress(KeyCode key) => Input.pendingKeys.Add(key);
+
         public static void Frames(int n)
         {
             for (int i = 0; i < n; i++) Frame();

@@ -677,20 +677,25 @@ namespace UnityEngine
         KeypadEnter = 271,
     }
 
-    // No keyboard: no key is ever down. The mouse is where the host puts it, and its buttons change as the host
-    // asks (EngineHost.MousePosition, MouseButton, MouseClick): at most one change per button at each frame's start.
+    // The mouse is where the host puts it, and its buttons change as the host asks (EngineHost.MousePosition,
+    // MouseButton, MouseClick): at most one change per button at each frame's start. A key is down for the frame after
+    // the host presses it (EngineHost.KeyPress) and up in the frame after that.
     public static class Input
     {
         internal static Vector3 mouse;
         internal static readonly List<(int button, bool pressed)> pending = new List<(int, bool)>();
+        internal static readonly List<KeyCode> pendingKeys = new List<KeyCode>();
         static readonly bool[] held = new bool[3], down = new bool[3], up = new bool[3];
+        static readonly List<KeyCode> keysDown = new List<KeyCode>(), keysUp = new List<KeyCode>();
 
         public static Vector3 mousePosition => mouse;
-        public static bool anyKeyDown => false;
+        // A key or a mouse button went down this frame.
+        public static bool anyKeyDown => keysDown.Count > 0 || Array.IndexOf(down, true) >= 0;
 
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKeyDown(string name) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
+        public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
+        // By Unity's key name, e.g. "space" or "a".
+        public static bool GetKeyDown(string name) => Enum.TryParse(name, true, out KeyCode key) && GetKeyDown(key);
+        public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
         public static bool GetMouseButton(int button) => held[button];
         public static bool GetMouseButtonDown(int button) => down[button];
         public static bool GetMouseButtonUp(int button) => up[button];
@@ -698,6 +703,11 @@ namespace UnityEngine
 
         internal static void NextFrame()
         {
+            keysUp.Clear();
+            keysUp.AddRange(keysDown);
+            keysDown.Clear();
+            keysDown.AddRange(pendingKeys);
+            pendingKeys.Clear();
             for (int b = 0; b < held.Length; b++)
             {
                 down[b] = up[b] = false;
@@ -716,6 +726,9 @@ namespace UnityEngine
         {
             mouse = Vector3.zero;
             pending.Clear();
+            pendingKeys.Clear();
+            keysDown.Clear();
+            keysUp.Clear();
             Array.Clear(held);
             Array.Clear(down);
             Array.Clear(up);
