@@ -239,9 +239,21 @@ public class StressBot : MonoBehaviour
         smartFox.Send(new JoinRoomRequest(room.Name, null, current != null ? (int?)current.Id : null, false));
     }
 
+    /// <summary>
+    /// Sets what the player's own client sets on entering a room: other clients show a player only once its
+    /// spawn point is set, here at the room's origin.
+    /// </summary>
     private void OnRoomJoin(BaseEvent evt)
     {
         Count("room");
+        List<UserVariable> spawn = new List<UserVariable>();
+        spawn.Add(new SFSUserVariable("x", 0.0));
+        spawn.Add(new SFSUserVariable("y", 0.0));
+        spawn.Add(new SFSUserVariable("z", 0.0));
+        spawn.Add(new SFSUserVariable("rot", 0.0));
+        spawn.Add(new SFSUserVariable("spawnPointSet", true));
+        spawn.Add(new SFSUserVariable("battling", false));
+        smartFox.Send(new SetUserVariablesRequest(spawn));
         ScheduleNextAction();
     }
 
@@ -277,7 +289,7 @@ public class StressBot : MonoBehaviour
         }
         else if (roll < 0.45f)
         {
-            smartFox.Send(new PublicMessageRequest("EMO SHRUG"));
+            smartFox.Send(new PublicMessageRequest("EMO:SHRUG"));
             Count("shrug");
         }
         else

@@ -31,6 +31,7 @@ namespace GameServerStandIn
             t.Register("GET_USER_QUEST_GLOBALS", ForUser(GetUserQuestGlobals));
             t.Register("GET_NPC_DEFINITIONS", ctx => Strings("NPCS", ctx.Host.Data.Npcs.Elements("npc")));
             RegisterQuests(t);
+            RegisterDebug(t);
             t.Register("GET_ROOM_CONFIG", ForUser(GetRoomConfig));
             t.Register("GET_PROP_DEFINITIONS", ctx => Strings("PROPS",
                 (ctx.Params.GetUtfStringArray("PROPS") ?? new string[0]).Distinct().Select(ctx.Host.Data.Prop).Where(p => p != null)));
