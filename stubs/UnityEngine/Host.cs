@@ -65,6 +65,9 @@ namespace UnityEngine
 
         public static void GuiPress(string buttonText) => GUI.pressed = buttonText;
 
+        // Presses a key for a frame: GetKeyDown(key) in the next frame, GetKeyUp(key) in the frame after.
+        public static void KeyPress(KeyCode key) => Input.pendingKeys.Add(key);
+
         public static void Frames(int n)
         {
             for (int i = 0; i < n; i++) Frame();
