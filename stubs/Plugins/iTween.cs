@@ -2,6 +2,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -21,10 +23,17 @@ public class iTween : MonoBehaviour
 
     public static void MoveTo(GameObject target, Vector3 position, float time)
     {
+        MoveTo(target, new Hashtable { ["position"] = position, ["time"] = time });
+    }
+
+    // Args "position", "time" (default 1 s), "islocal" (the position is in the parent's space).
+    internal static void MoveTo(GameObject target, IDictionary args)
+    {
         iTween tw = target.AddComponent<iTween>();
-        tw.mFrom = target.transform.position;
-        tw.mTo = position;
-        tw.mTime = time;
+        tw.mLocal = args.Contains("islocal") && (bool)args["islocal"];
+        tw.mFrom = tw.mLocal ? target.transform.localPosition : target.transform.position;
+        tw.mTo = (Vector3)args["position"];
+        tw.mTime = Number(args, "time", 1f);
     }
 
     // Args "amount" (Vector3) or "x"/"y"/"z", "time" (default 1 s), "delay", "islocal": the object shakes by up
@@ -73,12 +82,32 @@ public class iTween : MonoBehaviour
     }
 }
 
-// A named tween kept on an object: type "MoveTo" (Values "position", "time") or "ShakePosition" (Values as its args).
+// A named tween kept on an object, as its visual editor saves it: type "MoveTo" (values "position", "time", "islocal") or
+// "ShakePosition" (values as its args). Each value is a key and its text (true/false, a number or x,y,z), read into Values.
 public class iTweenEvent : MonoBehaviour
 {
+    [Serializable]
+    public class Value
+    {
+        public string key;
+        public string value;
+    }
+
     public string tweenName = "";
     public string type = "MoveTo";
-    public Dictionary<string, object> Values { get; set; } = new Dictionary<string, object>();
+    public List<Value> values = new List<Value>();
+    Dictionary<string, object> parsed;
+
+    public Dictionary<string, object> Values => parsed ??= values.ToDictionary(v => v.key, v => Read(v.value));
+
+    static object Read(string text)
+    {
+        if (bool.TryParse(text, out bool b)) return b;
+        float[] f = text.Split(',').Select(x => float.TryParse(x, NumberStyles.Float, CultureInfo.InvariantCulture, out float n) ? n : float.NaN).ToArray();
+        if (f.Length == 1 && !float.IsNaN(f[0])) return f[0];
+        if (f.Length == 3 && !f.Any(float.IsNaN)) return new Vector3(f[0], f[1], f[2]);
+        return text;
+    }
 
     public static iTweenEvent GetEvent(GameObject obj, string tweenName)
     {
@@ -87,7 +116,7 @@ public class iTweenEvent : MonoBehaviour
 
     public void Play()
     {
-        if (type == "MoveTo") iTween.MoveTo(gameObject, (Vector3)Values["position"], iTween.Number(Values, "time", 1f));
+        if (type == "MoveTo") iTween.MoveTo(gameObject, Values);
         else if (type == "ShakePosition") iTween.ShakePosition(gameObject, new Hashtable(Values));
         else Debug.LogError("iTweenEvent " + tweenName + ": unknown tween type " + type);
     }

@@ -122,6 +122,7 @@ namespace UnityEngine
         public void SetInt(string propertyName, int value) => props[propertyName] = (float)value;
         public void SetTexture(string propertyName, Texture texture) => props[propertyName] = texture;
         public void SetVector(string propertyName, Vector4 vector) => props[propertyName] = vector;
+        public Vector4 GetVector(string propertyName) => props.TryGetValue(propertyName, out var v) && v is Vector4 vec ? vec : default;
         public void SetMatrix(string propertyName, Matrix4x4 matrix) => props[propertyName] = matrix;
 
         // No shader source exists: a property is known once set, plus the common colour and main texture.
