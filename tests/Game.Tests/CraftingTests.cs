@@ -17,7 +17,7 @@ public class CraftingTests
     private const string Bar = "UI(Clone)/Camera/UIHUDPanel(Clone)/InventoryBar/Wheel/";
 
     /// <summary>An input line as the start runs it: the line, then a frame.</summary>
-    private static void Line(string line)
+    internal static void Line(string line)
     {
         Program.Run(line);
         EngineHost.Frame();
@@ -33,7 +33,7 @@ public class CraftingTests
         return (JsonObject)server.Accounts.Find("tester").State["items"];
     }
 
-    private static int Count(ServerHost server, string itemKey)
+    internal static int Count(ServerHost server, string itemKey)
     {
         return (int?)Items(server)[itemKey]?["count"] ?? 0;
     }

@@ -10,12 +10,7 @@ using Xunit;
 /// </summary>
 public class MiniGameTests
 {
-    /// <summary>An input line as the start runs it: the line, then a frame.</summary>
-    private static void Line(string line)
-    {
-        Program.Run(line);
-        EngineHost.Frame();
-    }
+    private static void Line(string line) => CraftingTests.Line(line);
 
     /// <summary>Logs in and goes to the room (by the console's ChangeRoom, unless it is the first room).</summary>
     private static void EnterRoom(string roomKey)
@@ -34,11 +29,6 @@ public class MiniGameTests
         string room = (string)server.Accounts.Find("tester").State["rooms"]?[roomKey];
         XElement prop = room == null ? null : XElement.Parse(room).Elements("prop").FirstOrDefault(p => (string)p.Attribute("key") == propKey);
         return (string)prop?.Attribute("state");
-    }
-
-    private static int Count(ServerHost server, string itemKey)
-    {
-        return (int?)server.Accounts.Find("tester").State["items"][itemKey]?["count"] ?? 0;
     }
 
     private static T Find<T>(string propKey) where T : Component
@@ -87,12 +77,12 @@ public class MiniGameTests
                 EngineHost.Seconds(8f);
             }
             Assert.Equal("Broked", Saved(server, "NML_IsleContainment", "PRP_TankLever"));
-            Assert.Equal(20, Count(server, "CUR_Aether"));
+            Assert.Equal(20, CraftingTests.Count(server, "CUR_Aether"));
 
             Line("click DynamicProps/PRP_TankA");
             EngineHost.Seconds(3f);
             Assert.Equal("Burst", Saved(server, "NML_IsleContainment", "PRP_TankA"));
-            Assert.Equal(20, Count(server, "CUR_Aether"));
+            Assert.Equal(20, CraftingTests.Count(server, "CUR_Aether"));
         }
         finally
         {
@@ -225,10 +215,10 @@ public class MiniGameTests
             ServerRoom town = server.GetEndpoint("Local 1").GetZone("Aetherlight").Rooms.Single(r => r.Name == "NML_Town");
             double level = town.Variables["aetherLevel"].GetDoubleValue();
             Assert.InRange(level, 20.0, 21.0);
-            Assert.Equal(Mathf.RoundToInt(30 - (float)level), Count(server, "CUR_Aether"));
+            Assert.Equal(Mathf.RoundToInt(30 - (float)level), CraftingTests.Count(server, "CUR_Aether"));
             Assert.Equal((float)level / 1000f, Find<GreatEngine>("PRP_GreatEngine01").greatEngineAnimation["WingsAction"].speed, 3);
             Assert.True(EngineHost.Until(() => (string)server.Accounts.Find("tester").State["quests"]["SQ_FeedTheEngine"]?["status"] == "H", 10));
-            Assert.Equal((int)level + 10, Count(server, "CUR_RP"));
+            Assert.Equal((int)level + 10, CraftingTests.Count(server, "CUR_RP"));
         }
         finally
         {
