@@ -7,8 +7,8 @@ using Xunit;
 
 /// <summary>
 /// Items after a login, through the start's scene and input lines: items given through the console
-/// reach the inventory bar and unlock their HUD buttons, a held item opens its description, the
-/// aether meter gives aether to the Great Engine and RP levels the player up. (A member-only item
+/// reach the inventory bar and unlock their HUD buttons, a held item opens its description and RP levels the
+/// player up (aether given through the meter is MiniGameTests'). (A member-only item
 /// that the server refuses is StoreTests'.)
 /// </summary>
 public class ItemTests
@@ -122,38 +122,6 @@ public class ItemTests
                 LoginScreenTests.Text(panel + "/Container/Battle/Normal/Description"));
             Assert.Contains("to all enemies", LoginScreenTests.Text(panel + "/Container/Battle/Special/Description"));
             Assert.False(IsShown(panel + "/Container/UseButton"));
-        }
-        finally
-        {
-            server.Stop();
-        }
-    }
-
-    /// <summary>
-    /// Aether drawn from the HUD's meter and let go over the Great Engine raises the room's
-    /// aetherLevel, and the giver earns as much RP; the server keeps both counts.
-    /// </summary>
-    [Fact]
-    public void TheAetherMeterGivesAetherToTheGreatEngine()
-    {
-        ServerHost server = RoomTests.StartGame(18233, 19983);
-        try
-        {
-            RoomTests.LogIn();
-            GiveAndWait("ITM_AetherMeter", 1);
-            GiveAndWait("ITM_RPContainer", 1);
-            GiveAndWait("CUR_Aether", 60);
-            Assert.True(IsShown(Hud + "/Aether"));
-
-            Program.Run("press " + Hud + "/Aether");
-            EngineHost.Seconds(2f);
-            Program.Run("release mainAsset(Clone)/GreatEngine");
-            Assert.True(EngineHost.Until(() => StoredCount(server, "CUR_Aether") < 60, 10));
-
-            double engine = server.GetEndpoint("Local 1").GetZone("Aetherlight").Rooms.Single(r => r.Name == "NML_Town").Variables["aetherLevel"].GetDoubleValue();
-            Assert.InRange(engine, 10, 30);
-            Assert.Equal(60, StoredCount(server, "CUR_Aether") + StoredCount(server, "CUR_RP"), 1.0);
-            Assert.Equal(StoredCount(server, "CUR_Aether"), ItemManager.Instance.Aether.Count);
         }
         finally
         {
