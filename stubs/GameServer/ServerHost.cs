@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -50,6 +51,23 @@ namespace GameServerStandIn
                 Console.WriteLine("[GameServer] Password reset instructions for " + account.Username + " sent to " + account.Email);
                 return (200, "{\"success\":true}");
             });
+            foreach (KeyValuePair<string, string> file in settings.Files)
+            {
+                AddRoute("GET", file.Key, (body, req) => (200, File.ReadAllText(settings.PathOf(file.Value))));
+            }
+            // The client's log chunks (decompressed as they arrive) are kept, in order.
+            if (settings.LogCollector != null)
+            {
+                AddRoute("POST", settings.LogCollector.TrimEnd('/') + "/*", (body, req) =>
+                {
+                    lock (LogUploads)
+                    {
+                        LogUploads.Add(body);
+                    }
+                    Console.WriteLine("[GameServer] Log upload received: " + body.Split('\n', StringSplitOptions.RemoveEmptyEntries).Length + " line(s)");
+                    return (200, "{\"success\":true}");
+                });
+            }
         }
 
         /// <summary>Reads the settings file, registers every game server endpoint and starts the HTTP API on 127.0.0.1:apiPort.
@@ -76,6 +94,8 @@ namespace GameServerStandIn
         public bool RequireActivation { get; set; }
         /// <summary>host:port of the HTTP API, as GET_GAME_VERSION gives it (the client puts the scheme in front).</summary>
         public string ApiAddress => "127.0.0.1:" + Settings.ApiPort;
+        /// <summary>The log uploads received (each chunk's text), in order.</summary>
+        public List<string> LogUploads { get; } = new List<string>();
         /// <summary>The player reports (REPORT_USER) and feedback (SAVE_USER_REPORT) received, in order.</summary>
         public List<UserReport> Reports { get; } = new List<UserReport>();
 
@@ -184,7 +204,8 @@ namespace GameServerStandIn
 
         // ---- HTTP API ----
 
-        /// <summary>Adds a route of the HTTP API, e.g. AddRoute("POST", "/user/reset-request", ...).</summary>
+        /// <summary>Adds a route of the HTTP API, e.g. AddRoute("POST", "/user/reset-request", ...); a path ending in "/*"
+        /// takes every path under it.</summary>
         public void AddRoute(string method, string path, RouteHandler handler) => routes[method.ToUpperInvariant() + " " + path.TrimEnd('/')] = handler;
 
         private void StartApi()
@@ -217,9 +238,16 @@ namespace GameServerStandIn
             string body;
             try
             {
-                string requestBody = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                Stream input = ctx.Request.InputStream;
+                if (string.Equals(ctx.Request.Headers["Content-Encoding"], "gzip", StringComparison.OrdinalIgnoreCase))
+                {
+                    input = new GZipStream(input, CompressionMode.Decompress);
+                }
+                string requestBody = new StreamReader(input, Encoding.UTF8).ReadToEnd();
                 string key = ctx.Request.HttpMethod.ToUpperInvariant() + " " + ctx.Request.Url.AbsolutePath.TrimEnd('/');
-                (status, body) = routes.TryGetValue(key, out var handler) ? handler(requestBody, ctx.Request) : (404, "{\"error\":\"not found\"}");
+                RouteHandler handler = routes.TryGetValue(key, out var exact) ? exact
+                    : routes.Where(r => r.Key.EndsWith("/*") && key.StartsWith(r.Key.TrimEnd('*'))).Select(r => r.Value).FirstOrDefault();
+                (status, body) = handler != null ? handler(requestBody, ctx.Request) : (404, "{\"error\":\"not found\"}");
             }
             catch (Exception e)
             {

@@ -40,6 +40,14 @@ namespace GameServerStandIn
         public string LevelsFile { get; set; }
         /// <summary>The memberships the store sells (XML, one &lt;membership id name cost&gt; each).</summary>
         public string StoreFile { get; set; }
+        /// <summary>The host names (of addresses the client names) that resolve to this HTTP API, as a hosts file would map
+        /// them; the start and the tests give them to the engine.</summary>
+        public List<string> Hosts { get; set; } = new List<string>();
+        /// <summary>The data files the HTTP API serves: each path (e.g. "/static/TipsXML.xml") with its file, relative to
+        /// the settings file.</summary>
+        public Dictionary<string, string> Files { get; set; } = new Dictionary<string, string>();
+        /// <summary>The path under which the HTTP API receives the client's log uploads (a log collector).</summary>
+        public string LogCollector { get; set; }
         public string GameZone { get; set; } = "Aetherlight";
         public bool RequireActivation { get; set; }
         public List<string> AccessKeys { get; set; } = new List<string>();

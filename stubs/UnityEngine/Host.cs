@@ -1,5 +1,6 @@
 // Part of the stand-in for the Unity engine: EngineHost, the frame loop that the start and the tests drive.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -25,6 +26,11 @@ namespace UnityEngine
             Platform = RuntimePlatform.WindowsPlayer;
             Screen.SetResolution(1024, 768, false);
         }
+
+        // The machine's hosts entries: a host name the game's addresses name, mapped to a loopback "127.0.0.1:port" that
+        // WWW reaches instead (e.g. a web service played by the server stand-in's HTTP API). Kept across Init, as a
+        // hosts file is.
+        public static Dictionary<string, string> Hosts { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         // The device the game runs on (Application.platform): a desktop player unless the host says otherwise.
         public static RuntimePlatform Platform { get; set; } = RuntimePlatform.WindowsPlayer;

@@ -1,4 +1,5 @@
-// Part of the stand-in for the Unity engine: WWW (file:// and loopback HTTP for real, other hosts fail), AssetBundle and Caching.
+// Part of the stand-in for the Unity engine: WWW (file:// and loopback HTTP for real, and the host names EngineHost.Hosts
+// maps to a loopback address; other hosts fail), AssetBundle and Caching.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -65,6 +66,8 @@ namespace UnityEngine
                 Finish(new byte[0], "Unsupported protocol: " + uri.Scheme);
                 return;
             }
+            if (EngineHost.Hosts.TryGetValue(uri.Host, out var mapped))
+                uri = new Uri("http://" + mapped + uri.PathAndQuery);
             if (!IsLoopback(uri.Host))
             {
                 Finish(new byte[0], "Could not resolve host: " + uri.Host);

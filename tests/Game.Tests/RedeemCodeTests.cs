@@ -23,7 +23,8 @@ public class RedeemCodeTests
     }
 
     /// <summary>The server stand-in from its own settings and data files, with one game server
-    /// ("Local 1", "Local 2"...) on each of the test's own ports.</summary>
+    /// ("Local 1", "Local 2"...) on each of the test's own ports; the host names its API answers for
+    /// are mapped to it.</summary>
     internal static ServerHost StartServer(int apiPort, params int[] ports)
     {
         string dir = Directory.CreateTempSubdirectory().FullName;
@@ -35,7 +36,12 @@ public class RedeemCodeTests
         settings["apiPort"] = apiPort;
         settings["servers"] = new JsonArray(ports.Select((p, i) => (JsonNode)new JsonObject { ["name"] = "Local " + (i + 1), ["port"] = p }).ToArray());
         File.WriteAllText(Path.Combine(dir, "settings.json"), settings.ToJsonString());
-        return ServerHost.Start(Path.Combine(dir, "settings.json"));
+        ServerHost server = ServerHost.Start(Path.Combine(dir, "settings.json"));
+        foreach (string host in server.Settings.Hosts)
+        {
+            EngineHost.Hosts[host] = server.ApiAddress;
+        }
+        return server;
     }
 
     [Fact]
