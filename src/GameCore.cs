@@ -268,6 +268,7 @@ public partial class GameCore : Singleton<GameCore>
                 FailToConnect(stringConnectFailed);
                 yield break;
             }
+            Singleton<Tracking.TrackingManager>.Instance.OnOpen(gameVersion.ApplicationVersion);
         }
 
         // An empty list (the fetch failed) is fetched again, so a retry finds servers that are back.
@@ -442,7 +443,8 @@ public partial class GameCore : Singleton<GameCore>
     /// </summary>
     public void Quit(bool immediately = false)
     {
-        Debug.Log("[GameCore] Quitting");
+        Log.TrackInfo("GameCore", "Quitting");
+        Singleton<Tracking.TrackingManager>.Instance.OnQuit(CurrentTime);
         if (!immediately && SmartFox != null && SmartFox.IsConnected && SmartFox.MySelf != null)
         {
             SmartFox.Send(new LogoutRequest());
@@ -571,6 +573,7 @@ public partial class GameCore : Singleton<GameCore>
 
         SetMessage(stringLogInSuccessful);
         Status = GameStatus.LoggedIn;
+        Singleton<Tracking.TrackingManager>.Instance.OnLogin(LocalUser.Name, CurrentTime);
 
         bool reconnecting = isReconnecting;
         isReconnecting = false;
