@@ -41,8 +41,8 @@ public class IntermediaryDialog : MonoBehaviour {
             return;
         }
 
-        // The old hint is removed first. Teaching is then re-checked on every node, so hints stop
-        // as soon as the flag turns off, even though the handler stays subscribed.
+        // The old hint is removed first. Teaching is then re-checked on every node and choice, so
+        // hints stop as soon as the flag turns off, even though the handlers stay subscribed.
         dialog.OnNextNode += (node) => {
             tutorialManager.RemoveTarget(true);
 
@@ -63,6 +63,10 @@ public class IntermediaryDialog : MonoBehaviour {
 
         dialog.OnPlayerChoice += () => {
             tutorialManager.RemoveTarget(true);
+
+            if (!IsCurrentlyTeaching(type)) {
+                return;
+            }
 
             // See IntermediaryDialog.TriggerTutorialAnimation()
             TriggerTutorialAnimation(dialog, true);

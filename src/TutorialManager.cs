@@ -21,13 +21,20 @@ public class TutorialManager : MonoBehaviour
 
 	public float DialogHelperDelay = 3f;
 
+	// The lessons still taught belong to the player, not to one room's HUD (each room makes its own):
+	// they are kept on the device (PlayerPrefs), so a lesson learnt, or the tutorial switched off,
+	// stays so in the next room.
 	// The battle lesson taught next: 0 drag a weapon onto an enemy, 1 open an enemy's info, 2 open
 	// a weapon's info; 3 and above: done.
-	public int teachingBattle = 0;
-	public bool teachingCrafting = true;
-	public bool teachingHUDInteraction = true;
-	public bool teachingQuestInteraction = true;
-	public bool teachingBanterInteraction = true;
+	public int teachingBattle
+	{
+		get { return PlayerPrefs.GetInt("TutorialManager.teachingBattle", 0); }
+		set { PlayerPrefs.SetInt("TutorialManager.teachingBattle", value); }
+	}
+	public bool teachingCrafting { get { return IsTeaching("Crafting"); } set { SetTeaching("Crafting", value); } }
+	public bool teachingHUDInteraction { get { return IsTeaching("HUDInteraction"); } set { SetTeaching("HUDInteraction", value); } }
+	public bool teachingQuestInteraction { get { return IsTeaching("QuestInteraction"); } set { SetTeaching("QuestInteraction", value); } }
+	public bool teachingBanterInteraction { get { return IsTeaching("BanterInteraction"); } set { SetTeaching("BanterInteraction", value); } }
 
 	private HUDMode mode = HUDMode.Explorable;
 	private BattleRoomLogic subscribedBattle;
@@ -234,6 +241,16 @@ public class TutorialManager : MonoBehaviour
 			UIGamePanelManager.Instance.OnShow.Unsubscribe(intermediaryBattle.HandlePanelShow);
 		}
 		subscribedBattle = null;
+	}
+
+	private static bool IsTeaching(string lesson)
+	{
+		return PlayerPrefs.GetInt("TutorialManager.teaching" + lesson, 1) == 1;
+	}
+
+	private static void SetTeaching(string lesson, bool on)
+	{
+		PlayerPrefs.SetInt("TutorialManager.teaching" + lesson, on ? 1 : 0);
 	}
 
 	// The path arrow needs an explorable room with a player to walk from.

@@ -298,7 +298,10 @@ namespace GameServerStandIn
                     ISFSObject c = e.GetSFSObject("PROP_CHANGE");
                     string roomKey = c?.GetUtfString("ROOM_KEY");
                     string propKey = c?.GetUtfString("PROP_KEY");
-                    XElement prop = data.Room(roomKey)?.Element("config")?.Elements("prop").FirstOrDefault(p => (string)p.Attribute("key") == propKey);
+                    // The room's props, and those its quests' instances put in it (e.g. a quest's lost gear).
+                    XElement prop = (data.Room(roomKey)?.Element("config")?.Elements("prop") ?? Enumerable.Empty<XElement>())
+                        .Concat(data.Quests.Elements("quest").Elements("room").Where(r => (string)r.Attribute("key") == roomKey).Elements("prop"))
+                        .FirstOrDefault(p => (string)p.Attribute("key") == propKey);
                     if (prop == null)
                     {
                         return "no prop " + propKey + " in room " + roomKey;
