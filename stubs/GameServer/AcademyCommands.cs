@@ -34,13 +34,9 @@ namespace GameServerStandIn
             public Academy(CommandContext ctx)
             {
                 Data = ctx.Host.Data.Academy;
-                if (!(ctx.Account.State["academy"] is JsonObject state))
-                {
-                    state = new JsonObject();
-                    ctx.Account.State["academy"] = state;
-                }
-                Unlocked = Part(state, "chapters");
-                Activities = Part(state, "activities");
+                JsonObject state = GameCommands.Part(ctx.Account.State, "academy");
+                Unlocked = GameCommands.Part(state, "chapters");
+                Activities = GameCommands.Part(state, "activities");
             }
 
             public XElement Data { get; }
@@ -60,16 +56,6 @@ namespace GameServerStandIn
             {
                 string preReq = (string)activity.Attribute("preReq");
                 return IsOpen(activity.Parent) && (string.IsNullOrEmpty(preReq) || IsComplete(preReq));
-            }
-
-            private static JsonObject Part(JsonObject state, string name)
-            {
-                if (!(state[name] is JsonObject part))
-                {
-                    part = new JsonObject();
-                    state[name] = part;
-                }
-                return part;
             }
         }
 

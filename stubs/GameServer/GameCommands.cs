@@ -46,7 +46,7 @@ namespace GameServerStandIn
         }
 
         /// <summary>A part of the stored state, made when first used.</summary>
-        private static JsonObject Part(JsonObject state, string name)
+        internal static JsonObject Part(JsonObject state, string name)
         {
             if (!(state[name] is JsonObject part))
             {
