@@ -136,9 +136,9 @@ namespace GameServerStandIn
             Episodes(data).ElementAtOrDefault(EpisodeIndex(data, CurrentEpisode(data, state)) + 1);
 
         /// <summary>Whether the account's permissions hold the episode: its code, a later episode's code, or every episode.</summary>
-        private static bool Owns(GameData data, State state, string code)
+        private static bool Owns(GameData data, Account account, string code)
         {
-            string permission = (string)state.Root["permission"] ?? "";
+            string permission = string.Join(",", account.Permissions);
             List<XElement> episodes = Episodes(data);
             int highest = permission.Contains(AllEpisodesPermission) ? episodes.Count - 1
                 : episodes.FindLastIndex(e => permission.Contains((string)e.Attribute("code")));
@@ -175,7 +175,7 @@ namespace GameServerStandIn
             {
                 return CommandContext.Result("EPISODE_NOT_DONE", "Episode " + CurrentEpisode(data, state) + " is not finished");
             }
-            if (!Owns(data, state, (string)next.Attribute("code")))
+            if (!Owns(data, ctx.Account, (string)next.Attribute("code")))
             {
                 return CommandContext.Result("NOT_OWNED", "Episode " + (string)next.Attribute("code") + " is not owned");
             }
