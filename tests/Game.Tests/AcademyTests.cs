@@ -39,8 +39,7 @@ public class AcademyTests
     private static void Pick(string itemKey)
     {
         Assert.True(EngineHost.Until(() => OnBar(itemKey), 10));
-        UIUserItem item = Object.FindObjectsOfType<UIUserItem>().First(u => u.UserItem != null && u.UserItem.ItemKey == itemKey);
-        Program.Run("click " + PathOf(item.transform));
+        Program.Run("click " + RoomTests.BarItem(itemKey));
     }
 
     /// <summary>The Zeppelin radio, picked from the inventory bar and used on the player, takes them to the academy,
@@ -86,20 +85,16 @@ public class AcademyTests
 
     private static bool IsEnabled(string buttonPath)
     {
-        return Object.FindObjectsOfType<UIButton>().Single(b => PathOf(b.transform) == buttonPath).isEnabled;
+        return Object.FindObjectsOfType<UIButton>().Single(b => LoginScreenTests.PathOf(b.transform) == buttonPath).isEnabled;
     }
 
-    private static string PathOf(Transform t)
-    {
-        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
-    }
 
     /// <summary>Drags the belt's answer with that text onto the picket.</summary>
     private static void DragAnswer(string text, string picket)
     {
         UILabel answer = Object.FindObjectsOfType<UILabel>().Single(l => l.text == text && l.gameObject.activeInHierarchy
-            && PathOf(l.transform).StartsWith(Engine + "/ConveyorBelt/"));
-        Program.Run("drag " + PathOf(answer.transform.parent) + " " + picket);
+            && LoginScreenTests.PathOf(l.transform).StartsWith(Engine + "/ConveyorBelt/"));
+        Program.Run("drag " + LoginScreenTests.PathOf(answer.transform.parent) + " " + picket);
         EngineHost.Seconds(0.5f);
     }
 

@@ -22,11 +22,6 @@ public class ItemTests
             .OrderBy(c => c.itemListIndex).Select(c => c.uiUserItem.UserItem.ItemKey).ToArray();
     }
 
-    private static string BarItemPath(string itemKey)
-    {
-        InventoryCogSegment cog = Object.FindObjectsOfType<InventoryCogSegment>().Single(c => c.CogLink.activeInHierarchy && c.HasItem() && c.uiUserItem.UserItem.ItemKey == itemKey);
-        return Hud + "/InventoryBar/Wheel/" + cog.transform.parent.name + "/InventoryCogSegment(Clone)/Link/Item";
-    }
 
     private static int StoredCount(ServerHost server, string itemKey)
     {
@@ -41,13 +36,9 @@ public class ItemTests
 
     private static bool IsShown(string path)
     {
-        return Object.FindObjectsOfType<Transform>().Any(t => t.gameObject.activeInHierarchy && PathOf(t) == path);
+        return Object.FindObjectsOfType<Transform>().Any(t => t.gameObject.activeInHierarchy && LoginScreenTests.PathOf(t) == path);
     }
 
-    private static string PathOf(Transform t)
-    {
-        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
-    }
 
     /// <summary>
     /// The map unlocks its HUD button and joins the bar; the server keeps one (its max) and tells the
@@ -103,7 +94,7 @@ public class ItemTests
             EngineHost.Frames(2);
             const string panel = "UI(Clone)/Camera/UIItemDescriptionPanel(Clone)";
 
-            Program.Run("press " + BarItemPath("ITM_Map"));
+            Program.Run("press " + RoomTests.BarItem("ITM_Map"));
             EngineHost.Seconds(1f);
             Program.Run("release");
             Assert.Equal("Map", LoginScreenTests.Text(panel + "/Container/Standard/Name"));
@@ -114,7 +105,7 @@ public class ItemTests
             EngineHost.Frames(2);
             Assert.False(IsShown(panel));
 
-            Program.Run("press " + BarItemPath("WPN_Rifle"));
+            Program.Run("press " + RoomTests.BarItem("WPN_Rifle"));
             EngineHost.Seconds(1f);
             Program.Run("release");
             Assert.Equal("Spark Rifle", LoginScreenTests.Text(panel + "/Container/Battle/Title"));
@@ -145,7 +136,7 @@ public class ItemTests
             GiveAndWait("CUR_RP", 120);
             const string panel = "UI(Clone)/Camera/UILevelUpPanel(Clone)";
             Assert.True(EngineHost.Until(() => LoginScreenTests.Text(panel + "/Level") == "2", 10));
-            Assert.Equal("WPN_Sabre", Object.FindObjectsOfType<UIUserItem>().Single(i => i.gameObject.activeInHierarchy && PathOf(i.transform) == panel + "/Rewards/Grid/Item0").UserItem.ItemKey);
+            Assert.Equal("WPN_Sabre", Object.FindObjectsOfType<UIUserItem>().Single(i => i.gameObject.activeInHierarchy && LoginScreenTests.PathOf(i.transform) == panel + "/Rewards/Grid/Item0").UserItem.ItemKey);
             Assert.Equal(1, StoredCount(server, "WPN_Sabre"));
             Assert.Equal(120, StoredCount(server, "CUR_RP"));
 

@@ -42,7 +42,7 @@ public class LoginScreenTests
         return label != null ? label.text : null;
     }
 
-    private static string PathOf(Transform t)
+    internal static string PathOf(Transform t)
     {
         return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
     }

@@ -45,12 +45,7 @@ public class RoomTests
     {
         UIUserItem item = Object.FindObjectsOfType<UIUserItem>().First(i => i.gameObject.activeInHierarchy && i.UserItem != null
             && i.UserItem.ItemKey == itemKey && i.GetComponentInParent<UIInventoryBarController>() != null);
-        string path = item.name;
-        for (Transform t = item.transform.parent; t != null; t = t.parent)
-        {
-            path = t.name + "/" + path;
-        }
-        return path;
+        return LoginScreenTests.PathOf(item.transform);
     }
 
     internal static bool InRoom(string roomKey)
