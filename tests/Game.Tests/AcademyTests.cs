@@ -26,7 +26,7 @@ public class AcademyTests
     private static void Give(string itemKey, bool onBar = true)
     {
         Program.Run("cmd GiveItem(\"" + itemKey + "\", 1)");
-        Assert.True(EngineHost.Until(() => !Singleton<Requests.RequestManager>.Instance.UserTransactionStack.HasTransactionInProgress
+        Assert.True(EngineHost.Until(() => RoomTests.Settled()
             && (!onBar || OnBar(itemKey)), 10));
     }
 
@@ -269,7 +269,7 @@ public class AcademyTests
             GoToAcademy();
             Program.Run("click DynamicProps/PRP_LearningKeys");
             Assert.True(EngineHost.Until(() => Count("ITM_LearningKey_RA_CH03") == 1, 10));
-            Assert.True(EngineHost.Until(() => !Singleton<Requests.RequestManager>.Instance.UserTransactionStack.HasTransactionInProgress, 10));
+            Assert.True(EngineHost.Until(RoomTests.Settled, 10));
             Assert.Equal(1, (int)server.Accounts.Find("tester").State["items"]["ITM_LearningKey_RA_CH03"]["count"]);
 
             Program.Run("click " + Bridge + "/LearningMachineButton");

@@ -23,11 +23,6 @@ public class CraftingTests
         EngineHost.Frame();
     }
 
-    private static bool Settled()
-    {
-        return !Singleton<Requests.RequestManager>.Instance.UserTransactionStack.HasTransactionInProgress;
-    }
-
     private static JsonObject Items(ServerHost server)
     {
         return (JsonObject)server.Accounts.Find("tester").State["items"];
@@ -60,7 +55,7 @@ public class CraftingTests
             {
                 Line("cmd GiveItem(\"" + item + ")");
             }
-            Assert.True(EngineHost.Until(Settled, 10));
+            Assert.True(EngineHost.Until(RoomTests.Settled, 10));
             // The aether meter shows a change after 0.9 s.
             EngineHost.Seconds(1f);
             OpenCraftingTable();
@@ -82,7 +77,7 @@ public class CraftingTests
                 Line("click " + Table);
             }
             Assert.True(EngineHost.Until(() => LoginScreenTests.Text("UI(Clone)/Camera/UIItemGetPanel(Clone)/Default/Name") == "Pocket Lamp", 5));
-            Assert.True(EngineHost.Until(Settled, 10));
+            Assert.True(EngineHost.Until(RoomTests.Settled, 10));
 
             Assert.Equal(3, Count(server, "ITM_Cog"));
             Assert.Equal(1, Count(server, "ITM_Lens"));
@@ -110,7 +105,7 @@ public class CraftingTests
             RoomTests.LogIn();
             Line("cmd GiveItem(\"ITM_CraftingTable\",1)");
             Line("cmd GiveItem(\"ITM_ClockworkBird_Recipe\",1)");
-            Assert.True(EngineHost.Until(Settled, 10));
+            Assert.True(EngineHost.Until(RoomTests.Settled, 10));
             LogInAgain();
 
             OpenCraftingTable();
@@ -119,7 +114,7 @@ public class CraftingTests
             Assert.Empty(Object.FindObjectsOfType<CraftSelectedButton>());
             var bird = new Package(new[] { new PackageItem("ITM_ClockworkBird", 1) });
             ItemManager.Instance.AddPackage(bird);
-            Assert.True(EngineHost.Until(Settled, 10));
+            Assert.True(EngineHost.Until(RoomTests.Settled, 10));
             Assert.Equal(0, Count(server, "ITM_ClockworkBird"));
 
             server.Accounts.Find("tester").Membership = true;
@@ -127,7 +122,7 @@ public class CraftingTests
             OpenCraftingTable();
             Assert.Equal("Craft", LoginScreenTests.Text(Page + "/CraftOutlay/CraftLabel"));
             ItemManager.Instance.AddPackage(bird);
-            Assert.True(EngineHost.Until(Settled, 10));
+            Assert.True(EngineHost.Until(RoomTests.Settled, 10));
             Assert.Equal(1, Count(server, "ITM_ClockworkBird"));
         }
         finally

@@ -23,15 +23,10 @@ public class ItemTests
     }
 
 
-    private static int StoredCount(ServerHost server, string itemKey)
-    {
-        return (int?)server.Accounts.Find("tester").State["items"]?[itemKey]?["count"] ?? 0;
-    }
-
     private static void GiveAndWait(string itemKey, int count)
     {
         Program.Run("cmd GiveItem(\"" + itemKey + "\"," + count + ")");
-        Assert.True(EngineHost.Until(() => !Singleton<Requests.RequestManager>.Instance.UserTransactionStack.HasTransactionInProgress, 10));
+        Assert.True(EngineHost.Until(RoomTests.Settled, 10));
     }
 
     private static bool IsShown(string path)
@@ -60,7 +55,7 @@ public class ItemTests
             Assert.True(Singleton<GameCore>.Instance.IsMechanicEnabled(GameMechanic.Map));
             Assert.True(IsShown(Hud + "/MapButton"));
             Assert.Equal(new[] { "ITM_Map", "WPN_Sabre" }, BarItems().Where(k => k == "ITM_Map" || k == "WPN_Sabre"));
-            Assert.Equal(1, StoredCount(server, "ITM_Map"));
+            Assert.Equal(1, CraftingTests.Count(server, "ITM_Map"));
             Assert.Equal(1, ItemManager.Instance.GetUserItem("ITM_Map").Count);
 
             Singleton<GameCore>.Instance.Quit();
@@ -137,8 +132,8 @@ public class ItemTests
             const string panel = "UI(Clone)/Camera/UILevelUpPanel(Clone)";
             Assert.True(EngineHost.Until(() => LoginScreenTests.Text(panel + "/Level") == "2", 10));
             Assert.Equal("WPN_Sabre", Object.FindObjectsOfType<UIUserItem>().Single(i => i.gameObject.activeInHierarchy && LoginScreenTests.PathOf(i.transform) == panel + "/Rewards/Grid/Item0").UserItem.ItemKey);
-            Assert.Equal(1, StoredCount(server, "WPN_Sabre"));
-            Assert.Equal(120, StoredCount(server, "CUR_RP"));
+            Assert.Equal(1, CraftingTests.Count(server, "WPN_Sabre"));
+            Assert.Equal(120, CraftingTests.Count(server, "CUR_RP"));
 
             EngineHost.Seconds(2f);
             Program.Run("click " + panel + "/HideCollider");

@@ -17,7 +17,7 @@ public class JournalTests
         foreach (string itemKey in itemKeys)
         {
             Program.Run("cmd GiveItem(\"" + itemKey + "\",1)");
-            Assert.True(EngineHost.Until(() => !Singleton<Requests.RequestManager>.Instance.UserTransactionStack.HasTransactionInProgress, 10));
+            Assert.True(EngineHost.Until(RoomTests.Settled, 10));
         }
     }
 

@@ -29,11 +29,6 @@ public class QuestTests
         return server.Accounts.Find("tester").State[part]?[key];
     }
 
-    private static bool Saved()
-    {
-        return !Singleton<Requests.RequestManager>.Instance.UserTransactionStack.HasTransactionInProgress;
-    }
-
     /// <summary>The state of a user who has played the prologue so far: its quests and the tools it gave.</summary>
     private static void Seed(ServerHost server, string quests)
     {
@@ -76,7 +71,7 @@ public class QuestTests
             Assert.Equal("Splendid! The Business District is east of here.", Say());
             Assert.Equal("T2", quest.CurrentTask.key);
             Click(Dialog + "/Phrase/Next");
-            Assert.True(EngineHost.Until(() => Say() == null && Saved(), 10));
+            Assert.True(EngineHost.Until(() => Say() == null && RoomTests.Settled(), 10));
             Assert.Contains("curTask='T2'", (string)Stored(server, "quests", "MQ_Prologue")["details"]);
         }
         finally
@@ -104,7 +99,7 @@ public class QuestTests
 
             Program.Run("click DynamicProps/PRP_Gear01");
             const string complete = "UI(Clone)/Camera/UISideQuestCompletePanel(Clone)";
-            Assert.True(EngineHost.Until(() => LoginScreenTests.Text(complete + "/Title") == "A Gear Gone Missing" && Saved(), 20));
+            Assert.True(EngineHost.Until(() => LoginScreenTests.Text(complete + "/Title") == "A Gear Gone Missing" && RoomTests.Settled(), 20));
             Assert.Equal("50", LoginScreenTests.Text(complete + "/Rewards/Grid/RP/Amount"));
             Assert.Equal("H", (string)Stored(server, "quests", "MQ_Prologue")["status"]);
             Assert.Equal(50, (int)Stored(server, "items", "CUR_RP")["count"]);
@@ -140,7 +135,7 @@ public class QuestTests
             GameCore core = RoomTests.LogIn();
             Assert.Equal(EpisodeCode.EP00, QuestManager.Instance.CurrentEpisode.Code);
             Assert.Equal(EpisodeCode.EP01_A, QuestManager.Instance.NextEpisode.Code);
-            Assert.True(EngineHost.Until(() => Saved(), 10));
+            Assert.True(EngineHost.Until(() => RoomTests.Settled(), 10));
             Click("UI(Clone)/Camera/UIHUDPanel(Clone)/QuestIcons/Icon0");
             Assert.True(UIGamePanelManager.Instance.IsPanelShowing<UIEpisodePaywallPanel>());
 
@@ -153,7 +148,7 @@ public class QuestTests
 
             bool ended = false;
             QuestManager.Instance.EndEpisode(EpisodeCode.EP00, ok => ended = ok);
-            Assert.True(EngineHost.Until(() => ended && Saved(), 10));
+            Assert.True(EngineHost.Until(() => ended && RoomTests.Settled(), 10));
             Assert.True((bool)Stored(server, "episode", "ended"));
             started = null;
             new TAStartNextEpisodeER(core.SmartFox, ok => started = ok).Send();
@@ -197,13 +192,13 @@ public class QuestTests
             Click(widget);
             Assert.Equal("Carry a parcel to the Business District.", LoginScreenTests.Text(board + "/Details/UIBoardDetailPanel(Clone)/Description"));
             Click(board + "/Details/UIBoardDetailPanel(Clone)/Claim");
-            Assert.True(EngineHost.Until(() => QuestManager.Instance.FindAcceptedQuest("SQ_Parcel") != null && Saved(), 10));
+            Assert.True(EngineHost.Until(() => QuestManager.Instance.FindAcceptedQuest("SQ_Parcel") != null && RoomTests.Settled(), 10));
             Assert.Equal("S", (string)Stored(server, "quests", "SQ_Parcel")["status"]);
             Click(board + "/Close");
 
             Program.Run("click mainAsset(Clone)/Ground 8,0,0");
             const string complete = "UI(Clone)/Camera/UISideQuestCompletePanel(Clone)";
-            Assert.True(EngineHost.Until(() => LoginScreenTests.Text(complete + "/Title") == "A Parcel for the District" && Saved(), 30));
+            Assert.True(EngineHost.Until(() => LoginScreenTests.Text(complete + "/Title") == "A Parcel for the District" && RoomTests.Settled(), 30));
             Assert.True(EngineHost.Until(() => RoomTests.InRoom("NML_BusinessDistrict"), 30));
             Assert.Equal("H", (string)Stored(server, "quests", "SQ_Parcel")["status"]);
             Assert.Equal(15, (int)Stored(server, "items", "CUR_RP")["count"]);

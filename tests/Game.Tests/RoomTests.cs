@@ -48,6 +48,12 @@ public class RoomTests
         return LoginScreenTests.PathOf(item.transform);
     }
 
+    /// <summary>No user transaction is open or waiting: what the client changed has reached the server.</summary>
+    internal static bool Settled()
+    {
+        return !Singleton<Requests.RequestManager>.Instance.UserTransactionStack.HasTransactionInProgress;
+    }
+
     internal static bool InRoom(string roomKey)
     {
         ExplorableRoomLogic room = ExplorableRoomLogic.instance;
@@ -100,7 +106,7 @@ public class RoomTests
             Program.Run("click DynamicProps/PRP_Lamp01");
             Assert.True(EngineHost.Until(() => PropState("PRP_Lamp01") == "On", 10));
             Assert.True(Vector3.Distance(PlayerPosition(), new Vector3(5f, 0f, -2f)) < 0.5f);
-            Assert.True(EngineHost.Until(() => !Singleton<Requests.RequestManager>.Instance.UserTransactionStack.HasTransactionInProgress, 10));
+            Assert.True(EngineHost.Until(Settled, 10));
 
             Singleton<GameCore>.Instance.Quit();
             Program.InstallBundles(RedeemCodeTests.Root, LoginTests.InitEngine(18222));

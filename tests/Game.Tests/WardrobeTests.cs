@@ -20,15 +20,13 @@ public class WardrobeTests
         Program.Run("cmd GiveItem(\"ITM_Wardrobe\",1)");
         Program.Run("cmd GiveItem(\"HAT_Bowler\",1)");
         Program.Run("cmd GiveItem(\"DYE_RedGold\",2)");
-        Assert.True(EngineHost.Until(() => Item.ItemManager.Instance.GetUserItem("DYE_RedGold") != null && !Transactions.HasTransactionInProgress, 10));
+        Assert.True(EngineHost.Until(() => Item.ItemManager.Instance.GetUserItem("DYE_RedGold") != null && RoomTests.Settled(), 10));
         EngineHost.Seconds(1f);
         Program.Run("click " + RoomTests.BarItem("ITM_Wardrobe"));
         Program.Run("click LocalPlayer");
         Assert.True(EngineHost.Until(() => UIGamePanelManager.Instance.IsPanelShowing<WardrobeManagerPanel>(), 5));
         EngineHost.Seconds(1f);
     }
-
-    private static Requests.UpdateUserTransactionStack Transactions => Singleton<Requests.RequestManager>.Instance.UserTransactionStack;
 
     private static JsonNode StoredItem(ServerHost server, string itemKey) => server.Accounts.Find("tester").State["items"]?[itemKey];
 
@@ -43,7 +41,7 @@ public class WardrobeTests
             Program.Run("click " + Wardrobe + "Hat");
             EngineHost.Seconds(1f);
             Program.Run("drag " + RoomTests.BarItem("DYE_RedGold") + " " + Wardrobe + "Hat 5");
-            Assert.True(EngineHost.Until(() => !Transactions.HasTransactionInProgress, 10));
+            Assert.True(EngineHost.Until(RoomTests.Settled, 10));
 
             Assert.Equal(Red, XElementOf(StoredItem(server, "HAT_Bowler")).Attribute("clr1").Value);
             Assert.Equal(1, (int)StoredItem(server, "DYE_RedGold")["count"]);
