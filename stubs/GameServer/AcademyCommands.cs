@@ -60,7 +60,7 @@ namespace GameServerStandIn
         }
 
         private static CommandHandler ForUser(Func<CommandContext, Academy, SFSObject> handler) =>
-            ctx => ctx.Account == null ? CommandContext.Result("NOT_LOGGED_IN", "Log in to the game first") : handler(ctx, new Academy(ctx));
+            ctx => ctx.Account == null ? GameCommands.NotLoggedIn() : handler(ctx, new Academy(ctx));
 
         /// <summary>chapters: the definition of each chapter open to the user.</summary>
         private static SFSObject GetUnlockedChapters(CommandContext ctx, Academy academy)

@@ -73,7 +73,7 @@ namespace GameServerStandIn
             public bool Capped { get; set; }
         }
 
-        private static SFSObject NotLoggedIn() => CommandContext.Result("NOT_LOGGED_IN", "Log in to the game first");
+        internal static SFSObject NotLoggedIn() => CommandContext.Result("NOT_LOGGED_IN", "Log in to the game first");
 
         /// <summary>INV: &lt;inv&gt; with a &lt;useritem itemkey count isSeen memberonly&gt; (and its &lt;details&gt;) for each stored
         /// item; memberonly marks a member-only item, or a recipe whose target is one.</summary>

@@ -63,14 +63,12 @@ namespace GameServerStandIn
         private static List<string> Muted(Account account) =>
             (account.State["muted"] as JsonArray)?.Select(n => (string)n).ToList() ?? new List<string>();
 
-        private static SFSObject NotLoggedIn() => CommandContext.Result("NOT_LOGGED_IN", "Log in to the game first");
-
         /// <summary>MESSAGE, said in the user's room as "TLK:message" to everyone there.</summary>
         private static SFSObject Chat(CommandContext ctx)
         {
             if (ctx.Account == null)
             {
-                return NotLoggedIn();
+                return GameCommands.NotLoggedIn();
             }
             string message = (ctx.Params.GetUtfString("MESSAGE") ?? "").Trim();
             ServerRoom room = ctx.Room ?? ctx.User.LastJoinedRoom;
@@ -93,7 +91,7 @@ namespace GameServerStandIn
         {
             if (ctx.Account == null)
             {
-                return NotLoggedIn();
+                return GameCommands.NotLoggedIn();
             }
             Account other = ctx.Host.Accounts.Find(ctx.Params.GetUtfString("USERNAME"));
             if (other == null || other == ctx.Account)
@@ -116,7 +114,7 @@ namespace GameServerStandIn
         {
             if (ctx.Account == null)
             {
-                return NotLoggedIn();
+                return GameCommands.NotLoggedIn();
             }
             if (ctx.Command == "REPORT_USER" && ctx.Host.Accounts.Find(about) == null)
             {
@@ -154,7 +152,7 @@ namespace GameServerStandIn
         {
             if (ctx.Account == null)
             {
-                return NotLoggedIn();
+                return GameCommands.NotLoggedIn();
             }
             int id = ctx.Params.GetInt("membershipId");
             XElement membership = ctx.Host.Data.Store.Elements("membership").FirstOrDefault(m => (int)m.Attribute("id") == id);
@@ -181,7 +179,7 @@ namespace GameServerStandIn
         {
             if (ctx.Account == null)
             {
-                return NotLoggedIn();
+                return GameCommands.NotLoggedIn();
             }
             string[] codes = ctx.Params.GetUtfStringArray("codes") ?? new string[0];
             string reason = codes.Any(IsBought) ? "no purchase of " + string.Join(", ", codes.Where(IsBought)) + " can be verified" : "permissions are not given on request";

@@ -37,10 +37,7 @@ public class RedeemCodeTests
         settings["servers"] = new JsonArray(ports.Select((p, i) => (JsonNode)new JsonObject { ["name"] = "Local " + (i + 1), ["port"] = p }).ToArray());
         File.WriteAllText(Path.Combine(dir, "settings.json"), settings.ToJsonString());
         ServerHost server = ServerHost.Start(Path.Combine(dir, "settings.json"));
-        foreach (string host in server.Settings.Hosts)
-        {
-            EngineHost.Hosts[host] = server.ApiAddress;
-        }
+        Program.MapHosts(server);
         return server;
     }
 
