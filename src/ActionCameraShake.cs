@@ -41,18 +41,18 @@ public class ActionCameraShake : Action
 	
 	IEnumerator Shake()
 	{
-		// shake is a field that counts down to 0. With shake 0.5 and decreaseFactor 1 the shake
-		// lasts about half a second, and a later run on this instance restores the position
-		// without shaking.
-		while (shake > 0)
+		// A local copy of shake counts down to 0. With shake 0.5 and decreaseFactor 1 the shake
+		// lasts about half a second, and a later run on this instance shakes for the same time
+		// again.
+		float remaining = shake;
+		while (remaining > 0)
 		{
 			camera.transform.localPosition = originalPos + Random.insideUnitSphere * shakeAmount;
-			shake -= Time.deltaTime * decreaseFactor;
+			remaining -= Time.deltaTime * decreaseFactor;
 
 			yield return null;
 		}
 		
-		shake = 0;
 		camera.transform.localPosition = originalPos;
 	}
 }
