@@ -27,6 +27,7 @@ namespace Battle
                 return;
             }
 
+            base.UpdateState(obj);
             ArmourValue = obj.GetInt("value");
         }
     }
