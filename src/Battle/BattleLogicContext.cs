@@ -118,7 +118,7 @@ namespace Battle
 			while (!UIGamePanelManager.Instance.TheHUD) yield return null;
 			UIGamePanelManager.Instance.TheHUD.Mode = HUDMode.Battle;
 
-			this.IsUiCreated = false;
+			this.IsUiCreated = true;
 		}
 
 		public void SetAvatarListener(AvatarListenerAdjustment avatarListener)
