@@ -52,15 +52,10 @@ namespace Battle
                 return;
             }
 
-            // Treats hit numbers as running from 0 to Count-1: with two collections, a hitNum of 2
-            // or more returns here.
-            if (hits.Count <= hitNum)
-            {
-                return;
-            }
-
-            HitRecordCollection collection = hits[hitNum];
-            if (collection == null)
+            // Looks hit numbers up as keys, so they need not run from 0 to Count-1; a number
+            // with no collection returns here.
+            HitRecordCollection collection;
+            if (!hits.TryGetValue(hitNum, out collection) || collection == null)
             {
                 return;
             }
