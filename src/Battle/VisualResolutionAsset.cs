@@ -103,15 +103,16 @@ namespace Battle
         }
 
         /// <summary>
-        /// Writes every field. FromXml looks each one up by name, so the order of attributes and
-        /// child elements doesn't matter.
+        /// Writes every field, bk only when a key is set. FromXml looks each one up by name, so the
+        /// order of attributes and child elements doesn't matter.
         /// </summary>
         public XMLNode ToXml()
         {
             var node = new XMLNode(NodeName);
             node.SetAttribute("n", FriendlyName);
             node.SetAttribute("t", Time.ToString());
-            node.SetAttribute("bk", particleBundleKey.ToSerializableString());
+            if (particleBundleKey != null)
+                node.SetAttribute("bk", particleBundleKey.ToSerializableString());
             node.SetAttribute("mType", ((int) moveType).ToString());
             node.AddNode(GameObjectUtil.AnimationCurveToXml(moveCurve, "mCurve"));
             node.AddNode(GameObjectUtil.AnimationCurveToXml(moveCurveY, "mCurveY"));
