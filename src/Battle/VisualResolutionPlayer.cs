@@ -125,7 +125,7 @@ namespace Battle {
         List<BundleKey> dontNeedToDownload = new List<BundleKey>();
         foreach (BundleKey key in list) {
           if (key == null || key.ToString() == "???-") {
-            continue;
+            dontNeedToDownload.Add(key);
           } else if (key.Type == BundleType.Audio) {
             AR_AudioManager.Instance.AddToSoundEffectsPool(key.InnerKey, RequestType.BattleEffectBundle);
             //might need to wait for audio to download, so yield here to ensure we don't 
