@@ -109,11 +109,11 @@ public class BattleAvatar : VisualAvatar
             {
                 success = false;
             }
-            if (!attachmentSlots.ContainsKey(AttachmentSlot.OffhandWeapon))
+            else if (!attachmentSlots.ContainsKey(AttachmentSlot.OffhandWeapon))
             {
                 success = false;
             }
-            if (!attachmentSlots.ContainsKey(AttachmentSlot.Gauntlet))
+            else if (!attachmentSlots.ContainsKey(AttachmentSlot.Gauntlet))
             {
                 success = false;
             }
