@@ -44,6 +44,7 @@ public class BattleUIDamageNumbersController : MonoBehaviour
             else
                 break;
         }   
+        usedSlots[randomSlot] = randomSlot;
         return randomSlot;
     }
 }
