@@ -52,22 +52,22 @@ public class BouncingPoint : MonoBehaviour {
 			if (p.x - (p.width / 2.0f) < _minX && _velocityX < 0)
 			{
 				dirX = -dirX;
-				_velocityX *= dirX;
+				_velocityX = -_velocityX;
 			}
 			if (p.x + (p.width / 2.0f) > _maxX && _velocityX > 0 )
 			{
 				dirX = -dirX;
-				_velocityX *= dirX;
+				_velocityX = -_velocityX;
 			}
 			if (p.z - (p.width / 2.0f) < _minZ && _velocityZ < 0)
 			{
 				dirZ = -dirZ;
-				_velocityZ *= dirZ;
+				_velocityZ = -_velocityZ;
 			}
 			if (p.z  + (p.width / 2.0f) > _maxZ && _velocityZ > 0)
 			{
 				dirZ = -dirZ;
-				_velocityZ *= dirZ;
+				_velocityZ = -_velocityZ;
 			}
 			
 			p.x +=  _velocityX;
