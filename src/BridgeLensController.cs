@@ -39,6 +39,7 @@ public class BridgeLensController : MonoBehaviour
         // The tween stays disabled until PlayCoroutine starts it.
         rotateTween.targetType = UITweener.TargetType.LocalRotationTargetType;
         rotateTween.target = target.gameObject;
+        rotateTween.to = target.localEulerAngles;
         rotateTween.enabled = false;
 	}
 
@@ -48,12 +49,12 @@ public class BridgeLensController : MonoBehaviour
     }
 	
 	/// <summary>
-	/// Each step targets the current z plus or minus rotationAmount. With the defaults and a start
+	/// Each step targets the last target z plus or minus rotationAmount. With the defaults and a start
 	/// of 0, a left turn targets -30 and a second left is refused because step is already -1.
 	/// </summary>
 	public void RotateLeft()
 	{
-		Vector3 startRotation = target.localEulerAngles;
+		Vector3 startRotation = rotateTween.to;
 		if(step<=-maxStepsEitherSide)
 			return;	
 		
@@ -69,7 +70,7 @@ public class BridgeLensController : MonoBehaviour
 	
 	public void RotateRight()
 	{
-			Vector3 startRotation = target.localEulerAngles;
+			Vector3 startRotation = rotateTween.to;
 		if(step>=maxStepsEitherSide)
 			return;
 		
