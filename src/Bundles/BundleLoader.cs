@@ -34,6 +34,9 @@ namespace Bundles
 
         public Request Request { get { return request; } }
 
+        // Shared by all loaders so that a joining loader can move it behind its own handler.
+        private static readonly Action<Request> DisposeRequestWww = r => { if (r.WWW != null) r.WWW.Dispose(); };
+
 		public BundleLoader(string url, int version, bool useUnityCache, bool retainBundleInMemory = false)
 		{
 			this.url = url;
@@ -126,7 +129,7 @@ namespace Bundles
 
                     OnFail();
 
-                    CleanupAfterLoad(r.WWW);
+                    CleanupAfterLoad(null);
                     request = null;
                     return;
                 }
@@ -144,7 +147,7 @@ namespace Bundles
                     var bundle = r.WWW.assetBundle;
                     LoadBundle(bundle);
                 }
-                CleanupAfterLoad(r.WWW);
+                CleanupAfterLoad(null);
             };
 
             // A queued request for the same URL is joined instead of downloading twice, and its
@@ -153,7 +156,9 @@ namespace Bundles
             {
                 request.UpdateType(type);
                 request.OnProgressChange += onProgress;
+                request.OnFinish -= DisposeRequestWww;
                 request.OnFinish += onFinished;
+                request.OnFinish += DisposeRequestWww;
             }
             else
             {
@@ -170,6 +175,7 @@ namespace Bundles
                     return www;
                 };
                 request = new Request(url, startRequest, type, IsCached, onProgress, onFinished);
+                request.OnFinish += DisposeRequestWww;
                 Singleton<RequestManager>.Instance.Queue.Add(request);
                 
             }
