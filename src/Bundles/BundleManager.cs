@@ -195,9 +195,8 @@ namespace Bundles
 			{
 				if (r != null)
 				{
-					// The version pref is written as soon as the server answers, before the new
-					// config has been downloaded or saved.
-					CurrentConfigVersion = r.Version;
+					// The version pref is written only after the new config has been downloaded
+					// and saved.
 					Debug.Log("[BUNDLE.MNGR] Bundle config is out of date, downloading new one with version " + r.Version);
 					StartCoroutine(DownloadRemoteConfigCoroutine(r.Url, delegate(BundleConfig config)
 					{
@@ -212,6 +211,7 @@ namespace Bundles
 							}
 							return;
 						}
+						CurrentConfigVersion = r.Version;
 						Debug.Log("[BUNDLE.MNGR] Downloaded new bundle config of version " + CurrentConfigVersion);
 						this.config = config;
 						if (onFinish != null)
@@ -474,7 +474,7 @@ namespace Bundles
 			{
 				StartDownload(key, type, retainBundleInMemory);
 			}
-			while (!IsAssetDownloaded(key))
+			while (!IsAssetDownloaded(key) && IsAssetDownloadedOrDownloading(key))
 			{
 				yield return null;
 			}
@@ -497,7 +497,7 @@ namespace Bundles
 			{
 				StartDownload(key, type, retainBundleInMemory);
 			}
-			while (!IsAssetDownloaded(key))
+			while (!IsAssetDownloaded(key) && IsAssetDownloadedOrDownloading(key))
 			{
 				yield return null;
 			}
