@@ -63,7 +63,7 @@ public class CameraShakeTwoDimensions : MonoBehaviour
             yield return null;
         }
         shake = 0f;
-        shakePoint.position = startingPosition;
+        shakePoint.position = originalPos;
     }
     void Update(){
         if(Input.GetKeyDown(KeyCode.A)){
