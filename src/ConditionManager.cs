@@ -147,7 +147,7 @@ public class ConditionManager : MonoBehaviour
     	bool isEqualTo = false;
     	var quest = QuestSystem.QuestManager.Instance.GetQuest(questKey);
     	// A missing variable fails. Values are compared case-insensitively.
-    	if(quest.Variables.ContainsKey(varKey))
+    	if(quest != null && quest.Variables.ContainsKey(varKey))
     	{
     		var varValue = quest.Variables[varKey];
     		if(varValue.ToLower().Equals(value.ToLower()))
@@ -185,7 +185,7 @@ public class ConditionManager : MonoBehaviour
     {
     	bool isEqualTo = false;
     	var quest = QuestSystem.QuestManager.Instance.GetQuest(questKey);
-    	if(quest.Variables.ContainsKey(varKey))
+    	if(quest != null && quest.Variables.ContainsKey(varKey))
     	{
     		var varValue = quest.Variables[varKey];
     		// The stored value must parse as an integer, or Int32.Parse throws. For example,

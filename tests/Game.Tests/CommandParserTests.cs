@@ -29,5 +29,7 @@ public class CommandParserTests
         Assert.True(conditions.CheckConditions("SideQuestSlotOpen()\n#SideQuestSlotOpen#"));
         Assert.False(conditions.CheckConditions("SideQuestSlotOpen()\nMeetsOrExceedsLevel(high)"));
         Assert.False(conditions.CheckConditions("IsTeleported(1)"));
+        Assert.False(conditions.CheckConditions("IsQuestVarEqualTo(\"MQ_Unknown\", \"Fuel\", \"1\")"));
+        Assert.False(conditions.CheckConditions("IsQuestVarGreaterThanOrEqual(\"MQ_Unknown\", \"Fuel\", 1)"));
     }
 }
