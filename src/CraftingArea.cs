@@ -384,6 +384,7 @@ public class CraftingArea : MonoBehaviour
 		if (CheckIfReady())
 		{
 			Debug.Log("Declaring as ready");
+			isReady = true;
 			inProcessOfMasterCrafting = false;
 			StopCoroutine("RollMasterCrafting");
 			ItemHasAllIngredents();
