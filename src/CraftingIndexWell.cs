@@ -65,6 +65,8 @@ public class CraftingIndexWell : MonoBehaviour {
             //  Look for IngredientItemType
             if (ingredient is IngredientItemType)
             {
+                craftingIngredentControllers[count].gameObject.SetActive(true);
+                craftingIngredentControllers[count].ingredentIconBackground.gameObject.SetActive(true);
                 string type = (ingredient as IngredientItemType).itemType;
                 craftingIngredentControllers[count].ingredentIcon.spriteName = ItemTypeToSpriteName(type);
             }
