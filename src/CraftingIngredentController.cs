@@ -146,6 +146,8 @@ public class CraftingIngredentController : MonoBehaviour
         //  Reset on every IngredentCard
         if (ingredentIconBackground)
             ingredentCountBackground.enabled = true;
+        if (itemCount)
+            itemCount.enabled = true;
 
         // Cleared on every call, so a reused slot never keeps an old weapon or aether icon.
         ingredentIcon.spriteName = string.Empty;
