@@ -617,7 +617,7 @@ public class DevelopersConsole : Singleton<DevelopersConsole>
                     for (int k = 0; k < ingredientList.Count; k++)
                     {
                         IngredientItem item = ingredientList[k] as IngredientItem;
-                        consoleWriteLine = "GiveItem(" + item.item.ItemKey + ", " + item.item.Count + ")";
+                        consoleWriteLine = "GiveItem(\"" + item.item.ItemKey + "\", " + item.item.Count + ")";
                         Execute(consoleWriteLine);
                     }
                     parameter1 = "\"" + descriptor + "\",";
