@@ -81,6 +81,7 @@ public class DragDropExtension : DragDropItem
         pos.y = Mathf.Clamp01(pos.y / Screen.height);
 
         mTrans.position = uiCamera.ViewportToWorldPoint(pos);
+        pos = mTrans.localPosition;
         pos.z = 0f;
         mTrans.localPosition = pos;
 
@@ -172,13 +173,14 @@ public class DragDropExtension : DragDropItem
         else
         {
             Debug.Log("Dropped on invalid container - returning to original parent");
+            mTrans.parent = mParent;
         }
         
         // The cached parent, grid and table are refreshed from the new parent for the next drag.
         mParent = mTrans.parent;
         mGrid = NGUITools.FindInParents<UIGrid>(mParent);
         mTable = NGUITools.FindInParents<UITable>(mParent);
-        if (mDragScrollView != null)
+        if (mDragScrollView != null && (container == null || container.name != "Picket"))
         {
             mDragScrollView.enabled = true;
         }
