@@ -84,11 +84,13 @@ namespace EvleNex
                 return;
             }
 
-            // Rewards must be set before serialising, because ToXml is called on it without a null
-            // check.
+            // Rewards are serialised only when they are set.
             node.AddTextNode(DescriptionAttributeName, Description);
             //Serialising rewards
-            node.AddNode(Rewards.ToXml());
+            if (Rewards != null)
+            {
+                node.AddNode(Rewards.ToXml());
+            }
         }
 
         /// <summary>
