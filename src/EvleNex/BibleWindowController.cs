@@ -219,10 +219,17 @@ namespace EvleNex
             
 			// Unknown chapters map to -1, which UpdateBibleChapterDisplay ignores.
 			var index = GetChapterIndex(chapter);
-			if(currentBibleChapterIndex != bibleChapterNumbers.Length -1)
+			if(currentBibleChapterIndex != index)
 			{
                 currentBibleChapterIndex = index;
-                StartCoroutine(PlayPageChangeTween());
+                if (highlightVerseStart >= 0)
+                {
+                    UpdateBibleChapterDisplay();
+                }
+                else
+                {
+                    StartCoroutine(PlayPageChangeTween());
+                }
             }
 
             // Works on the label text as it is at the time of the call, using NGUI [b] bold
@@ -290,7 +297,7 @@ namespace EvleNex
             {
                 int Start, End;
                 Start = strSource.IndexOf(strStart, 0) + strStart.Length;
-                strSource = strSource.Insert(Start - 1, "[b]");
+                strSource = strSource.Insert(Start - strStart.Length, "[b]");
                 End = strSource.IndexOf(strEnd, Start);
                 strSource = strSource.Insert(End - 1, "[/b]");
 
