@@ -115,6 +115,7 @@ namespace EvleNex
                             tweens[i].Duration = 0.25f;
                         }
                     }
+                    setUpTweens = true;
                 }
 
                 pageTweener.Play(false);
