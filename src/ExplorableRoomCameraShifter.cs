@@ -55,7 +55,7 @@ public class ExplorableRoomCameraShifter : MonoBehaviour
             Random.Range(halfDiffY, to.y),
             Random.Range(from.z, to.z));
 
-        shiftTween.onFinished.Add(new EventDelegate(RestartShiftTween));
+        EventDelegate.Add(shiftTween.onFinished, RestartShiftTween);
         shiftTween.ResetToBeginning();
         shiftTween.PlayForward();
     }
