@@ -289,7 +289,7 @@ public class ExplorableRoomLoader
 			
 			foreach(var propNode in questPropNodes)
 			{
-				var nodeToRemove = findNodeByKey(propNodes, propNode.GetString("key"));
+				var nodeToRemove = findNodeByKey(roomConfigBase.GetNodesOfType("prop"), propNode.GetString("key"));
            		roomConfigBase.RemoveNode(nodeToRemove);
            		roomConfigBase.AddNode(propNode.Copy());
 			}
