@@ -58,30 +58,36 @@ public class Gradient2Shader : MonoBehaviour {
 	public string propertyNameG = "_GradientG";
 	public string propertyNameB = "_GradientB";
 	public string propertyNameA = "_GradientA";
+	
+	private Texture2D[] generatedTextures = new Texture2D[4];
 
 	
 	#region Unity Methods
 		
 	void Update () {
 		if (prevGradientR == null || prevGradientR.colorKeys != gradientR.colorKeys){
+			if (prevGradientR == null) prevGradientR = new Gradient();
 			prevGradientR.colorKeys = gradientR.colorKeys;
 			
 			Refresh(Channel.Red);
 		}
 		
 		if (prevGradientG == null || prevGradientG.colorKeys != gradientG.colorKeys){
+			if (prevGradientG == null) prevGradientG = new Gradient();
 			prevGradientG.colorKeys = gradientG.colorKeys;
 			
 			Refresh(Channel.Green);
 		}
 		
 		if (prevGradientB == null || prevGradientB.colorKeys != gradientB.colorKeys){
+			if (prevGradientB == null) prevGradientB = new Gradient();
 			prevGradientB.colorKeys = gradientB.colorKeys;
 			
 			Refresh(Channel.Blue);
 		}
 		
 		if (prevGradientA == null || prevGradientA.colorKeys != gradientA.colorKeys){
+			if (prevGradientA == null) prevGradientA = new Gradient();
 			prevGradientA.colorKeys = gradientA.colorKeys;
 			
 			Refresh(Channel.Alpha);
@@ -155,6 +161,13 @@ public class Gradient2Shader : MonoBehaviour {
 			}
 		} else if (!string.IsNullOrEmpty(globalName)){
 			Shader.SetGlobalTexture(globalName, t2d);
+		}
+		
+		Texture2D oldTexture = generatedTextures[(int)channel];
+		generatedTextures[(int)channel] = t2d;
+		if (oldTexture != null){
+			if (Application.isPlaying) Destroy(oldTexture);
+			else DestroyImmediate(oldTexture);
 		}
 	}
 	
