@@ -44,14 +44,14 @@ public class HammerTimeLogoController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Clearing the running flag ends the letter loop the next time its while condition is checked.
+	/// The letter loop is stopped by name, because it is also started by name, and the running flag is cleared.
 	/// The letters are then put back at their start positions.
 	/// </summary>
 	public void ActivateHammerTimeLogoTween(bool activate) {
 		if(activate) {
-			StartCoroutine(HammerTimeLogoTween());
+			StartCoroutine("HammerTimeLogoTween");
 		} else {
-			StopCoroutine(HammerTimeLogoTween());
+			StopCoroutine("HammerTimeLogoTween");
 			HammerTimeLogoTweenRunning = false;
 			ResetLetters();
 		}
