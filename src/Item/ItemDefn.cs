@@ -213,15 +213,18 @@ namespace Item
 			itemNode.AddTextNode("name", name);
 			itemNode.SetAttribute("cat", this.category.ToString());
 			itemNode.SetAttribute("subcat", subCategory);
-			itemNode.SetAttribute("soundKey", soundKey);
+			details.SetAttribute("soundKey", soundKey);
 			itemNode.SetAttribute("max" , maxAmount.ToString());
 			itemNode.SetAttribute("memberOnly", memberOnly.ToString());
 
-			// This is written only when true; a loaded details node keeps whatever it already
-			// held.
+			// This is always written, so a loaded details node takes the current value.
 			if (IsUsableInBattle)
 			{
 				details.SetAttribute("isUsableInBattle", (true).ToString());
+			}
+			else
+			{
+				details.SetAttribute("isUsableInBattle", (false).ToString());
 			}
 
 			// Uses the details getter, so an item without details gets an empty node attached and
