@@ -128,6 +128,9 @@ namespace Item {
 		/// <returns></returns>
 		public List<UserItem> CopyToUserItemList() {
 			List<UserItem> list = new List<UserItem>();
+			if (items == null) {
+				return list;
+			}
 			foreach (PackageItem pItem in items) {
 				list.Add(pItem.ToUserItem());
 			}
@@ -145,8 +148,10 @@ namespace Item {
 		public override string ToString() {
 			StringBuilder builder = new StringBuilder();
 			builder.AppendFormat("\n[{0}]\n[{1}]", rpItem != null ? rpItem.ToString() : "RP=0", aetherItem != null ? aetherItem.ToString() : "Aether=0");
-			foreach (var item in items) {
-				builder.AppendFormat("\n[{0}]", item);
+			if (items != null) {
+				foreach (var item in items) {
+					builder.AppendFormat("\n[{0}]", item);
+				}
 			}
 			return builder.ToString();
 		}
