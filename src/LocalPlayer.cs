@@ -130,7 +130,7 @@ public class LocalPlayer : NetworkedPlayer
 		// press to open its info panel.
 		if (Utils.IsTouch)
 		{
-			if (HasSelectedRemotePlayer(out _touchHoldRemotePlayerHitObj))
+			if (down ? HasSelectedRemotePlayer(out _touchHoldRemotePlayerHitObj) : rightMouseHold)
 			{
 				this.RightMousePressed(down);
 			}
