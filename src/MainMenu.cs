@@ -701,6 +701,10 @@ public class MainMenu : MonoBehaviour
 
     void OnAvatarCreation(BaseEvent evt)
     {
+        if ((string)evt.Params["cmd"] != "AVATAR_CRTN")
+        {
+            return;
+        }
         this.SmartFox.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, OnAvatarCreation);
 
         ISFSObject res = (SFSObject)evt.Params["params"];
