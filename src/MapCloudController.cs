@@ -46,7 +46,7 @@ public class MapCloudController : MonoBehaviour
         int durrationSpeed = Random.Range(180, 260);
 
         // Animation curve just for this cluster.
-        AnimationCurve curve = CloudAnimations[Random.Range(0, CloudAnimations.Count - 1)];
+        AnimationCurve curve = CloudAnimations[Random.Range(0, CloudAnimations.Count)];
 
         // The integer upper bound is exclusive, so a cluster has 1 or 2 clouds.
         int numOfClouds = Random.Range(1, 3);
@@ -91,7 +91,7 @@ public class MapCloudController : MonoBehaviour
             int durrationSpeed = Random.Range(150, 250);
 
             // Animation curve just for this cluster.
-            AnimationCurve curve = CloudAnimations[Random.Range(0, CloudAnimations.Count - 1)];
+            AnimationCurve curve = CloudAnimations[Random.Range(0, CloudAnimations.Count)];
 
             int numOfClouds = Random.Range(1, 4);
             for (int i = 0; i < numOfClouds; i++)
@@ -121,7 +121,7 @@ public class MapCloudController : MonoBehaviour
 
     private GameObject CreateCloud()
     {
-        int cloudType = Random.Range(0, Clouds.Count - 1);
+        int cloudType = Random.Range(0, Clouds.Count);
         return NGUITools.AddChild(gameObject, Clouds[cloudType]);
     }
 
