@@ -22,8 +22,8 @@ public class MasterPicketController : MonoBehaviour
             numAssignmentsCorrect = 0;
             LowestPositionOfAether = -1;
 
-            // With one or no epochs nothing is checked, and the activity never completes here.
-            if (MasterSet.Length > 1)
+            // With no epochs nothing is checked, and the activity never completes here.
+            if (MasterSet.Length > 0)
             {
                 for (int i = 0; i < MasterSet.Length; i++)
                 {
