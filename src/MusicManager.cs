@@ -151,6 +151,9 @@ public class MusicManager : MonoBehaviour {
 				StartDefaultPlaylist();
 			}
 		}
+		else {
+			pausedPlaylist = null;
+		}
 	}
 
 	/// <summary>
