@@ -52,6 +52,10 @@ public class PassiveStatusEffect
 		// The flag is checked so an effect finished during the download wait is not placed.
 		if (isBeingDestroyed)
 		{
+			if (particleGo != null)
+			{
+				GameObject.Destroy(particleGo);
+			}
 			return;
 		}
 
