@@ -19,7 +19,8 @@ public class PersistentMenuController : MonoBehaviour
 	{
 		MenuElementController.instance.ResetStrip();
 		MenuElementController.instance.PlayStrip ();
-        // Only the small Bible is pulled back here, whichever one was out.
+        // Both Bibles are pulled back here, whichever one was out.
+        bibleLargeToggle.PlayReverse();
         bibleSmallToggle.PlayReverse();
         bibleOut = false;
 	}
