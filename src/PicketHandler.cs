@@ -105,7 +105,7 @@ public class PicketHandler : DragDropItem
             {
                 // Must run while the outgoing node is still linked, because UpdateNodePosition
                 // always writes for the current link.
-                UpdateNodePosition(999);
+                UpdateNodePosition(0);
 
                 nodeCurrentlyLinkedToPicket.transform.parent = windowLink.transform;
                 nodeCurrentlyLinkedToPicket.transform.position = positionOfPicket.position;
@@ -211,7 +211,7 @@ public class PicketHandler : DragDropItem
 
         // The target must be named exactly "Picket". Dropping back on this same picket also
         // matches; its link is already null, so nothing is sent back to the grid.
-        if (hit.collider.name == "Picket" && draggableAnswer != null && draggableAnswer.LinkedNode != null
+        if (hit.collider != null && hit.collider.name == "Picket" && draggableAnswer != null && draggableAnswer.LinkedNode != null
             && hit.collider.GetComponent<PicketHandler>().PassParameters())
         {
         }

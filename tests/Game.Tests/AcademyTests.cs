@@ -99,9 +99,10 @@ public class AcademyTests
     }
 
     /// <summary>
-    /// An answer dragged onto its picket stays there when the player goes back to the bridge and returns; once every
-    /// picket holds its answer the engine is complete: its rewards are granted and shown, the server keeps it complete,
-    /// and after a new login the book shows it complete and won't start it again.
+    /// An answer dragged off its picket to no picket goes back to the belt. An answer dragged onto its picket stays there
+    /// when the player goes back to the bridge and returns; once every picket holds its answer the engine is complete:
+    /// its rewards are granted and shown, the server keeps it complete, and after a new login the book shows it
+    /// complete and won't start it again.
     /// </summary>
     [Fact]
     public void TheComparisonEngineCompletesWithItsRewardsAndStaysComplete()
@@ -114,6 +115,12 @@ public class AcademyTests
             Program.Run("click " + Page + "/Compare/Entry/Start");
             Assert.True(EngineHost.Until(() => LoginScreenTests.Text(Epochs + "/Epoch1/Story") != null, 10));
             EngineHost.Seconds(0.5f);
+            DragAnswer("A promise is kept", Epochs + "/Epoch1/Set/Picket");
+            Program.Run("click " + Epochs + "/Epoch1/Story");
+            Program.Run("drag " + Epochs + "/Epoch1/Set/Picket " + Epochs + "/Epoch1/Story");
+            EngineHost.Seconds(0.5f);
+            Assert.Contains(Object.FindObjectsOfType<UILabel>(), l => l.text == "A promise is kept" && l.gameObject.activeInHierarchy
+                && LoginScreenTests.PathOf(l.transform).StartsWith(Engine + "/ConveyorBelt/"));
             DragAnswer("A journey begins", Epochs + "/Epoch1/Set/Picket");
             Assert.Equal("A journey begins", LoginScreenTests.Text(Epochs + "/Epoch1/Set/Picket/Label"));
 
