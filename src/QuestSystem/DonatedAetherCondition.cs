@@ -46,6 +46,7 @@ namespace QuestSystem {
         public override XMLNode ToXML () {
             XMLNode node = base.ToXML ();
             node.SetAttribute(TargetAttrName, TargetValue.ToString());
+            node.SetAttribute(RegionKeyAttrName, RegionKey ?? string.Empty);
             return node;
         }
 
@@ -53,6 +54,7 @@ namespace QuestSystem {
             base.FromXML(node);
 
             TargetValue = node.GetInteger(TargetAttrName, 0);
+            RegionKey = node.GetString(RegionKeyAttrName, string.Empty);
         }
 
         public override XMLNode ToUserXML () {
