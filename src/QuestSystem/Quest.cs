@@ -1134,7 +1134,7 @@ namespace QuestSystem
 			
 			// The follow-up quest only starts after the HandIn transaction has completed.
 			SafeCoroutine c = QuestManager.Instance.StartSafeCoroutine(HandInSubCoroutine());
-			yield return c;
+			yield return c.coroutine;
 			if (!silent)
 			{
 				UISideQuestCompletePanel completePanel = UIGamePanelManager.Instance.Show<UISideQuestCompletePanel>();

@@ -99,7 +99,9 @@ public class QuestTests
 
             Program.Run("click DynamicProps/PRP_Gear01");
             const string complete = "UI(Clone)/Camera/UISideQuestCompletePanel(Clone)";
-            Assert.True(EngineHost.Until(() => LoginScreenTests.Text(complete + "/Title") == "A Gear Gone Missing" && RoomTests.Settled(), 20));
+            Assert.True(EngineHost.Until(() => LoginScreenTests.Text(complete + "/Title") == "A Gear Gone Missing", 20));
+            Assert.Equal("MQ_PrologueEnd", QuestManager.Instance.MainQuest.QuestKey);
+            Assert.True(EngineHost.Until(() => RoomTests.Settled(), 20));
             Assert.Equal("50", LoginScreenTests.Text(complete + "/Rewards/Grid/RP/Amount"));
             Assert.Equal("H", (string)Stored(server, "quests", "MQ_Prologue")["status"]);
             Assert.Equal(50, (int)Stored(server, "items", "CUR_RP")["count"]);
