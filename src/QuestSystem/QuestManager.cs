@@ -795,7 +795,7 @@ namespace QuestSystem {
 
 			ExecutionGraph helperTaskDialogue = questToOffer.FindNPCDialogue(npcName);
 
-			return CreateGiveQuestDialogue(npcName, giverText, questToOffer.key, helperTaskDialogue.graphKey);
+			return CreateGiveQuestDialogue(npcName, giverText, questToOffer.key, helperTaskDialogue != null ? helperTaskDialogue.graphKey : string.Empty);
 		}
 
 		private ExecutionGraph CreateGiveQuestDialogue(string npcKey, string helpText, string questKey, string dialogueKey)
