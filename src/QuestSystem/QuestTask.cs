@@ -428,7 +428,7 @@ namespace QuestSystem
         }
 
         /// <summary>
-        /// Player progress only. The completed flag is written as "True" or "False", and only
+        /// Player progress only. The completed and handed flags are written as "True" or "False", and only
         /// graphs in allDialogue are included.
         /// </summary>
         public XMLNode ToUserXML()
@@ -436,6 +436,7 @@ namespace QuestSystem
             XMLNode node = new XMLNode("task");
             node.SetAttribute("key", key);
             node.SetAttribute("completed", _isCompleted.ToString());
+            node.SetAttribute("handed", _handedIn.ToString());
 
             foreach (QuestCondition qc in conditions)
             {
