@@ -57,14 +57,21 @@ public class RecipePageMasterController : MonoBehaviour
     {
         this.ClearItems();
 
+        List<Item.UserItem> combined = new List<Item.UserItem>();
+
         foreach (var item in NonMajorRecipes)
         {
             // Keys whose count is zero or less are not applied.
             if (item.Value > 0)
             {
                 this.AddItemsToFilter(item.Key);
+                combined.AddRange(FilteredSource);
             }
         }
+
+        FilteredSource = combined;
+        FilteredSource.Sort(new SortMethod());
+        this.CreateItems();
     }
 
     /// <summary>
