@@ -236,9 +236,9 @@ public class RecursiveLightning : MonoBehaviour {
 			lineRenderer.SetPosition(0, firstVertexPosition+startPositionOffset);
 			lineRenderer.SetPosition(vertexCount-1, lastVertexPosition);
 			
+			int activeBranches = 0;
 			for (int i=1; i < vertexCount; i++)
 			{
-				int activeBranches = 0;
 				if(randomBranchResult[i] < branchProbability)
 				{
 		            bool stopBranch = false;
@@ -313,7 +313,8 @@ public class RecursiveLightning : MonoBehaviour {
 		}
 		else
 		{
-			lineRenderer.SetPosition(0, firstVertexPosition+startPositionOffset);
+			LineRenderer lineRenderer = branchRenderer[branchIndex];
+			lineRenderer.SetPosition(0, newStartPoint);
 			
 			if (reachEnd)
 			lineRenderer.SetPosition(branchDataList[branchIndex].branchVertices.Length-1, lastVertexPosition);
