@@ -383,6 +383,7 @@ namespace Requests
                 {
                     this.activeRequests.Remove(request);
                     this.allRequests.Remove(request.Id);
+                    this.cancellingRequests.Remove(request);
                 }
 
                 this.finishedRequests.Clear();
