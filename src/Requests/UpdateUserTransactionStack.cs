@@ -233,7 +233,7 @@ namespace Requests
                 this.End("Unknown");
             }
 
-            return true;
+            return success;
         }
 
         /// <summary>
@@ -432,7 +432,7 @@ namespace Requests
                 this.transactionAwaitingResponse = null;
             }
 
-            if (transactionSendQueue.Count > 0)
+            if (transactionSendQueue.Count > 0 && transactionSendQueue.Peek().IsAbleToSend)
             {
                 // Sends the next queued transaction at once rather than waiting for the next
                 // Update.
