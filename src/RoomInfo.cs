@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 // This is a component for scene editing and storing scene
 // metadata. This way, level flow can customize how it gets
@@ -42,20 +43,20 @@ public class RoomInfo : MonoBehaviour
 	public bool hasGreatEngine;
 
 	/// <summary>
-	/// Attribute names must match the ones read in FromFogXML. ToString and float.Parse both use
-	/// the current culture.
+	/// Attribute names must match the ones read in FromFogXML. Float ToString and float.Parse both use
+	/// the invariant culture.
 	/// </summary>
 	public XMLNode GetFogConfigXML()
 	{
 		XMLNode node				= new XMLNode( FogConfigNodeName );
 		node.SetAttribute( "aetherUse", aetherUse.ToString() );
-		node.SetAttribute( "baseFog", startingFogLevel.ToString() );
-		node.SetAttribute( "decaySlow", fogDecaySlow.ToString() );
-		node.SetAttribute( "decayFast", fogDecayFast.ToString() );
-		node.SetAttribute( "growSlow", fogGrowSlow.ToString() );
-		node.SetAttribute( "growFast", fogGrowFast.ToString() );
-		node.SetAttribute( "aetherDecay", aetherDecay.ToString() );
-		node.SetAttribute( "goalPerPlayer", goalPerPlayer.ToString() );
+		node.SetAttribute( "baseFog", startingFogLevel.ToString( CultureInfo.InvariantCulture ) );
+		node.SetAttribute( "decaySlow", fogDecaySlow.ToString( CultureInfo.InvariantCulture ) );
+		node.SetAttribute( "decayFast", fogDecayFast.ToString( CultureInfo.InvariantCulture ) );
+		node.SetAttribute( "growSlow", fogGrowSlow.ToString( CultureInfo.InvariantCulture ) );
+		node.SetAttribute( "growFast", fogGrowFast.ToString( CultureInfo.InvariantCulture ) );
+		node.SetAttribute( "aetherDecay", aetherDecay.ToString( CultureInfo.InvariantCulture ) );
+		node.SetAttribute( "goalPerPlayer", goalPerPlayer.ToString( CultureInfo.InvariantCulture ) );
 		node.SetAttribute( "maxAether", maxAether.ToString() );
 		node.SetAttribute( "minAether", minAether.ToString() );
 
@@ -73,13 +74,13 @@ public class RoomInfo : MonoBehaviour
 		// Integer attributes have fallbacks, but float attributes are parsed without one. If a
 		// parse throws, fields assigned before it keep their new values.
 		aetherUse			= node.GetInteger( "aetherUse", 5 );
-		startingFogLevel	= float.Parse( node.GetString( "baseFog" ) );
-		fogDecaySlow		= float.Parse( node.GetString( "decaySlow" ) );
-		fogDecayFast		= float.Parse( node.GetString( "decayFast" ) );
-		fogGrowSlow			= float.Parse( node.GetString( "growSlow" ) );
-		fogGrowFast			= float.Parse( node.GetString( "growFast" ) );
-		aetherDecay			= float.Parse( node.GetString( "aetherDecay" ) );
-		goalPerPlayer		= float.Parse( node.GetString( "goalPerPlayer" ) );
+		startingFogLevel	= float.Parse( node.GetString( "baseFog" ), CultureInfo.InvariantCulture );
+		fogDecaySlow		= float.Parse( node.GetString( "decaySlow" ), CultureInfo.InvariantCulture );
+		fogDecayFast		= float.Parse( node.GetString( "decayFast" ), CultureInfo.InvariantCulture );
+		fogGrowSlow			= float.Parse( node.GetString( "growSlow" ), CultureInfo.InvariantCulture );
+		fogGrowFast			= float.Parse( node.GetString( "growFast" ), CultureInfo.InvariantCulture );
+		aetherDecay			= float.Parse( node.GetString( "aetherDecay" ), CultureInfo.InvariantCulture );
+		goalPerPlayer		= float.Parse( node.GetString( "goalPerPlayer" ), CultureInfo.InvariantCulture );
 		maxAether			= node.GetInteger( "maxAether", 10000 );
 		minAether			= node.GetInteger( "minAether", 1000 );
 	}
