@@ -88,8 +88,10 @@ public class SignupButton : MonoBehaviour
 		if(pageHandler.CurrentPage != 4)
 			return;
 		
-		if(!JoinButton.enabled)
+		if(!JoinButton.isEnabled)
 			return;
+		
+		int tmpAge = age;
 		
 		// Inputs and buttons stay disabled after sending. Nothing in this class turns them back
 		// on; that needs EnableUILabels(true).
@@ -104,7 +106,7 @@ public class SignupButton : MonoBehaviour
 		if(tmpU != null)
 			tmpU = tmpU.ToLower();
 		
-		mainMenu.Signup(tmpU, password, passwordConfirm, email, age);
+		mainMenu.Signup(tmpU, password, passwordConfirm, email, tmpAge);
     }
 	
 	public void EnableUILabels(bool enable)

@@ -49,10 +49,10 @@ public class SignupTests
     }
 
     /// <summary>
-    /// The sign-up pages as a new user of age 12 goes through them, each refusal on the way
+    /// The sign-up pages as a new user of the given age goes through them, each refusal on the way
     /// included, up to the Join button.
     /// </summary>
-    private static CustomizeAvatarScript SignUp(string username, string password)
+    private static CustomizeAvatarScript SignUp(string username, string password, string age = "12")
     {
         Click("Login/SignupButton", PageType.Customize);
         CustomizeAvatarScript avatar = Object.FindObjectsOfType<CustomizeAvatarScript>().Single();
@@ -64,7 +64,7 @@ public class SignupTests
         Type("Customize/FirstName", "Anne");
         Click("Customize/NextButton", PageType.AgeCheck);
 
-        Type("AgeCheck/Age", "12");
+        Type("AgeCheck/Age", age);
         Click("AgeCheck/ConfirmButton", PageType.Signup);
         Assert.Equal("parent's email here...", Object.FindObjectsOfType<SignupButton>().Single().EmailLabel.label.text);
 
@@ -100,6 +100,24 @@ public class SignupTests
             Assert.Equal("parent@example.com", account.Email);
             Assert.Equal(avatar.config.ToString(), account.Avatar);
             Assert.Equal(avatar.config.ToString(), core.PlayerAvatarConfig.ToString());
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    [Fact]
+    public void AnAgeTooLargeForANumberLeavesTheFormUsable()
+    {
+        ServerHost server = StartLoginScreen(18183, 19983);
+        try
+        {
+            SignUp("anne", "secret2", "99999999999");
+            SignupButton form = Object.FindObjectsOfType<SignupButton>().Single();
+            Assert.True(form.JoinButton.isEnabled);
+            Assert.True(form.BackButton.isEnabled);
+            Assert.Null(server.Accounts.Find("anne"));
         }
         finally
         {
