@@ -109,7 +109,7 @@ public class SingleParticle : MonoBehaviour
                 mat.SetFloat("_T", Mathf.Repeat(timer, 1));
                 mat.SetMatrix("_M", m);
                 mat.SetVector("_L", setTextureLayer);
-                mat.SetVector("_UVA", new Vector4(uvItx.Evaluate(timePer) * uvItxMultiplyer, uvIty.Evaluate(timePer), 1, 1) * uvItyMultiplyer);
+                mat.SetVector("_UVA", new Vector4(uvItx.Evaluate(timePer) * uvItxMultiplyer, uvIty.Evaluate(timePer) * uvItyMultiplyer, 1, 1));
                 mat.SetColor("_Color", colorOverLife.Evaluate(timePer));
             }
 
