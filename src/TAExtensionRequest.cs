@@ -23,6 +23,9 @@ public abstract class TAExtensionRequest<T>
 	private Action<T> onResponse;
 	private SFSObject evtParams;
 
+	// The response event most recently taken by a listener, so that it is handled only once.
+	private static BaseEvent lastHandledEvent;
+
 	/// <summary>
 	/// The ID of this extension request as expect by the server.
 	/// </summary>
@@ -82,12 +85,13 @@ public abstract class TAExtensionRequest<T>
 		// too.
 		string cmd = (string)evt.Params["cmd"];
 		evtParams = (SFSObject)evt.Params["params"];
-		if (cmd != Id)
+		if (cmd != Id || evt == lastHandledEvent)
 		{
 			return false;
 		}
 
-		// Every listener that has the same Id matches the same response.
+		// Only the earliest listener that has the same Id takes the response; later ones wait for the next.
+		lastHandledEvent = evt;
 		sf.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, OnServerResponse);
 		return true;
 	}

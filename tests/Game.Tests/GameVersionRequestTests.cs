@@ -24,6 +24,13 @@ public class GameVersionRequestTests
             Assert.Equal("1.4.2", answer.ServerVersion);
             Assert.Equal("https://127.0.0.1:18192", answer.aetherlightApiUrl);
 
+            var answers = new System.Collections.Generic.List<string>();
+            Assert.True(new TAGetGameVersionER(sf, v => answers.Add("first " + v.ServerVersion)).Send());
+            server.SetServerVersion("1.5.0");
+            Assert.True(new TAGetGameVersionER(sf, v => answers.Add("second " + v.ServerVersion)).Send());
+            sf.ProcessEvents();
+            Assert.Equal(new[] { "first 1.4.2", "second 1.5.0" }, answers);
+
             sf.Disconnect();
             Assert.False(new TAGetGameVersionER(sf, v => answer = null).Send());
         }
