@@ -45,6 +45,7 @@ public class TAGetUserStatsER : TAExtensionRequest<StatsData>
         ISFSArray charData = evtParams.GetSFSArray("char_levels");
         List<CharacterLevelData> charLevels = new List<CharacterLevelData>();
         // One CharacterLevelData per char_levels entry, kept in the server's order.
+        if (charData != null)
         foreach (ISFSObject data in charData)
         {
             CharacterLevelData clData = new CharacterLevelData();
