@@ -179,6 +179,7 @@ namespace Tracking
             }
 
             currentFile.Close();
+            currentFile = null;
             File.Delete(filepath);
         }
 
