@@ -36,6 +36,7 @@ namespace Tracking
 
 			// Saves the running total so that a restart resumes from it.
 			AddDuration(time);
+			startTime = time;
 		}
 
 		public float End(DateTime time)
