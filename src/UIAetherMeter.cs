@@ -298,7 +298,7 @@ public class UIAetherMeter : UIHUDElement {
             Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
             RaycastHit hit;
             // This local shadows the field, so the later raycast uses the field alone.
-            LayerMask layerMask = this.layerMask | LayerMask.NameToLayer("Default");
+            LayerMask layerMask = this.layerMask | (1 << LayerMask.NameToLayer("Default"));
             if (Physics.Raycast(ray, out hit, 100, layerMask)) {
                 if (TryGiveAetherToGO(hit.transform.gameObject)) {
                     go = hit.transform.gameObject;
