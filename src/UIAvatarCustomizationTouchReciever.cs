@@ -19,6 +19,10 @@ public class UIAvatarCustomizationTouchReciever : MonoBehaviour
     void OnPress(bool isPressed)
     {
         Debug.Log("Press event occurs on collider");
+        if (!InventoryPanelTouchManager.Instance.IsItemSelected)
+        {
+            return;
+        }
         UserItem item = InventoryPanelTouchManager.Instance.SelectedItem.UIUserItem.UserItem;
         Debug.Log(item.defn.key);
     }
