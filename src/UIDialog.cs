@@ -98,6 +98,7 @@ public class UIDialog : MonoBehaviour
 	
     DialogOptions options;
     float autoCompleteTime = 0f;
+    System.Collections.Generic.HashSet<UIPhrase> offsetAppliedPhrases = new System.Collections.Generic.HashSet<UIPhrase>();
 
     public ConversationNode node { get; private set; }
     public ConversationNode previousNode { get; private set; }
@@ -324,6 +325,7 @@ public class UIDialog : MonoBehaviour
                 if( playersResponce > -1 )
                 {
                     nextNode = dialog.NextInputNode( playersResponce );
+                    playersResponce = -1;
                 }
                 else
                 {
@@ -531,7 +533,8 @@ public class UIDialog : MonoBehaviour
         {
             if (options != null)
             {
-                phrase.Snap.WorldOffset += options.extraWorldOffset;
+                if (offsetAppliedPhrases.Add(phrase))
+                    phrase.Snap.WorldOffset += options.extraWorldOffset;
                 phrase.Snap.allowOffScreen = options.allowOffScreen;
             }
 
