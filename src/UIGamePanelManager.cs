@@ -400,7 +400,7 @@ public class UIGamePanelManager : MonoBehaviour {
     }
 
     public void Hide(Type type) {
-        UIGamePanel panel = GetPanel(type);
+        UIGamePanel panel = IsModalShowing() && currentPanel.GetType() == type ? currentPanel : GetPanel(type);
         if (panel) {
             panel.Hide();
         }
@@ -630,7 +630,9 @@ public class UIGamePanelManager : MonoBehaviour {
 
     public void HideAllDialog() {
         foreach (UIGamePanel panel in npcDialogPanels.Values) {
-            panel.Hide();
+            if (panel) {
+                panel.Hide();
+            }
         }
     }
 

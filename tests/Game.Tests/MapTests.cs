@@ -64,6 +64,13 @@ public class MapTests
             string globals = (string)server.Accounts.Find("tester").State["globals"];
             Assert.Contains("map.NML_Town.explorable", globals);
             Assert.Contains("map.NML_BusinessDistrict.known", globals);
+
+            Program.Run("click " + Map + "/CloseButton");
+            Assert.True(EngineHost.Until(() => Object.FindObjectsOfType<Map.Region>().Length == 0, 5));
+            Program.Run("click UI(Clone)/Camera/UIHUDPanel(Clone)/MapButton");
+            Assert.True(EngineHost.Until(() => Object.FindObjectsOfType<Map.Region>().Length == 2, 5));
+            Program.Run("click UI(Clone)/Camera/UIHUDPanel(Clone)/MapButton");
+            Assert.True(EngineHost.Until(() => Object.FindObjectsOfType<Map.Region>().Length == 0, 5));
         }
         finally
         {
