@@ -244,6 +244,10 @@ public class UIJournalViewer : UIGamePanel {
     void ConstructPages(JournalSegment j, int sectionNumber){
         uiGridPages.keepWithinPanel = true;
         JournalViewerTemplateAsset templateAsset = j.TemplateAsset;
+        if (templateAsset == null){
+            Debug.LogWarning("Journal template not loaded for " + j.Item.ItemKey);
+            return;
+        }
         for (int i = 0; i < templateAsset.PageData.Count; ++i){
             
             Debug.Log("Available templates " + FXPageTemplates.Count + "- Asking for template " + j.TemplateAsset.PageData[i].TemplateID);
