@@ -85,7 +85,7 @@ public class UIPhrase : MonoBehaviour
 			// "Hi" gives "[ff0000]Hi".
 			if(textColor != string.Empty && phrase != string.Empty)
 			{
-				Label.text = string.Format("[{0}]" + phrase, textColor);
+				Label.text = "[" + textColor + "]" + phrase;
 			}
 			else
 			{
