@@ -164,16 +164,21 @@ public class UIPlayerInfoPanel : UIGamePanel
         sfsObject.PutUtfString("USERNAME", selectedPlayerUserName);
         // CONTROL is true when the user is not yet muted and false when already muted.
         sfsObject.PutBool("CONTROL", !muting);
-        // The listener is added per request and is removed only when a MUTE_USER reply arrives.
+        // The listener is added per request and is removed when a MUTE_USER or REPORT_USER reply arrives.
         GameCore.Instance.SmartFox.AddEventListener(SFSEvent.EXTENSION_RESPONSE, OnGetMuteResponse);
         GameCore.Instance.SmartFox.Send(new ExtensionRequest("MUTE_USER", sfsObject));
     }
 
     void OnGetMuteResponse(BaseEvent evt)
     {
-        // Every extension response reaches this handler. Only MUTE_USER is acted on, and other
-        // replies leave the listener in place.
+        // Every extension response reaches this handler. Only MUTE_USER is acted on. A REPORT_USER
+        // reply removes the listener added by SendReport, and other replies leave it in place.
         string text = (string)evt.Params["cmd"];
+        if (text == "REPORT_USER")
+        {
+            GameCore.Instance.SmartFox.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, OnGetMuteResponse);
+            return;
+        }
         if (text == "MUTE_USER")
         {
             GameCore.Instance.SmartFox.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, OnGetMuteResponse);
