@@ -181,6 +181,7 @@ public class VisualAvatar : AvatarBase
         /// </summary>
         public IEnumerator DoAction(VisualAvatar target)
         {
+            while (target.characterAnim == null) yield return 0;
             if (actionDelegate != null)
             {
                 target.characterAnim.AddListener("DoAction", actionDelegate);
