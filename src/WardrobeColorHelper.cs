@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -175,7 +176,7 @@ public static class WardrobeColorHelper {
             var RGBA = colorStr.Split(","[0]);
             for (int i = 0; i < 4; ++i) {
                 // The Color indexer maps 0–3 to r, g, b, a.
-                color[i] = float.Parse(RGBA[i]);
+                color[i] = float.Parse(RGBA[i], CultureInfo.InvariantCulture);
             }
         }
         return color;
@@ -190,7 +191,7 @@ public static class WardrobeColorHelper {
         if (details.Length > 0) {
             var RGBA = details.Split(","[0]);
             for (int j = 0; j < 4; ++j) {
-                color[j] = float.Parse(RGBA[j]);
+                color[j] = float.Parse(RGBA[j], CultureInfo.InvariantCulture);
             }
         }
         return color;
@@ -227,7 +228,7 @@ public static class WardrobeColorHelper {
     
     /// <summary>
     /// A negative factor scales each channel by 1 + factor, so −0.25 keeps 75%. A positive factor
-    /// moves each channel that fraction of the way toward 255, so 100 with 0.5 becomes 177.5.
+    /// moves each channel that fraction of the way toward 1, so 0.4 with 0.5 becomes 0.7.
     /// </summary>
     public static Color ChangeColorBrightness(Color color, float correctionFactor)
     {
@@ -244,9 +245,9 @@ public static class WardrobeColorHelper {
         }
         else
         {
-            red = (255 - red) * correctionFactor + red;
-            green = (255 - green) * correctionFactor + green;
-            blue = (255 - blue) * correctionFactor + blue;
+            red = (1 - red) * correctionFactor + red;
+            green = (1 - green) * correctionFactor + green;
+            blue = (1 - blue) * correctionFactor + blue;
         }
         // The three-argument constructor sets alpha to 1, so the input alpha is dropped.
         var newColor = new Color( red, green, blue);
