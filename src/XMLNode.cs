@@ -3,6 +3,7 @@ using System.Text;
 using System.Collections.Generic;
 using System;
 using System.Xml;
+using System.Security;
 
 
 /// <summary>
@@ -218,14 +219,14 @@ public class XMLNode  {
 		buffer.Append( elementName );
 
 		if ( attributes != null ) {
-			// Values go inside single quotes as-is, with no escaping applied.
+			// Values go inside single quotes, with XML special characters escaped.
 			foreach( string key in attributes.Keys ) {
 				var attribute = key;
 				
 				buffer.Append( " " );
 				buffer.Append( attribute );
 				buffer.Append( "='" );
-				buffer.Append(attributes[attribute].ToString());
+				buffer.Append(SecurityElement.Escape(attributes[attribute].ToString()));
 				buffer.Append( "'" );
 			}
 		}

@@ -23,11 +23,13 @@ public class XmlNodeTests
     {
         XMLNode node = new XMLNode("uitem");
         node.SetAttribute("itemkey", "CUR_RP");
+        node.SetAttribute("name", "O'Neil & <co>");
         node.AddTextNode("note", "multi\nline");
 
         XMLNode back = XMLNodeHandler.convert(node.ToString());
 
         Assert.Equal("CUR_RP", back.GetString("itemkey"));
+        Assert.Equal("O'Neil & <co>", back.GetString("name"));
         Assert.Equal("multi\nline", back.GetTextNode("note"));
     }
 }
