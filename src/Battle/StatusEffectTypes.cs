@@ -38,6 +38,7 @@ namespace Battle
         protected override void UpdateState(ISFSObject? obj)
         {
             if (obj == null) return;
+            base.UpdateState(obj);
             DodgeValue = obj!.GetInt("value");
         }
     }
@@ -75,6 +76,7 @@ namespace Battle
         protected override void UpdateState(ISFSObject? obj)
         {
             if(obj == null) return;
+            base.UpdateState(obj);
             // Any positive "value" means rage; zero or below clears it.
             HasRage = obj!.GetInt("value") > 0;
         }
