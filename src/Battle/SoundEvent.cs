@@ -60,9 +60,10 @@ namespace Battle
 			returnNode.SetAttribute("n", FriendlyName);
 			// float.ToString formats with the current culture.
 			returnNode.SetAttribute("t", Time.ToString());
-			// Requires soundBundleKey and spawnSoundPoint to be set, because both are dereferenced
-			// here.
-			returnNode.SetAttribute("bk", soundBundleKey.ToSerializableString());
+			// Requires spawnSoundPoint to be set, because it is dereferenced here; a missing
+			// soundBundleKey leaves bk out.
+			if (soundBundleKey != null)
+				returnNode.SetAttribute("bk", soundBundleKey.ToSerializableString());
 			returnNode.AddNode(spawnSoundPoint.ToXML("ssp"));
 
 			return returnNode;

@@ -585,15 +585,15 @@ namespace Battle
         }
 
         /// <summary>
-        /// Always writes all six list elements, even when empty, and writes avak only for Avatar,
-        /// matching what FromXml reads.
+        /// Always writes all six list elements, even when empty, and writes avak only for Avatar
+        /// with a key set, matching what FromXml reads.
         /// </summary>
         public XMLNode ToXml()
         {
             var node = new XMLNode(NodeName);
             node.SetAttribute("type", resolutionType.ToString());
             node.SetAttribute("et", endTime.ToString());
-            if (resolutionType == ResolutionType.Avatar)
+            if (resolutionType == ResolutionType.Avatar && avatarAnimationKey != null)
                 node.SetAttribute("avak", avatarAnimationKey.ToSerializableString());
             node.SetAttribute("npcai", npcAnimationIndex.ToString());
             node.SetAttribute("m", move.ToString());
