@@ -408,7 +408,7 @@ public class AirPumpScript : MonoBehaviour {
         bool shipFueled = false;
         Quest fuelQuest = QuestManager.Instance.GetQuest(questKey);
         // A missing variable, or any value other than exactly "1", counts as not fueled.
-        if (fuelQuest.Variables.ContainsKey(questFuelVariable))
+        if (fuelQuest != null && fuelQuest.Variables.ContainsKey(questFuelVariable))
         {
             string fuelValue = fuelQuest.Variables[questFuelVariable];
             if (fuelValue.Equals("1"))

@@ -50,7 +50,7 @@ namespace QuestSystem {
 
             Quest quest = QuestManager.Instance.GetQuest(questKey);
             // A missing variable gives false, even for NotEqual.
-            if(quest.Variables.ContainsKey(varName)) {
+            if(quest != null && quest.Variables.ContainsKey(varName)) {
                 string comp = quest.Variables[varName];
                 // string.Equals is ordinal and case-sensitive.
                 if(testType == TestType.Equal && comp.Equals(varValue)) {
