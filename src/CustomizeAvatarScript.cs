@@ -203,7 +203,7 @@ public class CustomizeAvatarScript : MonoBehaviour {
 	
 	private void SelectRandomHair()
 	{
-        int hairSelect = UnityEngine.Random.Range(0, hairKinds.Count - 1);
+        int hairSelect = UnityEngine.Random.Range(0, hairKinds.Count);
         if (hairSelect == hairIndex)
         {
             hairSelect += (UnityEngine.Random.Range(0, 1) == 0 ? 1 : -1);
