@@ -22,6 +22,7 @@ public class TADebugGetAllSideQuestsER: TAExtensionRequest<List<Quest>>
     {
         var sideQuests = new List<Quest>();
         var sideQuestsSFSArray = evtParams.GetSFSArray("SIDEQUESTS");
+        if (sideQuestsSFSArray != null)
         foreach (ISFSObject o in sideQuestsSFSArray)
         {
             if (null == o)

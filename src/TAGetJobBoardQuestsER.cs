@@ -43,6 +43,7 @@ public class TAGetJobBoardQuestsER : TAExtensionRequest<SideQuestResponse>
 
         var arr = evtParams.GetSFSArray("MISSIONS");
 
+        if (arr != null)
         foreach (ISFSObject o in arr)
         {
             if (o == null)

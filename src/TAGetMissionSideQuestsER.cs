@@ -56,6 +56,7 @@ public class TAGetMissionSideQuestsER : TAExtensionRequest<SideQuestResponse>
     {
         List<Quest> quests = new List<Quest>();
         ISFSArray questsArray = evtParams.GetSFSArray("MISSIONS");
+        if (questsArray != null)
         foreach (ISFSObject missionData in questsArray)
         {
             // Null entries in MISSIONS are skipped, so the returned list can be shorter than the
