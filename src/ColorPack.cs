@@ -1,6 +1,7 @@
 using UnityEngine;
 
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Named colours, saved as a "cp" node with one "c" child per entry carrying its key.
@@ -48,10 +49,10 @@ public class ColorPack
 	{
 		var node = new XMLNode("c");
 		
-		node.SetAttribute("r", color.r.ToString());
-		node.SetAttribute("g", color.g.ToString());
-		node.SetAttribute("b", color.b.ToString());
-		node.SetAttribute("a", color.a.ToString());
+		node.SetAttribute("r", color.r.ToString(CultureInfo.InvariantCulture));
+		node.SetAttribute("g", color.g.ToString(CultureInfo.InvariantCulture));
+		node.SetAttribute("b", color.b.ToString(CultureInfo.InvariantCulture));
+		node.SetAttribute("a", color.a.ToString(CultureInfo.InvariantCulture));
 
 		return node;
 	}

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System;
 using System.Xml;
 using System.Security;
+using System.Globalization;
 
 
 /// <summary>
@@ -517,7 +518,7 @@ public class XMLNode  {
 	}
 	
 	/// <summary>
-	/// Uses the current culture, so "1.5" vs "1,5" depends on it. Unparsable text throws.
+	/// Uses the invariant culture, so "1.5" reads the same on every machine. Unparsable text throws.
 	/// </summary>
 	public Nullable< double > GetDouble( string name ) {
 		if ( attributes == null ) {
@@ -526,7 +527,7 @@ public class XMLNode  {
 		
 		string v;
 		if ( attributes.TryGetValue( name, out v) ) {
-			return Convert.ToDouble( v );
+			return Convert.ToDouble( v, CultureInfo.InvariantCulture );
 		}
 		else {
 			return null;
