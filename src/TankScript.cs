@@ -174,10 +174,10 @@ public class TankScript : MonoBehaviour
         {
             CommandManager.Instance.ChangePropState(TankScript.CONSOLE_TANK_PATH, "0");
         }
-        this.tankAnimator.SetFloat("Tank_A", (float)this.GetTankLevel("A") / 500f);
-        this.tankAnimator.SetFloat("Tank_B", (float)this.GetTankLevel("B") / 500f);
-        this.tankAnimator.SetFloat("Tank_C", (float)this.GetTankLevel("C") / 500f);
-        this.tankAnimator.SetFloat("MainTank", (float)this.GetTankLevel("Console") / 500f);
+        this.tankAnimator.SetFloat("Tank_A", this.GetTankLevel("A") / 500f);
+        this.tankAnimator.SetFloat("Tank_B", this.GetTankLevel("B") / 500f);
+        this.tankAnimator.SetFloat("Tank_C", this.GetTankLevel("C") / 500f);
+        this.tankAnimator.SetFloat("MainTank", this.GetTankLevel("Console") / 500f);
         // A tank already in Burst reaches SetBroked here, so its explosion and reward fire on load
         // if the lever is not yet Broked.
         this.SetTankAnimator("A");
@@ -225,11 +225,11 @@ public class TankScript : MonoBehaviour
             this.tankAnimator.SetFloat("MainTank", 0f);
             return;
         }
-        string text = (!(tank == "Console")) ? ("Tank_" + tank) : "MainTank";
+        string levelParameter = (!(tank == "Console")) ? ("Tank_" + tank) : "MainTank";
         int tankLevel = this.GetTankLevel(tank);
         // Reads the displayed level back from the animator, so 0.35 becomes 175.
-        int num = (int)System.Math.Round((double)this.tankAnimator.GetFloat(text) * 500.0, 2);
-        if (num > tankLevel)
+        int shownLevel = (int)System.Math.Round(this.tankAnimator.GetFloat(levelParameter) * 500.0, 2);
+        if (shownLevel > tankLevel)
         {
             if (tank != "Console")
             {
@@ -238,13 +238,13 @@ public class TankScript : MonoBehaviour
             // The step per frame is max(1, 8 * deltaTime truncated). At 60 fps that is 0.13,
             // giving 1 unit a frame, so a full 500-unit change takes 500 frames. A step of 2 needs
             // a 0.25 s frame.
-            float num2 = 8f * Time.deltaTime;
-            int num3 = num - System.Math.Max(1, (int)System.Math.Round((double)num2, 2));
-            num3 = ((num3 >= tankLevel) ? num3 : tankLevel);
-            this.tankAnimator.SetFloat(text, (float)num3 / 500f);
+            float emptyStep = 8f * Time.deltaTime;
+            int loweredLevel = shownLevel - System.Math.Max(1, (int)System.Math.Round(emptyStep, 2));
+            loweredLevel = ((loweredLevel >= tankLevel) ? loweredLevel : tankLevel);
+            this.tankAnimator.SetFloat(levelParameter, loweredLevel / 500f);
             this.SetTankAnimator(tank);
         }
-        else if (num < tankLevel)
+        else if (shownLevel < tankLevel)
         {
             if (tank != "Console")
             {
@@ -254,10 +254,10 @@ public class TankScript : MonoBehaviour
             }
             if (this.HasWaitedForDelay(tank))
             {
-                float num4 = 8f * Time.deltaTime;
-                int num5 = num + System.Math.Max(1, (int)System.Math.Round((double)num4, 2));
-                num5 = ((num5 <= tankLevel) ? num5 : tankLevel);
-                this.tankAnimator.SetFloat(text, (float)num5 / 500f);
+                float fillStep = 8f * Time.deltaTime;
+                int raisedLevel = shownLevel + System.Math.Max(1, (int)System.Math.Round(fillStep, 2));
+                raisedLevel = ((raisedLevel <= tankLevel) ? raisedLevel : tankLevel);
+                this.tankAnimator.SetFloat(levelParameter, raisedLevel / 500f);
                 this.SetTankAnimator(tank);
             }
         }
@@ -269,26 +269,26 @@ public class TankScript : MonoBehaviour
             if (tank != "Console")
             {
                 this.SetPipeActivity(tank, TankScript.pipeActivity.stop);
-                XMLNode xMLNode = null;
-                string text2 = null;
+                XMLNode valveXML = null;
+                string valvePath = null;
                 if (tank == "A")
                 {
-                    xMLNode = this.valveAXML;
-                    text2 = TankScript.VALVE_A_PATH;
+                    valveXML = this.valveAXML;
+                    valvePath = TankScript.VALVE_A_PATH;
                 }
                 else if (tank == "B")
                 {
-                    xMLNode = this.valveBXML;
-                    text2 = TankScript.VALVE_B_PATH;
+                    valveXML = this.valveBXML;
+                    valvePath = TankScript.VALVE_B_PATH;
                 }
                 else if (tank == "C")
                 {
-                    xMLNode = this.valveCXML;
-                    text2 = TankScript.VALVE_C_PATH;
+                    valveXML = this.valveCXML;
+                    valvePath = TankScript.VALVE_C_PATH;
                 }
-                if (xMLNode != null && text2 != null && xMLNode.GetString("state") == "WaitingForFog")
+                if (valveXML != null && valvePath != null && valveXML.GetString("state") == "WaitingForFog")
                 {
-                    CommandManager.Instance.ChangePropState(text2, TankScript.PIPE_IDLE_STATE);
+                    CommandManager.Instance.ChangePropState(valvePath, TankScript.PIPE_IDLE_STATE);
                 }
             }
         }
@@ -301,12 +301,12 @@ public class TankScript : MonoBehaviour
     /// </summary>
     private bool HasWaitedForDelay(string tank)
     {
-        float num = 80f * Time.deltaTime;
-        int num2 = System.Math.Max(1, (int)System.Math.Round((double)num, 2));
-        int num3 = (int)this.currentDelays[tank];
-        if (num3 > 0)
+        float frameStep = 80f * Time.deltaTime;
+        int countdownStep = System.Math.Max(1, (int)System.Math.Round(frameStep, 2));
+        int delay = (int)this.currentDelays[tank];
+        if (delay > 0)
         {
-            this.currentDelays[tank] = num3 - num2;
+            this.currentDelays[tank] = delay - countdownStep;
             return false;
         }
         return true;
@@ -396,29 +396,29 @@ public class TankScript : MonoBehaviour
     /// </summary>
     private void SetPipeActivity(string tank, TankScript.pipeActivity activity)
     {
-        string text = null;
-        XMLNode xMLNode = null;
-        string text2 = null;
-        string text3 = null;
-        string text4 = null;
-        string text5 = null;
+        string pipePath = null;
+        XMLNode pipeXML = null;
+        string fillTrigger = null;
+        string stopFillTrigger = null;
+        string emptyTrigger = null;
+        string stopEmptyTrigger = null;
         if (tank == "A")
         {
-            text = TankScript.PIPE_A_PATH;
-            xMLNode = this.pipeAXML;
-            text2 = TankScript.PIPE_A_FILL_TRIGGER;
-            text3 = TankScript.PIPE_A_STOPFILL_TRIGGER;
-            text4 = TankScript.PIPE_A_EMPTY_TRIGGER;
-            text5 = TankScript.PIPE_A_STOPEMPTY_TRIGGER;
+            pipePath = TankScript.PIPE_A_PATH;
+            pipeXML = this.pipeAXML;
+            fillTrigger = TankScript.PIPE_A_FILL_TRIGGER;
+            stopFillTrigger = TankScript.PIPE_A_STOPFILL_TRIGGER;
+            emptyTrigger = TankScript.PIPE_A_EMPTY_TRIGGER;
+            stopEmptyTrigger = TankScript.PIPE_A_STOPEMPTY_TRIGGER;
         }
         else if (tank == "B")
         {
-            text = TankScript.PIPE_B_PATH;
-            xMLNode = this.pipeBXML;
-            text2 = TankScript.PIPE_B_FILL_TRIGGER;
-            text3 = TankScript.PIPE_B_STOPFILL_TRIGGER;
-            text4 = TankScript.PIPE_B_EMPTY_TRIGGER;
-            text5 = TankScript.PIPE_B_STOPEMPTY_TRIGGER;
+            pipePath = TankScript.PIPE_B_PATH;
+            pipeXML = this.pipeBXML;
+            fillTrigger = TankScript.PIPE_B_FILL_TRIGGER;
+            stopFillTrigger = TankScript.PIPE_B_STOPFILL_TRIGGER;
+            emptyTrigger = TankScript.PIPE_B_EMPTY_TRIGGER;
+            stopEmptyTrigger = TankScript.PIPE_B_STOPEMPTY_TRIGGER;
         }
         else
         {
@@ -426,43 +426,43 @@ public class TankScript : MonoBehaviour
             {
                 return;
             }
-            text = TankScript.PIPE_C_PATH;
-            xMLNode = this.pipeCXML;
-            text2 = TankScript.PIPE_C_FILL_TRIGGER;
-            text3 = TankScript.PIPE_C_STOPFILL_TRIGGER;
-            text4 = TankScript.PIPE_C_EMPTY_TRIGGER;
-            text5 = TankScript.PIPE_C_STOPEMPTY_TRIGGER;
+            pipePath = TankScript.PIPE_C_PATH;
+            pipeXML = this.pipeCXML;
+            fillTrigger = TankScript.PIPE_C_FILL_TRIGGER;
+            stopFillTrigger = TankScript.PIPE_C_STOPFILL_TRIGGER;
+            emptyTrigger = TankScript.PIPE_C_EMPTY_TRIGGER;
+            stopEmptyTrigger = TankScript.PIPE_C_STOPEMPTY_TRIGGER;
         }
         switch (activity)
         {
             case TankScript.pipeActivity.fill:
-                if (xMLNode.GetString("state") != TankScript.PIPE_FILLING_STATE)
+                if (pipeXML.GetString("state") != TankScript.PIPE_FILLING_STATE)
                 {
-                    this.tankAnimator.SetTrigger(text2);
-                    CommandManager.Instance.ChangePropState(text, TankScript.PIPE_FILLING_STATE);
+                    this.tankAnimator.SetTrigger(fillTrigger);
+                    CommandManager.Instance.ChangePropState(pipePath, TankScript.PIPE_FILLING_STATE);
                 }
                 break;
             case TankScript.pipeActivity.empty:
-                if (xMLNode.GetString("state") != TankScript.PIPE_EMPTYING_STATE)
+                if (pipeXML.GetString("state") != TankScript.PIPE_EMPTYING_STATE)
                 {
-                    this.tankAnimator.SetTrigger(text4);
-                    CommandManager.Instance.ChangePropState(text, TankScript.PIPE_EMPTYING_STATE);
+                    this.tankAnimator.SetTrigger(emptyTrigger);
+                    CommandManager.Instance.ChangePropState(pipePath, TankScript.PIPE_EMPTYING_STATE);
                 }
                 break;
             case TankScript.pipeActivity.stop:
-                if (xMLNode.GetString("state") != TankScript.PIPE_IDLE_STATE)
+                if (pipeXML.GetString("state") != TankScript.PIPE_IDLE_STATE)
                 {
                     // Stopping from Filling uses the stop-fill trigger; any other state uses the
                     // stop-empty one.
-                    if (xMLNode.GetString("state") == TankScript.PIPE_FILLING_STATE)
+                    if (pipeXML.GetString("state") == TankScript.PIPE_FILLING_STATE)
                     {
-                        this.tankAnimator.SetTrigger(text3);
+                        this.tankAnimator.SetTrigger(stopFillTrigger);
                     }
                     else
                     {
-                        this.tankAnimator.SetTrigger(text5);
+                        this.tankAnimator.SetTrigger(stopEmptyTrigger);
                     }
-                    CommandManager.Instance.ChangePropState(text, TankScript.PIPE_IDLE_STATE);
+                    CommandManager.Instance.ChangePropState(pipePath, TankScript.PIPE_IDLE_STATE);
                 }
                 break;
         }
@@ -521,26 +521,26 @@ public class TankScript : MonoBehaviour
 
     private string GetTankState(string tank)
     {
-        XMLNode xMLNode = null;
+        XMLNode tankXML = null;
         if (tank == "A")
         {
-            xMLNode = this.tankAXML;
+            tankXML = this.tankAXML;
         }
         else if (tank == "B")
         {
-            xMLNode = this.tankBXML;
+            tankXML = this.tankBXML;
         }
         else if (tank == "C")
         {
-            xMLNode = this.tankCXML;
+            tankXML = this.tankCXML;
         }
         else if (tank == "Console")
         {
-            xMLNode = this.consoleTankXML;
+            tankXML = this.consoleTankXML;
         }
-        if (xMLNode != null)
+        if (tankXML != null)
         {
-            return xMLNode.GetString("state");
+            return tankXML.GetString("state");
         }
         // Unknown tank names read as state "2".
         return "2";
