@@ -238,7 +238,7 @@ public class TankScript : MonoBehaviour
             // The step per frame is max(1, 8 * deltaTime truncated). At 60 fps that is 0.13,
             // giving 1 unit a frame, so a full 500-unit change takes 500 frames. A step of 2 needs
             // a 0.25 s frame.
-            float emptyStep = 8f * Time.deltaTime;
+            float emptyStep = TankScript.FOGFLOW_SPEED * Time.deltaTime;
             int loweredLevel = shownLevel - System.Math.Max(1, (int)System.Math.Round(emptyStep, 2));
             loweredLevel = ((loweredLevel >= tankLevel) ? loweredLevel : tankLevel);
             this.tankAnimator.SetFloat(levelParameter, loweredLevel / 500f);
@@ -254,7 +254,7 @@ public class TankScript : MonoBehaviour
             }
             if (this.HasWaitedForDelay(tank))
             {
-                float fillStep = 8f * Time.deltaTime;
+                float fillStep = TankScript.FOGFLOW_SPEED * Time.deltaTime;
                 int raisedLevel = shownLevel + System.Math.Max(1, (int)System.Math.Round(fillStep, 2));
                 raisedLevel = ((raisedLevel <= tankLevel) ? raisedLevel : tankLevel);
                 this.tankAnimator.SetFloat(levelParameter, raisedLevel / 500f);
