@@ -95,36 +95,36 @@ public class StreamRecorder : MonoBehaviour
 
 	private void UpdateInTimeMode()
 	{
-		float num = this.currentTime;
-		float num2 = num - this.totalDurationInTimeMode;
+		float headTime = this.currentTime;
+		float tailTime = headTime - this.totalDurationInTimeMode;
 		// Segment spacing: with 3 segments and 0.5 s, segments sit at t, t-0.25 and t-0.5.
-		float num3 = this.totalDurationInTimeMode / (float)(this.numSegments - 1);
+		float segmentSpacing = this.totalDurationInTimeMode / (this.numSegments - 1);
 		for (int i = 0; i < this.numSegments; i++)
 		{
 			StreamTraveller traveller = this.GetTraveller(i);
-			float num4;
+			float segmentTime;
 			if (i == 0)
 			{
-				num4 = num;
+				segmentTime = headTime;
 			}
 			else if (i == this.numSegments - 1)
 			{
 				// The tail is set directly, so it always sits exactly the full duration behind the
 				// head.
-				num4 = num2;
+				segmentTime = tailTime;
 			}
 			else
 			{
-				num4 = num - (float)i * num3;
+				segmentTime = headTime - i * segmentSpacing;
 			}
 			float lastRecordedTime = this.recorder.LastRecordedTime;
 			// Heading sample is taken 0.01 before the segment, clamped to the last recorded time
 			// so segments past the end keep the final direction.
-			float time = ((num4 <= lastRecordedTime) ? num4 : lastRecordedTime) - 0.01f;
-			Vector2 vector = (Vector2)this.recorder.GetValueAtTime(num4);
-			Vector2 b = (Vector2)this.recorder.GetValueAtTime(time);
-			traveller.Pos = vector;
-			Vector2 normalized = (vector - b).normalized;
+			float time = ((segmentTime <= lastRecordedTime) ? segmentTime : lastRecordedTime) - 0.01f;
+			Vector2 position = (Vector2)this.recorder.GetValueAtTime(segmentTime);
+			Vector2 behind = (Vector2)this.recorder.GetValueAtTime(time);
+			traveller.Pos = position;
+			Vector2 normalized = (position - behind).normalized;
 			// If both samples match, the normalised direction is zero.
 			traveller.Rot = MathUtil.SignedAngle2D(Vector2.up, normalized);
 		}
@@ -133,34 +133,34 @@ public class StreamRecorder : MonoBehaviour
 	private void UpdateInDistanceMode()
 	{
 		float distanceAtTime = this.recorder.GetDistanceAtTime(this.currentTime);
-		float num = distanceAtTime - this.totalLengthInDistanceMode;
+		float tailDistance = distanceAtTime - this.totalLengthInDistanceMode;
 		// Same layout by path length: 500 units over 3 segments gives 250 between segments.
-		float num2 = this.totalLengthInDistanceMode / (float)(this.numSegments - 1);
+		float segmentSpacing = this.totalLengthInDistanceMode / (this.numSegments - 1);
 		for (int i = 0; i < this.numSegments; i++)
 		{
 			StreamTraveller traveller = this.GetTraveller(i);
-			float num3;
+			float segmentDistance;
 			if (i == 0)
 			{
-				num3 = distanceAtTime;
+				segmentDistance = distanceAtTime;
 			}
 			else if (i == this.numSegments - 1)
 			{
-				num3 = num;
+				segmentDistance = tailDistance;
 			}
 			else
 			{
-				num3 = distanceAtTime - (float)i * num2;
+				segmentDistance = distanceAtTime - i * segmentSpacing;
 			}
 			float lastRecordedDistance = this.recorder.LastRecordedDistance;
-			float distance = ((num3 <= lastRecordedDistance) ? num3 : lastRecordedDistance) - 0.01f;
-			Vector2 vector = (Vector2)this.recorder.GetValueAtDistance(num3);
+			float distance = ((segmentDistance <= lastRecordedDistance) ? segmentDistance : lastRecordedDistance) - 0.01f;
+			Vector2 position = (Vector2)this.recorder.GetValueAtDistance(segmentDistance);
 			// The heading sample is converted back to time because the recorder gives positions by
 			// time.
 			float timeAtDistance = this.recorder.GetTimeAtDistance(distance);
-			Vector2 b = (Vector2)this.recorder.GetValueAtTime(timeAtDistance);
-			traveller.Pos = vector;
-			Vector2 normalized = (vector - b).normalized;
+			Vector2 behind = (Vector2)this.recorder.GetValueAtTime(timeAtDistance);
+			traveller.Pos = position;
+			Vector2 normalized = (position - behind).normalized;
 			traveller.Rot = MathUtil.SignedAngle2D(Vector2.up, normalized);
 		}
 	}
