@@ -30,20 +30,20 @@ public class MoodControl : MonoBehaviour
 
 	private void Update()
 	{
-		float num = this.intermediate;
-		float num2 = this.fogAmt;
+		float value = this.intermediate;
+		float fog = this.fogAmt;
 		// Listeners are told only when a slider changes, but the fog distances below are written
 		// every frame.
-		if (num != this.lastValue || num2 != this.lastFog)
+		if (value != this.lastValue || fog != this.lastFog)
 		{
 			this.currentColor = Color.Lerp(this.happy, this.sad, this.intermediate);
 			if (MoodControl.onMoodChange != null)
 			{
-				MoodControl.onMoodChange(this.currentColor, num2);
+				MoodControl.onMoodChange(this.currentColor, fog);
 			}
 		}
-		this.lastValue = num;
-		this.lastFog = num2;
+		this.lastValue = value;
+		this.lastFog = fog;
 		// Fog range depends on intermediate only: 0 gives 30 to 50, 1 gives 10 to 30.
 		RenderSettings.fogStartDistance = 10f + (1f - this.intermediate) * 20f;
 		RenderSettings.fogEndDistance = 30f + (1f - this.intermediate) * 20f;

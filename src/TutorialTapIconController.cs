@@ -265,15 +265,15 @@ public class TutorialTapIconController : MonoBehaviour
 	/// </summary>
 	private void Update()
 	{
-		if (Application.isPlaying && (float)this.mFPS > 0f)
+		if (Application.isPlaying && this.mFPS > 0f)
 		{
 			this.mDelta += RealTime.deltaTime;
 			// At 30 fps the interval is about 0.033 s. Leftover time carries over, but at most one
 			// frame advances per Update.
-			float num = 1f / (float)this.mFPS;
-			if (num < this.mDelta)
+			float frameInterval = 1f / this.mFPS;
+			if (frameInterval < this.mDelta)
 			{
-				this.mDelta = ((num <= 0f) ? 0f : (this.mDelta - num));
+				this.mDelta = ((frameInterval <= 0f) ? 0f : (this.mDelta - frameInterval));
 				if (this.loop)
 				{
 					this.MakeVisible(true);
@@ -338,21 +338,17 @@ public class TutorialTapIconController : MonoBehaviour
 		if (visible)
 		{
 			base.GetComponent<UISprite>().color = Color.white;
-			GameObject[] array = this.visibleChildren;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < this.visibleChildren.Length; i++)
 			{
-				GameObject gameObject = array[i];
-				gameObject.SetActive(true);
+				this.visibleChildren[i].SetActive(true);
 			}
 		}
 		else
 		{
 			base.GetComponent<UISprite>().color = Color.clear;
-			GameObject[] array2 = this.visibleChildren;
-			for (int j = 0; j < array2.Length; j++)
+			for (int j = 0; j < this.visibleChildren.Length; j++)
 			{
-				GameObject gameObject2 = array2[j];
-				gameObject2.SetActive(false);
+				this.visibleChildren[j].SetActive(false);
 			}
 		}
 	}
@@ -425,13 +421,13 @@ public class TutorialTapIconController : MonoBehaviour
 	/// </summary>
 	private static int CompareFunc(string a, string b)
 	{
-		int num = int.Parse(System.Text.RegularExpressions.Regex.Replace(a, "[^0-9]", string.Empty));
-		int num2 = int.Parse(System.Text.RegularExpressions.Regex.Replace(b, "[^0-9]", string.Empty));
-		if (num < num2)
+		int numberA = int.Parse(System.Text.RegularExpressions.Regex.Replace(a, "[^0-9]", string.Empty));
+		int numberB = int.Parse(System.Text.RegularExpressions.Regex.Replace(b, "[^0-9]", string.Empty));
+		if (numberA < numberB)
 		{
 			return -1;
 		}
-		if (num2 < num)
+		if (numberB < numberA)
 		{
 			return 1;
 		}

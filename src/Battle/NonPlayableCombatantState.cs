@@ -140,24 +140,24 @@ namespace Battle
             if (updateType == UpdateType.All)
             {
                 // Get Current Charge
-                var old = CurrentCharge;
+                var oldCharge = CurrentCharge;
                 CurrentCharge = obj.ContainsKey("curCha") ? obj.GetInt("curCha") : 0;
                 // Get Total Charge
-                var old1 = TotalCharge;
+                var oldTotalCharge = TotalCharge;
                 TotalCharge = obj.ContainsKey("totCha") ? obj.GetInt("totCha") : 0;
                 // Get Armour
-                var old2 = Armour;
+                var oldArmour = Armour;
                 // -1 marks armour or dodge as absent from the update.
                 Armour = obj.ContainsKey("armour") ? obj.GetInt("armour") : -1;
                 // Get Dodge
-                var old3 = Dodge;
+                var oldDodge = Dodge;
                 Dodge = obj.ContainsKey("dodge") ? obj.GetInt("dodge") : -1;
                 // Get Has Rage
-                var old4 = HasRage;
+                var oldHasRage = HasRage;
                 HasRage = obj.ContainsKey("hasRage") ? obj.GetBool("hasRage") : false;
 
                 // if any stat is different, then signal that this state update should be treated as major change
-                if (old != CurrentCharge || old1 != TotalCharge || old2 != Armour || old3 != Dodge || old4 != HasRage)
+                if (oldCharge != CurrentCharge || oldTotalCharge != TotalCharge || oldArmour != Armour || oldDodge != Dodge || oldHasRage != HasRage)
                 {
                     isChanged = true;
                 }
