@@ -38,7 +38,6 @@ public class FictionEngineConstructor : MonoBehaviour
 
     private int depthOfSpawnedSprite = 14;
 
-    //For testing of Issue 7
     public bool CheckOutOfBounds = true;
     public int SpawnLayer = 15;
 
