@@ -218,14 +218,7 @@ namespace Item
 			itemNode.SetAttribute("memberOnly", memberOnly.ToString());
 
 			// This is always written, so a loaded details node takes the current value.
-			if (IsUsableInBattle)
-			{
-				details.SetAttribute("isUsableInBattle", (true).ToString());
-			}
-			else
-			{
-				details.SetAttribute("isUsableInBattle", (false).ToString());
-			}
+			details.SetAttribute("isUsableInBattle", IsUsableInBattle.ToString());
 
 			// Uses the details getter, so an item without details gets an empty node attached and
 			// kept.
