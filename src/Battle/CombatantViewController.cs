@@ -738,10 +738,10 @@ namespace Battle
 				}
 			
 				AddOrUpdateStatusEffect(sef);
-				
-				// Also update npc values
-				if(!IsPlayer) UpdateNpcStats(sefs);
 			}
+			
+			// Also update npc values
+			if(!IsPlayer) UpdateNpcStats(sefs);
 			
 			this.cantMoveBecauseOfStatusEffects = cantMove;
 		}
