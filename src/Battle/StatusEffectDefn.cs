@@ -84,8 +84,8 @@ namespace Battle
 
         /// <summary>
         /// Returns null for a null node, the wrong element name or any parse error, which is
-        /// logged. Only key, name and order are read, so the result has the default permanent
-        /// duration.
+        /// logged. The parameters written as "par" are read back, so a node without a "dur"
+        /// parameter gives the default permanent duration.
         /// </summary>
         public static StatusEffectDefn FromXml(XMLNode? n)
         {
@@ -98,7 +98,9 @@ namespace Battle
                 // A missing "exe" gives execution order 0.
                 var order = n.GetInteger("exe", 0);
 
-                return new StatusEffectDefn(key, name, order);
+                var defn = new StatusEffectDefn(key, name, order);
+                defn.parameters.UpdateParameters(n.GetString("par"));
+                return defn;
             }
             catch (Exception ex)
             {
