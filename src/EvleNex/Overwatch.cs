@@ -132,6 +132,7 @@ namespace EvleNex
 		{
 			// Always hide the bridge panel
 			if(bridgePanel) bridgePanel.Hide();
+			bridgePanel = null;
 
 			// If we're not changing state, then we're done
 			if(show == (comparisonEnginePanel != null)) return;
@@ -168,6 +169,7 @@ namespace EvleNex
 		{
 			// If we changing state, then hide engine
 			if(comparisonEnginePanel) comparisonEnginePanel.Hide();
+			comparisonEnginePanel = null;
 
 			// If we're not changing state, then we're done
 			if(show == (bridgePanel != null)) return;
