@@ -49,6 +49,9 @@ public class UIJournalViewerConstructor : MonoBehaviour {
     /// Nothing is rebuilt when the slot already holds a template with the same TemplateID.
     /// </summary>
     public void BuildSlot(int templateNumber){
+        if (JournalTransformPosition == null)
+            JournalTransformPosition = gameObject;
+
         if (occupied){
             int temp = JournalTransformPosition.GetComponentInChildren<JournalViewerTemplate>().TemplateID;
             if (temp != templateNumber){      
@@ -59,9 +62,6 @@ public class UIJournalViewerConstructor : MonoBehaviour {
         }
         
         
-        if (JournalTransformPosition == null)
-            JournalTransformPosition = gameObject;
-
         if (journalViewer == null)
             journalViewer = GetComponentInParent<UIJournalViewer>();
         GameObject go = NGUITools.AddChild( JournalTransformPosition, journalViewer.FXPageTemplates[templateNumber]);
