@@ -73,7 +73,7 @@ namespace QuestSystem
 		
         private const string IconBundleKeySubtypePrefix = "ICN";
         private const string PopupBundleKeySubtypePrefix = "POP";
-        public enum SideQuestJobBoardLocation { None = 0, NML_Printshop = 1, NML_RacingPit = 2, FL_TopDeck = 3, FL_BelowDeck = 3 }
+        public enum SideQuestJobBoardLocation { None = 0, NML_Printshop = 1, NML_RacingPit = 2, FL_TopDeck = 3, FL_BelowDeck = 4 }
 		
 		public static bool IsIconBundleKey( BundleKey key )
 		{
