@@ -625,19 +625,19 @@ public class UIDialog : MonoBehaviour
     }
 
     /// <summary>
-    /// Destroys every UIChoice GameObject under choices, including the buttons the Choices list
-    /// refers to.
+    /// Hides every UIChoice GameObject under choices. These are the buttons the Choices list
+    /// refers to, which SetChoices uses again when the conversation resumes.
     /// </summary>
     public void Destroy()
     {
         // Hide the current phrase
         phrase.gameObject.SetActive(false);
 
-        // Remove choice objects
+        // Hide choice objects
         UIChoice[] allChoiceObj = choices.GetComponentsInChildren<UIChoice>();
         foreach( UIChoice choice in allChoiceObj )
         {
-            Destroy(choice.gameObject);
+            choice.gameObject.SetActive(false);
         }
     }
 
