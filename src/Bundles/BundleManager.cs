@@ -302,6 +302,8 @@ namespace Bundles
 			if (!isLocal)
 			{
 				int checkedThisFrame = 0;
+				// Without a config (none saved and the download failed) no key has a path.
+				if (config != null)
 				foreach (BundleKey k in config.Keys)
 				{
 					// Keyed by ToSerializableString so GetPartialBundlePath finds any equal key.
